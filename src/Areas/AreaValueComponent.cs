@@ -1,0 +1,13 @@
+using UnityEngine;
+using EldeVia.CAT.Values;
+using EldeVia.Serialization;
+
+namespace EldeVia.Areas
+{
+	/// <summary>
+	/// Component form of the generic CAT value typed to Area; adds no members.
+	/// </summary>
+	public class AreaValueComponent : CATGenericValueComponent<Area>
+	{
+	}
+}

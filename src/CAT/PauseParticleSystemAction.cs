@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using UnityEngine;
+using EldeVia.CAT.Values;
+
+namespace EldeVia.CAT
+{
+  /// <summary>
+  /// Pauses or plays each targeted system and restores its earlier paused or unpaused state when
+  /// the action is reverted.
+  /// </summary>
+  [CATegory("Action/Particle System")]
+  [CATDescription("Pauses or unpauses the targeted particle system.",
+      "target: the particle system to pause or unpause.",
+      "pause: whether to pause or unpause.")]
+  public class PauseParticleSystemAction : CATRevertOnStopAction
+  {
+    [Tooltip("The particle system to pause or unpause.")]
+    public CATarget target;
+
+    [Tooltip("Whether to pause or unpause.")]
+    public BoolValue pause;
+
+    List<ParticleSystem> systems;
+    /// <summary>
+    /// Records isPaused for each system, at the same index as systems.
+    /// </summary>
+    List<bool> originalValues;
+
+    protected override void DoAction(CATContext context)
+    {
+      systems = new List<ParticleSystem>();
+      originalValues = new List<bool>();
+
+      bool paus = pause.GetValue(context);
+      target.WithTargets(context, obj =>
+      {
+        ParticleSystem sys = obj.GetComponent<ParticleSystem>();
+        if (sys != null)
+        {
+          systems.Add(sys);
+          originalValues.Add(sys.isPaused);
+          if (paus)
+          {
+            sys.Pause();
+          }
+          else
+          {
+            // Unpausing is done by calling Play, which also starts a system that was stopped, not
+            // only one that was paused.
+            sys.Play();
+          }
+        }
+      });
+    }
+
+    /// <summary>
+    /// A system that was not paused before is restored by Play, even if it was stopped at that
+    /// time.
+    /// </summary>
+    protected override void Revert()
+    {
+      for (int i = 0; i < systems.Count; ++i)
+      {
+        if (originalValues[i])
+        {
+          systems[i].Pause();
+        }
+        else
+        {
+          systems[i].Play();
+        }
+      }
+    }
+
+    protected override void Cleanup()
+    {
+      systems = null;
+      originalValues = null;
+    }
+
+    public override List<ValidationResult> Validate()
+    {
+      List<ValidationResult> results = base.Validate();
+
+      results.AddRange(ValidateField("target"));
+      results.AddRange(ValidateField("pause"));
+
+      if (target.type == CATargetType.None)
+      {
+        results.Add(ValidationResult.Warning(this, "target", "Target is set to None and therefore this action won't do anything."));
+      }
+
+      return results;
+    }
+  }
+}

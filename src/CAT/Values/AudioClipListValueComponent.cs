@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace EldeVia.CAT.Values
+{
+    [CATegory("Generic/Sound")]
+    public class AudioClipListValueComponent : CATGenericListValueComponent<AudioClip>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace EldeVia.CAT.Values
+{
+    [CATegory("Generic/Sound")]
+    public class AudioClipValueComponent : CATGenericValueComponent<AudioClip>
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace EldeVia.CAT.Values
+{
+    [CATegory("Generic")]
+    public class BoolValueComponent : CATGenericValueComponent<bool>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using EldeVia.CAT;
+using EldeVia.Extensions;
+
+namespace EldeVia.Player {
+	public class CharacterProperty : ScriptableObject {
+		
+	}
+
+} // namespace

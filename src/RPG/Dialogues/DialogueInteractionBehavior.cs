@@ -1,0 +1,66 @@
+using UnityEngine;
+using EldeVia.CAT;
+
+namespace EldeVia.RPG.Dialogues
+{
+    /// <summary>
+    /// Handles input for a dialogue. Depends on a CATEventManager.
+    /// </summary>
+    public class DialogueInteractionBehavior : CATAction
+    {
+        /// <summary>
+        /// The object must carry a CATEventManager; a DialogueManager is added when missing.
+        /// </summary>
+        public CATarget target;
+
+        EventSubscription subscription;
+
+        /// <summary>
+        /// Only one subscription is held, so with several targets only the last one subscribed is
+        /// removed by Stop.
+        /// </summary>
+        public override Deferred Run(CATContext context)
+        {
+            if (IsRunning)
+            {
+                return base.Run(context);
+            }
+
+            Deferred d = base.Run(context);
+
+
+            target.WithTargets(context, delegate (GameObject obj)
+            {
+                CATEventManager mgr = obj.GetComponent<CATEventManager>();
+                if (mgr == null)
+                {
+                    return;
+                }
+
+                DialogueManager dman = obj.GetOrAddComponent<DialogueManager>();
+                // Each mouse release shows the dialogue, using the context captured at Run.
+                subscription = mgr.Subscribe("MouseUp", delegate (CATEvent eobj)
+                {
+                    dman.ShowDialogue(context);
+                });
+            });
+            return d;
+        }
+
+        public override bool Stop()
+        {
+            if (!IsRunning)
+            {
+                return base.Stop();
+            }
+
+            if(subscription!=null)
+            {
+                subscription.Unsubscribe();
+                subscription = null;
+            }
+
+            return base.Stop();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EldeVia.RPG.InteractiveObjects
+{
+    /// <summary>
+    /// Open is 0 and is the default.
+    /// </summary>
+    public enum ChestActionType { Open, Close, Toggle }
+}
