@@ -4,7 +4,6 @@ using System.Diagnostics;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using EldeVia.Storage;
-using EldeVia.Serialization;
 using Debug = UnityEngine.Debug;
 
 namespace EldeVia.Areas

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using EldeVia.CAT.Values;
-using EldeVia.Serialization;
 
 namespace EldeVia.Areas
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using EldeVia.CAT.Values;
-using EldeVia.Serialization;
 
 namespace EldeVia.Areas
 {

@@ -70,6 +70,11 @@ namespace EldeVia.CAT
                 callbacks.Remove( eventName );
         }
         
+        public void FireEvent( string eventName )
+        {
+            FireEvent( eventName, null );
+        }
+        
         public void FireEvent( string eventName, object data )
         {
             FireEvent( eventName, data, new CATContext( this.gameObject ) );
@@ -141,6 +146,11 @@ namespace EldeVia.CAT
 
             // Unlike the local form, empty lists stay in the dictionary.
             globalCallbacks[eventName].Remove( callbackHolder );
+        }
+
+        public static void FireGlobalEvent( GameObject source, string eventName )
+        {
+            FireGlobalEvent( source, eventName, null );
         }
 
         public static void FireGlobalEvent( GameObject source, string eventName, object data )

@@ -28,7 +28,7 @@ namespace EldeVia.CAT {
 					if(action.name.ToLower().Contains("else")) {
 						return false;
 					}
-               if(action.actionTypes != CATActionType.Normal)
+               if(action.actionTypes != CATActionType.None)
                   return false;
 					return true;
 				});

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using EldeVia.CAT.Misc;
 using EldeVia.CAT.Values;
 using EldeVia.CAT.Extensions;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using EldeVia.CAT.Misc;
 using EldeVia.CAT.Extensions;
 using UnityEngine.EventSystems;
 

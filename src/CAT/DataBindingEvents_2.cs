@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using EldeVia.CAT.Misc;
 using System.Collections;
 using EldeVia.CAT.Extensions;
 using UnityEngine.EventSystems;
@@ -65,7 +64,7 @@ namespace EldeVia.CAT {
 			if( isActiveAndEnabled && !running ) {
 				// Polling frames and fixed steps is left to Update and FixedUpdate; only timed
 				// rates need the coroutine.
-				if( frequency != BindingCheckFrequency.Never && frequency != BindingCheckFrequency.FixedUpdate && frequency != BindingCheckFrequency.EveryFrame) {
+				if( frequency != BindingCheckFrequency.Never && frequency != BindingCheckFrequency.FixedUpdate && frequency != BindingCheckFrequency.Update) {
 					StartCoroutine( RunChecks() );
 				}
 			}
@@ -88,7 +87,7 @@ namespace EldeVia.CAT {
 			bool hadTargets = false;
 			int iterations = 0;
 			// Changing frequency while this runs takes effect after the current wait.
-			while( running && frequency != BindingCheckFrequency.Never && frequency != BindingCheckFrequency.FixedUpdate && frequency != BindingCheckFrequency.EveryFrame) {
+			while( running && frequency != BindingCheckFrequency.Never && frequency != BindingCheckFrequency.FixedUpdate && frequency != BindingCheckFrequency.Update) {
 				switch( frequency ) {
 					case BindingCheckFrequency.EndOfFrame:
 						yield return new WaitForEndOfFrame();
@@ -181,7 +180,7 @@ namespace EldeVia.CAT {
 		}
 
 		void Update() {
-			if( frequency == BindingCheckFrequency.EveryFrame ) {
+			if( frequency == BindingCheckFrequency.Update ) {
 				Check();
 			}
 		}

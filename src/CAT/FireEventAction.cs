@@ -17,7 +17,7 @@ namespace EldeVia.CAT
         public Values.StringValue eventName;
 
         protected override void DoAction( CATContext context ) {
-            if( target.type == CATarget.TargetType.None ) {
+            if( target.type == CATargetType.None ) {
                 CATEventManager.FireGlobalEvent( context.owner, eventName.GetValue( context ), context );
             } else {
                 // Targets without an event manager are skipped quietly, so a target that matches

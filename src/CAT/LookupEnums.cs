@@ -14,7 +14,8 @@ namespace EldeVia.CAT {
 		Tagged,
 		Local,
 		Global,
-		AssetBundle
+		AssetBundle,
+		Effector
 	}
 
 	[Serializable]

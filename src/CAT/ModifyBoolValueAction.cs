@@ -110,7 +110,7 @@ namespace EldeVia.CAT
             // A literal target has nowhere to store the result.
             if (!targetValue.IsReference)
             {
-                results.Add(ValidationResult.Warning(this, "target", "Target must be a reference, nothing will happen."));
+                results.Add(ValidationResult.Warning(this, "targetValue", "Target must be a reference, nothing will happen."));
             }
             return results;
         }

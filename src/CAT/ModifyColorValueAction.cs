@@ -161,7 +161,7 @@ namespace EldeVia.CAT
             results.AddRange(ValidateField("targetValue"));
             if (!targetValue.IsReference)
             {
-                results.Add(ValidationResult.Warning(this, "target", "Target must be a reference, nothing will happen."));
+                results.Add(ValidationResult.Warning(this, "targetValue", "Target must be a reference, nothing will happen."));
             }
             return results;
         }

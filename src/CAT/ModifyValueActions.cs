@@ -132,10 +132,9 @@ namespace EldeVia.CAT
             validations.AddRange(ValidateField("sourceValue"));
             validations.AddRange(ValidateField("modificationAmount"));
             validations.AddRange(ValidateField("targetValue"));
-            // The check reads IsReference on the target only. Its message names the field "target"
-            // even though the field is serialized as targetValue.
+            // The check reads IsReference on the target only.
             if(!targetValue.IsReference)
-                validations.Add(ValidationResult.Warning(this, "target", "Target must be a reference, nothing will happen."));
+                validations.Add(ValidationResult.Warning(this, "targetValue", "Target must be a reference, nothing will happen."));
             return validations;
         }
     }
@@ -257,7 +256,7 @@ namespace EldeVia.CAT
             validations.AddRange(ValidateField("modificationAmount"));
             validations.AddRange(ValidateField("targetValue"));
             if(!targetValue.IsReference)
-                validations.Add(ValidationResult.Warning(this, "target", "Target must be a reference, nothing will happen."));
+                validations.Add(ValidationResult.Warning(this, "targetValue", "Target must be a reference, nothing will happen."));
             return validations;
         }
     }
@@ -389,7 +388,7 @@ namespace EldeVia.CAT
             validations.AddRange(ValidateField("toReplace"));
             validations.AddRange(ValidateField("targetValue"));
             if(!targetValue.IsReference)
-                validations.Add(ValidationResult.Warning(this, "target", "Target must be a reference, nothing will happen."));
+                validations.Add(ValidationResult.Warning(this, "targetValue", "Target must be a reference, nothing will happen."));
             return validations;
         }
     }
@@ -510,7 +509,7 @@ namespace EldeVia.CAT
             validations.AddRange(ValidateField("modificationAmount"));
             validations.AddRange(ValidateField("targetValue"));
             if(!targetValue.IsReference)
-                validations.Add(ValidationResult.Warning(this, "target", "Target must be a reference, nothing will happen."));
+                validations.Add(ValidationResult.Warning(this, "targetValue", "Target must be a reference, nothing will happen."));
             return validations;
         }
     }
@@ -634,7 +633,7 @@ namespace EldeVia.CAT
             validations.AddRange(ValidateField("modificationAmount"));
             validations.AddRange(ValidateField("targetValue"));
             if(!targetValue.IsReference)
-                validations.Add(ValidationResult.Warning(this, "target", "Target must be a reference, nothing will happen."));
+                validations.Add(ValidationResult.Warning(this, "targetValue", "Target must be a reference, nothing will happen."));
             return validations;
         }
     }
@@ -758,7 +757,7 @@ namespace EldeVia.CAT
             var baseValidations = base.Validate();
             baseValidations.AddRange(ValidateField("target"));
             // A null target skips this check. Only an explicit None type produces the warning.
-            if (target!=null && target.type == TargetType.None) baseValidations.Add(ValidationResult.Warning(this, "target", "No target is specified, so nothing will happen."));
+            if (target!=null && target.type == CATargetType.None) baseValidations.Add(ValidationResult.Warning(this, "target", "No target is specified, so nothing will happen."));
 
             return baseValidations;
         }

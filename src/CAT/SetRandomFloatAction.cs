@@ -16,8 +16,7 @@ namespace EldeVia.CAT
     public class SetRandomFloatAction : CATAction
     {
         /// <summary>
-        /// FormerlySerializedAs keeps data saved under the old field name "target", which is why
-        /// validation still uses that string.
+        /// FormerlySerializedAs keeps data saved under the old field name "target".
         /// </summary>
         [FormerlySerializedAs("target")]
         [Tooltip("The value to set the random float to.")]
@@ -81,7 +80,7 @@ namespace EldeVia.CAT
         {
             List<ValidationResult> errorsFromBase = base.Validate();
 
-            errorsFromBase.AddRange(ValidateField("target"));
+            errorsFromBase.AddRange(ValidateField("targetValue"));
             errorsFromBase.AddRange(ValidateField(nameof(minValue)));
             errorsFromBase.AddRange(ValidateField(nameof(maxValue)));
 
@@ -107,7 +106,7 @@ namespace EldeVia.CAT
             // reads.
             if (!targetValue.IsReference)
             {
-                errorsFromBase.Add(ValidationResult.Error(this, "target",
+                errorsFromBase.Add(ValidationResult.Error(this, "targetValue",
                     "Target must be a reference or nothing will happen."
                 ));
             }

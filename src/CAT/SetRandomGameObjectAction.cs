@@ -81,12 +81,12 @@ namespace EldeVia.CAT
         {
             List<ValidationResult> errorsFromBase = base.Validate();
 
-            errorsFromBase.AddRange(ValidateField("target"));
+            errorsFromBase.AddRange(ValidateField("targetValue"));
             errorsFromBase.AddRange(ValidateField(nameof(gameObjects)));
 
             if (!targetValue.IsReference)
             {
-                errorsFromBase.Add(ValidationResult.Error(this, "target",
+                errorsFromBase.Add(ValidationResult.Error(this, "targetValue",
                     "Target must be a reference or nothing will happen."
                 ));
             }

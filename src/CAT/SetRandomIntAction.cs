@@ -74,7 +74,7 @@ namespace EldeVia.CAT
         {
             List<ValidationResult> errorsFromBase = base.Validate();
 
-            errorsFromBase.AddRange(ValidateField("target"));
+            errorsFromBase.AddRange(ValidateField("targetValue"));
             errorsFromBase.AddRange(ValidateField(nameof(minValue)));
             errorsFromBase.AddRange(ValidateField(nameof(maxValue)));
 
@@ -98,7 +98,7 @@ namespace EldeVia.CAT
 
             if (!targetValue.IsReference)
             {
-                errorsFromBase.Add(ValidationResult.Error(this, "target",
+                errorsFromBase.Add(ValidationResult.Error(this, "targetValue",
                     "Target must be a reference or nothing will happen."
                 ));
             }

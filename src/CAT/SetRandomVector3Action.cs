@@ -83,7 +83,7 @@ namespace EldeVia.CAT
         {
             List<ValidationResult> errorsFromBase = base.Validate();
 
-            errorsFromBase.AddRange(ValidateField("target"));
+            errorsFromBase.AddRange(ValidateField("targetValue"));
             errorsFromBase.AddRange(ValidateField(nameof(minValue)));
             errorsFromBase.AddRange(ValidateField(nameof(maxValue)));
 
@@ -138,7 +138,7 @@ namespace EldeVia.CAT
             // A non-reference target would receive the vector where nothing else reads it.
             if (!targetValue.IsReference)
             {
-                errorsFromBase.Add(ValidationResult.Error(this, "target",
+                errorsFromBase.Add(ValidationResult.Error(this, "targetValue",
                     "Target must be a reference or nothing will happen."
                 ));
             }

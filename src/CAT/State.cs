@@ -58,7 +58,7 @@ namespace EldeVia.CAT
                     if(action.name.ToLower().Contains("stop"))
                         return false;
                     //if the type of action is not Run, it is not a start action.
-                    else if(action.actionTypes != CATActionType.Run)
+                    else if(action.actionTypes != CATActionType.None)
                         return false;
                     //otherwise it is for the starting.
                     else

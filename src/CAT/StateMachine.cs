@@ -14,8 +14,8 @@ namespace EldeVia.CAT
 	public class StateMachine : CATEventManager, IStorable
 	{
 		public bool persistTransform = false;
-		public StorageLevel storageLevel = StorageLevel.No;
-		public StorageKeyType storageKeyType = StorageKeyType.MachineName;
+		public StorageLevel storageLevel = StorageLevel.None;
+		public StorageKeyType storageKeyType = StorageKeyType.ClassName;
 		public bool storeInList = false;
 		public string storageKey = string.Empty;
 
@@ -187,7 +187,7 @@ namespace EldeVia.CAT
 		/// the pending call is kept in queuedSaveCall until Save clears it.
 		/// </summary>
 		public void QueueSave() {
-			if (this.storageLevel == StorageLevel.No) {
+			if (this.storageLevel == StorageLevel.None) {
 				return;
 			}
 			if (queuedSaveCall != null) {
@@ -429,7 +429,7 @@ namespace EldeVia.CAT
 			ValueHolder valueHolder = GetComponent<ValueHolder> ();
 			// Both components save through the same object, so only one of them may have a storage
 			// level.
-			if(valueHolder != null && valueHolder.storageLevel != StorageLevel.No && this.storageLevel != StorageLevel.No) {
+			if(valueHolder != null && valueHolder.storageLevel != StorageLevel.None && this.storageLevel != StorageLevel.None) {
 				results.Add (ValidationResult.Error (this, "storageLevel", "Can't set a Storage Level on both StateMachine and ValueHolder on the same object."));
 			}
 
@@ -703,7 +703,7 @@ namespace EldeVia.CAT
 		}
 
 		public Deferred Save () {
-			if (this.storageLevel == StorageLevel.No) {
+			if (this.storageLevel == StorageLevel.None) {
 				// If object has storage level of NO, don't bother.
 				return Deferred.Succeed(true);
 			}

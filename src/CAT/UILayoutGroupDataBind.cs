@@ -14,9 +14,9 @@ namespace EldeVia.CAT {
     /// pooling.
     /// </summary>
     [CATAllowSubObjects(typeof(CATCondition))]
-    [CATegory("UI/Layout/Grid", false, false, typeof(GridLayoutGroup))]
-    [CATegory("UI/Layout/Horizontal", false, false, typeof(HorizontalLayoutGroup))]
-    [CATegory("UI/Layout/Vertical", false, false, typeof(VerticalLayoutGroup))]
+    [CATegory("UI/Layout/Grid", required: typeof(GridLayoutGroup))]
+    [CATegory("UI/Layout/Horizontal", required: typeof(HorizontalLayoutGroup))]
+    [CATegory("UI/Layout/Vertical", required: typeof(VerticalLayoutGroup))]
     [RequireComponent(typeof(LayoutGroup))]
     public class UILayoutGroupDataBind : DataBindBase {
 
@@ -201,13 +201,13 @@ namespace EldeVia.CAT {
                 if(nextIndex >= count) {
                     return;
                 }
-                if(sortField.referenceTarget.type != ValueType.None)
+                if(sortField.referenceTarget.type != CATargetType.None)
                     l.AddRange(objectListValue.GetSortedRange(context, nextIndex, 1, sortDirection, sortField));
                 else
                     l.AddRange(objectListValue.GetRange(context, nextIndex, 1));
                 nextIndex++;
             };
-            if(sortField.referenceTarget.type != ValueType.None)
+            if(sortField.referenceTarget.type != CATargetType.None)
                 AddValues(objectListValue.GetSortedRange(context, start, end - start, sortDirection, sortField), oneMore);
             else
                 AddValues(objectListValue.GetRange(context, start, end - start), oneMore);
@@ -272,7 +272,7 @@ namespace EldeVia.CAT {
                     l.AddRange(objectListValue.GetRange(context, nextIndex, 1));
                     nextIndex++;
                 };
-                if(sortField.referenceTarget.type != ValueType.None)
+                if(sortField.referenceTarget.type != CATargetType.None)
                     AddValues(objectListValue.GetSortedRange(context, start, end - start, sortDirection, sortField), oneMore);
                 else
                     AddValues(objectListValue.GetRange(context, start, end - start), oneMore);
@@ -462,7 +462,7 @@ namespace EldeVia.CAT {
         /// Called when done adding values.
         /// </summary>
         private object DoneAdding(object result, object[] args) {
-            if(sortField.referenceTarget.type != ValueType.None) {
+            if(sortField.referenceTarget.type != CATargetType.None) {
                 SortChildren();
             }
             if(waitInstance != null) {

@@ -26,3 +26,14 @@ namespace EldeVia.Localization
         public string locString;
     }
 }
+
+namespace EldeVia.Localization
+{
+    /// <summary>
+    /// The strings of one locale, by localization id.
+    /// </summary>
+    public class Locale : ScriptableObject
+    {
+        public System.Collections.Generic.List<LocalizationPair> strings;
+    }
+}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using System.Xml.Serialization;
-using EldeVia.Extensions;
 using EldeVia.Storage;
 using EldeVia.CAT.Values;
 using EldeVia.CAT.Extensions;

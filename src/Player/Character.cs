@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using System.Xml.Serialization;
-using EldeVia.Extensions;
 using EldeVia.Storage;
 using System.Reflection;
 

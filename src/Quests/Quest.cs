@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
-using EldeVia.Events;
 using EldeVia.Storage;
 
 namespace EldeVia.Quests
@@ -14,7 +13,7 @@ namespace EldeVia.Quests
 	{
 		public Sprite questGiver = null;
 
-		public StorageLevel storageLevel = StorageLevel.SaveSlot;
+		public StorageLevel storageLevel = StorageLevel.Character;
 
 		public string storageKey = "";
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using EldeVia.CAT;
 using EldeVia.Localization;
-using EldeVia.Commands.Content;
 using EldeVia.Storage;
 
 namespace EldeVia.Quests

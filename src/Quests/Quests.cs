@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
-using EldeVia.Events;
 using EldeVia.Quests;
 
 namespace EldeVia.Quests

@@ -3,7 +3,6 @@ using EldeVia.Localization;
 using EldeVia.CAT;
 using System.Collections.Generic;
 using EldeVia.CAT.Values;
-using EldeVia.Commands.Content;
 using EldeVia.Storage;
 
 namespace EldeVia.Quests
@@ -291,7 +290,7 @@ namespace EldeVia.Quests
                     if (action.name.ToLower().Contains("complete"))
                         return false;
 
-                    if (action.actionTypes != CATActionType.Any)
+                    if (action.actionTypes != CATActionType.None)
                         return false;
 
                     return true;

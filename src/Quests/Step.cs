@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
-using EldeVia.Data;
 using EldeVia.Storage;
 
 namespace EldeVia.Quests
@@ -201,7 +200,7 @@ namespace EldeVia.Quests
 				{
 					if (action.name.ToLower().Contains("stop")) return false;
 					if (action.name.ToLower().Contains("complete")) return false;
-					if (action.actionTypes != CATActionType.Run) return false;
+					if (action.actionTypes != CATActionType.None) return false;
 					return true;
 				});
 			}

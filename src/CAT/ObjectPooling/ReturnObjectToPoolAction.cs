@@ -44,7 +44,7 @@ namespace EldeVia.CAT.ObjectPooling
 			vrs.AddRange(ValidateField("target"));
 			// A target of type None resolves to nothing, so it is rejected when the graph is
 			// edited.
-			if (target.type == CATarget.Type.None)
+			if (target.type == CATargetType.None)
 				vrs.Add(ValidationResult.Error(this, "target", "Target must be set to something."));
 			if (!poolName.IsReference && string.IsNullOrEmpty(poolName.value))
 				vrs.Add(ValidationResult.Error(this, "poolName", "Pool Name must be set."));

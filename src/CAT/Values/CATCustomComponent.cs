@@ -123,11 +123,11 @@ namespace EldeVia.CAT.Values
             if (valueHolder != null)
             {
                 if (ValueHolder.Globals == valueHolder) {
-                    CATEventManager.FireGlobalEvent(valueHolder.gameObject, name, GetValue(context));
-                    CATEventManager.FireGlobalEvent(valueHolder.gameObject, "GlobalChanged", name);
+                    CATEventManager.FireGlobalEvent(valueHolder.gameObject, nameSpaceName, GetValue(context));
+                    CATEventManager.FireGlobalEvent(valueHolder.gameObject, "GlobalChanged", nameSpaceName);
                 } else {
-                    valueHolder.FireEvent(name, GetValue(context));
-                    valueHolder.FireEvent("ValueChanged", name);
+                    valueHolder.FireEvent(nameSpaceName, GetValue(context));
+                    valueHolder.FireEvent("ValueChanged", nameSpaceName);
                 }
             }
         }

@@ -41,10 +41,9 @@ namespace EldeVia.CAT.Values
             {
                 valueHolder.FireEvent(nameSpaceName, val);
                 valueHolder.FireEvent("ValueChanged", nameSpaceName);
-                // The state machine is only asked to save when the holder has a storage level
-                // other than None.
+                // Without a storage level of its own, the holder is saved by its state machine.
                 valueHolder.QueueSave();
-                if (valueHolder.storageLevel != ValueHolder.StorageLevel.None) {
+                if (valueHolder.storageLevel == StorageLevel.None) {
                     StateMachine sm;
                     if ((sm = valueHolder.GetComponent<StateMachine>()) != null)
                         sm.QueueSave();

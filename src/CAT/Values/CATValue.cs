@@ -14,7 +14,7 @@ namespace EldeVia.CAT.Values
 {
 	[Serializable]
 	[CATegory("Value", 0, 0, null)]
-	public class CATValue<T> : CATValueBase, ICATValue<T>
+	public class CATValue<T> : CATValueBase, ICATValue<T>, IValidatable
 	{
 		public string referenceName;
 		public T value;

@@ -1,0 +1,44 @@
+using System;
+using UnityEngine;
+using EldeVia;
+using EldeVia.CAT;
+
+namespace EldeVia.Example
+{
+	/// <summary>
+	/// The start: plays Unity's part for the game's first scene. It builds the Conductor's
+	/// GameObject with one child GameObject per service, runs frames until the Conductor has
+	/// started, and prints the services that started.
+	/// </summary>
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			StandIn.Reset();
+
+			GameObject root = new GameObject("Conductor");
+			Conductor conductor = root.AddComponent<Conductor>();
+			AddService<EldeVia.Name.NameService>(root);
+			AddService<EldeVia.Localization.LocalizationService>(root);
+			AddService<EldeVia.CAT.ObjectPooling.ObjectPoolService>(root);
+
+			if (!StandIn.RunUntil(() => conductor.Started, 60))
+			{
+				Console.WriteLine("The Conductor did not start.");
+				return 1;
+			}
+
+			Console.WriteLine("Conductor started with services:");
+			foreach (ServiceBehaviour service in root.GetComponentsInChildren<ServiceBehaviour>())
+				Console.WriteLine("  " + service.GetType().FullName + " on " + service.gameObject.name);
+			return 0;
+		}
+
+		static T AddService<T>(GameObject conductor) where T : ServiceBehaviour
+		{
+			GameObject child = new GameObject(typeof(T).Name);
+			child.transform.SetParent(conductor.transform, false);
+			return child.AddComponent<T>();
+		}
+	}
+}

@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace EldeVia.CAT.Extensions
+{
+	/// <summary>
+	/// Small helpers that the CAT classes call as extension methods.
+	/// </summary>
+	public static class CATExtensions
+	{
+		/// <summary>
+		/// Shuffles the list in place (Fisher-Yates), using UnityEngine.Random so a set seed repeats
+		/// the order.
+		/// </summary>
+		public static void Shuffle<T>(this IList<T> list)
+		{
+			for(int i = list.Count - 1; i > 0; i--)
+			{
+				int j = Random.Range(0, i + 1);
+				T item = list[i];
+				list[i] = list[j];
+				list[j] = item;
+			}
+		}
+
+		/// <summary>
+		/// Value equality that also holds for two nulls.
+		/// </summary>
+		public static bool CheckEquals(this object value, object other)
+		{
+			if(ReferenceEquals(value, other))
+			{
+				return true;
+			}
+			if(value == null || other == null)
+			{
+				return false;
+			}
+			return value.Equals(other);
+		}
+	}
+}

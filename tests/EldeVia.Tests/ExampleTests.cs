@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class ExampleTests
+	{
+		[Fact]
+		public void TheProgramStartsTheConductorAndPrintsItsServices()
+		{
+			TextWriter console = Console.Out;
+			StringWriter output = new StringWriter();
+			Console.SetOut(output);
+			int code;
+			try
+			{
+				code = EldeVia.Example.Program.Main(new string[0]);
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+
+			Assert.Equal(0, code);
+			Assert.Contains("Conductor started with services:", output.ToString());
+			Assert.Contains("EldeVia.Name.NameService", output.ToString());
+		}
+	}
+}
