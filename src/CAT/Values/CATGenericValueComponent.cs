@@ -41,9 +41,10 @@ namespace EldeVia.CAT.Values
             {
                 valueHolder.FireEvent(nameSpaceName, val);
                 valueHolder.FireEvent("ValueChanged", nameSpaceName);
-                // Without a storage level of its own, the holder is saved by its state machine.
+                // The state machine is only asked to save when the holder has a storage level
+                // other than None.
                 valueHolder.QueueSave();
-                if (valueHolder.storageLevel == StorageLevel.None) {
+                if (valueHolder.storageLevel != StorageLevel.None) {
                     StateMachine sm;
                     if ((sm = valueHolder.GetComponent<StateMachine>()) != null)
                         sm.QueueSave();

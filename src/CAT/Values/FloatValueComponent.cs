@@ -33,9 +33,9 @@ namespace EldeVia.CAT.Values {
 							valueHolder.FireEvent("ValueChanged", nameSpaceName);
 							valueHolder.QueueSave();
 
-							// Without a storage level of its own, the holder is saved by the owning
-							// StateMachine.
-							if (valueHolder.storageLevel == Storage.StorageLevel.None)
+							// At any storage level other than None, the owning StateMachine is
+							// saved as well.
+							if (valueHolder.storageLevel != Storage.StorageLevel.None)
 							{
 								StateMachine machine = valueHolder.GetComponent<StateMachine>();
 								if (machine != null) machine.QueueSave();

@@ -33,9 +33,9 @@ namespace EldeVia.CAT.Values {
 							valueHolder.FireEvent("ValueChanged", nameSpaceName);
 							valueHolder.QueueSave();
 
-							// Without a storage level of its own, the holder is saved by the
-							// StateMachine on it.
-							if (valueHolder.storageLevel == Storage.StorageLevel.None)
+							// At storage levels other than None the StateMachine on the holder is
+							// also queued to save.
+							if (valueHolder.storageLevel != Storage.StorageLevel.None)
 							{
 								StateMachine machine = valueHolder.GetComponent<StateMachine>();
 								if (machine != null) machine.QueueSave();
