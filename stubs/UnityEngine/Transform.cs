@@ -84,7 +84,7 @@ namespace UnityEngine
 			return m_Children[index];
 		}
 
-		/// <summary>The child of that name (inactive ones too); a path "a/b/c" goes down several levels.</summary>
+		/// <summary>The child of that name (inactive ones too); a path "a/b/c" goes down several levels, ".." goes up one.</summary>
 		public Transform Find(string n)
 		{
 			if (n == null) throw new ArgumentNullException("n");
@@ -92,6 +92,12 @@ namespace UnityEngine
 			foreach (string part in n.Split('/'))
 			{
 				if (part.Length == 0) continue;
+				if (part == "..")
+				{
+					t = t.m_Parent;
+					if (t == null) return null;
+					continue;
+				}
 				Transform next = null;
 				foreach (Transform c in t.m_Children)
 					if (c.m_GameObject.name == part) { next = c; break; }
