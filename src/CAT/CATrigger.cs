@@ -149,6 +149,14 @@ namespace EldeVia.CAT
                 StopListening();
         }
 
+        /// <summary>
+        /// Fires on with no targets, for triggers whose event names no object.
+        /// </summary>
+        protected void Fire()
+        {
+            Fire(true, new List<GameObject>());
+        }
+
         public virtual void StopListening()
         {
             if (!IsListening)
