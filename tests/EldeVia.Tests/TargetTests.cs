@@ -9,7 +9,7 @@ namespace EldeVia.Tests
 {
 	public class TargetTests
 	{
-		static readonly string[] Marks = { "Idle", "ByOwner", "ByParent", "ByName", "ByTag", "ByGlobal", "ByLocal", "ByStar", "ByPath" };
+		static readonly string[] Marks = { "Idle", "ByOwner", "ByParent", "ByName", "ByTag", "ByGlobal", "ByLocal", "ByStar", "ByPath", "ByPlayer", "ByHolder", "ByMember" };
 
 		/// <summary>A StateMachine in "Idle" with one State per mark, as a designer lays it out.</summary>
 		static StateMachine Machine(string name, Transform parent = null, string tag = "Untagged")
@@ -87,6 +87,54 @@ namespace EldeVia.Tests
 			Assert.Equal("ByLocal", crate.CurrentStateName);
 			Assert.Equal(new[] { "ByStar", "ByStar" }, new[] { soldier1.CurrentStateName, soldier2.CurrentStateName });
 			Assert.Equal(new[] { "ByPath", "ByPath" }, new[] { tentA.CurrentStateName, tentB.CurrentStateName });
+		}
+	
+		/// <summary>A StateMachine running, from its first frame, one ChangeStateAction per target given.</summary>
+		static StateMachine Caster(params KeyValuePair<CATarget, string>[] sends)
+		{
+			GameObject caster = new GameObject("Caster");
+			GameObject cast = Scene.Child<State>(caster, "Cast").gameObject;
+			foreach (KeyValuePair<CATarget, string> send in sends)
+				Send(cast, send.Key, send.Value);
+			StateMachine machine = caster.AddComponent<StateMachine>();
+			machine.InitialState.value = "Cast";
+			return machine;
+		}
+
+		static KeyValuePair<CATarget, string> To(CATarget target, string mark)
+		{
+			return new KeyValuePair<CATarget, string>(target, mark);
+		}
+
+		[Fact]
+		public void PlayerPathsAndReferencesPickTheirObjectsAndDropTheRest()
+		{
+			Scene.Start(typeof(NameService));
+			StateMachine hero = Machine("Hero", null, "Player");
+			StateMachine guard1 = Machine("Guard"), guard2 = Machine("Guard");
+			StateMachine helmet1 = Machine("Helmet", guard1.transform), helmet2 = Machine("Helmet", guard1.transform);
+			StateMachine sword = Machine("Sword", guard1.transform);
+			// The rider keeps its mount in its ValueHolder; the knight's steed is a component's member.
+			StateMachine horse = Machine("Horse"), steed = Machine("Steed");
+			StateMachine rider = Machine("Rider");
+			Scene.Child<GameObjectValueComponent>(rider.gameObject, "mount").value = horse.gameObject;
+			rider.gameObject.AddComponent<ValueHolder>();
+			StateMachine knight = Machine("Knight");
+			knight.gameObject.AddComponent<GameObjectValueComponent>().value = steed.gameObject;
+			StandIn.Step();
+
+			Caster(To(Target(CATargetType.Player), "ByPlayer"),
+				To(Target(CATargetType.Named, "Guard", "Helmet"), "ByPath"),
+				To(Target(CATargetType.Named, "Rider", null, "mount"), "ByHolder"),
+				To(Target(CATargetType.Named, "Knight", null, "<GameObjectValueComponent>.value"), "ByMember"));
+			StandIn.RunFrames(5);
+
+			Assert.Equal("ByPlayer", hero.CurrentStateName);
+			// Every helmet of the guard that has them; the guard without one is dropped.
+			Assert.Equal(new[] { "ByPath", "ByPath", "Idle", "Idle", "Idle" },
+				new[] { helmet1.CurrentStateName, helmet2.CurrentStateName, sword.CurrentStateName, guard1.CurrentStateName, guard2.CurrentStateName });
+			Assert.Equal(new[] { "ByHolder", "Idle" }, new[] { horse.CurrentStateName, rider.CurrentStateName });
+			Assert.Equal(new[] { "ByMember", "Idle" }, new[] { steed.CurrentStateName, knight.CurrentStateName });
 		}
 	}
 }
