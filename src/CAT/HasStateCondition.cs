@@ -79,16 +79,14 @@ namespace EldeVia.CAT
 				case EvaluationRequirement.All:
 					return Deferred.Succeed(totalMatches == succeedCount);
 
-				// Any, None and One test totalMatches, the number of states found, not the number
-				// whose name matched.
 				case EvaluationRequirement.Any:
-					return Deferred.Succeed(totalMatches > 0);
+					return Deferred.Succeed(succeedCount > 0);
 
 				case EvaluationRequirement.None:
-					return Deferred.Succeed(totalMatches == 0);
+					return Deferred.Succeed(succeedCount == 0);
 
 				case EvaluationRequirement.One:
-					return Deferred.Succeed(totalMatches == 1);
+					return Deferred.Succeed(succeedCount == 1);
 
 				default:
 					return Deferred.Succeed(false);
