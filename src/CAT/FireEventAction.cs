@@ -18,7 +18,7 @@ namespace EldeVia.CAT
 
         protected override void DoAction( CATContext context ) {
             if( target.type == CATargetType.None ) {
-                CATEventManager.FireGlobalEvent( context.owner, eventName.GetValue( context ), context );
+                CATEventManager.FireGlobalEvent( context.owner, eventName.GetValue( context ), null, context );
             } else {
                 // Targets without an event manager are skipped quietly, so a target that matches
                 // nothing raises no error.
@@ -27,7 +27,7 @@ namespace EldeVia.CAT
                     if( em == null ) return;
                     // The name is resolved again for each target, so a referenced name is read
                     // once per target.
-                    em.FireEvent( eventName.GetValue( context ), context );
+                    em.FireEvent( eventName.GetValue( context ), null, context );
                 } );
             }
         }

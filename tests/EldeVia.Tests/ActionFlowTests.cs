@@ -1,0 +1,108 @@
+using System.Collections.Generic;
+using UnityEngine;
+using EldeVia.CAT;
+using EldeVia.CAT.ObjectPooling;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class ActionFlowTests
+	{
+		static T Add<T>(Component parent, string name) where T : Component
+		{
+			return Scene.Child<T>(parent.gameObject, name);
+		}
+
+		static LogAction Log(Component parent, string message)
+		{
+			LogAction log = Add<LogAction>(parent, "Log " + message);
+			log.message.value = message;
+			return log;
+		}
+
+		static ActionList List(Component parent, string name, RunType runType)
+		{
+			ActionList list = Add<ActionList>(parent, name);
+			list.runType = runType;
+			return list;
+		}
+
+		static ConditionalAction IfInGo(Component parent, string name, bool negate)
+		{
+			ConditionalAction conditional = Add<ConditionalAction>(parent, name);
+			CurrentStateCondition inGo = Add<CurrentStateCondition>(conditional, "In Go");
+			inGo.stateName.value = "Go";
+			inGo.negate.value = negate;
+			return conditional;
+		}
+
+		[Fact]
+		public void ActionsRunInSeriesInParallelByConditionLoopedDelayedAndRevertOnStop()
+		{
+			Conductor conductor = Scene.NewConductor();
+			ObjectPoolService pools = Scene.AddService<ObjectPoolService>(conductor);
+			ObjectPool coins = Scene.Child<ObjectPool>(pools.gameObject, "Coins");
+			coins.prefab = StandIn.NewPrefab("Coin");
+			coins.minimumPoolSize = 1;
+			coins.maximumPoolSize = 5;
+			Assert.True(StandIn.RunUntil(() => conductor.Started, 10));
+
+			StateMachine flow = new GameObject("Flow").AddComponent<StateMachine>();
+			flow.InitialState.value = "Go";
+			State go = Add<State>(flow, "Go");
+			Add<State>(flow, "Rest");
+			AcquireObjectFromPoolAction borrow = Add<AcquireObjectFromPoolAction>(go, "Borrow");
+			borrow.poolName.value = "Coins";
+			borrow.revertOnStop = true;
+
+			ActionList serial = List(go, "Serial", RunType.serial);
+			Log(serial, "first");
+			Log(Add<DelayedAction>(serial, "Wait a second"), "after a second");
+			ActionList parallel = List(serial, "Parallel", RunType.parallel);
+			DelayedAction half = Add<DelayedAction>(parallel, "Wait half");
+			half.duration.value = 0.5f;
+			Log(half, "after half");
+			Add<FrameDelayedAction>(parallel, "Wait frames").framesToWait.value = 3;
+			Log(parallel.transform.Find("Wait frames"), "after frames");
+			Log(parallel, "parallel now");
+			Log(serial, "parallel done");
+			ConditionalAction ifGo = IfInGo(serial, "If in Go", false);
+			Log(ifGo, "then");
+			Log(Add<ActionList>(ifGo, "Else"), "else");
+			ConditionalAction ifNotGo = IfInGo(serial, "If not in Go", true);
+			Log(ifNotGo, "then negated");
+			Log(ifNotGo, "else negated").name = "Else log";
+			LoopingAction loop = Add<LoopingAction>(serial, "Loop");
+			loop.loops.value = 3;
+			Log(loop, "loop");
+			Add<ChangeStateAction>(serial, "Rest").stateName.value = "Rest";
+
+			List<string> logs = new List<string>();
+			System.Action<string, string, LogType> onLog = (msg, trace, type) => logs.Add(msg.Trim());
+			Debug.logged += onLog;
+			try
+			{
+				StandIn.Step();
+				Assert.Equal(new[] { "first" }, logs);
+				GameObject coin = flow.transform.Find("Coin(Clone)").gameObject;
+				Assert.True(coin.activeSelf);
+
+				StandIn.RunSeconds(1.01f);
+				Assert.Equal(new[] { "first", "after a second", "parallel now" }, logs);
+				StandIn.RunFrames(3);
+				Assert.Equal(new[] { "first", "after a second", "parallel now", "after frames" }, logs);
+				StandIn.RunSeconds(1f);
+
+				Assert.Equal(new[] { "first", "after a second", "parallel now", "after frames", "after half", "parallel done",
+					"then", "else negated", "loop", "loop", "loop" }, logs);
+				Assert.Equal("Rest", flow.CurrentStateName);
+				Assert.False(coin.activeSelf);
+				Assert.Same(coins.transform, coin.transform.parent);
+			}
+			finally
+			{
+				Debug.logged -= onLog;
+			}
+		}
+	}
+}
