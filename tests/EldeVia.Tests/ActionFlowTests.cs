@@ -104,5 +104,36 @@ namespace EldeVia.Tests
 				Debug.logged -= onLog;
 			}
 		}
+	
+
+		[Fact]
+		public void ValidateReportsWhatEachComponentChecks()
+		{
+			StandIn.Reset();
+			StateMachine machine = new GameObject("Machine").AddComponent<StateMachine>();
+			machine.InitialState.value = "Missing";
+			Add<State>(machine, "Idle");
+			Add<State>(machine, "Idle");
+			ActionList list = List(machine, "List", RunType.parallel);
+			Add<State>(list, "Stray");
+			Add<ChangeStateTrigger>(list, "Trigger").stateName.value = "Idle";
+			Log(Log(machine, "outer"), "inner");
+			Add<DelayedAction>(machine, "Wait").duration.value = -1f;
+			Add<ConditionalAction>(machine, "If");
+
+			List<string> found = new List<string>();
+			foreach (CATComponent component in machine.GetComponentsInChildren<CATComponent>())
+				foreach (ValidationResult result in component.Validate())
+					found.Add(result.component.name + " " + result.type + " " + result.name + ": " + result.message);
+
+			Assert.Contains("Machine Error states: More than one state has the name Idle. This will cause undefined results when switching to this state. Please rename one of the duplicates.", found);
+			Assert.Contains("Machine Error InitialState: State named 'Missing' does not exist. Please create it or update the field.", found);
+			Assert.Equal(new[] { "List Warning Stray: Child Stray is not allowed and will be ignored.", "Log outer Warning Log inner: Child Log inner is not allowed and will be ignored." },
+				found.FindAll(line => line.Contains("not allowed")));
+			Assert.Contains("Stray Warning : Please move this State to be a child of a State Machine.", found);
+			Assert.Contains("List Error runType: Run Type can not be set to Parallel with Triggers.", found);
+			Assert.Contains("Wait Error duration: Delay must be greater than 0.", found);
+			Assert.Contains("If Error ConditionalAction: You need at least one Condition childed to Conditional Action.", found);
+		}
 	}
 }
