@@ -79,9 +79,7 @@ namespace EldeVia.CAT
         {
             List<ValidationResult> results = base.Validate();
             
-            // The fields are reported under the name "duration", which matches the description
-            // text.
-            results.AddRange( ValidateField( "duration" ) );
+            results.AddRange( ValidateField( "framesToWait" ) );
             if( !framesToWait.IsReference && framesToWait.value == 0 ) {
 				results.Add( ValidationResult.Warning( this, "duration", "Delay is set to 0, so this will not do anything." ) );
 			}

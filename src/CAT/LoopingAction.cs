@@ -158,11 +158,9 @@ namespace EldeVia.CAT
         {
             List<ValidationResult> results = base.Validate();
 
-            // These results are thrown away; only the checks added to the list further down are
-            // reported.
-            ValidateField( "loops" );
-            ValidateField( "delay" );
-            ValidateField( "checkAtBeginning" );
+            results.AddRange( ValidateField( "loops" ) );
+            results.AddRange( ValidateField( "delay" ) );
+            results.AddRange( ValidateField( "checkAtBeginning" ) );
             
             if( !delay.IsReference && delay.value < 0.0f ) {
                 results.Add( ValidationResult.Error( this, "delay", "You cannot have a negative number of time." ) );

@@ -107,6 +107,84 @@ namespace EldeVia.Tests
 	
 
 		[Fact]
+		public void LeavingAStateStopsItsRunningActionsAndRunsTheirStopChildren()
+		{
+			Scene.Start();
+			StateMachine machine = new GameObject("Worker").AddComponent<StateMachine>();
+			machine.InitialState.value = "Busy";
+			State busy = Add<State>(machine, "Busy");
+			Add<State>(machine, "Free");
+			ActionList serial = List(busy, "Serial", RunType.serial);
+			Log(Add<DelayedAction>(serial, "Wait"), "late");
+			Log(serial, "never");
+			OnStartAndStopAction bracket = Add<OnStartAndStopAction>(busy, "Bracket");
+			Log(bracket, "started");
+			Log(bracket, "stopped").actionTypes = CATActionType.Stop;
+			GameObject prefab = StandIn.NewPrefab("Slow motion");
+			SetTimeScaleAction slow = prefab.AddComponent<SetTimeScaleAction>();
+			slow.value.value = 0.5f;
+			slow.revertOnStop = true;
+			Add<InstancedAction>(busy, "Instanced").prefab = slow;
+
+			List<string> logs = new List<string>();
+			System.Action<string, string, LogType> onLog = (msg, trace, type) => logs.Add(msg.Trim());
+			Debug.logged += onLog;
+			try
+			{
+				StandIn.Step();
+				Assert.Equal(new[] { "started" }, logs);
+				Assert.Equal(0.5f, Time.timeScale);
+				Assert.Single(busy.GetComponentsInChildren<SetTimeScaleAction>());
+
+				machine.ChangeState("Free", new CATContext(machine.gameObject));
+				StandIn.RunSeconds(2f);
+			}
+			finally
+			{
+				Debug.logged -= onLog;
+			}
+
+			Assert.Equal(new[] { "started", "stopped" }, logs);
+			Assert.Equal(1f, Time.timeScale);
+			Assert.Empty(busy.GetComponentsInChildren<SetTimeScaleAction>());
+		}
+
+		[Fact]
+		public void LoopWaitsItsDelayBetweenPassesAndASingleRandomListRunsOneChild()
+		{
+			Scene.Start();
+			StateMachine machine = new GameObject("Looper").AddComponent<StateMachine>();
+			LoopingAction loop = Add<LoopingAction>(machine, "Loop");
+			loop.loops.value = 3;
+			loop.delay.value = 0.5f;
+			ActionList pick = List(loop, "Pick", RunType.singleRandom);
+			Log(pick, "heads");
+			Log(pick, "tails");
+
+			List<string> logs = new List<string>();
+			System.Action<string, string, LogType> onLog = (msg, trace, type) => logs.Add(msg.Trim());
+			Debug.logged += onLog;
+			try
+			{
+				StandIn.Step();
+				Assert.Single(logs);
+				StandIn.RunSeconds(0.4f);
+				Assert.Single(logs);
+				StandIn.RunSeconds(0.2f);
+				Assert.Equal(2, logs.Count);
+				StandIn.RunSeconds(2f);
+			}
+			finally
+			{
+				Debug.logged -= onLog;
+			}
+
+			Assert.Equal(3, logs.Count);
+			Assert.All(logs, line => Assert.Contains(line, new[] { "heads", "tails" }));
+			Assert.False(loop.IsRunning);
+		}
+
+		[Fact]
 		public void ValidateReportsWhatEachComponentChecks()
 		{
 			StandIn.Reset();
@@ -120,6 +198,9 @@ namespace EldeVia.Tests
 			Log(Log(machine, "outer"), "inner");
 			Add<DelayedAction>(machine, "Wait").duration.value = -1f;
 			Add<ConditionalAction>(machine, "If");
+			// Counts read from a global value whose name was left empty.
+			Add<FrameDelayedAction>(machine, "Frames").framesToWait.referenceTarget.type = CATargetType.Global;
+			Add<LoopingAction>(machine, "Loop").loops.referenceTarget.type = CATargetType.Global;
 
 			List<string> found = new List<string>();
 			foreach (CATComponent component in machine.GetComponentsInChildren<CATComponent>())
@@ -134,6 +215,8 @@ namespace EldeVia.Tests
 			Assert.Contains("List Error runType: Run Type can not be set to Parallel with Triggers.", found);
 			Assert.Contains("Wait Error duration: Delay must be greater than 0.", found);
 			Assert.Contains("If Error ConditionalAction: You need at least one Condition childed to Conditional Action.", found);
+			Assert.Contains("Frames Error framesToWait: Reference Name not set!", found);
+			Assert.Contains("Loop Error loops: Reference Name not set!", found);
 		}
 	}
 }

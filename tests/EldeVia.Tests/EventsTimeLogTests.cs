@@ -62,5 +62,72 @@ namespace EldeVia.Tests
 				Debug.logged -= onLog;
 			}
 		}
+	
+		static bool Check(TimeScaleCondition condition, ComparisonType type, float comparison, float range)
+		{
+			condition.comparisonType = type;
+			condition.comparison.value = comparison;
+			condition.range.value = range;
+			return (bool)condition.Check(new CATContext(condition.gameObject), new List<GameObject>()).result;
+		}
+
+		[Fact]
+		public void TimeScaleBlendsOverItsDurationAndTheConditionComparesIt()
+		{
+			Scene.Start();
+			StateMachine machine = new GameObject("Clock").AddComponent<StateMachine>();
+			SetTimeScaleAction blend = Add<SetTimeScaleAction>(machine, "Blend");
+			blend.value.value = 0.5f;
+			blend.duration.value = 1f;
+			blend.mode = LoopMode.Loop;
+			blend.loopCount.value = 1;
+			TimeScaleCondition scale = Add<TimeScaleCondition>(machine, "Scale");
+
+			StandIn.RunFrames(25);
+			Assert.InRange(Time.timeScale, 0.74f, 0.76f);
+			Assert.True(blend.IsRunning);
+			StandIn.RunFrames(30);
+			Assert.Equal(0.5f, Time.timeScale);
+			Assert.False(blend.IsRunning);
+
+			Assert.True(Check(scale, ComparisonType.Equal, 0.5f, 0f));
+			Assert.False(Check(scale, ComparisonType.NotEqual, 0.5f, 0f));
+			Assert.True(Check(scale, ComparisonType.GreaterThan, 0.4f, 0f));
+			Assert.False(Check(scale, ComparisonType.GreaterThan, 0.5f, 0f));
+			Assert.True(Check(scale, ComparisonType.LessThan, 0.6f, 0f));
+			Assert.False(Check(scale, ComparisonType.LessThan, 0.5f, 0f));
+			Assert.True(Check(scale, ComparisonType.InRange, 0.6f, 0.2f));
+			Assert.False(Check(scale, ComparisonType.InRange, 1f, 0.2f));
+			scale.negate.value = true;
+			Assert.False(Check(scale, ComparisonType.Equal, 0.5f, 0f));
+		}
+
+		[Fact]
+		public void LogActionLogsAtItsLevelAndNothingWhenEmpty()
+		{
+			Scene.Start();
+			StateMachine machine = new GameObject("Logger").AddComponent<StateMachine>();
+			LogAction error = Add<LogAction>(machine, "Error");
+			error.type = DebugTypes.Error;
+			error.message.value = "broken";
+			Add<LogAction>(machine, "Empty");
+			LogAction plain = Add<LogAction>(machine, "Plain");
+			plain.value.isGlobal = true;
+			plain.value.referenceName = "EVTLogLevel";
+			ValueHolder.Globals["EVTLogLevel"] = new StringValue("only the value");
+
+			List<string> logs = new List<string>();
+			System.Action<string, string, LogType> onLog = (msg, trace, type) => logs.Add(type + ": " + msg);
+			Debug.logged += onLog;
+			try
+			{
+				StandIn.Step();
+			}
+			finally
+			{
+				Debug.logged -= onLog;
+			}
+			Assert.Equal(new[] { "Error: broken ", "Log: only the value " }, logs);
+		}
 	}
 }

@@ -102,5 +102,43 @@ namespace EldeVia.Tests
 			Assert.True(Check(isOpen));
 			Assert.Equal("On", lamp.CurrentStateName);
 		}
+	
+		[Fact]
+		public void ChangesAskedForDuringAChangeAreQueuedAndAnUnknownStateIsRefused()
+		{
+			Scene.Start();
+			StateMachine machine = Machine("Walker", "Idle");
+			Add<State>(machine.gameObject, "Idle");
+			Add<State>(machine.gameObject, "Walk");
+			Add<State>(machine.gameObject, "Run");
+			StandIn.Step();
+			Assert.Equal("Idle", machine.CurrentStateName);
+			List<string> changes = new List<string>();
+			machine.Subscribe("changedState", e => changes.Add(((State)e.data).name));
+			List<string> logs = new List<string>();
+			System.Action<string, string, LogType> onLog = (msg, trace, type) => logs.Add(type + ": " + msg);
+			Debug.logged += onLog;
+			try
+			{
+				// Entering a state gives a deferred that resolves when the state is left.
+				Deferred walking = machine.ChangeState("Walk", new CATContext(machine.gameObject));
+				Deferred runQueued = machine.ChangeState("Run", new CATContext(machine.gameObject));
+				Assert.Equal("Walk", machine.CurrentStateName);
+				Assert.False(walking.called);
+				Assert.False(runQueued.called);
+				Assert.Null(machine.ChangeState("Fly", new CATContext(machine.gameObject)));
+
+				StandIn.Step();
+				Assert.Equal("Run", machine.CurrentStateName);
+				Assert.True(walking.called);
+				Assert.False(runQueued.called);
+				Assert.Equal(new[] { "Walk", "Run" }, changes);
+				Assert.Equal(new[] { "Warning: Couldn't find state Fly" }, logs);
+			}
+			finally
+			{
+				Debug.logged -= onLog;
+			}
+		}
 	}
 }
