@@ -87,7 +87,7 @@ namespace EldeVia.CAT
 			messages.AddRange( ValidateField( "target" ) );
 			messages.AddRange( ValidateField( "stateName" ) );
 
-			if( target.type == CATarget.TargetType.None )
+			if( target.type == CATargetType.None )
 			{
 				messages.Add( ValidationResult.Warning( this, "target", "No target is specified, nothing will happpen." ) );
 			}

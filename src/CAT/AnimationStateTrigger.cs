@@ -55,7 +55,7 @@ namespace EldeVia.CAT
 			var results = base.Validate ();
 			results.AddRange (ValidateField ("target", target));
 			results.AddRange (ValidateField ("stateName", stateName));
-			if (target.type == CATarget.Types.None) {
+			if (target.type == CATargetType.None) {
 				results.Add (ValidationResult.Warning (this, "target", "Target is set to None, which will cause this trigger to have no effect."));
 			}
 			if (string.IsNullOrEmpty (stateName.value)) {

@@ -101,7 +101,7 @@ namespace EldeVia.CAT {
 			var results = base.Validate();
 			results.AddRange(ValidateField("target", target));
 			results.AddRange(ValidateField("forceAmount", forceAmount));
-			if(target.type == CATarget.Targets.None) results.Add(ValidationResult.Warning(this, "target", "No target is specified, so nothing will happen."));
+			if(target.type == CATargetType.None) results.Add(ValidationResult.Warning(this, "target", "No target is specified, so nothing will happen."));
 			// A referenced amount is only known at run time, so the zero check applies only to a
 			// literal value.
 			if(!forceAmount.IsReference && forceAmount.value.magnitude == 0) results.Add(ValidationResult.Warning(this, "forceAmount", "No force is specified, so nothing will happen."));

@@ -98,7 +98,7 @@ namespace EldeVia.CAT {
 			var results = base.Validate();
 			results.AddRange(ValidateField("target", target));
 			results.AddRange(ValidateField("torqueAmount", torqueAmount));
-			if(target.type == CATarget.Targets.None) results.Add(ValidationResult.Warning(this, "target", "No target is specified, so nothing will happen."));
+			if(target.type == CATargetType.None) results.Add(ValidationResult.Warning(this, "target", "No target is specified, so nothing will happen."));
 			// The zero-magnitude warning is skipped for references because their value is unknown
 			// until run time.
 			if(!torqueAmount.IsReference && torqueAmount.value.magnitude == 0) results.Add(ValidationResult.Warning(this, "torqueAmount", "No torque is specified, so nothing will happen."));

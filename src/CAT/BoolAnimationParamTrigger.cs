@@ -66,7 +66,7 @@ namespace EldeVia.CAT
 		{
 			var results = base.Validate ();
 			results.AddRange (ValidateField ("target", target));
-			if (target != null && target.type == CATarget.Types.None) {
+			if (target != null && target.type == CATargetType.None) {
 				results.Add (ValidationResult.Warning (this, "target", "Target is set to None, which will cause this trigger to have no effect."));
 			}
 			if (parameterName != null && string.IsNullOrEmpty (parameterName.value)) {

@@ -56,7 +56,7 @@ namespace EldeVia.CAT
 		{
 			var results = base.Validate();
 			results.AddRange(ValidateField("target", target));
-			if (this.target.type == CATarget.TargetType.Nothing)
+			if (this.target.type == CATargetType.None)
 				results.Add(ValidationResult.Warning(this, "target", "No target is specified, so nothing will happen."));
 			return results;
 		}

@@ -129,7 +129,7 @@ namespace EldeVia.CAT
 			messages.AddRange( ValidateField( "comparison" ) );
 			messages.AddRange( ValidateField( "range" ) );
 
-			if( target.type == CATarget.TargetType.None )
+			if( target.type == CATargetType.None )
 			{
 				messages.Add( ValidationResult.Warning( this, "target", "No target is specified, nothing will happpen." ) );
 			}

@@ -120,7 +120,7 @@ namespace EldeVia.CAT
 
             results.AddRange(ValidateField(nameof(target), target));
 
-            if (target != null && target.type == CATarget.Type.None)
+            if (target != null && target.type == CATargetType.None)
             {
                 results.Add(ValidationResult.Warning(this, nameof(target), "Target is set to None, which will cause this trigger to have no effect."));
             }

@@ -70,7 +70,7 @@ namespace EldeVia.CAT
 			var messages = base.Validate();
 			messages.AddRange( ValidateField( "target" ) );
 
-			if( target.type == CATarget.TargetType.None )
+			if( target.type == CATargetType.None )
 			{
 				messages.Add( ValidationResult.Warning( this, "target", "No target is specified, nothing will happen." ) );
 			}

@@ -112,7 +112,7 @@ namespace EldeVia.CAT
             results.AddRange(ValidateField("range"));
 
             // Unlike the animation actions there is no null check on target here.
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
                 results.Add(ValidationResult.Warning(this, "target", "No target is specified so nothing will happen."));
 
             return results;
@@ -208,7 +208,7 @@ namespace EldeVia.CAT
             results.AddRange(ValidateField("target"));
             results.AddRange(ValidateField("intensity"));
 
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
                 results.Add(ValidationResult.Warning(this, "target", "No target is specified so nothing will happen."));
 
             return results;
@@ -297,7 +297,7 @@ namespace EldeVia.CAT
             results.AddRange(ValidateField("target"));
             results.AddRange(ValidateField("spotAngle"));
 
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
                 results.Add(ValidationResult.Warning(this, "target", "No target is specified so nothing will happen."));
 
             return results;
@@ -386,7 +386,7 @@ namespace EldeVia.CAT
 
             results.AddRange(ValidateField("target"));
 
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
                 results.Add(ValidationResult.Warning(this, "target", "No target is specified so nothing will happen."));
 
             return results;
@@ -472,7 +472,7 @@ namespace EldeVia.CAT
             results.AddRange(ValidateField("target"));
             results.AddRange(ValidateField("cookie"));
 
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
                 results.Add(ValidationResult.Warning(this, "target", "No target is specified so nothing will happen."));
 
             return results;
@@ -563,7 +563,7 @@ namespace EldeVia.CAT
 
             results.AddRange(ValidateField("target"));
 
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
                 results.Add(ValidationResult.Warning(this, "target", "No target is specified so nothing will happen."));
 
             return results;

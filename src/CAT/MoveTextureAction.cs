@@ -184,7 +184,7 @@ namespace EldeVia.CAT
 			results.AddRange(ValidateField("offset", offset));
 			results.AddRange(ValidateField("durationOrSpeed", durationOrSpeed));
 			// Warns in the editor when no target is set, since Run would then touch nothing.
-			if (this.target.type == CATarget.TargetType.Nothing)
+			if (this.target.type == CATargetType.None)
 				results.Add(ValidationResult.Warning(this, "target", "No target is specified so nothing will happen."));
 			return results;
 		}

@@ -89,7 +89,7 @@ namespace EldeVia.CAT
 			messages.AddRange( ValidateField( "count" ) );
 			messages.AddRange( ValidateField( "range" ) );
 
-			if( target.type == CATarget.TargetType.None )
+			if( target.type == CATargetType.None )
 			{
 				messages.Add( ValidationResult.Warning( this, "target", "Target is set to None and therefore this action won't do anything." ) );
 			}

@@ -47,7 +47,7 @@ namespace EldeVia.CAT
 			var messages = base.Validate();
 			messages.AddRange( ValidateField( "target" ) );
 
-			if( target.type == CATarget.TargetType.None )
+			if( target.type == CATargetType.None )
 			{
 				messages.Add( ValidationResult.Warning( this, "target", "Target is set to None and therefore this action won't do anything." ) );
 			}

@@ -94,7 +94,7 @@ namespace EldeVia.CAT {
 			results.AddRange(ValidateField("target"));
 			results.AddRange(ValidateField("newVelocity"));
 			// target is null-checked here only, before its type is read.
-			if(target != null && target.type == CATarget.Targets.None) results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
+			if(target != null && target.type == CATargetType.None) results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 			return results;
 		}
 	}

@@ -109,7 +109,7 @@ namespace EldeVia.CAT
 
             // Null checks come first because ValidateField has already reported missing fields,
             // and these warnings only make sense for fields that exist.
-            if (target != null && target.type == CATarget.TargetType.None)
+            if (target != null && target.type == CATargetType.None)
                 results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 
             // A referenced name is resolved at run time, so only a literal blank name can be
@@ -207,7 +207,7 @@ namespace EldeVia.CAT
             results.AddRange(ValidateField("parameterName"));
             results.AddRange(ValidateField("value"));
 
-            if (target != null && target.type == CATarget.TargetType.None)
+            if (target != null && target.type == CATargetType.None)
                 results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 
             if (parameterName != null && !parameterName.IsReference && string.IsNullOrEmpty(parameterName.value))
@@ -257,7 +257,7 @@ namespace EldeVia.CAT
             results.AddRange(ValidateField("target"));
             results.AddRange(ValidateField("parameterName"));
 
-            if (target != null && target.type == CATarget.TargetType.None)
+            if (target != null && target.type == CATargetType.None)
                 results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 
             if (parameterName != null && !parameterName.IsReference && string.IsNullOrEmpty(parameterName.value))

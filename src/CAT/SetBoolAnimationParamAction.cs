@@ -119,7 +119,7 @@ namespace EldeVia.CAT
             list.AddRange(ValidateField("target"));
             list.AddRange(ValidateField("parameterName"));
             list.AddRange(ValidateField("value"));
-            if (target != null && target.type == CATarget.Types.None)
+            if (target != null && target.type == CATargetType.None)
             {
                 list.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
             }

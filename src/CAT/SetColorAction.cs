@@ -155,7 +155,7 @@ namespace EldeVia.CAT
             results.AddRange(ValidateField( "duration" ));
             results.AddRange(ValidateField( "loopCount" ));
 
-            if( target.type == CATarget.TargetType.None ) {
+            if( target.type == CATargetType.None ) {
                 results.Add( ValidationResult.Warning( this, "target", "No target is specified, so this will do nothing." ) );
             }
             return results;

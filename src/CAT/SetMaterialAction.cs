@@ -81,7 +81,7 @@ namespace EldeVia.CAT
 		{
 			var results = base.Validate();
 			results.AddRange(ValidateField("target"));
-			if (this.target.type == CATarget.TargetType.Nothing)
+			if (this.target.type == CATargetType.None)
 				results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 			if (!material.IsReference && material.value == null)
 			{

@@ -62,7 +62,7 @@ namespace EldeVia.CAT {
 			var results = base.Validate();
 			results.AddRange(ValidateField("target"));
 			results.AddRange(ValidateField("gravityScale"));
-			if(target.type == CATarget.Targets.None) results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
+			if(target.type == CATargetType.None) results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 			return results;
 		}
 	}

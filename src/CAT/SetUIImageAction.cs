@@ -73,7 +73,7 @@ namespace EldeVia.CAT {
 			errs.AddRange(ValidateField("target", target));
 			errs.AddRange(ValidateField("spriteValue", spriteValue));
 
-			if(target.type == CATarget.Type.NONE) {
+			if(target.type == CATargetType.None) {
 				errs.Add(ValidationResult.Warning(this, "target", "No target is specified, so nothing will happen."));
 			}
 			return errs;

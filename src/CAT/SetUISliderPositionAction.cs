@@ -84,7 +84,7 @@ namespace EldeVia.CAT {
 			errs.AddRange(ValidateField("target", target));
 			errs.AddRange(ValidateField("floatValue", floatValue));
 			
-			if(target.type == CATarget.Type.NONE) {
+			if(target.type == CATargetType.None) {
 				errs.Add(ValidationResult.Warning(this, "target", "No target is specified, so nothing will happen."));
 			}
 			// Only the inspector value is checked, so a value supplied at run time is not

@@ -140,7 +140,7 @@ namespace EldeVia.CAT {
 			errs.AddRange(ValidateField("prefix"));
 			errs.AddRange(ValidateField("postfix"));
 
-			if(target.type == CATarget.Type.NONE) {
+			if(target.type == CATargetType.None) {
 				errs.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 			}
 			return errs;

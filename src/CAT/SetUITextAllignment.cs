@@ -81,7 +81,7 @@ namespace EldeVia.CAT {
 			List<ValidationResult> errs = base.Validate();
 			errs.AddRange(ValidateField("target"));
 			
-			if(target.type == CATarget.Type.NONE) {
+			if(target.type == CATargetType.None) {
 				errs.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 			}
 			return errs;

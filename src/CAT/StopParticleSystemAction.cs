@@ -48,7 +48,7 @@ namespace EldeVia.CAT {
 			results.AddRange(ValidateField("target"));
 			// A None target is valid but makes the action a no-op, hence a warning rather than an
 			// error.
-			if(target.type == CATarget.Targets.None) results.Add(ValidationResult.Warning(this, "target", "Target is set to None and therefore this action won't do anything."));
+			if(target.type == CATargetType.None) results.Add(ValidationResult.Warning(this, "target", "Target is set to None and therefore this action won't do anything."));
 			return results;
 		}
 	}

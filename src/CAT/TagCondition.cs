@@ -61,7 +61,7 @@ namespace EldeVia.CAT
 			messages.AddRange( ValidateField( "target" ) );
 			messages.AddRange( ValidateField( "tagValue" ) );
 
-			if( target.type == CATarget.TargetType.None )
+			if( target.type == CATargetType.None )
 			{
 				messages.Add( ValidationResult.Warning( this, "target", "No target is specified, nothing will happen." ) );
 			}

@@ -45,7 +45,7 @@ namespace EldeVia.Quests
             returnVal.AddRange(ValidateField("stageName"));
             // The empty check applies only to a literal value; reference values are resolved at
             // run time.
-            if (stageName.referenceTarget.type == ReferenceType.Value &&
+            if (stageName.referenceTarget.type == CATargetType.None &&
                 string.IsNullOrEmpty(stageName.value))
             {
                 returnVal.Add(ValidationResult.Error(this, "stageName", "Stage Name must not be empty."));

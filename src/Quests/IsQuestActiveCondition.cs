@@ -47,7 +47,7 @@ namespace EldeVia.Quests
 
             returnVal.AddRange(ValidateField("questName"));
             // Literal names must not be empty; references are checked at run time.
-            if (questName.referenceTarget.type == ReferenceType.Value &&
+            if (questName.referenceTarget.type == CATargetType.None &&
                 string.IsNullOrEmpty(questName.value))
             {
                 returnVal.Add(ValidationResult.Error(this, "questName", "Quest Name must not be empty."));

@@ -58,7 +58,7 @@ namespace EldeVia.Quests
 
             returnVal.AddRange(ValidateField("questName"));
             // Rejects empty literal names only.
-            if (questName.referenceTarget.type == ReferenceType.Value &&
+            if (questName.referenceTarget.type == CATargetType.None &&
                 string.IsNullOrEmpty(questName.value))
             {
                 returnVal.Add(ValidationResult.Error(this, "questName", "Quest Name must not be empty."));

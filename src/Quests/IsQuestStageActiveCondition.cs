@@ -50,12 +50,12 @@ namespace EldeVia.Quests
             returnVal.AddRange(ValidateField("questName"));
             returnVal.AddRange(ValidateField("stageName"));
             // Both names are checked separately, so each empty literal gets its own error.
-            if (questName.referenceTarget.type == ReferenceType.Value &&
+            if (questName.referenceTarget.type == CATargetType.None &&
                 string.IsNullOrEmpty(questName.value))
             {
                 returnVal.Add(ValidationResult.Error(this, "questName", "Quest Name must not be empty."));
             }
-            if (stageName.referenceTarget.type == ReferenceType.Value &&
+            if (stageName.referenceTarget.type == CATargetType.None &&
                    string.IsNullOrEmpty(stageName.value))
             {
                 returnVal.Add(ValidationResult.Error(this, "stageName", "Stage Name must not be empty."));

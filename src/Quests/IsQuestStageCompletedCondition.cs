@@ -56,12 +56,12 @@ namespace EldeVia.Quests
             returnVal.AddRange(ValidateField("questName"));
             returnVal.AddRange(ValidateField("stageName"));
             // Each empty literal name is reported as its own error.
-            if (questName.referenceTarget.type == ReferenceType.Value &&
+            if (questName.referenceTarget.type == CATargetType.None &&
                 string.IsNullOrEmpty(questName.value))
             {
                 returnVal.Add(ValidationResult.Error(this, "questName", "Quest Name must not be empty."));
             }
-            if (stageName.referenceTarget.type == ReferenceType.Value &&
+            if (stageName.referenceTarget.type == CATargetType.None &&
                    string.IsNullOrEmpty(stageName.value))
             {
                 returnVal.Add(ValidationResult.Error(this, "stageName", "Stage Name must not be empty."));

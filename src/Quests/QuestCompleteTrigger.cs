@@ -96,7 +96,7 @@ namespace EldeVia.Quests
 		{
 			List<ValidationResult> results = base.Validate();
 			results.AddRange(ValidateField("questName"));
-			if (questName.referenceTarget.type == MemberReferenceType.Constant && string.IsNullOrEmpty(questName.value)) results.Add(ValidationResult.Error(this, "questName", "Quest Name must not be empty."));
+			if (questName.referenceTarget.type == CATargetType.None && string.IsNullOrEmpty(questName.value)) results.Add(ValidationResult.Error(this, "questName", "Quest Name must not be empty."));
 			return results;
 		}
 		#endregion Validation

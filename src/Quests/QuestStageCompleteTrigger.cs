@@ -114,8 +114,8 @@ namespace EldeVia.Quests
 			List<ValidationResult> results = base.Validate();
 			results.AddRange(ValidateField("questName"));
 			results.AddRange(ValidateField("stageName"));
-			if (questName.referenceTarget.type == MemberReferenceType.Constant && string.IsNullOrEmpty(questName.value)) results.Add(ValidationResult.Error(this, "questName", "Quest Name must not be empty."));
-			if (stageName.referenceTarget.type == MemberReferenceType.Constant && string.IsNullOrEmpty(stageName.value)) results.Add(ValidationResult.Error(this, "stageName", "Stage Name must not be empty."));
+			if (questName.referenceTarget.type == CATargetType.None && string.IsNullOrEmpty(questName.value)) results.Add(ValidationResult.Error(this, "questName", "Quest Name must not be empty."));
+			if (stageName.referenceTarget.type == CATargetType.None && string.IsNullOrEmpty(stageName.value)) results.Add(ValidationResult.Error(this, "stageName", "Stage Name must not be empty."));
 			return results;
 		}
 		#endregion Validation

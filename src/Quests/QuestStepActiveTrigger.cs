@@ -133,9 +133,9 @@ namespace EldeVia.Quests
 			results.AddRange(ValidateField("questName"));
 			results.AddRange(ValidateField("stageName"));
 			results.AddRange(ValidateField("stepName"));
-			if (questName.referenceTarget.type == MemberReferenceType.Constant && string.IsNullOrEmpty(questName.value)) results.Add(ValidationResult.Error(this, "questName", "Quest Name must not be empty."));
-			if (stageName.referenceTarget.type == MemberReferenceType.Constant && string.IsNullOrEmpty(stageName.value)) results.Add(ValidationResult.Error(this, "stageName", "Stage Name must not be empty."));
-			if (stepName.referenceTarget.type == MemberReferenceType.Constant && string.IsNullOrEmpty(stepName.value)) results.Add(ValidationResult.Error(this, "stepName", "Step Name must not be empty."));
+			if (questName.referenceTarget.type == CATargetType.None && string.IsNullOrEmpty(questName.value)) results.Add(ValidationResult.Error(this, "questName", "Quest Name must not be empty."));
+			if (stageName.referenceTarget.type == CATargetType.None && string.IsNullOrEmpty(stageName.value)) results.Add(ValidationResult.Error(this, "stageName", "Stage Name must not be empty."));
+			if (stepName.referenceTarget.type == CATargetType.None && string.IsNullOrEmpty(stepName.value)) results.Add(ValidationResult.Error(this, "stepName", "Step Name must not be empty."));
 			return results;
 		}
 		#endregion Validation

@@ -68,7 +68,7 @@ namespace EldeVia.Quests
 
 			// Only constant values can be checked for emptiness here. Values bound to a reference
 			// are resolved at check time and skipped.
-			if( questName.referenceTarget.type == ValueTargetType.Constant
+			if( questName.referenceTarget.type == CATargetType.None
 			 && String.IsNullOrEmpty(questName.value) )
 			{
 				results.Add(
@@ -79,7 +79,7 @@ namespace EldeVia.Quests
 				);
 			}
 
-			if( stageName.referenceTarget.type == ValueTargetType.Constant
+			if( stageName.referenceTarget.type == CATargetType.None
 			 && String.IsNullOrEmpty(stageName.value) )
 			{
 				results.Add(
@@ -90,7 +90,7 @@ namespace EldeVia.Quests
 				);
 			}
 
-			if( stepName.referenceTarget.type == ValueTargetType.Constant
+			if( stepName.referenceTarget.type == CATargetType.None
 			 && String.IsNullOrEmpty(stepName.value) )
 			{
 				results.Add(
@@ -162,7 +162,7 @@ namespace EldeVia.Quests
 			results.AddRange( ValidateField("stageName") );
 			results.AddRange( ValidateField("stepName") );
 
-			if( questName.referenceTarget.type == ValueTargetType.Constant
+			if( questName.referenceTarget.type == CATargetType.None
 			 && String.IsNullOrEmpty(questName.value) )
 			{
 				results.Add(
@@ -173,7 +173,7 @@ namespace EldeVia.Quests
 				);
 			}
 
-			if( stageName.referenceTarget.type == ValueTargetType.Constant
+			if( stageName.referenceTarget.type == CATargetType.None
 			 && String.IsNullOrEmpty(stageName.value) )
 			{
 				results.Add(
@@ -184,7 +184,7 @@ namespace EldeVia.Quests
 				);
 			}
 
-			if( stepName.referenceTarget.type == ValueTargetType.Constant
+			if( stepName.referenceTarget.type == CATargetType.None
 			 && String.IsNullOrEmpty(stepName.value) )
 			{
 				results.Add(

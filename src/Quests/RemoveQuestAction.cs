@@ -35,7 +35,7 @@ namespace EldeVia.Quests
 
             returnVal.AddRange(ValidateField("questName"));
             // Empty literal names are rejected; referenced names are not checked here.
-            if (questName.referenceTarget.type == ReferenceType.Value &&
+            if (questName.referenceTarget.type == CATargetType.None &&
                 string.IsNullOrEmpty(questName.value))
             {
                 returnVal.Add(ValidationResult.Error(this, "questName", "Quest Name must not be empty."));

@@ -35,7 +35,7 @@ namespace EldeVia.Quests
 
             returnVal.AddRange(ValidateField("questName"));
             // Checks only literal names; referenced names go unchecked until run time.
-            if (questName.referenceTarget.type == ReferenceType.Value &&
+            if (questName.referenceTarget.type == CATargetType.None &&
                 string.IsNullOrEmpty(questName.value))
             {
                 returnVal.Add(ValidationResult.Error(this, "questName", "Quest Name must not be empty."));

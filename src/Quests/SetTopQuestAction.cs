@@ -34,7 +34,7 @@ namespace EldeVia.Quests
 
             returnVal.AddRange(ValidateField("questName"));
             // Only literal names are checked for emptiness.
-            if (questName.referenceTarget.type == ReferenceType.Value &&
+            if (questName.referenceTarget.type == CATargetType.None &&
                 string.IsNullOrEmpty(questName.value))
             {
                 returnVal.Add(ValidationResult.Error(this, "questName", "Quest Name must not be empty."));

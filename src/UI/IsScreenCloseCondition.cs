@@ -26,7 +26,7 @@ namespace EldeVia.UI
 
 			result.AddRange(ValidateField("screenName"));
 			// A literal name is required only when the value does not read from a reference.
-			if (screenName.referenceTarget.type == Values.ValueTarget.None && string.IsNullOrEmpty(screenName.value))
+			if (screenName.referenceTarget.type == CATargetType.None && string.IsNullOrEmpty(screenName.value))
 				result.Add(ValidationResult.Error(this, "screenName", "Screen Name must not be empty."));
 
 			return result;

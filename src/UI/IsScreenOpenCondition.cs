@@ -27,7 +27,7 @@ namespace EldeVia.UI
 			var result = base.Validate();
 
 			result.AddRange(ValidateField("screenName"));
-			if (screenName.referenceTarget.type == Values.ValueTarget.None && string.IsNullOrEmpty(screenName.value))
+			if (screenName.referenceTarget.type == CATargetType.None && string.IsNullOrEmpty(screenName.value))
 				result.Add(ValidationResult.Error(this, "screenName", "Screen Name must not be empty."));
 
 			return result;

@@ -48,7 +48,7 @@ namespace EldeVia.RPG.Dialogues
             results.AddRange (ValidateField ("target"));
             results.AddRange (ValidateField ("dialogueID"));
 
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
                 results.Add (ValidationResult.Warning (this, "target", "No target is specified, nothing will happen."));
 
             if (!dialogueID.IsReference && string.IsNullOrEmpty (dialogueID.value))

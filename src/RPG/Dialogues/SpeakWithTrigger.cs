@@ -115,7 +115,7 @@ namespace EldeVia.RPG.Dialogues
         {
             List<ValidationResult> results = base.Validate();
             results.AddRange(ValidateField("target"));
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
             {
                 results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
             }

@@ -284,7 +284,7 @@ namespace EldeVia.CAT.RPG.Dialogues
                 }
                 // Single items are fetched with the same sort as the batch, so replacements follow
                 // the same order.
-                if (sortField.referenceTarget.type == TrickyValue.ReferenceType.none)
+                if (sortField.referenceTarget.type == CATargetType.None)
                 {
                     l.AddRange(ObjectListValue.GetRange(context, nextIndex, 1));
                 }
@@ -294,7 +294,7 @@ namespace EldeVia.CAT.RPG.Dialogues
                 }
                 nextIndex++;
             };
-            if (sortField.referenceTarget.type == TrickyValue.ReferenceType.none)
+            if (sortField.referenceTarget.type == CATargetType.None)
             {
                 AddValues(ObjectListValue.GetRange(context, startIndex, endIndex - startIndex), oneMore);
             }
@@ -364,7 +364,7 @@ namespace EldeVia.CAT.RPG.Dialogues
                     l.AddRange(ObjectListValue.GetRange(context, nextIndex, 1));
                     nextIndex++;
                 };
-                if (sortField.referenceTarget.type == TrickyValue.ReferenceType.none)
+                if (sortField.referenceTarget.type == CATargetType.None)
                 {
                     AddValues(ObjectListValue.GetRange(context, startIndex, endIndex - startIndex), oneMore);
                 }
@@ -616,7 +616,7 @@ namespace EldeVia.CAT.RPG.Dialogues
         {
             // Sorting runs after all items exist, since hidden replies and their replacements
             // change the final set.
-            if (sortField.referenceTarget.type != TrickyValue.ReferenceType.none)
+            if (sortField.referenceTarget.type != CATargetType.None)
             {
                 SortChildren();
             }
