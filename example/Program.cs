@@ -21,6 +21,7 @@ namespace EldeVia.Example
 			AddService<EldeVia.Name.NameService>(root);
 			AddService<EldeVia.Localization.LocalizationService>(root);
 			AddService<EldeVia.CAT.ObjectPooling.ObjectPoolService>(root);
+			AddService<EldeVia.Storage.LocalStorageService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{
