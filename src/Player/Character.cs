@@ -59,6 +59,7 @@ namespace EldeVia.Player {
 				name = Guid.NewGuid().ToString();
 			}
 			ret["name"] = name;
+			StorageUtilities.AddGenericStorageKeys(StorageLevel.Account, ret);
 			if (characterRace != null) {
 				ret["race"] = characterRace.name;
 			}
