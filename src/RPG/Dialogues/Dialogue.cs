@@ -54,7 +54,7 @@ namespace EldeVia.RPG.Dialogues {
 		/// </summary>
 		protected override void Start () {
 			manager = GetComponentInParent<DialogueManager>();
-			if(storageLevel != StorageLevel.Temporary) {
+			if(storageLevel != StorageLevel.None) {
 				LoadState();
 				// Subscribe to reloads
 				reloadSub = SubscribeGlobal("LoadedDialogueState", (evt) => {
@@ -383,7 +383,7 @@ namespace EldeVia.RPG.Dialogues {
 		}
 
 		private void Save() {
-			if(storageLevel != StorageLevel.Temporary && currentState != null) {
+			if(storageLevel != StorageLevel.None && currentState != null) {
 				currentState.Save();
 			}
 		}
