@@ -610,7 +610,7 @@ namespace EldeVia.CAT
 			state ["currentState"] = this.CurrentStateName;
 			if (this.persistTransform) {
 				state ["position"] = new List<float> () { this.transform.position.x, this.transform.position.y, this.transform.position.z };
-				state ["rotation"] = new List<float> () { this.transform.rotation.w, this.transform.rotation.x, this.transform.rotation.y, this.transform.rotation.z };
+				state ["rotation"] = new List<float> () { this.transform.rotation.x, this.transform.rotation.y, this.transform.rotation.z, this.transform.rotation.w };
 			}
 
 			// Get State from components
@@ -655,7 +655,7 @@ namespace EldeVia.CAT
 
 			if (this.persistTransform && state.ContainsKey("position")) {
 				// Stored numbers may come back as double or int arrays depending on the storage
-				// format. Quaternion order is x, y, z, w, while the save writes w first.
+				// format. Quaternion order is x, y, z, w, as the save writes it.
 				double[] posArray = state ["position"] as double[];
 				if (posArray != null) {
 					this.transform.position = new Vector3 (Convert.ToSingle(posArray [0]), Convert.ToSingle(posArray [1]), Convert.ToSingle(posArray [2]));

@@ -77,7 +77,7 @@ namespace JsonFx.Json
 		}
 	}
 
-	/// <summary>Reads JSON into plain objects: Dictionary&lt;string, object&gt;, object[], string, bool, int/long/double and null.</summary>
+	/// <summary>Reads JSON into plain objects: Dictionary&lt;string, object&gt;, arrays (typed by their items, see ToArray), string, bool, int/long/double and null.</summary>
 	public class JsonReader
 	{
 		public static object Deserialize(string json)
@@ -99,7 +99,7 @@ namespace JsonFx.Json
 					List<object> items = new List<object>();
 					foreach (JsonElement item in element.EnumerateArray())
 						items.Add(Read(item));
-					return items.ToArray();
+					return ToArray(items);
 				case JsonValueKind.String: return element.GetString();
 				case JsonValueKind.True: return true;
 				case JsonValueKind.False: return false;
@@ -111,6 +111,32 @@ namespace JsonFx.Json
 					return element.GetDouble();
 				default: return null;
 			}
+		}
+
+		/// <summary>An array typed by its items when they share one type (whole numbers with
+		/// others as double[]), else object[].</summary>
+		static Array ToArray(List<object> items)
+		{
+			Type type = null;
+			foreach (object item in items)
+			{
+				Type itemType = item == null ? typeof(object) : item.GetType();
+				if (type == null || type == itemType)
+					type = itemType;
+				else if (IsNumber(type) && IsNumber(itemType))
+					type = typeof(double);
+				else
+					type = typeof(object);
+			}
+			Array array = Array.CreateInstance(type ?? typeof(object), items.Count);
+			for (int i = 0; i < items.Count; i++)
+				array.SetValue(type == typeof(double) ? Convert.ToDouble(items[i], CultureInfo.InvariantCulture) : items[i], i);
+			return array;
+		}
+
+		static bool IsNumber(Type type)
+		{
+			return type == typeof(int) || type == typeof(long) || type == typeof(double);
 		}
 	}
 }

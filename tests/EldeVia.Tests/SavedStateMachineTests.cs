@@ -1,0 +1,106 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using EldeVia.CAT;
+using EldeVia.CAT.Values;
+using EldeVia.Storage;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class SavedStateMachineTests
+	{
+		[Fact]
+		public void ADoorComesBackInItsSavedStateAndPlaceInAFreshScene()
+		{
+			Scene.Start(typeof(LocalStorageService));
+			StandIn.SetBuildScenes("Town", "Field");
+			StateMachine door = Door();
+			StandIn.Step();
+			Assert.Equal("Closed", door.CurrentStateName);
+
+			// A state change is saved half a second later, with the door's place.
+			door.transform.position = new Vector3(1.5f, 2f, -3f);
+			door.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+			door.ChangeState("Open", new CATContext(door.gameObject));
+			StandIn.RunSeconds(0.6f);
+			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "door1", "StateMachine.tfs")));
+
+			door = InFreshScene("Field");
+			Assert.Equal("Open", door.CurrentStateName);
+			Assert.Equal(new Vector3(1.5f, 2f, -3f), door.transform.position);
+			Assert.True(Quaternion.Angle(Quaternion.Euler(0f, 90f, 0f), door.transform.rotation) < 0.01f);
+
+			// SaveStateMachineAction saves at once.
+			door.transform.position = new Vector3(4f, 0f, 0f);
+			SaveStateMachineAction save = new GameObject("Save").AddComponent<SaveStateMachineAction>();
+			save.Run(new CATContext(door.gameObject));
+
+			door = InFreshScene("Town");
+			Assert.Equal("Open", door.CurrentStateName);
+			Assert.Equal(new Vector3(4f, 0f, 0f), door.transform.position);
+		}
+
+		[Fact]
+		public void AValueHolderWithAStorageLevelKeepsItsValues()
+		{
+			Conductor conductor = Scene.Start(typeof(LocalStorageService));
+			StandIn.SetBuildScenes("Town", "Field");
+			IntegerValueComponent gold = Chest();
+			StandIn.Step();
+
+			gold.SetValue(new CATContext(gold.gameObject), 25);
+			StandIn.RunSeconds(0.6f);
+
+			SceneManager.LoadScene("Field");
+			StandIn.Step();
+			gold = Chest();
+			Assert.Equal(0, gold.value);
+			IStorageService storage = conductor.GetLocalServiceByInterface<IStorageService>();
+			storage.Load<ValueHolder>(new List<string> { "chest1" }, gold.transform.parent.gameObject);
+			Assert.Equal(25, gold.value);
+		}
+
+		/// <summary>A door as a designer sets it up: saved globally under "door1", loading itself on start.</summary>
+		static StateMachine Door()
+		{
+			GameObject go = new GameObject("Door");
+			StateMachine machine = go.AddComponent<StateMachine>();
+			machine.storageLevel = StorageLevel.Global;
+			machine.storageKey = "door1";
+			machine.persistTransform = true;
+			machine.InitialState.value = "Closed";
+			Scene.Child<State>(go, "Closed");
+			Scene.Child<State>(go, "Open");
+			LoadStateMachineAction load = Scene.Child<LoadStateMachineAction>(go, "Load");
+			load.storageLevel = StorageLevel.Global;
+			load.storageKey.value = "door1";
+			load.target.value = go;
+			load.overwrite.value = true;
+			return machine;
+		}
+
+		static StateMachine InFreshScene(string scene)
+		{
+			SceneManager.LoadScene(scene);
+			StandIn.Step();
+			StateMachine door = Door();
+			// Loading changes the state, which queues a save of its own: let it pass.
+			StandIn.RunSeconds(0.6f);
+			return door;
+		}
+
+		/// <summary>A chest saved globally under "chest1" with its gold kept.</summary>
+		static IntegerValueComponent Chest()
+		{
+			GameObject go = new GameObject("Chest");
+			IntegerValueComponent gold = Scene.Child<IntegerValueComponent>(go, "Gold");
+			gold.persist = true;
+			ValueHolder holder = go.AddComponent<ValueHolder>();
+			holder.storageLevel = StorageLevel.Global;
+			holder.storageKey = "chest1";
+			return gold;
+		}
+	}
+}
