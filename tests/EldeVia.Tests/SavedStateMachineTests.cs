@@ -62,6 +62,46 @@ namespace EldeVia.Tests
 			Assert.Equal(25, gold.value);
 		}
 
+		[Fact]
+		public void SavedMachinesComeBackAsCopiesOfATemplate()
+		{
+			Conductor conductor = Scene.Start(typeof(LocalStorageService));
+			StateMachine door = Door();
+			StandIn.Step();
+			door.transform.position = new Vector3(1f, 0f, 0f);
+			door.ChangeState("Open", new CATContext(door.gameObject));
+			StandIn.RunSeconds(0.6f);
+
+			// Without overwrite, the loaded state goes into a copy of the target under the parent.
+			GameObject template = StandIn.NewPrefab("DoorTemplate");
+			template.AddComponent<StateMachine>().persistTransform = true;
+			Scene.Child<State>(template, "Open");
+			GameObject hall = new GameObject("Hall");
+			LoadStateMachineAction load = new GameObject("Load").AddComponent<LoadStateMachineAction>();
+			load.storageLevel = StorageLevel.Global;
+			load.storageKey.value = "door1";
+			load.target.value = template;
+			load.overwrite.value = false;
+			load.Run(new CATContext(hall));
+			Assert.Equal(1, hall.transform.childCount);
+			StateMachine copy = hall.transform.GetChild(0).GetComponent<StateMachine>();
+			Assert.Equal("Open", copy.CurrentStateName);
+			Assert.Equal(new Vector3(1f, 0f, 0f), copy.transform.position);
+			Assert.Null(template.GetComponent<StateMachine>().CurrentStateName);
+
+			// Machines stored in a list come back from LoadList, one copy of the template each.
+			door.storeInList = true;
+			door.Save();
+			door.storageKey = "door2";
+			door.transform.position = new Vector3(2f, 0f, 0f);
+			door.Save();
+			IStorageService storage = conductor.GetLocalServiceByInterface<IStorageService>();
+			List<StateMachine> doors = (List<StateMachine>)storage.LoadList<StateMachine>(new List<string>(), template, hall.transform).result;
+			Assert.Equal(new[] { "door1", "door2" }, doors.ConvertAll(m => m.storageKey));
+			Assert.Equal(new Vector3(2f, 0f, 0f), doors[1].transform.position);
+			Assert.Equal(3, hall.transform.childCount);
+		}
+
 		/// <summary>A door as a designer sets it up: saved globally under "door1", loading itself on start.</summary>
 		static StateMachine Door()
 		{
