@@ -194,7 +194,7 @@ namespace EldeVia.CAT
                 case CATargetType.Local:
                     // A missing key, or a value that is neither a GameObject nor a list of them,
                     // yields no targets.
-                    if ( context.scope.ContainsKey(referenceName) )
+                    if ( referenceName != null && context.scope.ContainsKey(referenceName) )
                     {
                         ICATValue val = context.scope[referenceName];
                         ICATValue<GameObject> goVal = val as ICATValue<GameObject>;

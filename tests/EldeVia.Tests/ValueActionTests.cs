@@ -1,0 +1,105 @@
+using System.Collections.Generic;
+using UnityEngine;
+using EldeVia.CAT;
+using EldeVia.CAT.Values;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class ValueActionTests
+	{
+		static T Owner<T>(string referenceName) where T : CATValueBase, new()
+		{
+			return ValueTests.Named<T>(CATargetType.Owner, referenceName);
+		}
+
+		static ValueReference OwnerReference(string referenceName)
+		{
+			ValueReference reference = new ValueReference(CATargetType.Owner);
+			reference.referenceName = referenceName;
+			return reference;
+		}
+
+		static object Held(StateMachine machine, string name)
+		{
+			return machine.GetComponent<ValueHolder>()[name].GetGenericValue(new CATContext(machine.gameObject));
+		}
+
+		[Fact]
+		public void AShopStateModifiesListsRandomsAndTimesItsValuesAndRevertsOnLeaving()
+		{
+			Scene.Start();
+			StateMachine shop = ValueTests.Machine("Shop", "Open");
+			Scene.Child<IntegerValueComponent>(shop.gameObject, "gold").value = 5;
+			Scene.Child<StringValueComponent>(shop.gameObject, "greeting").value = "Hi";
+			Scene.Child<StringListValueComponent>(shop.gameObject, "bag").value = new List<string> { "rope", "apple" };
+			Scene.Child<IntegerListValueComponent>(shop.gameObject, "scores").value = new List<int> { 3, 9, 1 };
+			Scene.Child<TimerValue>(shop.gameObject, "clock");
+			shop.gameObject.AddComponent<ValueHolder>();
+			State open = Scene.Child<State>(shop.gameObject, "Open");
+			Scene.Child<State>(shop.gameObject, "Closed");
+
+			ModifyIntegerValueAction bonus = Scene.Child<ModifyIntegerValueAction>(open.gameObject, "Bonus");
+			bonus.sourceValue = Owner<IntegerValue>("gold");
+			bonus.operation = Operator.Multiply;
+			bonus.modificationAmount = new IntegerValue(3);
+			bonus.targetValue = Owner<IntegerValue>("gold");
+			bonus.revertOnStop = true;
+			ModifyStringValueAction greet = Scene.Child<ModifyStringValueAction>(open.gameObject, "Greet");
+			greet.sourceValue = Owner<StringValue>("greeting");
+			greet.operation = StringOperation.Append;
+			greet.modification = new StringValue(" there");
+			greet.targetValue = Owner<StringValue>("greeting");
+			AddToStringListAction add = Scene.Child<AddToStringListAction>(open.gameObject, "Add");
+			add.value = new StringValue("key");
+			add.valueList = Owner<StringListValue>("bag");
+			RemoveFromStringListAction remove = Scene.Child<RemoveFromStringListAction>(open.gameObject, "Remove");
+			remove.value = new StringValue("rope");
+			remove.valueList = Owner<StringListValue>("bag");
+			GetStringAtIndexAction pick = Scene.Child<GetStringAtIndexAction>(open.gameObject, "Pick");
+			pick.valueList = Owner<StringListValue>("bag");
+			pick.index = new IntegerValue(1);
+			pick.value = Owner<StringValue>("picked");
+			GetListLengthAction length = Scene.Child<GetListLengthAction>(open.gameObject, "Length");
+			length.targetList = OwnerReference("bag");
+			length.storeIn = OwnerReference("bagSize");
+			SortListValueAction sort = Scene.Child<SortListValueAction>(open.gameObject, "Sort");
+			sort.sourceList = OwnerReference("scores");
+			sort.direction = SortDirection.descending;
+			sort.targetList = OwnerReference("sorted");
+			FilterListValueAction filter = Scene.Child<FilterListValueAction>(open.gameObject, "Filter");
+			filter.sourceList = OwnerReference("scores");
+			filter.targetList = OwnerReference("big");
+			filter.evaluationRequirement = EvaluationRequirement.All;
+			IntegerValueCondition big = Scene.Child<IntegerValueCondition>(filter.gameObject, "Big");
+			big.targetValue = ValueTests.Named<IntegerValue>(CATargetType.Local, "value");
+			big.comparisonType = ComparisonType.GreaterThan;
+			big.comparisonValue = new IntegerValue(2);
+			Scene.Child<SetRandomSeedAction>(open.gameObject, "Seed").seed = new IntegerValue(7);
+			SetRandomIntAction roll = Scene.Child<SetRandomIntAction>(open.gameObject, "Roll");
+			roll.targetValue = Owner<IntegerValue>("roll");
+			roll.maxValue = new IntegerValue(1000);
+			Scene.Child<StartTimerAction>(open.gameObject, "Time").timer = OwnerReference("clock");
+
+			StandIn.Step();
+			StandIn.RunSeconds(2f);
+
+			Assert.Equal(15, Held(shop, "gold"));
+			Assert.Equal("Hi there", Held(shop, "greeting"));
+			Assert.Equal(new List<string> { "apple", "key" }, Held(shop, "bag"));
+			Assert.Equal("key", Held(shop, "picked"));
+			Assert.Equal(2, Held(shop, "bagSize"));
+			Assert.Equal(new List<int> { 9, 3, 1 }, Held(shop, "sorted"));
+			Assert.Equal(new List<int> { 3, 9 }, Held(shop, "big"));
+			Assert.Equal(new List<int> { 3, 9, 1 }, Held(shop, "scores"));
+			Random.InitState(7);
+			Assert.Equal(Random.Range(0, 1000), Held(shop, "roll"));
+			Assert.InRange((float)Held(shop, "clock"), 1.95f, 2.05f);
+
+			shop.ChangeState("Closed", new CATContext(shop.gameObject));
+
+			Assert.Equal(5, Held(shop, "gold"));
+			Assert.Equal("Hi there", Held(shop, "greeting"));
+		}
+	}
+}

@@ -1,0 +1,79 @@
+using UnityEngine;
+using EldeVia.CAT;
+using EldeVia.CAT.Values;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class ValueConditionTriggerTests
+	{
+		static SetStringValueAction Set(GameObject parent, string name, string held, string value)
+		{
+			SetStringValueAction set = Scene.Child<SetStringValueAction>(parent, name);
+			set.value = ValueTests.Named<StringValue>(CATargetType.Owner, held);
+			set.newValue = new StringValue(value);
+			return set;
+		}
+
+		[Fact]
+		public void ConditionsCompareHeldValuesAndTriggersFireWhenTheyChange()
+		{
+			Scene.Start();
+			StateMachine hero = ValueTests.Machine("Hero", "Alive");
+			IntegerValueComponent hp = Scene.Child<IntegerValueComponent>(hero.gameObject, "hp");
+			hp.value = 10;
+			StringValueComponent title = Scene.Child<StringValueComponent>(hero.gameObject, "title");
+			title.value = "squire";
+			Scene.Child<FloatValueComponent>(hero.gameObject, "speed").value = 2.5f;
+			ValueHolder holder = hero.gameObject.AddComponent<ValueHolder>();
+			State alive = Scene.Child<State>(hero.gameObject, "Alive");
+
+			// on entering: is the speed within 0.5 of 2.2, and is the title "Knight" whatever its case?
+			ConditionalAction fast = Scene.Child<ConditionalAction>(alive.gameObject, "Fast");
+			FloatValueCondition speed = Scene.Child<FloatValueCondition>(fast.gameObject, "Speed");
+			speed.targetValue = ValueTests.Named<FloatValue>(CATargetType.Owner, "speed");
+			speed.comparisonType = ComparisonType.InRange;
+			speed.comparisonValue = new FloatValue(2.2f);
+			speed.range = new FloatValue(0.5f);
+			Set(fast.gameObject, "Quick", "pace", "quick");
+			ConditionalAction knight = Scene.Child<ConditionalAction>(alive.gameObject, "Knight");
+			StringValueCondition isKnight = Scene.Child<StringValueCondition>(knight.gameObject, "IsKnight");
+			isKnight.targetValue = ValueTests.Named<StringValue>(CATargetType.Owner, "title");
+			isKnight.comparisonValue = new StringValue("Knight");
+			Set(knight.gameObject, "Dub", "rank", "knight");
+			Set(knight.gameObject, "Else", "rank", "not a knight");
+
+			// while listening: hp under 5 calls for help, back at 5 or more stands down
+			TriggeredAction watch = Scene.Child<TriggeredAction>(alive.gameObject, "Watch");
+			IntegerValueTrigger low = Scene.Child<IntegerValueTrigger>(watch.gameObject, "Low");
+			low.target = ValueTests.Named<IntegerValue>(CATargetType.Owner, "hp");
+			low.comparisonType = ComparisonType.LessThan;
+			low.comparison = new IntegerValue(5);
+			Set(watch.gameObject, "Help", "status", "help");
+			Set(watch.gameObject, "Else", "status", "calm");
+			TriggeredAction promote = Scene.Child<TriggeredAction>(alive.gameObject, "Promote");
+			StringValueTrigger promoted = Scene.Child<StringValueTrigger>(promote.gameObject, "Promoted");
+			promoted.target = ValueTests.Named<StringValue>(CATargetType.Owner, "title");
+			promoted.comparison = ComparisonType.Equal;
+			promoted.compareTo = new StringValue("Knight");
+			Set(promote.gameObject, "Hail", "rank", "hail the knight");
+
+			StandIn.Step();
+			CATContext context = new CATContext(hero.gameObject);
+			Assert.Equal("quick", holder["pace"].GetGenericValue(context));
+			Assert.Equal("not a knight", holder["rank"].GetGenericValue(context));
+			Assert.False(holder.ContainsKey("status"));
+
+			hp.SetValue(context, 3);
+			Assert.Equal("help", holder["status"].GetGenericValue(context));
+			hp.SetValue(context, 4);
+			holder["status"].SetGenericValue(context, "waiting");
+			hp.SetValue(context, 2);
+			Assert.Equal("waiting", holder["status"].GetGenericValue(context));
+			hp.SetValue(context, 7);
+			Assert.Equal("calm", holder["status"].GetGenericValue(context));
+			title.SetValue(context, "Knight");
+			Assert.Equal("hail the knight", holder["rank"].GetGenericValue(context));
+		}
+	}
+}
