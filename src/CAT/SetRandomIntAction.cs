@@ -83,10 +83,10 @@ namespace EldeVia.CAT
             if (!maxValue.IsReference && !minValue.IsReference && maxValue.value - 1 == minValue.value)
             {
                 errorsFromBase.Add(ValidationResult.Warning(this, nameof(maxValue),
-                    "This will generate the number " + maxValue.value + " as minValue is inclusive and maxValue is exclusive."
+                    "This will generate the number " + minValue.value + " as minValue is inclusive and maxValue is exclusive."
                 ));
                 errorsFromBase.Add(ValidationResult.Warning(this, nameof(minValue),
-                    "This will generate the number " + maxValue.value + " as minValue is inclusive and maxValue is exclusive."
+                    "This will generate the number " + minValue.value + " as minValue is inclusive and maxValue is exclusive."
                 ));
             }
             else if (!maxValue.IsReference && !minValue.IsReference && maxValue.value <= minValue.value)

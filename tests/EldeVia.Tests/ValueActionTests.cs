@@ -101,5 +101,68 @@ namespace EldeVia.Tests
 			Assert.Equal(5, Held(shop, "gold"));
 			Assert.Equal("Hi there", Held(shop, "greeting"));
 		}
+
+		[Fact]
+		public void ATimerCountsFromItsStartUntilItsEndOrAStop()
+		{
+			Scene.Start();
+			StateMachine race = ValueTests.Machine("Race", "Running");
+			TimerValue lap = Scene.Child<TimerValue>(race.gameObject, "lap");
+			lap.startImmediately = true;
+			lap.endValue = new FloatValue(3f);
+			Scene.Child<TimerValue>(race.gameObject, "total").startImmediately = true;
+			race.gameObject.AddComponent<ValueHolder>();
+			Scene.Child<State>(race.gameObject, "Running");
+			State finished = Scene.Child<State>(race.gameObject, "Finished");
+			Scene.Child<StopTimerAction>(finished.gameObject, "Halt").timer = OwnerReference("total");
+
+			StandIn.Step();
+			StandIn.RunSeconds(2f);
+			Assert.InRange((float)Held(race, "lap"), 1.95f, 2.05f);
+			StandIn.RunSeconds(2f);
+			Assert.InRange((float)Held(race, "lap"), 2.95f, 3.05f);
+			Assert.InRange((float)Held(race, "total"), 3.95f, 4.05f);
+
+			race.ChangeState("Finished", new CATContext(race.gameObject));
+			StandIn.RunSeconds(1f);
+			Assert.InRange((float)Held(race, "total"), 3.95f, 4.05f);
+		}
+
+		[Fact]
+		public void ListAndRandomActionsReportBadSettings()
+		{
+			Scene.Start();
+			StateMachine shop = ValueTests.Machine("Shop", "Open");
+			Scene.Child<StringListValueComponent>(shop.gameObject, "bag").value = new List<string> { "rope", "apple" };
+			Scene.Child<StringValueComponent>(shop.gameObject, "picked").value = "none";
+			shop.gameObject.AddComponent<ValueHolder>();
+			State open = Scene.Child<State>(shop.gameObject, "Open");
+			GetStringAtIndexAction pick = Scene.Child<GetStringAtIndexAction>(open.gameObject, "Pick");
+			pick.valueList = Owner<StringListValue>("bag");
+			pick.index = new IntegerValue(2);
+			pick.value = Owner<StringValue>("picked");
+			SetRandomIntAction roll = Scene.Child<SetRandomIntAction>(open.gameObject, "Roll");
+			roll.targetValue = Owner<IntegerValue>("roll");
+			roll.minValue = new IntegerValue(4);
+			roll.maxValue = new IntegerValue(5);
+			List<string> warnings = new List<string>();
+			System.Action<string, string, LogType> onLog = (message, trace, type) => { if (type == LogType.Warning) warnings.Add(message); };
+			Debug.logged += onLog;
+			try
+			{
+				StandIn.Step();
+			}
+			finally
+			{
+				Debug.logged -= onLog;
+			}
+
+			Assert.Equal("none", Held(shop, "picked"));
+			Assert.Contains("Index 2 is outside the list.", warnings);
+			Assert.Equal(4, Held(shop, "roll"));
+			Assert.Contains(roll.Validate(), r => r.name == "maxValue" && r.message.StartsWith("This will generate the number 4 "));
+			roll.maxValue.value = 4;
+			Assert.Contains(roll.Validate(), r => r.name == "maxValue" && r.type == ValidationResultType.Error);
+		}
 	}
 }

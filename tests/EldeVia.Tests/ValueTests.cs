@@ -97,5 +97,47 @@ namespace EldeVia.Tests
 
 			Assert.Equal("bienvenue", LocalizedSign("welcome"));
 		}
+
+		[Fact]
+		public void HeldValuesComeFromTheListedContainersAndComponentsWithTheirOperationsAndReferences()
+		{
+			Scene.Start();
+			GameObject hero = new GameObject("Hero");
+			FloatValueComponent armor = Scene.Child<FloatValueComponent>(hero, "armor");
+			armor.value = 4f;
+			armor.operations.Add(new FloatOperation { op = Operator.Add, modifier = new FloatValue(2f) });
+			armor.operations.Add(new FloatOperation { op = Operator.Multiply, modifier = new FloatValue(3f) });
+			IntegerValueReferenceComponent level = Scene.Child<IntegerValueReferenceComponent>(hero, "level");
+			level.value = new CATValue<int>(CATargetType.Global);
+			level.value.referenceName = "level_V3";
+			ValueHolder.Globals["level_V3"] = new IntegerValue(3);
+			// the holder is set up before it wakes, as a designer's holder in a loaded scene;
+			// a value listed in the inspector lands in its typed field, as Unity serializes it
+			hero.SetActive(false);
+			ValueHolder holder = hero.AddComponent<ValueHolder>();
+			CATValueContainer mana = new CATValueContainer("mana", new CATValueBase());
+			mana.IntegerValue = new IntegerValue(7);
+			mana.type = "IntegerValue";
+			holder.values.Add(mana);
+			hero.SetActive(true);
+			List<string> events = new List<string>();
+			holder.Subscribe("mana", e => events.Add("mana " + e.data));
+			holder.Subscribe("armor", e => events.Add("armor " + e.data));
+			holder.Subscribe("ValueChanged", e => events.Add("changed " + e.data));
+			CATEventManager.SubscribeGlobal("level_V3", e => events.Add("level " + e.data));
+			CATContext context = new CATContext(hero);
+
+			Assert.Equal(7, Named<IntegerValue>(CATargetType.Owner, "mana").GetValue(context));
+			Assert.Equal(18f, Named<FloatValue>(CATargetType.Owner, "armor").GetValue(context));
+			Assert.Equal(3, Named<IntegerValue>(CATargetType.Owner, "level").GetValue(context));
+			Named<IntegerValue>(CATargetType.Owner, "mana").SetValue(context, 5);
+			Named<FloatValue>(CATargetType.Owner, "armor").SetValue(context, 30f);
+			Named<IntegerValue>(CATargetType.Owner, "level").SetValue(context, 4);
+
+			Assert.Equal(5, mana.IntegerValue.value);
+			Assert.Equal(8f, armor.value);
+			Assert.Equal(4, ValueHolder.Globals["level_V3"].GetGenericValue(context));
+			Assert.Equal(new[] { "mana 5", "changed mana", "armor 8", "changed armor", "level 4" }, events);
+		}
 	}
 }
