@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
@@ -74,6 +75,44 @@ namespace EldeVia.Tests
 			Assert.Equal("calm", holder["status"].GetGenericValue(context));
 			title.SetValue(context, "Knight");
 			Assert.Equal("hail the knight", holder["rank"].GetGenericValue(context));
+		}
+
+		[Fact]
+		public void AListLengthIsCountedAfterAnAddAndATriggerFollowsAGlobalValue()
+		{
+			Scene.Start();
+			StateMachine camp = ValueTests.Machine("Camp", "Night");
+			Scene.Child<StringListValueComponent>(camp.gameObject, "tents").value = new List<string> { "red" };
+			ValueHolder holder = camp.gameObject.AddComponent<ValueHolder>();
+			List<object> tentEvents = new List<object>();
+			holder.Subscribe("tents", e => tentEvents.Add(e.data));
+			State night = Scene.Child<State>(camp.gameObject, "Night");
+			AddToStringListAction pitch = Scene.Child<AddToStringListAction>(night.gameObject, "Pitch");
+			pitch.value = new StringValue("blue");
+			pitch.valueList = ValueTests.Named<StringListValue>(CATargetType.Owner, "tents");
+			ConditionalAction full = Scene.Child<ConditionalAction>(night.gameObject, "Full");
+			StringListValueLengthCondition two = Scene.Child<StringListValueLengthCondition>(full.gameObject, "Two");
+			two.targetValue.referenceName = "tents";
+			two.comparisonType = ComparisonType.GreaterThanOrEqualTo;
+			two.compareTo = new IntegerValue(2);
+			Set(full.gameObject, "Crowded", "crowded", "yes");
+			Set(full.gameObject, "Else", "crowded", "no");
+			TriggeredAction watch = Scene.Child<TriggeredAction>(night.gameObject, "Watch");
+			IntegerValueTrigger alarm = Scene.Child<IntegerValueTrigger>(watch.gameObject, "Alarm");
+			alarm.target = ValueTests.Named<IntegerValue>(CATargetType.Global, "alarm_T2");
+			alarm.comparisonType = ComparisonType.GreaterThan;
+			alarm.comparison = new IntegerValue(0);
+			Set(watch.gameObject, "Wake", "alert", "up");
+
+			StandIn.Step();
+			CATContext context = new CATContext(camp.gameObject);
+			Assert.Single(tentEvents);
+			Assert.Equal(new List<string> { "red", "blue" }, tentEvents[0]);
+			Assert.Equal("yes", holder["crowded"].GetGenericValue(context));
+			Assert.False(holder.ContainsKey("alert"));
+
+			ValueTests.Named<IntegerValue>(CATargetType.Global, "alarm_T2").SetValue(context, 1);
+			Assert.Equal("up", holder["alert"].GetGenericValue(context));
 		}
 	}
 }
