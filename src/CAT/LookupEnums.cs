@@ -15,7 +15,8 @@ namespace EldeVia.CAT {
 		Local,
 		Global,
 		AssetBundle,
-		Effector
+		Effector,
+		Nearest
 	}
 
 	[Serializable]

@@ -139,7 +139,7 @@ namespace EldeVia.CAT
 					{
 						return false;
 					}
-					if (action.actionTypes != CATActionType.any)
+					if (action.actionTypes != CATActionType.None)
 					{
 						return false;
 					}
