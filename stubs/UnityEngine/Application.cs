@@ -35,29 +35,12 @@ namespace UnityEngine
 	/// </summary>
 	public static class Application
 	{
-		static int s_TargetFrameRate = -1;
-
 		/// <summary>StandIn.DataPath: where the game keeps its files (and PlayerPrefs).</summary>
 		public static string persistentDataPath { get { return StandIn.DataPath; } }
 
-		/// <summary>StandIn.DataPath/Data (not made on disk unless something writes there).</summary>
-		public static string dataPath { get { return Path.Combine(StandIn.DataPath, "Data"); } }
-
-		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
-
 		public static bool isPlaying { get { return true; } }
 
-		public static bool isEditor { get { return false; } }
-
 		public static RuntimePlatform platform { get { return StandIn.Platform; } }
-
-		public static string version { get { return "1.0"; } }
-
-		public static int targetFrameRate
-		{
-			get { return s_TargetFrameRate; }
-			set { s_TargetFrameRate = value; }
-		}
 
 		public static bool runInBackground { get; set; }
 
@@ -68,8 +51,6 @@ namespace UnityEngine
 			PlayerPrefs.Flush();
 		}
 
-		public static void Quit(int exitCode) { Quit(); }
-
 		/// <summary>Records the address in StandIn.OpenedUrls; nothing is opened.</summary>
 		public static void OpenURL(string url)
 		{
@@ -79,18 +60,8 @@ namespace UnityEngine
 		[Obsolete("Use SceneManager.LoadScene")]
 		public static void LoadLevel(int index) { SceneManager.LoadScene(index, LoadSceneMode.Single); }
 
-		[Obsolete("Use SceneManager.LoadScene")]
-		public static void LoadLevel(string name) { SceneManager.LoadScene(name, LoadSceneMode.Single); }
-
-		[Obsolete("Use SceneManager to determine what scenes have been loaded")]
-		public static int loadedLevel { get { return SceneManager.GetActiveScene().buildIndex; } }
-
-		[Obsolete("Use SceneManager to determine what scenes have been loaded")]
-		public static string loadedLevelName { get { return SceneManager.GetActiveScene().name; } }
-
 		internal static void Reset()
 		{
-			s_TargetFrameRate = -1;
 			runInBackground = false;
 		}
 	}

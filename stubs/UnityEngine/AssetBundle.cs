@@ -191,25 +191,7 @@ namespace UnityEngine
 
 		// ------------------------------------------------------------------ what it holds
 
-		/// <summary>True when it lists scenes.</summary>
-		public bool isStreamedSceneAssetBundle { get { return m_Scenes.Count > 0; } }
-
 		public string[] GetAllScenePaths() { return m_Scenes.ToArray(); }
-
-		/// <summary>The asset names as listed.</summary>
-		public string[] GetAllAssetNames()
-		{
-			string[] names = new string[m_Assets.Count];
-			for (int i = 0; i < names.Length; i++) names[i] = m_Assets[i].name;
-			return names;
-		}
-
-		public bool Contains(string name)
-		{
-			foreach (Entry e in m_Assets)
-				if (NameMatches(e.name, name)) return true;
-			return false;
-		}
 
 		public T LoadAsset<T>(string name) where T : Object
 		{

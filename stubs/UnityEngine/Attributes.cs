@@ -59,21 +59,8 @@ namespace UnityEngine
 	public class RequireComponent : Attribute
 	{
 		public Type m_Type0;
-		public Type m_Type1;
-		public Type m_Type2;
 
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-		}
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-			m_Type2 = requiredComponent3;
-		}
 	}
 
 	/// <summary>Only one component of the marked type on a GameObject.</summary>
@@ -86,11 +73,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.All, Inherited = true, AllowMultiple = false)]
 	public class HelpURLAttribute : Attribute
 	{
-		readonly string m_Url;
-
-		public HelpURLAttribute(string url) { m_Url = url; }
-
-		public string URL { get { return m_Url; } }
+		public HelpURLAttribute(string url) { }
 	}
 
 	/// <summary>Editor menu entry creating an asset of a ScriptableObject type.</summary>
@@ -109,10 +92,6 @@ namespace UnityEngine.Serialization
 	[AttributeUsage(AttributeTargets.All, Inherited = true, AllowMultiple = true)]
 	public class FormerlySerializedAsAttribute : Attribute
 	{
-		readonly string m_oldName;
-
-		public FormerlySerializedAsAttribute(string oldName) { m_oldName = oldName; }
-
-		public string oldName { get { return m_oldName; } }
+		public FormerlySerializedAsAttribute(string oldName) { }
 	}
 }

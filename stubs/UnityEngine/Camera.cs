@@ -16,7 +16,6 @@ namespace UnityEngine
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
 		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
 
 		/// <summary>The first enabled camera tagged "MainCamera" on an active object; null when there is none.</summary>
 		public static Camera main
@@ -65,18 +64,6 @@ namespace UnityEngine
 			Vector2 n = ToNormalized(position);
 			Vector2 half = HalfSizeAt(position.z);
 			return FromView(new Vector3(n.x * half.x, n.y * half.y, position.z));
-		}
-
-		/// <summary>Where a world point shows: pixels from the bottom-left corner, z its distance in front of the camera.</summary>
-		public Vector3 WorldToScreenPoint(Vector3 position)
-		{
-			Transform t = transform;
-			Vector3 local = Quaternion.Inverse(t.rotation) * (position - t.position);
-			float depth = local.z;
-			Vector2 half = HalfSizeAt(orthographic ? 1f : (Math.Abs(depth) < 1e-7f ? 1e-7f : depth));
-			float nx = half.x != 0f ? local.x / half.x : 0f;
-			float ny = half.y != 0f ? local.y / half.y : 0f;
-			return new Vector3((nx + 1f) * 0.5f * pixelWidth, (ny + 1f) * 0.5f * pixelHeight, depth);
 		}
 
 		/// <summary>The ray from the near clip plane through the screen point (along forward for an orthographic camera).</summary>

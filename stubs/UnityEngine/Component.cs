@@ -46,23 +46,18 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return Owner().GetComponent<T>(); }
 		public Component GetComponent(Type type) { return Owner().GetComponent(type); }
-		public Component GetComponent(string type) { return Owner().GetComponent(type); }
 
 		public T[] GetComponents<T>() { return Owner().GetComponents<T>(); }
-		public Component[] GetComponents(Type type) { return Owner().GetComponents(type); }
 
 		public T GetComponentInChildren<T>() { return Owner().GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return Owner().GetComponentInChildren<T>(includeInactive); }
-		public Component GetComponentInChildren(Type type) { return Owner().GetComponentInChildren(type, false); }
 		public Component GetComponentInChildren(Type type, bool includeInactive) { return Owner().GetComponentInChildren(type, includeInactive); }
 
 		public T[] GetComponentsInChildren<T>() { return Owner().GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return Owner().GetComponentsInChildren<T>(includeInactive); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Owner().GetComponentsInChildren(type, includeInactive); }
 
 		public T GetComponentInParent<T>() { return Owner().GetComponentInParent<T>(false); }
 		public T GetComponentInParent<T>(bool includeInactive) { return Owner().GetComponentInParent<T>(includeInactive); }
-		public Component GetComponentInParent(Type type) { return Owner().GetComponentInParent(type, false); }
 
 		public T[] GetComponentsInParent<T>() { return Owner().GetComponentsInParent<T>(false); }
 		public T[] GetComponentsInParent<T>(bool includeInactive) { return Owner().GetComponentsInParent<T>(includeInactive); }

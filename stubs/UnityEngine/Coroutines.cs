@@ -58,43 +58,6 @@ namespace UnityEngine
 		public virtual void Reset() { }
 	}
 
-	/// <summary>Waits the given seconds of unscaled time (Time.realtimeSinceStartup, the stand-in's clock).</summary>
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		double m_Until = -1;
-
-		public float waitTime { get; set; }
-
-		public WaitForSecondsRealtime(float time) { waitTime = time; }
-
-		public override bool keepWaiting
-		{
-			get
-			{
-				if (m_Until < 0) m_Until = Time.s_Realtime + waitTime;
-				if (Time.s_Realtime + 1e-9 < m_Until) return true;
-				m_Until = -1;
-				return false;
-			}
-		}
-
-		public override void Reset() { m_Until = -1; }
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-		public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-		public override bool keepWaiting { get { return !m_Predicate(); } }
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-		public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-		public override bool keepWaiting { get { return m_Predicate(); } }
-	}
-
 	/// <summary>
 	/// The coroutine scheduler. StartCoroutine runs to the first yield at once. A coroutine waiting for
 	/// null (or anything not recognised) resumes after Update of the next frame; WaitForSeconds after

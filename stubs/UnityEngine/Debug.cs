@@ -24,8 +24,6 @@ namespace UnityEngine
 		/// <summary>Raised for every message: (message, stack trace, type). Tests listen here.</summary>
 		public static event Action<string, string, LogType> logged;
 
-		public static bool isDebugBuild { get { return true; } }
-
 		static void Write(LogType type, object message, string stackTrace)
 		{
 			string text = message == null ? "Null" : message.ToString();
@@ -40,25 +38,14 @@ namespace UnityEngine
 			if (handler != null) handler(text, stackTrace, type);
 		}
 
-		static string Format(string format, object[] args)
-		{
-			return args == null || args.Length == 0 ? format : string.Format(CultureInfo.InvariantCulture, format, args);
-		}
-
 		public static void Log(object message) { Write(LogType.Log, message, null); }
 		public static void Log(object message, Object context) { Write(LogType.Log, message, null); }
-		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, Format(format, args), null); }
-		public static void LogFormat(Object context, string format, params object[] args) { Write(LogType.Log, Format(format, args), null); }
 
 		public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
 		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, null); }
-		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, Format(format, args), null); }
-		public static void LogWarningFormat(Object context, string format, params object[] args) { Write(LogType.Warning, Format(format, args), null); }
 
 		public static void LogError(object message) { Write(LogType.Error, message, null); }
 		public static void LogError(object message, Object context) { Write(LogType.Error, message, null); }
-		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, Format(format, args), null); }
-		public static void LogErrorFormat(Object context, string format, params object[] args) { Write(LogType.Error, Format(format, args), null); }
 
 		/// <summary>Logs "TypeName: message" with the exception's own stack trace.</summary>
 		public static void LogException(Exception exception) { LogException(exception, null); }
@@ -72,19 +59,7 @@ namespace UnityEngine
 			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
 		}
 
-		/// <summary>Logs an Assert message when the condition is false; nothing is thrown.</summary>
-		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
-		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message, null); }
-		public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, message, null); }
-
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
 
 		/// <summary>Pauses the editor in Unity; nothing here.</summary>
 		public static void Break() { }

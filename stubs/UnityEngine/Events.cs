@@ -13,7 +13,6 @@ namespace UnityEngine.Events
 
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-		public void RemoveAllListeners() { listeners.Clear(); }
 
 		public void Invoke()
 		{
@@ -28,7 +27,6 @@ namespace UnityEngine.Events
 
 		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
 		public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
-		public void RemoveAllListeners() { listeners.Clear(); }
 
 		public void Invoke(T0 arg0)
 		{

@@ -162,27 +162,11 @@ namespace UnityEngine
 			return FirstComponent(type);
 		}
 
-		public Component GetComponent(string type)
-		{
-			CheckAlive();
-			foreach (Component c in m_Components)
-				if (!c.m_Destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c;
-			return null;
-		}
-
 		public T[] GetComponents<T>()
 		{
 			CheckAlive();
 			List<T> list = new List<T>();
 			CollectOwn(typeof(T), list);
-			return list.ToArray();
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			CheckAlive();
-			List<Component> list = new List<Component>();
-			CollectOwn(type, list);
 			return list.ToArray();
 		}
 
@@ -199,8 +183,6 @@ namespace UnityEngine
 			Component c = GetComponentInChildren(typeof(T), includeInactive);
 			return c == null ? default(T) : (T)(object)c;
 		}
-
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
@@ -233,14 +215,6 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-		{
-			CheckAlive();
-			List<Component> list = new List<Component>();
-			CollectInChildren(this, type, includeInactive, list);
-			return list.ToArray();
-		}
-
 		static void CollectInChildren<T>(GameObject go, Type type, bool includeInactive, List<T> into)
 		{
 			if (includeInactive || go.activeInHierarchy)
@@ -256,8 +230,6 @@ namespace UnityEngine
 			Component c = GetComponentInParent(typeof(T), includeInactive);
 			return c == null ? default(T) : (T)(object)c;
 		}
-
-		public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
 
 		public Component GetComponentInParent(Type type, bool includeInactive)
 		{

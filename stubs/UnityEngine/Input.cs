@@ -32,49 +32,8 @@ namespace UnityEngine
 		public static bool GetKeyDown(KeyCode key) { return s_Held.Contains(key) && !s_Previous.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return !s_Held.Contains(key) && s_Previous.Contains(key); }
 
-		public static bool GetKey(string name) { return GetKey(KeyFromName(name)); }
-		public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
-		public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
-
 		/// <summary>Any key or mouse button held.</summary>
 		public static bool anyKey { get { return s_Held.Count > 0; } }
-
-		/// <summary>Any key or mouse button pressed in this frame.</summary>
-		public static bool anyKeyDown
-		{
-			get
-			{
-				foreach (KeyCode k in s_Held) if (!s_Previous.Contains(k)) return true;
-				return false;
-			}
-		}
-
-		/// <summary>The key for a name as Unity writes them: "a", "1", "[1]", "up", "left shift", "space", "mouse 0", "f1".</summary>
-		internal static KeyCode KeyFromName(string name)
-		{
-			if (name == null) throw new ArgumentNullException("name");
-			string n = name.Trim().ToLowerInvariant();
-			if (n.Length == 1 && n[0] >= '0' && n[0] <= '9') return (KeyCode)((int)KeyCode.Alpha0 + (n[0] - '0'));
-			if (n.Length == 3 && n[0] == '[' && n[2] == ']' && n[1] >= '0' && n[1] <= '9') return ParseKey("Keypad" + n[1], name);
-			switch (n)
-			{
-				case "up": return KeyCode.UpArrow;
-				case "down": return ParseKey("DownArrow", name);
-				case "left": return ParseKey("LeftArrow", name);
-				case "right": return ParseKey("RightArrow", name);
-				case "enter": return ParseKey("KeypadEnter", name);
-			}
-			if (n.StartsWith("mouse ")) return ParseKey("Mouse" + n.Substring(6).Trim(), name);
-			n = n.Replace("ctrl", "control").Replace("cmd", "command").Replace(" ", "");
-			return ParseKey(n, name);
-		}
-
-		static KeyCode ParseKey(string s, string original)
-		{
-			KeyCode k;
-			if (Enum.TryParse(s, true, out k) && Enum.IsDefined(typeof(KeyCode), k)) return k;
-			throw new ArgumentException("Input Key named: " + original + " is unknown");
-		}
 
 		// ------------------------------------------------------------------ buttons and axes
 
@@ -88,9 +47,7 @@ namespace UnityEngine
 			return s_Axes.TryGetValue(axisName, out v) ? v : 0f;
 		}
 
-		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
-
-		// ------------------------------------------------------------------ mouse and touch
+		// ------------------------------------------------------------------ mouse
 
 		public static Vector3 mousePosition { get { return s_MousePosition; } }
 
@@ -103,8 +60,6 @@ namespace UnityEngine
 			if (button < 0 || button > 6) throw new ArgumentException("Invalid mouse button index " + button + ".");
 			return (KeyCode)((int)KeyCode.Mouse0 + button);
 		}
-
-		public static int touchCount { get { return 0; } }
 
 		// ------------------------------------------------------------------ the host's side
 

@@ -419,7 +419,7 @@ namespace UnityEngine
 		{
 			Disable(c);
 			MonoBehaviour mb = c as MonoBehaviour;
-			if (mb != null) { Coroutines.StopAll(mb); Invokes.CancelAll(mb); }
+			if (mb != null) Coroutines.StopAll(mb);
 			if (c.m_Awoken && !c.m_DestroySent)
 			{
 				c.m_DestroySent = true;
@@ -443,7 +443,7 @@ namespace UnityEngine
 				foreach (Component c in g.m_Components.ToArray())
 				{
 					MonoBehaviour mb = c as MonoBehaviour;
-					if (mb != null) { Coroutines.StopAll(mb); Invokes.CancelAll(mb); }
+					if (mb != null) Coroutines.StopAll(mb);
 					if (c.m_Awoken && !c.m_DestroySent && !c.m_Destroyed)
 					{
 						c.m_DestroySent = true;
@@ -572,7 +572,6 @@ namespace UnityEngine
 				}
 				StartPass();
 				StandIn.RaiseBeforeUpdate();
-				Invokes.Run();
 				RunPhase(Phase.Update);
 				Coroutines.ResumeAfterUpdate();
 				StartPass();
@@ -607,7 +606,6 @@ namespace UnityEngine
 			s_Scriptables.Clear();
 			s_PendingDestroys.Clear();
 			Coroutines.Clear();
-			Invokes.Clear();
 		}
 	}
 }

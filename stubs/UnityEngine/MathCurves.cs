@@ -12,7 +12,6 @@ namespace UnityEngine
 		[SerializeField] float m_InTangent;
 		[SerializeField] float m_OutTangent;
 
-		public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
 		public Keyframe(float time, float value, float inTangent, float outTangent)
 		{
 			m_Time = time;
@@ -49,9 +48,6 @@ namespace UnityEngine
 				m_Keys = k;
 			}
 		}
-
-		public int length { get { return m_Keys == null ? 0 : m_Keys.Length; } }
-		public Keyframe this[int index] { get { return m_Keys[index]; } }
 
 		/// <summary>A straight line from (timeStart, valueStart) to (timeEnd, valueEnd).</summary>
 		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
@@ -117,34 +113,6 @@ namespace UnityEngine
 		{
 			m_ColorKeys = new[] { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
 			m_AlphaKeys = new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-		}
-
-		public GradientColorKey[] colorKeys
-		{
-			get { return (GradientColorKey[])(m_ColorKeys ?? new GradientColorKey[0]).Clone(); }
-			set
-			{
-				GradientColorKey[] k = value == null ? new GradientColorKey[0] : (GradientColorKey[])value.Clone();
-				Array.Sort(k, (a, b) => a.time.CompareTo(b.time));
-				m_ColorKeys = k;
-			}
-		}
-
-		public GradientAlphaKey[] alphaKeys
-		{
-			get { return (GradientAlphaKey[])(m_AlphaKeys ?? new GradientAlphaKey[0]).Clone(); }
-			set
-			{
-				GradientAlphaKey[] k = value == null ? new GradientAlphaKey[0] : (GradientAlphaKey[])value.Clone();
-				Array.Sort(k, (a, b) => a.time.CompareTo(b.time));
-				m_AlphaKeys = k;
-			}
-		}
-
-		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-		{
-			this.colorKeys = colorKeys;
-			this.alphaKeys = alphaKeys;
 		}
 
 		public Color Evaluate(float time)

@@ -20,10 +20,8 @@ namespace UnityEngine
 			m_Width = width;
 			m_Height = height;
 		}
-		public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 
 		public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
-		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) { return new Rect(xmin, ymin, xmax - xmin, ymax - ymin); }
 
 		public float x { get { return m_XMin; } set { m_XMin = value; } }
 		public float y { get { return m_YMin; } set { m_YMin = value; } }
@@ -37,28 +35,6 @@ namespace UnityEngine
 			get { return new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); }
 			set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
 		}
-		public Vector2 min { get { return new Vector2(xMin, yMin); } set { xMin = value.x; yMin = value.y; } }
-		public Vector2 max { get { return new Vector2(xMax, yMax); } set { xMax = value.x; yMax = value.y; } }
-
-		/// <summary>Setting a side moves only that side.</summary>
-		public float xMin { get { return m_XMin; } set { float oldMax = xMax; m_XMin = value; m_Width = oldMax - m_XMin; } }
-		public float yMin { get { return m_YMin; } set { float oldMax = yMax; m_YMin = value; m_Height = oldMax - m_YMin; } }
-		public float xMax { get { return m_XMin + m_Width; } set { m_Width = value - m_XMin; } }
-		public float yMax { get { return m_YMin + m_Height; } set { m_Height = value - m_YMin; } }
-
-		/// <summary>Inside, with the lower edges included and the upper ones left out.</summary>
-		public bool Contains(Vector2 point)
-		{
-			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		}
-		public bool Contains(Vector3 point) { return Contains(new Vector2(point.x, point.y)); }
-		public bool Overlaps(Rect other)
-		{
-			return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-		}
-
-		public static bool operator ==(Rect lhs, Rect rhs) { return lhs.Equals(rhs); }
-		public static bool operator !=(Rect lhs, Rect rhs) { return !lhs.Equals(rhs); }
 		public bool Equals(Rect other)
 		{
 			return m_XMin.Equals(other.m_XMin) && m_YMin.Equals(other.m_YMin) && m_Width.Equals(other.m_Width) && m_Height.Equals(other.m_Height);
@@ -87,7 +63,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-		public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
 		public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
 		public Vector3 min { get { return m_Center - m_Extents; } set { SetMinMax(value, max); } }
 		public Vector3 max { get { return m_Center + m_Extents; } set { SetMinMax(min, value); } }
@@ -104,22 +79,6 @@ namespace UnityEngine
 			Vector3 lo = min, hi = max;
 			return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
 		}
-		public bool Intersects(Bounds other)
-		{
-			Vector3 lo = min, hi = max, olo = other.min, ohi = other.max;
-			return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
-		}
-		public void Encapsulate(Vector3 point) { SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point)); }
-		public void Encapsulate(Bounds bounds)
-		{
-			Encapsulate(bounds.min);
-			Encapsulate(bounds.max);
-		}
-		public void Expand(float amount) { m_Extents += new Vector3(amount, amount, amount) * 0.5f; }
-		public Vector3 ClosestPoint(Vector3 point) { return Vector3.Max(min, Vector3.Min(max, point)); }
-
-		public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs.center == rhs.center && lhs.extents == rhs.extents; }
-		public static bool operator !=(Bounds lhs, Bounds rhs) { return !(lhs == rhs); }
 		public bool Equals(Bounds other) { return m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents); }
 		public override bool Equals(object other) { return other is Bounds && Equals((Bounds)other); }
 		public override int GetHashCode() { return m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2); }
@@ -141,8 +100,6 @@ namespace UnityEngine
 
 		public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
 		public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
-
-		public Vector3 GetPoint(float distance) { return m_Origin + m_Direction * distance; }
 
 		public override string ToString() { return "Origin: " + m_Origin.ToString() + ", Dir: " + m_Direction.ToString(); }
 	}

@@ -43,7 +43,6 @@ namespace UnityEngine.Networking
 		bool m_Disposed;
 		string m_Error;
 		bool m_NetworkError;
-		long m_ResponseCode;
 
 		sealed class Fetched
 		{
@@ -64,8 +63,6 @@ namespace UnityEngine.Networking
 			return r;
 		}
 
-		public string url { get { return m_Url; } }
-
 		public DownloadHandler downloadHandler { get; set; }
 
 		public bool isDone { get { return m_IsDone; } }
@@ -84,11 +81,6 @@ namespace UnityEngine.Networking
 		public string error { get { return m_Error; } }
 
 		public bool isNetworkError { get { return m_NetworkError; } }
-
-		public bool isHttpError { get { return m_ResponseCode >= 400; } }
-
-		/// <summary>The HTTP status (200 for a file read); 0 before a response or without one.</summary>
-		public long responseCode { get { return m_ResponseCode; } }
 
 		/// <summary>Starts the download; the operation completes when the result is handed over.</summary>
 		public UnityWebRequestAsyncOperation SendWebRequest()
@@ -166,7 +158,6 @@ namespace UnityEngine.Networking
 			else
 			{
 				Fetched f = m_Task.Result;
-				m_ResponseCode = f.status;
 				if (f.status >= 400)
 					m_Error = "HTTP/1.1 " + f.status + " " + (f.reason ?? "");
 				else if (downloadHandler != null)

@@ -30,8 +30,6 @@ namespace UnityEngine
 		internal virtual string NameOf() { return m_Name ?? ""; }
 		internal virtual void SetName(string value) { m_Name = value; }
 
-		public int GetInstanceID() { return m_InstanceID; }
-
 		internal void RenewInstanceID() { m_InstanceID = s_NextInstanceID++; }
 
 		/// <summary>A member-wise copy with its own identity (for Instantiate of plain assets).</summary>
@@ -141,11 +139,6 @@ namespace UnityEngine
 			Engine.QueueDestroy(obj, 0f);
 		}
 
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-		{
-			Engine.DestroyNow(obj);
-		}
-
 		public static void DestroyImmediate(Object obj)
 		{
 			Engine.DestroyNow(obj);
@@ -170,60 +163,22 @@ namespace UnityEngine
 
 		// ---------------------------------------------------------------- Find
 
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			foreach (Object o in Engine.FindObjects(typeof(T), false)) return (T)o;
-			return null;
-		}
-
-		public static T FindObjectOfType<T>(bool includeInactive) where T : Object
-		{
-			foreach (Object o in Engine.FindObjects(typeof(T), includeInactive)) return (T)o;
-			return null;
-		}
-
-		public static Object FindObjectOfType(Type type)
-		{
-			foreach (Object o in Engine.FindObjects(type, false)) return o;
-			return null;
-		}
-
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			List<T> list = new List<T>();
 			foreach (Object o in Engine.FindObjects(typeof(T), false)) list.Add((T)o);
 			return list.ToArray();
 		}
-
-		public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
-		{
-			List<T> list = new List<T>();
-			foreach (Object o in Engine.FindObjects(typeof(T), includeInactive)) list.Add((T)o);
-			return list.ToArray();
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return new List<Object>(Engine.FindObjects(type, false)).ToArray();
-		}
-
-		public static Object[] FindObjectsOfType(Type type, bool includeInactive)
-		{
-			return new List<Object>(Engine.FindObjects(type, includeInactive)).ToArray();
-		}
 	}
 
 	public class UnityException : Exception
 	{
-		public UnityException() { }
 		public UnityException(string message) : base(message) { }
-		public UnityException(string message, Exception inner) : base(message, inner) { }
 	}
 
 	/// <summary>Thrown when an engine member of a destroyed object is used.</summary>
 	public class MissingReferenceException : Exception
 	{
-		public MissingReferenceException() { }
 		public MissingReferenceException(string message) : base(message) { }
 	}
 }

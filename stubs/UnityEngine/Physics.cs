@@ -5,13 +5,12 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	/// <summary>
-	/// A 3D physics shape on a GameObject. The shapes that queries meet are BoxCollider and
-	/// SphereCollider; they follow their transform (world position, rotation and lossy scale).
+	/// A 3D physics shape on a GameObject. The shape that queries meet is BoxCollider; it follows its
+	/// transform (world position, rotation and lossy scale).
 	/// </summary>
 	public class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
-		public bool isTrigger { get; set; }
 
 		/// <summary>True when queries see it: enabled, alive, on an object active in a scene.</summary>
 		internal bool IsQueryable()
@@ -118,67 +117,11 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>A ball given by its center in local space and a radius scaled by the largest axis of the lossy scale.</summary>
-	public class SphereCollider : Collider
-	{
-		public Vector3 center { get; set; } = Vector3.zero;
-		public float radius { get; set; } = 0.5f;
-
-		void WorldSphere(out Vector3 worldCenter, out float worldRadius)
-		{
-			Transform t = m_GameObject.m_Transform;
-			Vector3 s = t.lossyScale;
-			worldCenter = t.TransformPoint(center);
-			worldRadius = Math.Abs(radius) * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-		}
-
-		internal override bool RaycastShape(Vector3 origin, Vector3 direction, float maxDistance, out float distance, out Vector3 normal)
-		{
-			distance = 0f;
-			normal = Vector3.zero;
-			Vector3 c;
-			float r;
-			WorldSphere(out c, out r);
-			Vector3 m = origin - c;
-			float cc = Vector3.Dot(m, m) - r * r;
-			if (cc < 0f) return false; // starts inside
-			float b = Vector3.Dot(m, direction);
-			if (b > 0f) return false; // pointing away
-			float disc = b * b - cc;
-			if (disc < 0f) return false;
-			float t = -b - (float)Math.Sqrt(disc);
-			if (t < 0f) t = 0f;
-			if (t > maxDistance) return false;
-			distance = t;
-			Vector3 p = origin + direction * t;
-			normal = r > 0f ? (p - c).normalized : -direction;
-			return true;
-		}
-
-		internal override Vector3 ClosestPointOnShape(Vector3 point)
-		{
-			Vector3 c;
-			float r;
-			WorldSphere(out c, out r);
-			Vector3 d = point - c;
-			float len = d.magnitude;
-			return len <= r ? point : c + d * (r / len);
-		}
-
-		internal override Bounds WorldBounds()
-		{
-			Vector3 c;
-			float r;
-			WorldSphere(out c, out r);
-			return new Bounds(c, new Vector3(r, r, r) * 2f);
-		}
-	}
-
 	/// <summary>
-	/// 3D physics queries against the colliders of active objects (enabled ones only): rays meet boxes and
-	/// spheres (not from inside), the nearest hit first. Layers are picked by a mask (bit n for layer n);
-	/// without one, rays skip the Ignore Raycast layer (2). Trigger colliders are met while
-	/// queriesHitTriggers is true (the default, as in Unity).
+	/// 3D physics queries against the colliders of active objects (enabled ones only): rays meet boxes (not
+	/// from inside), the nearest hit first. Layers are picked by a mask (bit n for layer n);
+	/// without one, rays skip the Ignore Raycast layer (2). Trigger colliders are met (Unity's
+	/// default).
 	/// </summary>
 	public static class Physics
 	{
@@ -188,14 +131,12 @@ namespace UnityEngine
 
 		static readonly Vector3 s_DefaultGravity = new Vector3(0f, -9.81f, 0f);
 		static Vector3 s_Gravity = s_DefaultGravity;
-		static bool s_QueriesHitTriggers = true;
 
 		static Physics()
 		{
 			StandIn.Resetting += () =>
 			{
 				s_Gravity = s_DefaultGravity;
-				s_QueriesHitTriggers = true;
 			};
 		}
 
@@ -204,13 +145,6 @@ namespace UnityEngine
 		{
 			get { return s_Gravity; }
 			set { s_Gravity = value; }
-		}
-
-		/// <summary>Whether queries meet trigger colliders (default true); Reset restores it.</summary>
-		public static bool queriesHitTriggers
-		{
-			get { return s_QueriesHitTriggers; }
-			set { s_QueriesHitTriggers = value; }
 		}
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
@@ -252,7 +186,6 @@ namespace UnityEngine
 				Collider c = (Collider)o;
 				if (!c.IsQueryable()) continue;
 				if ((layerMask & (1 << (c.m_GameObject.m_Layer & 31))) == 0) continue;
-				if (c.isTrigger && !s_QueriesHitTriggers) continue;
 				list.Add(c);
 			}
 			return list;
@@ -298,14 +231,12 @@ namespace UnityEngine
 	public class Collider2D : Component
 	{
 		public bool enabled { get; set; } = true;
-		public bool isTrigger { get; set; }
 	}
 
 	/// <summary>What an OnCollision* message tells about the other side of a 3D contact.</summary>
 	public class Collision
 	{
 		public Collider collider { get; internal set; }
-		public Vector3 relativeVelocity { get; internal set; }
 
 		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
@@ -316,9 +247,6 @@ namespace UnityEngine
 	{
 		/// <summary>The other collider.</summary>
 		public Collider2D collider { get; internal set; }
-		/// <summary>The collider of the object receiving the message.</summary>
-		public Collider2D otherCollider { get; internal set; }
-		public Vector2 relativeVelocity { get; internal set; }
 
 		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
@@ -335,17 +263,14 @@ namespace UnityEngine
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
 
-	/// <summary>Where a 2D ray met a collider; true when it met one.</summary>
+	/// <summary>Where a 2D ray met a collider.</summary>
 	public struct RaycastHit2D
 	{
 		public Vector2 point { get; set; }
 		public Vector2 normal { get; set; }
 		public float distance { get; set; }
-		public float fraction { get; set; }
 		public Collider2D collider { get; set; }
 
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
-
-		public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
 	}
 }

@@ -20,30 +20,12 @@ namespace UnityEngine.SceneManagement
 
 		internal SceneData Data { get { return SceneRegistry.Get(m_Handle); } }
 
-		public int handle { get { return m_Handle; } }
-
 		public string name { get { SceneData d = Data; return d == null ? null : d.name; } }
-
-		public string path { get { SceneData d = Data; return d == null ? null : d.path; } }
 
 		public int buildIndex { get { SceneData d = Data; return d == null ? -1 : d.buildIndex; } }
 
-		public bool isLoaded { get { SceneData d = Data; return d != null && d.loaded; } }
-
 		public bool IsValid() { SceneData d = Data; return d != null && d.valid; }
 
-		public int rootCount { get { SceneData d = Data; return d == null ? 0 : d.roots.Count; } }
-
-		public GameObject[] GetRootGameObjects()
-		{
-			SceneData d = Data;
-			if (d == null || !d.valid) throw new ArgumentException("The scene is invalid.");
-			if (!d.loaded) throw new ArgumentException("The scene is not loaded.");
-			return d.roots.ToArray();
-		}
-
-		public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
-		public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
 		public bool Equals(Scene other) { return m_Handle == other.m_Handle; }
 		public override bool Equals(object other) { return other is Scene && Equals((Scene)other); }
 		public override int GetHashCode() { return m_Handle; }
@@ -70,15 +52,6 @@ namespace UnityEngine.SceneManagement
 		public static int sceneCountInBuildSettings { get { return SceneRegistry.s_Build.Count; } }
 
 		public static Scene GetActiveScene() { return new Scene(SceneRegistry.ActiveSceneData.handle); }
-
-		public static bool SetActiveScene(Scene scene)
-		{
-			SceneData d = scene.Data;
-			if (d == null || !d.loaded || !SceneRegistry.s_Loaded.Contains(d))
-				throw new ArgumentException("SceneManager.SetActiveScene failed; scene '" + scene.name + "' is not loaded and therefore cannot be set active");
-			SceneRegistry.SetActive(d);
-			return true;
-		}
 
 		public static Scene GetSceneAt(int index)
 		{
@@ -107,22 +80,16 @@ namespace UnityEngine.SceneManagement
 			SceneRegistry.EnqueueNamed(sceneName, mode, true);
 		}
 
-		public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
-
 		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
 		{
 			if (sceneBuildIndex < 0 || sceneBuildIndex >= SceneRegistry.s_Build.Count) { SceneRegistry.ReportMissing("#" + sceneBuildIndex); return; }
 			SceneRegistry.Enqueue(sceneBuildIndex, mode, true);
 		}
 
-		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{
 			return SceneRegistry.EnqueueNamed(sceneName, mode, false);
 		}
-
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single); }
 
 		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
 		{
@@ -196,11 +163,6 @@ namespace UnityEngine.SceneManagement
 			if (buildIndex < 0 || buildIndex >= SceneRegistry.s_Build.Count) return "";
 			return SceneRegistry.s_Build[buildIndex].path;
 		}
-
-		public static int GetBuildIndexByScenePath(string scenePath)
-		{
-			return SceneRegistry.BuildIndexOf(scenePath);
-		}
 	}
 }
 
@@ -224,8 +186,6 @@ namespace UnityEngine
 
 		/// <summary>While false, a scene load stops at progress 0.9 and is not done.</summary>
 		public bool allowSceneActivation { get; set; }
-
-		public int priority { get; set; }
 
 		/// <summary>Raised when the operation is done; a handler added after that is called at once.</summary>
 		public event Action<AsyncOperation> completed
@@ -491,7 +451,6 @@ namespace UnityEngine
 			SceneData scene = NewScene(e.name, e.path, o.buildIndex);
 			s_Loaded.Add(scene);
 			SetActive(scene);
-			Time.MarkLevelLoaded();
 			SceneManager.RaiseLoaded(new Scene(scene.handle), o.mode);
 			o.op.Complete();
 		}

@@ -11,7 +11,7 @@ namespace UnityEngine
 	///
 	/// A frame (Step) runs: input and time of the frame; scene loads; Start of the behaviours not yet
 	/// started; the fixed steps that the frame's time has reached (FixedUpdate, then coroutines waiting
-	/// for WaitForFixedUpdate); Invoke calls that are due; Update; coroutines resuming (null,
+	/// for WaitForFixedUpdate); Update; coroutines resuming (null,
 	/// WaitForSeconds, nested ones, custom waits, AsyncOperation); LateUpdate; WaitForEndOfFrame
 	/// coroutines; then the Destroys that are due. Awake and OnEnable run when a component is added to
 	/// an active object, or when its object becomes active.

@@ -5,7 +5,7 @@ namespace UnityEngine
 {
 	/// <summary>
 	/// The stand-in's clock, driven by StandIn.Step: every frame adds its delta time (times timeScale to
-	/// the scaled clock). Real time is the same simulated clock, unscaled, so runs are reproducible.
+	/// the scaled clock).
 	/// Fixed steps happen at 0, fixedDeltaTime, 2*fixedDeltaTime, ... of scaled time, as many in a frame
 	/// as the frame's time has reached; inside FixedUpdate time and deltaTime are the fixed ones.
 	/// </summary>
@@ -15,29 +15,19 @@ namespace UnityEngine
 		static double s_FixedTime;
 		static double s_NextFixed;
 		static bool s_InFixed;
-		static double s_Unscaled;
 		static float s_DeltaTime;
-		static float s_UnscaledDeltaTime;
 		static float s_TimeScale = 1f;
 		static float s_FixedDeltaTime = 0.02f;
-		static double s_LevelLoadTime;
 		internal static int s_FrameCount;
 		internal static int s_FixedStepCount;
 
 		/// <summary>Current scaled time (the fixed time inside a fixed step).</summary>
 		internal static double s_Time { get { return s_InFixed ? s_FixedTime : s_FrameTime; } }
-		internal static double s_Realtime { get { return s_Unscaled; } }
 
 		public static float time { get { return (float)s_Time; } }
-		public static double timeAsDouble { get { return s_Time; } }
 		public static float deltaTime { get { return s_InFixed ? s_FixedDeltaTime : s_DeltaTime; } }
-		public static float unscaledTime { get { return (float)s_Unscaled; } }
-		public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
-		public static float smoothDeltaTime { get { return s_DeltaTime; } }
 		public static float fixedTime { get { return (float)s_FixedTime; } }
 		public static int frameCount { get { return s_FrameCount; } }
-		public static float realtimeSinceStartup { get { return (float)s_Unscaled; } }
-		public static float timeSinceLevelLoad { get { return (float)(s_Time - s_LevelLoadTime); } }
 
 		public static float timeScale
 		{
@@ -58,9 +48,7 @@ namespace UnityEngine
 		internal static void BeginFrame(float dt)
 		{
 			s_FrameCount++;
-			s_UnscaledDeltaTime = dt;
 			s_DeltaTime = dt * s_TimeScale;
-			s_Unscaled += dt;
 			s_FrameTime += s_DeltaTime;
 		}
 
@@ -79,20 +67,15 @@ namespace UnityEngine
 
 		internal static void EndFixedStep() { s_InFixed = false; }
 
-		internal static void MarkLevelLoaded() { s_LevelLoadTime = s_FrameTime; }
-
 		internal static void Reset()
 		{
 			s_FrameTime = 0;
 			s_FixedTime = 0;
 			s_NextFixed = 0;
 			s_InFixed = false;
-			s_Unscaled = 0;
 			s_DeltaTime = 0f;
-			s_UnscaledDeltaTime = 0f;
 			s_TimeScale = 1f;
 			s_FixedDeltaTime = 0.02f;
-			s_LevelLoadTime = 0;
 			s_FrameCount = 0;
 			s_FixedStepCount = 0;
 		}

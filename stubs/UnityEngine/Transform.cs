@@ -66,16 +66,6 @@ namespace UnityEngine
 
 		static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
-		public Transform root
-		{
-			get
-			{
-				Transform t = this;
-				while (t.m_Parent != null) t = t.m_Parent;
-				return t;
-			}
-		}
-
 		public int childCount { get { return m_Children.Count; } }
 
 		public Transform GetChild(int index)
@@ -140,13 +130,6 @@ namespace UnityEngine
 
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
-		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
-		public void DetachChildren()
-		{
-			foreach (Transform c in m_Children.ToArray()) c.SetParent(null, true);
-		}
-
 		/// <summary>Enumerates the children by index, as Unity does (changes while enumerating shift it).</summary>
 		public IEnumerator GetEnumerator()
 		{
@@ -166,18 +149,6 @@ namespace UnityEngine
 		{
 			get { return m_LocalRotation; }
 			set { m_LocalRotation = Quaternion.Normalize(value); }
-		}
-
-		public Vector3 localScale
-		{
-			get { return m_LocalScale; }
-			set { m_LocalScale = value; }
-		}
-
-		public Vector3 localEulerAngles
-		{
-			get { return m_LocalRotation.eulerAngles; }
-			set { m_LocalRotation = Quaternion.Euler(value); }
 		}
 
 		// ------------------------------------------------------------------ world values
@@ -236,8 +207,6 @@ namespace UnityEngine
 			return m_Parent == null ? local : m_Parent.TransformPoint(local);
 		}
 
-		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
-
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			Vector3 inParent = m_Parent == null ? p : m_Parent.InverseTransformPoint(p);
@@ -245,61 +214,7 @@ namespace UnityEngine
 			return new Vector3(Div(v.x, m_LocalScale.x), Div(v.y, m_LocalScale.y), Div(v.z, m_LocalScale.z));
 		}
 
-		public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
-
-		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
-
-		public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
-
-		public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
-
-		public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
-
-		public Vector3 TransformVector(Vector3 vector)
-		{
-			Vector3 v = m_LocalRotation * Vector3.Scale(m_LocalScale, vector);
-			return m_Parent == null ? v : m_Parent.TransformVector(v);
-		}
-
-		public Vector3 InverseTransformVector(Vector3 vector)
-		{
-			Vector3 inParent = m_Parent == null ? vector : m_Parent.InverseTransformVector(vector);
-			Vector3 v = Quaternion.Inverse(m_LocalRotation) * inParent;
-			return new Vector3(Div(v.x, m_LocalScale.x), Div(v.y, m_LocalScale.y), Div(v.z, m_LocalScale.z));
-		}
-
 		// ------------------------------------------------------------------ moving
-
-		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-
-		public void Translate(Vector3 translation, Space relativeTo)
-		{
-			if (relativeTo == Space.World) position += translation;
-			else position += TransformDirection(translation);
-		}
-
-		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-
-		public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
-
-		public void Translate(Vector3 translation, Transform relativeTo)
-		{
-			if (relativeTo != null) position += relativeTo.TransformDirection(translation);
-			else position += translation;
-		}
-
-		public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
-
-		public void Rotate(Vector3 eulers, Space relativeTo)
-		{
-			Quaternion q = Quaternion.Euler(eulers);
-			if (relativeTo == Space.Self) localRotation = m_LocalRotation * q;
-			else rotation = q * rotation;
-		}
-
-		public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self); }
-
-		public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) { Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo); }
 
 		public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
 
@@ -307,32 +222,6 @@ namespace UnityEngine
 		{
 			if (relativeTo == Space.Self) localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
 			else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-		}
-
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
-		}
-
-		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-
-		public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
-
-		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-		{
-			Vector3 d = worldPosition - position;
-			if (d.x == 0f && d.y == 0f && d.z == 0f) return;
-			rotation = Quaternion.LookRotation(d, worldUp);
-		}
-
-		public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-		{
-			this.rotation = rotation;
-			this.position = position;
 		}
 	}
 
@@ -352,22 +241,6 @@ namespace UnityEngine
 		public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
 		public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; } }
 		public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; } }
-
-		/// <summary>The rectangle in local space: its size is sizeDelta plus the parent's size times the anchors' spread.</summary>
-		public Rect rect
-		{
-			get
-			{
-				Vector2 size = m_SizeDelta;
-				RectTransform p = m_Parent as RectTransform;
-				if (p != null)
-				{
-					Rect pr = p.rect;
-					size = new Vector2(size.x + pr.width * (m_AnchorMax.x - m_AnchorMin.x), size.y + pr.height * (m_AnchorMax.y - m_AnchorMin.y));
-				}
-				return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
-			}
-		}
 
 		internal void CopyRectFrom(RectTransform o)
 		{
