@@ -95,15 +95,14 @@ namespace EldeVia
 		public DelayedCall CallLater(Action<object[]> callback, float seconds)
 		{
 			DelayedCall call = new DelayedCall(this);
-			call.coroutine = StartCoroutine(RunLater(call, callback, seconds));
+			call.coroutine = StartCoroutine(RunLater(callback, seconds));
 			return call;
 		}
 
-		IEnumerator RunLater(DelayedCall call, Action<object[]> callback, float seconds)
+		IEnumerator RunLater(Action<object[]> callback, float seconds)
 		{
 			yield return new WaitForSeconds(seconds);
-			if (!call.cancelled)
-				callback(new object[0]);
+			callback(new object[0]);
 		}
 	}
 
@@ -113,7 +112,6 @@ namespace EldeVia
 	public class DelayedCall
 	{
 		internal Coroutine coroutine;
-		internal bool cancelled;
 		Conductor conductor;
 
 		internal DelayedCall(Conductor conductor)
@@ -123,7 +121,6 @@ namespace EldeVia
 
 		public void Cancel()
 		{
-			cancelled = true;
 			if (conductor != null && coroutine != null)
 				conductor.StopCoroutine(coroutine);
 		}
