@@ -177,7 +177,6 @@ public class DeferredList : Deferred
 		remain = 0;
 		ready = false;
 
-		int i = 0;
 		foreach (object d in dfrds)
 		{
 			if (!(d is Deferred))
@@ -189,7 +188,7 @@ public class DeferredList : Deferred
 			{
 				// It's a deferred. Add it in and add a callback.
 				results.Add(new DeferredListEntry(false, null));
-				(d as Deferred).AddBoth(GotResult, new object[1] { i++ });
+				(d as Deferred).AddBoth(GotResult, new object[1] { results.Count - 1 });
 				remain++;
 			}
 		}

@@ -26,7 +26,7 @@ namespace EldeVia.CAT
         {
             List<ValidationResult> errorsFromBase = base.Validate();
 
-            ValidateField(nameof(prefName));
+            errorsFromBase.AddRange(ValidateField(nameof(prefName)));
 
             // Only a literal empty name is caught; a referenced name can only be checked at run
             // time.

@@ -48,8 +48,8 @@ namespace EldeVia.CAT
         {
             List<ValidationResult> errorsFromBase = base.Validate();
 
-            ValidateField(nameof(prefName));
-            ValidateField(nameof(storeIn));
+            errorsFromBase.AddRange(ValidateField(nameof(prefName)));
+            errorsFromBase.AddRange(ValidateField(nameof(storeIn)));
 
             if (!prefName.IsReference && prefName.value == string.Empty)
             {

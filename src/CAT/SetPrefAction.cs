@@ -48,8 +48,8 @@ namespace EldeVia.CAT
         {
             List<ValidationResult> errorsFromBase = base.Validate();
 
-            ValidateField(nameof(prefName));
-            ValidateField(nameof(value));
+            errorsFromBase.AddRange(ValidateField(nameof(prefName)));
+            errorsFromBase.AddRange(ValidateField(nameof(value)));
 
             if (!prefName.IsReference && prefName.value == string.Empty)
             {

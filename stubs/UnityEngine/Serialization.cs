@@ -170,8 +170,8 @@ namespace UnityEngine
 
 		// ------------------------------------------------------------------ set-up
 
-		/// <summary>Fills the serialized fields that Unity never leaves null: [Serializable] class fields get
-		/// new instances (recursively), null lists and arrays empty ones.</summary>
+		/// <summary>Fills the serialized fields that Unity never leaves null: strings get "", [Serializable]
+		/// class fields new instances (recursively), null lists and arrays empty ones.</summary>
 		internal static void SetUp(object target)
 		{
 			SetUp(target, 0, new HashSet<object>(ReferenceEqualityComparer.Instance));
@@ -186,6 +186,12 @@ namespace UnityEngine
 				FieldInfo f = p.field;
 				switch (p.kind)
 				{
+					case Kind.Plain:
+					{
+						if (f.FieldType == typeof(string) && f.GetValue(target) == null)
+							f.SetValue(target, "");
+						break;
+					}
 					case Kind.Class:
 					{
 						object v = f.GetValue(target);

@@ -67,6 +67,20 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void DeferredListPutsEachResultInItsOwnSlotBesidePlainValues()
+		{
+			Deferred first = new Deferred(), second = new Deferred();
+			List<DeferredListEntry> entries = null;
+			new DeferredList(new object[] { first, "plain", second }).AddCallback((res, args) => { entries = (List<DeferredListEntry>)res; return res; });
+			first.Callback(11);
+			Exception error = new Exception("lost");
+			second.Errback(error);
+
+			Assert.Equal(new object[] { 11, "plain", error }, entries.ConvertAll(e => e.result));
+			Assert.Equal(new[] { true, true, false }, entries.ConvertAll(e => e.isSuccess));
+		}
+
+		[Fact]
 		public void ACallbackThatReturnsADeferredHoldsTheChainUntilItResolves()
 		{
 			Deferred inner = new Deferred();

@@ -42,6 +42,18 @@ namespace EldeVia.Tests
 			Assert.False(HasPref(options, "prefPlayerName"));
 		}
 
+		[Fact]
+		public void APrefActionReportsAnUnsetNameAndItsFieldsOwnProblems()
+		{
+			StandIn.Reset();
+			SetPrefAction set = new GameObject("Set").AddComponent<SetPrefAction>();
+			set.value.target.type = CATargetType.Owner;
+			List<ValidationResult> results = set.Validate();
+			Assert.Contains(results, r => r.name == "prefName" && r.message == "No name is set, so this will not work.");
+			// The value field's own problem reaches the action's results too.
+			Assert.Contains(results, r => r.name == "value" && r.message == "Reference Name must be set.");
+		}
+
 		/// <summary>An options object whose ValueHolder holds Volume, PlayerName and Level.</summary>
 		static GameObject Options(float volume, string playerName, int level)
 		{

@@ -50,6 +50,11 @@ namespace EldeVia.Tests
 			IntegerValueComponent gold = Chest();
 			StandIn.Step();
 
+			// Values whose saved form is not their own type (a struct, a list of floats) and one after them.
+			GameObject chest = gold.transform.parent.gameObject;
+			chest.GetComponentInChildren<Vector3ValueComponent>().value = new Vector3(1f, 2.5f, -3f);
+			chest.GetComponentInChildren<FloatListValueComponent>().value = new List<float> { 0.5f, 2f };
+			chest.GetComponentInChildren<StringValueComponent>().value = "Ann";
 			gold.SetValue(new CATContext(gold.gameObject), 25);
 			StandIn.RunSeconds(0.6f);
 
@@ -60,6 +65,10 @@ namespace EldeVia.Tests
 			IStorageService storage = conductor.GetLocalServiceByInterface<IStorageService>();
 			storage.Load<ValueHolder>(new List<string> { "chest1" }, gold.transform.parent.gameObject);
 			Assert.Equal(25, gold.value);
+			chest = gold.transform.parent.gameObject;
+			Assert.Equal(new Vector3(1f, 2.5f, -3f), chest.GetComponentInChildren<Vector3ValueComponent>().value);
+			Assert.Equal(new List<float> { 0.5f, 2f }, chest.GetComponentInChildren<FloatListValueComponent>().value);
+			Assert.Equal("Ann", chest.GetComponentInChildren<StringValueComponent>().value);
 		}
 
 		[Fact]
@@ -137,6 +146,9 @@ namespace EldeVia.Tests
 			GameObject go = new GameObject("Chest");
 			IntegerValueComponent gold = Scene.Child<IntegerValueComponent>(go, "Gold");
 			gold.persist = true;
+			Scene.Child<Vector3ValueComponent>(go, "Spot").persist = true;
+			Scene.Child<FloatListValueComponent>(go, "Weights").persist = true;
+			Scene.Child<StringValueComponent>(go, "Owner").persist = true;
 			ValueHolder holder = go.AddComponent<ValueHolder>();
 			holder.storageLevel = StorageLevel.Global;
 			holder.storageKey = "chest1";

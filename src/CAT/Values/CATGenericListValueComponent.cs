@@ -130,12 +130,13 @@ namespace EldeVia.CAT.Values
                 value = new List<T>(tArray);
                 return;
             }
-            // Other shapes leave the value as it was; a missing key throws.
-            object[] objArray = state["value"] as object[];
+            // Other arrays (numbers in their widest form, saved structs) are turned back item by
+            // item; a missing key throws.
+            System.Array objArray = state["value"] as System.Array;
             if (objArray != null)
             {
-                // Each element is cast, so a wrong element type throws here.
-                value = objArray.ToList<object>().Cast<T>().ToList<T>();
+                // Each element is converted, so a wrong element type throws here.
+                value = objArray.Cast<object>().Select(item => (T)FromSaved(item, typeof(T))).ToList<T>();
             }
         }
     }

@@ -64,7 +64,29 @@ namespace EldeVia.CAT.Values
         public override void SetState(IStorageService service, Dictionary<string, object> state)
         {
             // A missing key or a value of the wrong type throws.
-            value = (T)state["value"];
+            value = (T)FromSaved(state["value"], typeof(T));
+        }
+
+        /// <summary>
+        /// Turns a value back into the type that GetState saved it from: the storage service gives
+        /// numbers back in their widest form and a struct (Vector3, Quaternion, Color...) as a
+        /// dictionary of its fields.
+        /// </summary>
+        protected static object FromSaved(object saved, System.Type type)
+        {
+            if (saved == null || type.IsInstanceOfType(saved))
+                return saved;
+            Dictionary<string, object> fields = saved as Dictionary<string, object>;
+            if (fields == null)
+                return System.Convert.ChangeType(saved, type);
+            object result = System.Activator.CreateInstance(type);
+            foreach (KeyValuePair<string, object> field in fields)
+            {
+                System.Reflection.FieldInfo info = type.GetField(field.Key);
+                if (info != null)
+                    info.SetValue(result, FromSaved(field.Value, info.FieldType));
+            }
+            return result;
         }
     }
 }
