@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using UnityEngine;
+using EldeVia.CAT;
+using EldeVia.Name;
+using EldeVia.RPG.AttackSlot;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class AttackSlotTests
+	{
+		static T Action<T>(GameObject owner) where T : Component
+		{
+			return Scene.Child<T>(owner, typeof(T).Name);
+		}
+
+		static void Reserve(GameObject wolf)
+		{
+			ReserveAttackSlotAction reserve = Action<ReserveAttackSlotAction>(wolf);
+			reserve.attacker = new CATarget(CATargetType.Owner);
+			reserve.target = new CATarget(CATargetType.Named, "Boss");
+			reserve.Run(new CATContext(wolf));
+		}
+
+		[Fact]
+		public void EachAttackerGetsItsOwnSlotUntilTheyAreTakenAndTheTriggerAnswersWhenOneIsFreed()
+		{
+			Scene.Start(typeof(NameService));
+			GameObject boss = new GameObject("Boss");
+			boss.transform.position = new Vector3(10, 0, 0);
+			AttackSlotManager slots = boss.AddComponent<AttackSlotManager>();
+			slots.slotCount = 2;
+			slots.distance = 2;
+			GameObject[] wolves = { new GameObject("Wolf"), new GameObject("Wolf"), new GameObject("Wolf") };
+			wolves[0].transform.position = new Vector3(10, 0, 5);
+			wolves[1].transform.position = new Vector3(10, 0, -5);
+
+			Reserve(wolves[0]);
+			Reserve(wolves[1]);
+			Reserve(wolves[2]);
+			// The nearest free slot: the one in front (+z) for the first wolf, behind for the second.
+			Assert.Equal(new Vector3(10, 0, 2), slots.GetSlotPosition(wolves[0]));
+			Assert.Equal(new Vector3(10, 0, -2), slots.GetSlotPosition(wolves[1]));
+			Assert.False(slots.HasAvailableSlot());
+			Assert.Equal(-1, slots.Reserve(wolves[2]));
+
+			// A watcher goes to "Attack" when the boss has a free slot.
+			StateMachine watcher = new GameObject("Watcher").AddComponent<StateMachine>();
+			watcher.InitialState.value = "Wait";
+			GameObject wait = Scene.Child<State>(watcher.gameObject, "Wait").gameObject;
+			Scene.Child<State>(watcher.gameObject, "Attack");
+			TriggeredAction onFree = Scene.Child<TriggeredAction>(wait, "When a slot is free");
+			HasAvailableAttackSlotTrigger free = Scene.Child<HasAvailableAttackSlotTrigger>(onFree.gameObject, "Free slot");
+			free.target = new CATarget(CATargetType.Named, "Boss");
+			ChangeStateAction attack = Scene.Child<ChangeStateAction>(onFree.gameObject, "Attack");
+			attack.target = new CATarget(CATargetType.Owner);
+			attack.stateName.value = "Attack";
+			StandIn.RunFrames(3);
+
+			HasAvailableAttackSlotCondition hasSlot = Action<HasAvailableAttackSlotCondition>(wolves[2]);
+			hasSlot.target = new CATarget(CATargetType.Named, "Boss");
+			Assert.False((bool)hasSlot.Check(new CATContext(wolves[2]), new List<GameObject>()).result);
+			Assert.Equal("Wait", watcher.CurrentStateName);
+
+			ReleaseAttackSlotAction release = Action<ReleaseAttackSlotAction>(wolves[0]);
+			release.attacker = new CATarget(CATargetType.Owner);
+			release.target = new CATarget(CATargetType.Named, "Boss");
+			release.Run(new CATContext(wolves[0]));
+			StandIn.RunFrames(3);
+			Assert.True((bool)hasSlot.Check(new CATContext(wolves[2]), new List<GameObject>()).result);
+			Assert.Equal("Attack", watcher.CurrentStateName);
+			Assert.Equal(0, slots.Reserve(wolves[2]));
+		}
+	}
+}
