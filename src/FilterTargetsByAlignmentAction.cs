@@ -1,7 +1,6 @@
 using System.Xml.Serialization;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
-using EldeVia.RPG.Alignments;
 using UnityEngine;
 
 /// <summary>

@@ -13,6 +13,14 @@ namespace UnityEngine.UI
 	public class Text : Graphic
 	{
 		public string text = "";
+		public int fontSize = 14;
+	}
+
+	/// <summary>A UI picture: its sprite and how much of it is filled.</summary>
+	public class Image : Graphic
+	{
+		public Sprite sprite;
+		public float fillAmount = 1f;
 	}
 
 	/// <summary>Lays out its children; nothing is drawn, so the preferred size is what the host sets.</summary>

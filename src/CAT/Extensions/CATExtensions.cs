@@ -24,6 +24,21 @@ namespace EldeVia.CAT.Extensions
 		}
 
 		/// <summary>
+		/// True when the Animator has a parameter of that name.
+		/// </summary>
+		public static bool HasParameter(this Animator animator, string name)
+		{
+			foreach(AnimatorControllerParameter parameter in animator.parameters)
+			{
+				if(parameter.name == name)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
 		/// Value equality that also holds for two nulls.
 		/// </summary>
 		public static bool CheckEquals(this object value, object other)

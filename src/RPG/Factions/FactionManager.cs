@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using EldeVia.CAT;
-using EldeVia.RPG.Alignments;
 using EldeVia.RPG.Combat;
 using EldeVia.Storage;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using EldeVia.AssetBundles;
 using UnityEngine;
-using EldeVia.BehaviorTree;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 

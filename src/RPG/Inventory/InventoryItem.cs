@@ -9,6 +9,11 @@ namespace EldeVia.RPG.Inventory
 	[CAT.CATegory("RPG/Inventory")]
 	public class InventoryItem : StateMachine
 	{
+		/// <summary>
+		/// Events fired on the item when an ability used with it hits or kills.
+		/// </summary>
+		public const string OnAbilityHit = "OnAbilityHit", OnAbilityKill = "OnAbilityKill";
+
 		[Tooltip("The name of the item.")]
 		[SerializeField]
 		private LocalizedValue itemName;

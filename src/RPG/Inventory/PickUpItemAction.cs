@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EldeVia.BehaviorTree;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using EldeVia.RPG;

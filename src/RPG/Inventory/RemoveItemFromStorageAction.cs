@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using EldeVia.BehaviorTree;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using EldeVia.RPG.Interactions;

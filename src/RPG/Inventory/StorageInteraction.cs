@@ -1,7 +1,5 @@
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
-using EldeVia.CAT.EditorTools;
-using EldeVia.CAT.UI;
 using EldeVia.RPG.Interactions;
 using EldeVia.RPG.InteractiveObjects;
 using System;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using EldeVia.AssetBundles;
 using EldeVia.CAT;
-using EldeVia.CAT.Functions;
 using EldeVia.CAT.Values;
 using EldeVia.RPG.Inventory;
 using UnityEngine;
@@ -171,7 +170,7 @@ namespace EldeVia.RPG.Loot
                         // Attachments are added to the item returned by AddItem, which may differ
                         // from the looked-up asset, and not to the template fetched from the
                         // service.
-                        iman.AddItem(ii, absvc: null, offerEquip: true, count: count.GetValue(context))
+                        iman.AddItem(ii, slot: null, instantiate: true, count: count.GetValue(context))
                         .AddCallback((result2, args2) =>
                         {
                             InventoryItem inventoryItem = result2 as InventoryItem;
