@@ -22,6 +22,10 @@ namespace EldeVia.Example
 			AddService<EldeVia.Localization.LocalizationService>(root);
 			AddService<EldeVia.CAT.ObjectPooling.ObjectPoolService>(root);
 			AddService<EldeVia.Storage.LocalStorageService>(root);
+			AddService<EldeVia.AI.PathingService>(root);
+			AddService<EldeVia.Realms.RealmService>(root);
+			AddService<EldeVia.Areas.AreaService>(root);
+			AddService<EldeVia.AssetBundles.AssetBundleService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{

@@ -4,7 +4,6 @@ using UnityEngine;
 using EldeVia.AI;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
-using EldeVia.MessagePassing;
 
 namespace EldeVia.AI
 {
@@ -79,12 +78,11 @@ namespace EldeVia.AI
                 resultList = this.storeIn.GetValue<List<Vector3>> (context);
             }
             
-            // Each pop is inserted at the same index, after any existing items, so later pops land
-            // before earlier ones.
+            // The path is appended after any existing items, from start to end.
             int insertIndex = resultList.Count;
             // This loop empties the stack it was given, so the returned result is an empty stack.
             while (resultPath.Count > 0) {
-                resultList.Insert (insertIndex, resultPath.Pop ());
+                resultList.Insert (insertIndex++, resultPath.Pop ());
             }
 
             return result;

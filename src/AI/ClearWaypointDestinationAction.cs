@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using EldeVia.AI;
 using EldeVia.CAT;
-using EldeVia.MessagePassing;
 
 namespace EldeVia.AI
 {

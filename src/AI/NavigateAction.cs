@@ -6,7 +6,6 @@ using UnityEngine.AI;
 using EldeVia.AI;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
-using EldeVia.MessagePassing;
 
 namespace EldeVia.AI
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using EldeVia.AI;
 using EldeVia.CAT;
-using EldeVia.MessagePassing;
 
 namespace EldeVia.AI
 {

@@ -4,7 +4,6 @@ using UnityEngine;
 using EldeVia.AI;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
-using EldeVia.MessagePassing;
 
 namespace EldeVia.AI
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using EldeVia.CAT;
-using EldeVia.CAT.Codecs;
 using EldeVia.CAT.Values;
 using EldeVia.Storage;
 using EldeVia.Realms;

@@ -141,7 +141,7 @@ namespace EldeVia.Areas
 
 			// Listens before the area switch happens, so GetAreaID still returns the area being
 			// left.
-			subscription = CATEventManager.SubscribeGlobal("BeforeEnterArea", (evt) =>
+			subscription = CATEventManager.SubscribeGlobal("BeforeAreaChange", (evt) =>
 			{
 				string areaIDValue = areaID.GetValue(context);
 				if (string.IsNullOrEmpty(areaIDValue))

@@ -43,9 +43,7 @@ namespace EldeVia.AssetBundles
 		{
 			List<ValidationResult> result = base.Validate();
 
-			// The validated names must match the field names exactly. A name that matches no field
-			// checks nothing.
-			result.AddRange(ValidateField("filename"));
+			result.AddRange(ValidateField("bundle"));
 			result.AddRange(ValidateField("crc"));
 
 			return result;
@@ -146,7 +144,7 @@ namespace EldeVia.AssetBundles
 		{
 			List<ValidationResult> result = base.Validate();
 
-			result.AddRange(ValidateField("assetBundleFilename"));
+			result.AddRange(ValidateField("bundle"));
 			result.AddRange(ValidateField("sceneNameOrIndex"));
 			result.AddRange(ValidateField("allowActivation"));
 			result.AddRange(ValidateField("loadProgress"));
@@ -228,7 +226,7 @@ namespace EldeVia.AssetBundles
 		{
 			List<ValidationResult> result = base.Validate();
 
-			result.AddRange(ValidateField("filename"));
+			result.AddRange(ValidateField("bundle"));
 			result.AddRange(ValidateField("unloadAllLoadedObjects"));
 
 			return result;

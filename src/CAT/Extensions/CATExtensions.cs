@@ -38,5 +38,28 @@ namespace EldeVia.CAT.Extensions
 			}
 			return value.Equals(other);
 		}
+	
+		/// <summary>
+		/// True when the Animator's controller has a parameter of that name (of any type).
+		/// </summary>
+		public static bool HasParameter(this Animator animator, string name)
+		{
+			return animator.GetParameter(name) != null;
+		}
+
+		/// <summary>
+		/// The Animator's parameter of that name, or null when its controller has none.
+		/// </summary>
+		public static AnimatorControllerParameter GetParameter(this Animator animator, string name)
+		{
+			foreach(AnimatorControllerParameter parameter in animator.parameters)
+			{
+				if(parameter.name == name)
+				{
+					return parameter;
+				}
+			}
+			return null;
+		}
 	}
 }
