@@ -24,21 +24,6 @@ namespace EldeVia.CAT.Extensions
 		}
 
 		/// <summary>
-		/// True when the Animator has a parameter of that name.
-		/// </summary>
-		public static bool HasParameter(this Animator animator, string name)
-		{
-			foreach(AnimatorControllerParameter parameter in animator.parameters)
-			{
-				if(parameter.name == name)
-				{
-					return true;
-				}
-			}
-			return false;
-		}
-
-		/// <summary>
 		/// Value equality that also holds for two nulls.
 		/// </summary>
 		public static bool CheckEquals(this object value, object other)
@@ -52,6 +37,29 @@ namespace EldeVia.CAT.Extensions
 				return false;
 			}
 			return value.Equals(other);
+		}
+	
+		/// <summary>
+		/// True when the Animator's controller has a parameter of that name (of any type).
+		/// </summary>
+		public static bool HasParameter(this Animator animator, string name)
+		{
+			return animator.GetParameter(name) != null;
+		}
+
+		/// <summary>
+		/// The Animator's parameter of that name, or null when its controller has none.
+		/// </summary>
+		public static AnimatorControllerParameter GetParameter(this Animator animator, string name)
+		{
+			foreach(AnimatorControllerParameter parameter in animator.parameters)
+			{
+				if(parameter.name == name)
+				{
+					return parameter;
+				}
+			}
+			return null;
 		}
 	}
 }
