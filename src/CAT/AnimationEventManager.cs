@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Animations;
 
 namespace EldeVia.CAT
 {

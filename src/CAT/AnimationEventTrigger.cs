@@ -36,10 +36,10 @@ namespace EldeVia.CAT
 			cachedContext = context;
 			cachedEventName = eventName.GetValue (context);
 
-			// With a Context target, all animation events are heard globally. Otherwise each
+			// With a Targeted (context) target, all animation events are heard globally. Otherwise each
 			// target gets an AnimationEventManager, added if missing, and only its events are
 			// heard.
-			if (this.target.type == CATarget.Types.Context) {
+			if (this.target.type == CATargetType.Targeted) {
 				subscriptions.Add( CATEventManager.SubscribeGlobal ("OnAnimationEvent", OnCATEvent, false) );
 			} else {
 				target.WithTargets (cachedContext, MapTargets);

@@ -25,6 +25,15 @@ namespace UnityEngine
 	{
 		public Material() { }
 
+		/// <summary>A copy of source: its name, colour, texture offset and scale.</summary>
+		public Material(Material source)
+		{
+			name = source.name;
+			color = source.color;
+			mainTextureOffset = source.mainTextureOffset;
+			mainTextureScale = source.mainTextureScale;
+		}
+
 		public Color color { get; set; } = Color.white;
 		public Vector2 mainTextureOffset { get; set; } = Vector2.zero;
 		public Vector2 mainTextureScale { get; set; } = Vector2.one;

@@ -69,6 +69,12 @@ namespace UnityEngine
 	{
 	}
 
+	/// <summary>Runs the script in the editor too; the stand-in has no editor.</summary>
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ExecuteInEditMode : Attribute
+	{
+	}
+
 	/// <summary>Documentation page of a class.</summary>
 	[AttributeUsage(AttributeTargets.All, Inherited = true, AllowMultiple = false)]
 	public class HelpURLAttribute : Attribute

@@ -9,7 +9,7 @@ namespace EldeVia.Tests
 	public class ConditionTriggerTests
 	{
 		/// <summary>A StateMachine that starts in the first of its states.</summary>
-		static StateMachine Machine(string name, params string[] states)
+		internal static StateMachine Machine(string name, params string[] states)
 		{
 			GameObject go = new GameObject(name);
 			foreach (string state in states)
@@ -19,7 +19,7 @@ namespace EldeVia.Tests
 			return machine;
 		}
 
-		static ChangeStateAction Send(GameObject parent, string name, CATargetType type, string stateName)
+		internal static ChangeStateAction Send(GameObject parent, string name, CATargetType type, string stateName)
 		{
 			ChangeStateAction send = Scene.Child<ChangeStateAction>(parent, name);
 			send.target = new CATarget(type);

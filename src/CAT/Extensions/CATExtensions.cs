@@ -38,5 +38,51 @@ namespace EldeVia.CAT.Extensions
 			}
 			return value.Equals(other);
 		}
+	
+		/// <summary>
+		/// True when the Animator's controller has a parameter of that name (of any type).
+		/// </summary>
+		public static bool HasParameter(this Animator animator, string name)
+		{
+			return animator.GetParameter(name) != null;
+		}
+
+		/// <summary>
+		/// The Animator's parameter of that name, or null when its controller has none.
+		/// </summary>
+		public static AnimatorControllerParameter GetParameter(this Animator animator, string name)
+		{
+			foreach(AnimatorControllerParameter parameter in animator.parameters)
+			{
+				if(parameter.name == name)
+				{
+					return parameter;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Writes a float into the parameter by its type: a bool is set by any non-zero value, an int
+		/// takes the value truncated, and a trigger is set whatever the value.
+		/// </summary>
+		public static void SetAnimationValue(this Animator animator, AnimatorControllerParameter parameter, float value)
+		{
+			switch(parameter.type)
+			{
+				case AnimatorControllerParameterType.Bool:
+					animator.SetBool(parameter.name, value != 0f);
+					break;
+				case AnimatorControllerParameterType.Float:
+					animator.SetFloat(parameter.name, value);
+					break;
+				case AnimatorControllerParameterType.Int:
+					animator.SetInteger(parameter.name, (int)value);
+					break;
+				case AnimatorControllerParameterType.Trigger:
+					animator.SetTrigger(parameter.name);
+					break;
+			}
+		}
 	}
 }

@@ -1,0 +1,58 @@
+// Part of the plain stand-in for the Unity engine (stubs/UnityEngine); written from the project's callers.
+
+namespace UnityEngine
+{
+	/// <summary>
+	/// Draws nothing; holds its materials and sorting order. Reading material gives the renderer its
+	/// own copy of the shared material the first time (as Unity does), so changes to it stay on this renderer.
+	/// </summary>
+	public class Renderer : Component
+	{
+		Material m_Material;
+		bool m_Owned;
+		bool m_Enabled = true;
+
+		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+		public int sortingOrder { get; set; }
+		public string sortingLayerName { get; set; } = "Default";
+
+		public Material sharedMaterial
+		{
+			get { return m_Material; }
+			set { m_Material = value; m_Owned = false; }
+		}
+
+		public Material material
+		{
+			get
+			{
+				if (m_Material != null && !m_Owned)
+				{
+					m_Material = new Material(m_Material);
+					m_Owned = true;
+				}
+				return m_Material;
+			}
+			set { m_Material = value; m_Owned = true; }
+		}
+	}
+
+	/// <summary>A renderer of a sprite, tinted by its colour.</summary>
+	public class SpriteRenderer : Renderer
+	{
+		public Sprite sprite { get; set; }
+		public Color color { get; set; } = Color.white;
+		public bool flipX { get; set; }
+		public bool flipY { get; set; }
+	}
+}
+
+namespace UnityEngine.Rendering
+{
+	/// <summary>Sorts the renderers under it together, by its own sorting order.</summary>
+	public class SortingGroup : Behaviour
+	{
+		public int sortingOrder { get; set; }
+		public string sortingLayerName { get; set; } = "Default";
+	}
+}
