@@ -13,11 +13,19 @@ namespace UnityEngine
 	{
 	}
 
-	/// <summary>A sound: only its length matters here; a clip holds no samples, so its length is 0.</summary>
+	/// <summary>A sound: only its name and length matter here; it holds no samples.</summary>
 	public class AudioClip : Object
 	{
+		float m_Length;
+
 		/// <summary>Length in seconds.</summary>
-		public float length { get { return 0f; } }
+		public float length { get { return m_Length; } }
+
+		/// <summary>A clip of lengthSamples samples at frequency samples a second (so that many seconds long).</summary>
+		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+		{
+			return new AudioClip { name = name, m_Length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
+		}
 	}
 
 	/// <summary>A surface description: a main colour and a main texture offset and tiling.</summary>

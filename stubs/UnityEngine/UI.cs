@@ -15,6 +15,11 @@ namespace UnityEngine.UI
 		public string text = "";
 	}
 
+	/// <summary>A UI image: only its colour is kept (from Graphic).</summary>
+	public class Image : Graphic
+	{
+	}
+
 	/// <summary>Lays out its children; nothing is drawn, so the preferred size is what the host sets.</summary>
 	public abstract class LayoutGroup : Behaviour
 	{

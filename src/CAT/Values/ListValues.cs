@@ -136,6 +136,17 @@ namespace EldeVia.CAT.Values
 	}
 
 	/// <summary>
+	/// A list of particles, as GetParticlesAction stores them and SetParticlesAction reads them.
+	/// </summary>
+	[Serializable]
+	public class ParticleListValue : CATListValue<ParticleSystem.Particle>
+	{
+		public ParticleListValue() : base() {}
+		public ParticleListValue(List<ParticleSystem.Particle> val) : base(val) {}
+		public ParticleListValue(CATargetType targetType) : base(targetType) {}
+	}
+
+	/// <summary>
 	/// A list of floats.
 	/// </summary>
 	[Serializable]
