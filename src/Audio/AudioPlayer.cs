@@ -3,21 +3,23 @@ using UnityEngine;
 namespace EldeVia.Audio
 {
 	/// <summary>
-	/// A clip being played by the audio service, on its own AudioSource.
+	/// The handle of a clip that the audio service plays: the pooled AudioSource it plays on.
 	/// </summary>
 	public class AudioPlayer
 	{
-		/// <summary>
-		/// The AudioSource that plays the clip.
-		/// </summary>
 		public AudioSource Player;
 
+		public AudioPlayer(AudioSource player)
+		{
+			Player = player;
+		}
+
 		/// <summary>
-		/// Stops the clip.
+		/// Stops the clip; its source goes back to the pool.
 		/// </summary>
 		public void Stop()
 		{
-			if (Player != null) Player.Stop();
+			Player.Stop();
 		}
 	}
 }
