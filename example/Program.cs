@@ -22,6 +22,7 @@ namespace EldeVia.Example
 			AddService<EldeVia.Localization.LocalizationService>(root);
 			AddService<EldeVia.CAT.ObjectPooling.ObjectPoolService>(root);
 			AddService<EldeVia.Storage.LocalStorageService>(root);
+			AddService<EldeVia.UI.UIService>(root).MainCanvas = MainCanvas();
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{
@@ -33,6 +34,16 @@ namespace EldeVia.Example
 			foreach (ServiceBehaviour service in root.GetComponentsInChildren<ServiceBehaviour>())
 				Console.WriteLine("  " + service.GetType().FullName + " on " + service.gameObject.name);
 			return 0;
+		}
+
+		/// <summary>The UI's canvas prefab, with a mount point for each window type.</summary>
+		static Canvas MainCanvas()
+		{
+			GameObject canvas = new GameObject("MainCanvas", typeof(RectTransform), typeof(Canvas));
+			foreach (string windowType in Enum.GetNames(typeof(EldeVia.UI.UIWindowType)))
+				new GameObject(windowType, typeof(RectTransform)).transform.SetParent(canvas.transform, false);
+			StandIn.MakePrefab(canvas);
+			return canvas.GetComponent<Canvas>();
 		}
 
 		static T AddService<T>(GameObject conductor) where T : ServiceBehaviour

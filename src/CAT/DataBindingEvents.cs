@@ -6,7 +6,7 @@ namespace EldeVia.CAT {
 	/// <summary>
 	/// Handles CAT UI DataBinding Events.
 	/// </summary>
-	public abstract class DataBindingEvents<T> : CATEventManager, IPointerEnterHandler, IPointerExitHandler, IDataBindingEvents {
+	public abstract class DataBindingEvents<T> : CATEventManager, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, IDataBindingEvents {
 		// The source component.
 		protected T source;
 
@@ -55,8 +55,6 @@ namespace EldeVia.CAT {
 		/// Fire an OnPointerDown Event.
 		/// </summary>
 		public void OnPointerDown(PointerEventData eventData) {
-			// No pointer-down or pointer-up interface is declared, so the event system never calls
-			// these two; they fire only when called directly.
 			FireEvent( "OnPointerDown", eventData );
 		}
 

@@ -145,7 +145,7 @@ namespace EldeVia.CAT
         public override List<ValidationResult> Validate()
         {
             List<ValidationResult> results = base.Validate();
-            results.AddRange(ValidateField("window"));
+            results.AddRange(ValidateField("canvasGroup"));
             results.AddRange(ValidateField("fadeColor"));
             results.AddRange(ValidateField("fadeTexture"));
             results.AddRange(ValidateField("fadeDuration"));

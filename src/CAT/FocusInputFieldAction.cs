@@ -130,7 +130,7 @@ namespace EldeVia.CAT
         {
             List<ValidationResult> results = base.Validate();
             results.AddRange(ValidateField("target"));
-            results.AddRange(ValidateField("field"));
+            results.AddRange(ValidateField("focus"));
 
             if (target.type == CATargetType.None)
             {

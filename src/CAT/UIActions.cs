@@ -52,8 +52,8 @@ namespace EldeVia.CAT
 		{
 			List<ValidationResult> results = base.Validate();
 
-			ValidateField("target");
-			ValidateField("customPage");
+			results.AddRange(ValidateField("target"));
+			results.AddRange(ValidateField("page"));
 
 			return results;
 		}
@@ -98,8 +98,8 @@ namespace EldeVia.CAT
 		{
 			List<ValidationResult> results = base.Validate();
 
-			ValidateField("target");
-			ValidateField("sortField");
+			results.AddRange(ValidateField("target"));
+			results.AddRange(ValidateField("sortField"));
 
 			return results;
 		}

@@ -74,8 +74,9 @@ namespace EldeVia.UI
 
 
 			UIWindow window = GameObject.Instantiate(screen, parent);
-			// Keyed by the clone's name, so opening the same prefab again replaces the earlier
-			// entry.
+			// The clone keeps the prefab's name, which the conditions and triggers look it up by;
+			// opening the same prefab again replaces the earlier entry.
+			window.name = screen.name;
 			_activeUIElements[window.name] = window;
 
 			return window.Open(context).AddCallback((result, args) => {
