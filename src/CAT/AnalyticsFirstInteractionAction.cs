@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Analytics;
 using EldeVia.CAT.Values;
 
 namespace EldeVia.CAT
@@ -33,6 +34,7 @@ namespace EldeVia.CAT
                     PlayerPrefs.SetInt("Analytics" + actionID.GetValue(context), 1);
                 }
             }
+            AnalyticsEvent.FirstInteraction(actionID.GetValue(context), GetEventData(context));
         }
 
         public override List<ValidationResult> Validate()

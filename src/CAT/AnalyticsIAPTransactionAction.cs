@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Analytics;
 using EldeVia.CAT.Values;
 
 namespace EldeVia.CAT
@@ -31,6 +32,7 @@ namespace EldeVia.CAT
 
         protected override void DoAction(CATContext context)
         {
+            AnalyticsEvent.IAPTransaction(transactionContext.GetValue(context), price.GetValue(context), itemId.GetValue(context), itemType.GetValue(context), level.GetValue(context), transactionId.GetValue(context), GetEventData(context));
         }
 
         public override List<ValidationResult> Validate()

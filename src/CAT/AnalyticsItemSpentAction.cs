@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Analytics;
 using EldeVia.CAT.Values;
 
 namespace EldeVia.CAT
@@ -35,6 +36,7 @@ namespace EldeVia.CAT
 
         protected override void DoAction(CATContext context)
         {
+            AnalyticsEvent.ItemSpent((UnityEngine.Analytics.AcquisitionType)currencyType, transactionContext.GetValue(context), amount.GetValue(context), itemId.GetValue(context), itemType.GetValue(context), level.GetValue(context), transactionId.GetValue(context), GetEventData(context));
         }
 
         public override List<ValidationResult> Validate()

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Analytics;
 using EldeVia.CAT.Values;
 
 namespace EldeVia.CAT
@@ -16,6 +17,7 @@ namespace EldeVia.CAT
         
         protected override void DoAction(CATContext context)
         {
+            AnalyticsEvent.ScreenVisit(screenName == ScreenName.None ? customScreenName.GetValue(context) : screenName.ToString(), GetEventData(context));
         }
 
         public override List<ValidationResult> Validate()

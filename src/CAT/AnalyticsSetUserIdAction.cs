@@ -14,6 +14,7 @@ namespace EldeVia.CAT
         
         protected override void DoAction(CATContext context)
         {
+            Analytics.SetUserId(userId.GetValue(context));
         }
 
         public override List<ValidationResult> Validate()

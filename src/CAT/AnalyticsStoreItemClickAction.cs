@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Analytics;
 using System.Collections.Generic;
 using EldeVia.CAT.Values;
 
@@ -22,6 +23,7 @@ namespace EldeVia.CAT
 
         protected override void DoAction(CATContext context)
         {
+            AnalyticsEvent.StoreItemClick((UnityEngine.Analytics.StoreType)storeType, itemId.GetValue(context), itemName.GetValue(context), GetEventData(context));
         }
 
         public override List<ValidationResult> Validate()

@@ -14,6 +14,7 @@ namespace EldeVia.CAT
 
         protected override void DoAction(CATContext context)
         {
+            AnalyticsEvent.StoreOpened((UnityEngine.Analytics.StoreType)storeType, GetEventData(context));
         }
 
         /// <summary>

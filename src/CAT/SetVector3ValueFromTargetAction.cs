@@ -66,7 +66,7 @@ namespace EldeVia.CAT
             result.AddRange( ValidateField( "value" ) );
 
             // An empty target type is only warned about, not treated as an error.
-            if ( target.type == CATargetPosition.Type.None )
+            if ( target.type == CATargetType.None )
             {
                 result.Add( ValidationResult.Warning( this, "target", "No target is specified, nothing will happen." ) );
             }

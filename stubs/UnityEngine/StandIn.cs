@@ -16,7 +16,7 @@ namespace UnityEngine
 	/// coroutines; then the Destroys that are due. Awake and OnEnable run when a component is added to
 	/// an active object, or when its object becomes active.
 	/// </summary>
-	public static class StandIn
+	public static partial class StandIn
 	{
 		/// <summary>The delta time a frame takes when none is given: 1/60 s.</summary>
 		public const float DefaultDeltaTime = 1f / 60f;
