@@ -1,0 +1,94 @@
+using UnityEngine;
+using EldeVia.CAT;
+using EldeVia.CAT.ObjectPooling;
+using EldeVia.CAT.Values;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class PoolTests
+	{
+		static T Named<T>(GameObject state, string poolName) where T : Component
+		{
+			T component = Scene.Child<T>(state, typeof(T).Name);
+			((StringValue)typeof(T).GetField("poolName").GetValue(component)).value = poolName;
+			return component;
+		}
+
+		static AcquireObjectFromPoolAction Acquire(GameObject state, bool revertOnStop)
+		{
+			AcquireObjectFromPoolAction acquire = Named<AcquireObjectFromPoolAction>(state, "Arrows");
+			acquire.revertOnStop = revertOnStop;
+			ValueReference arrow = new ValueReference(CATargetType.Owner);
+			arrow.referenceName = "arrow";
+			acquire.storeIn = arrow;
+			return acquire;
+		}
+
+		static void Enter(StateMachine machine, string state)
+		{
+			machine.ChangeState(state, new CATContext(machine.gameObject));
+			StandIn.RunFrames(3);
+		}
+
+		[Fact]
+		public void PoolActionsCreateFillDrawReturnAndDestroyAPoolWhoseConditionsAndTriggerAnswer()
+		{
+			Conductor conductor = Scene.Start(typeof(ObjectPoolService));
+			ObjectPoolService pools = conductor.GetLocalServiceByInterface<ObjectPoolService>();
+			StateMachine armory = ValueTests.Machine("Armory", "Create");
+			GameObjectValueComponent held = Scene.Child<GameObjectValueComponent>(armory.gameObject, "arrow");
+			armory.gameObject.AddComponent<ValueHolder>();
+			GameObject create = Scene.Child<State>(armory.gameObject, "Create").gameObject;
+			GameObject fill = Scene.Child<State>(armory.gameObject, "Fill").gameObject;
+			GameObject full = Scene.Child<State>(armory.gameObject, "Full").gameObject;
+			GameObject drawn = Scene.Child<State>(armory.gameObject, "Drawn").gameObject;
+			GameObject putBack = Scene.Child<State>(armory.gameObject, "Put back").gameObject;
+			foreach (string name in new[] { "Short", "Still there", "Gone" })
+				Scene.Child<State>(armory.gameObject, name);
+
+			CreateObjectPoolAction make = Named<CreateObjectPoolAction>(create, "Arrows");
+			make.prefab.value = StandIn.NewPrefab("Arrow");
+			make.minimumPoolSize.value = 2;
+			make.maximumPoolSize.value = 3;
+			Named<SetMaximumObjectPoolSizeAction>(fill, "Arrows").maximumSize.value = 6;
+			Named<SpawnObjectsInPoolAction>(fill, "Arrows").count.value = 5;
+			ObjectPoolSizeCondition six = SceneTests.If<ObjectPoolSizeCondition>(fill, "Full", "Short");
+			six.poolName.value = "Arrows";
+			six.compareTo.value = 6;
+			TriggeredAction whenDrawn = Scene.Child<TriggeredAction>(full, "When one is drawn");
+			ObjectPoolSizeTrigger fewer = Named<ObjectPoolSizeTrigger>(whenDrawn.gameObject, "Arrows");
+			fewer.comparisonType = ComparisonType.LessThan;
+			fewer.compareTo.value = 6;
+			ChangeStateAction toDrawn = Scene.Child<ChangeStateAction>(whenDrawn.gameObject, "To drawn");
+			toDrawn.target = new CATarget(CATargetType.Owner);
+			toDrawn.stateName.value = "Drawn";
+			Acquire(full, true);
+			Acquire(drawn, false);
+			ReturnObjectToPoolAction give = Named<ReturnObjectToPoolAction>(putBack, "Arrows");
+			give.target = new CATarget(CATargetType.Owner);
+			give.target.referenceName = "arrow";
+			Named<DestroyObjectPoolAction>(putBack, "Arrows");
+			SceneTests.If<HasObjectPoolCondition>(putBack, "Still there", "Gone").poolName.value = "Arrows";
+
+			StandIn.RunFrames(3);
+			ObjectPool arrows = pools.GetPool("Arrows");
+			Assert.Equal(2, arrows.pool.Count);
+
+			Enter(armory, "Fill");
+			Assert.Equal("Drawn", armory.CurrentStateName);
+			// Leaving "Full" returned its arrow (six idle again); "Drawn" took one of them.
+			GameObject arrow = held.value;
+			Assert.True(arrow.activeSelf);
+			Assert.Same(armory.transform, arrow.transform.parent);
+			Assert.Equal(5, arrows.pool.Count);
+
+			Enter(armory, "Put back");
+			Assert.Equal("Gone", armory.CurrentStateName);
+			Assert.False(arrow.activeSelf);
+			StandIn.RunSeconds(1.1f);
+			Assert.True(arrows == null);
+			Assert.True(arrow == null);
+		}
+	}
+}
