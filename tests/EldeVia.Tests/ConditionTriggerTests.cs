@@ -95,7 +95,7 @@ namespace EldeVia.Tests
 			return room;
 		}
 
-		static void Press(StateMachine machine, string state)
+		internal static void Press(StateMachine machine, string state)
 		{
 			machine.ChangeState(state, new CATContext(machine.gameObject));
 			StandIn.RunFrames(3);

@@ -19,16 +19,8 @@ namespace EldeVia.Tests
 		{
 			AcquireObjectFromPoolAction acquire = Named<AcquireObjectFromPoolAction>(state, "Arrows");
 			acquire.revertOnStop = revertOnStop;
-			ValueReference arrow = new ValueReference(CATargetType.Owner);
-			arrow.referenceName = "arrow";
-			acquire.storeIn = arrow;
+			acquire.storeIn = ValueActionTests.OwnerReference("arrow");
 			return acquire;
-		}
-
-		static void Enter(StateMachine machine, string state)
-		{
-			machine.ChangeState(state, new CATContext(machine.gameObject));
-			StandIn.RunFrames(3);
 		}
 
 		[Fact]
@@ -75,7 +67,7 @@ namespace EldeVia.Tests
 			ObjectPool arrows = pools.GetPool("Arrows");
 			Assert.Equal(2, arrows.pool.Count);
 
-			Enter(armory, "Fill");
+			ConditionTriggerTests.Press(armory, "Fill");
 			Assert.Equal("Drawn", armory.CurrentStateName);
 			// Leaving "Full" returned its arrow (six idle again); "Drawn" took one of them.
 			GameObject arrow = held.value;
@@ -83,7 +75,7 @@ namespace EldeVia.Tests
 			Assert.Same(armory.transform, arrow.transform.parent);
 			Assert.Equal(5, arrows.pool.Count);
 
-			Enter(armory, "Put back");
+			ConditionTriggerTests.Press(armory, "Put back");
 			Assert.Equal("Gone", armory.CurrentStateName);
 			Assert.False(arrow.activeSelf);
 			StandIn.RunSeconds(1.1f);

@@ -9,13 +9,6 @@ namespace EldeVia.Tests
 {
 	public class SceneTests
 	{
-		static ValueReference OwnerReference(string referenceName)
-		{
-			ValueReference reference = new ValueReference(CATargetType.Owner);
-			reference.referenceName = referenceName;
-			return reference;
-		}
-
 		/// <summary>A loader that keeps itself across loads and runs its scene actions in series.</summary>
 		static StateMachine Loader(string name, out ActionList serial)
 		{
@@ -33,7 +26,7 @@ namespace EldeVia.Tests
 			LoadSceneAction load = Scene.Child<LoadSceneAction>(serial.gameObject, "Load " + sceneNameOrIndex);
 			load.sceneNameOrIndex.value = sceneNameOrIndex;
 			load.mode = mode;
-			load.loadProgress = OwnerReference("progress");
+			load.loadProgress = ValueActionTests.OwnerReference("progress");
 		}
 
 		[Fact]
@@ -85,7 +78,7 @@ namespace EldeVia.Tests
 			then.runType = RunType.serial;
 			UnloadSceneAction drop = Scene.Child<UnloadSceneAction>(then.gameObject, "Unload Night");
 			drop.sceneNameOrIndex.value = "Night";
-			drop.loadProgress = OwnerReference("progress");
+			drop.loadProgress = ValueActionTests.OwnerReference("progress");
 			If<SceneLoadedCondition>(then.gameObject, "Missing", "Gone").sceneName.value = "Night";
 			GameObject dayProp = new GameObject("Day prop");
 

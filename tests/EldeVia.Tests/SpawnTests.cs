@@ -8,18 +8,6 @@ namespace EldeVia.Tests
 {
 	public class SpawnTests
 	{
-		static ValueReference OwnerReference(string referenceName)
-		{
-			ValueReference reference = new ValueReference(CATargetType.Owner);
-			reference.referenceName = referenceName;
-			return reference;
-		}
-
-		static object Held(StateMachine machine, string name)
-		{
-			return machine.GetComponent<ValueHolder>()[name].GetGenericValue(new CATContext(machine.gameObject));
-		}
-
 		static GameObject Point(string tag, Vector3 position)
 		{
 			GameObject point = new GameObject("Point");
@@ -59,7 +47,7 @@ namespace EldeVia.Tests
 			spawn.newName.value = "Sentry";
 			spawn.startState.value = "Patrol";
 			spawn.revertOnStop = true;
-			spawn.storeIn = OwnerReference("spawned");
+			spawn.storeIn = ValueActionTests.OwnerReference("spawned");
 			SpawnRowAction row = Scene.Child<SpawnRowAction>(spawnState, "Fence");
 			row.parent = new CATarget(CATargetType.None);
 			row.prefab.value = StandIn.NewPrefab("Post");
@@ -71,13 +59,13 @@ namespace EldeVia.Tests
 
 			StandIn.RunFrames(2);
 
-			List<GameObject> sentries = (List<GameObject>)Held(camp, "spawned");
+			List<GameObject> sentries = (List<GameObject>)ValueActionTests.Held(camp, "spawned");
 			Assert.Equal(2, sentries.Count);
 			Assert.All(sentries, s => Assert.Same(camp.transform, s.transform.parent));
 			Assert.All(sentries, s => Assert.Equal("Sentry", s.name));
 			Assert.All(sentries, s => Assert.Equal("Patrol", s.GetComponent<StateMachine>().CurrentStateName));
 			Assert.Equal(new Vector3(5, 0, 0), sentries[1].transform.localPosition);
-			List<GameObject> fence = (List<GameObject>)Held(camp, "fence");
+			List<GameObject> fence = (List<GameObject>)ValueActionTests.Held(camp, "fence");
 			Assert.Equal(new[] { 0f, 2f, 4f }, fence.ConvertAll(p => p.transform.position.x));
 			Assert.All(fence, p => Assert.Equal(10f, p.transform.position.z));
 
@@ -124,13 +112,13 @@ namespace EldeVia.Tests
 			GetChildByNameAction find = Scene.Child<GetChildByNameAction>(command, "Find banner");
 			find.target = new CATarget(CATargetType.Owner);
 			find.childName.value = "Banner";
-			find.storeIn = OwnerReference("banner");
+			find.storeIn = ValueActionTests.OwnerReference("banner");
 
 			StandIn.RunFrames(2);
 
-			Assert.Equal(new List<GameObject> { soldiers[0].gameObject, soldiers[1].gameObject, soldiers[2].gameObject }, Held(captain, "squad"));
+			Assert.Equal(new List<GameObject> { soldiers[0].gameObject, soldiers[1].gameObject, soldiers[2].gameObject }, ValueActionTests.Held(captain, "squad"));
 			Assert.Equal(new[] { "Idle", "March", "March" }, System.Array.ConvertAll(soldiers, s => s.CurrentStateName));
-			Assert.Same(banner, Held(captain, "banner"));
+			Assert.Same(banner, ValueActionTests.Held(captain, "banner"));
 		}
 	}
 }

@@ -13,14 +13,14 @@ namespace EldeVia.Tests
 			return ValueTests.Named<T>(CATargetType.Owner, referenceName);
 		}
 
-		static ValueReference OwnerReference(string referenceName)
+		internal static ValueReference OwnerReference(string referenceName)
 		{
 			ValueReference reference = new ValueReference(CATargetType.Owner);
 			reference.referenceName = referenceName;
 			return reference;
 		}
 
-		static object Held(StateMachine machine, string name)
+		internal static object Held(StateMachine machine, string name)
 		{
 			return machine.GetComponent<ValueHolder>()[name].GetGenericValue(new CATContext(machine.gameObject));
 		}
