@@ -27,6 +27,7 @@ namespace EldeVia.Example
 			AddService<EldeVia.Areas.AreaService>(root);
 			AddService<EldeVia.AssetBundles.AssetBundleService>(root);
 			AddService<EldeVia.UI.UIService>(root).MainCanvas = MainCanvas();
+			AddService<EldeVia.CAT.VirtualCurrencies.VirtualCurrencyService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{
