@@ -126,12 +126,12 @@ namespace EldeVia.CAT
 
         private bool CheckUI()
         {
-            if (uiInteractionType == MouseUIInteractionType.Both)
+            if (uiInteractionType == MouseUIInteractionType.Any)
             {
                 return true;
             }
             // EventSystem.current is null when the scene has no EventSystem, so every mode except
-            // Both would throw a NullReferenceException here.
+            // Any would throw a NullReferenceException here.
             bool isOverUI = EventSystem.current.IsPointerOverGameObject();
             if (uiInteractionType == MouseUIInteractionType.NotOverUI && !isOverUI)
             {

@@ -234,7 +234,7 @@ namespace EldeVia.CAT
 			if(!radius.IsReference && radius.value <= 0)
 				results.Add(ValidationResult.Warning(this, "radius", "Radius should not be less than or equal to 0."));
 
-			if(target.type == CATargetPositionType.None)
+			if(target.type == CATargetType.None)
 				results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 
 			return results;

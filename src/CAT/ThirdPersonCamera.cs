@@ -20,7 +20,7 @@ namespace EldeVia.CAT
 		[Tooltip("how far between min/max distance the Camera will follow (0-1)")]
 		public float zoomLevel = 0.5f;
 		[Tooltip("The smallest angle that the Camera will tilt.")]
-		public FloatValue minTiltAngle = new FloatValue(0);
+		public FloatValue minTiltAngle = new FloatValue(0f);
 		[Tooltip("The largest angle that the Camera will tilt.")]
 		public FloatValue maxTiltAngle = new FloatValue(60);
 		[Tooltip("The current tilt angle that the camera will use.")]
@@ -28,7 +28,7 @@ namespace EldeVia.CAT
 		[Tooltip("Should the pan angle follow the target's direction?")]
 		public BoolValue panWithTargets;
 		[Tooltip("The minimum velocity magnitude that the target must be travelling before panning. Ignored if panWithTargets = false.")]
-		public FloatValue panWithTargetsThreshold = new FloatValue(0);
+		public FloatValue panWithTargetsThreshold = new FloatValue(0f);
 		[Tooltip("The speed at which the camera will pan with targets. Ignored if panWithTargets = false.")]
 		public FloatValue panWithTargetsSpeed = new FloatValue(1);
 		[Tooltip("Should the camera avoid clipping inside of other objects?")]

@@ -44,6 +44,16 @@ namespace UnityEngine
 			return new Vector2(halfHeight * aspect, halfHeight);
 		}
 
+		/// <summary>Whether a world point lies in the view: in front of the near clip plane, within its edges.</summary>
+		internal bool Sees(Vector3 world)
+		{
+			Transform t = transform;
+			Vector3 v = Quaternion.Inverse(t.rotation) * (world - t.position);
+			if (v.z < nearClipPlane) return false;
+			Vector2 half = HalfSizeAt(v.z);
+			return Math.Abs(v.x) <= half.x && Math.Abs(v.y) <= half.y;
+		}
+
 		/// <summary>From pixels to -1..1 across the view.</summary>
 		Vector2 ToNormalized(Vector3 screen)
 		{

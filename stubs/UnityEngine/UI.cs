@@ -1,4 +1,5 @@
 // Part of the plain stand-in for the Unity engine (stubs/UnityEngine); written from the project's callers.
+using System;
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
@@ -67,6 +68,30 @@ namespace UnityEngine.UI
 				position = value;
 				onValueChanged.Invoke(position);
 			}
+		}
+	}
+}
+
+namespace UnityEngine
+{
+	public static class RectTransformUtility
+	{
+		/// <summary>The screen point in the rectangle's local space: with no camera (a screen-space overlay
+		/// canvas) world units are pixels; with one, where its ray through the point meets the rectangle's
+		/// plane (false when it does not).</summary>
+		public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+		{
+			localPoint = Vector2.zero;
+			Vector3 world = screenPoint;
+			if (cam != null)
+			{
+				Ray ray = cam.ScreenPointToRay(screenPoint);
+				float along = Vector3.Dot(rect.forward, ray.direction);
+				if (Math.Abs(along) < 1e-6f) return false;
+				world = ray.origin + ray.direction * (Vector3.Dot(rect.forward, rect.position - ray.origin) / along);
+			}
+			localPoint = rect.InverseTransformPoint(world);
+			return true;
 		}
 	}
 }
