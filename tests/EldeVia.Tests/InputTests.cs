@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using EldeVia.CAT;
+using EldeVia.Name;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	/// <summary>
+	/// What the scenes of the input, camera, physics and spatial tests hold: state machines laid out as a
+	/// designer would (states, actions, triggers, conditions as children) and the lines their LogActions write.
+	/// </summary>
+	static class Rig
+	{
+		public static StateMachine Machine(string name, params string[] states)
+		{
+			GameObject go = new GameObject(name);
+			foreach (string state in states)
+				Scene.Child<State>(go, state);
+			StateMachine machine = go.AddComponent<StateMachine>();
+			machine.InitialState.value = states[0];
+			return machine;
+		}
+
+		public static T Add<T>(StateMachine machine, string state, string name) where T : Component
+		{
+			return Scene.Child<T>(machine.transform.Find(state).gameObject, name);
+		}
+
+		public static LogAction Log(GameObject parent, string message)
+		{
+			LogAction log = Scene.Child<LogAction>(parent, "Log " + message);
+			log.message.value = message;
+			return log;
+		}
+
+		/// <summary>A TriggeredAction in the state that logs the message each time its trigger fires.</summary>
+		public static T OnTrigger<T>(StateMachine machine, string state, string message) where T : CATrigger
+		{
+			TriggeredAction when = Add<TriggeredAction>(machine, state, "When " + message);
+			Log(when.gameObject, message);
+			return Scene.Child<T>(when.gameObject, message);
+		}
+
+		/// <summary>A machine that, each time Answer enters its state Ask, logs "yes" or "no" for the condition
+		/// and "yes:" with the names of the targets the condition passed on.</summary>
+		public static T Asker<T>(string name, out StateMachine machine) where T : CATCondition
+		{
+			machine = Machine(name, "Idle", "Ask");
+			ConditionalAction conditional = Add<ConditionalAction>(machine, "Ask", "If");
+			T condition = Scene.Child<T>(conditional.gameObject, "Condition");
+			Log(conditional.gameObject, "yes");
+			Scene.Child<PassedOn>(conditional.gameObject, "Passed on");
+			Log(conditional.gameObject, "no").name = "Else log";
+			return condition;
+		}
+
+		public static string Answer(StateMachine machine)
+		{
+			using (Recorder log = new Recorder())
+			{
+				machine.ChangeState("Ask", new CATContext(machine.gameObject));
+				StandIn.Step();
+				machine.ChangeState("Idle", new CATContext(machine.gameObject));
+				StandIn.Step();
+				return string.Join(" ", log.Lines);
+			}
+		}
+
+		/// <summary>Logs the names of the targets in its context.</summary>
+		public class PassedOn : CATInstantAction
+		{
+			protected override void DoAction(CATContext context)
+			{
+				List<string> names = new List<string>();
+				foreach (GameObject target in context.targets) names.Add(target.name);
+				Debug.Log("passed:" + string.Join(",", names));
+			}
+		}
+	}
+
+	/// <summary>The log lines written while it is open.</summary>
+	sealed class Recorder : IDisposable
+	{
+		public readonly List<string> Lines = new List<string>();
+
+		public Recorder() { Debug.logged += OnLog; }
+
+		void OnLog(string message, string trace, LogType type) { Lines.Add(message.Trim()); }
+
+		public void Dispose() { Debug.logged -= OnLog; }
+	}
+
+	public class InputTests
+	{
+		[Fact]
+		public void KeysButtonsAxesAndMouseButtonsSetByTheHostFireTriggersAndAnswerConditions()
+		{
+			Scene.Start(typeof(NameService));
+			StateMachine player = Rig.Machine("Player", "Play");
+			Rig.OnTrigger<KeyboardTrigger>(player, "Play", "space down").key.value = KeyCode.Space;
+			KeyboardTrigger up = Rig.OnTrigger<KeyboardTrigger>(player, "Play", "space up");
+			up.key.value = KeyCode.Space;
+			up.direction.value = PressType.Up;
+			Rig.OnTrigger<InputButtonTrigger>(player, "Play", "fire").buttonName.value = "Fire1";
+			InputAxisTrigger right = Rig.OnTrigger<InputAxisTrigger>(player, "Play", "right");
+			right.axisName.value = "Horizontal";
+			right.comparisonType = ComparisonType.GreaterThan;
+			right.comparison.value = 0.5f;
+			Rig.OnTrigger<MouseButtonTrigger>(player, "Play", "click").button.value = 0;
+			StateMachine keys, mouse;
+			Rig.Asker<KeyboardCondition>("Keys", out keys).key.value = KeyCode.LeftShift;
+			Rig.Asker<MouseButtonCondition>("Mouse", out mouse).mouseButton.value = MouseButton.Right;
+
+			using (Recorder log = new Recorder())
+			{
+				StandIn.Step();
+				StandIn.SetKey(KeyCode.Space, true);
+				StandIn.RunFrames(3);
+				Assert.Equal(new[] { "space down" }, log.Lines);
+				StandIn.SetKey(KeyCode.Space, false);
+				StandIn.SetButton("Fire1", true);
+				StandIn.SetAxis("Horizontal", 0.2f);
+				StandIn.Step();
+				Assert.Equal(new[] { "space down", "space up", "fire" }, log.Lines);
+				StandIn.SetAxis("Horizontal", 0.9f);
+				StandIn.SetMouseButton(0, true);
+				StandIn.Step();
+				Assert.Equal(new[] { "space down", "space up", "fire", "right", "click" }, log.Lines);
+			}
+
+			// Held keys and buttons answer the conditions (Down: held, Up: not held).
+			Assert.Equal("no", Rig.Answer(keys));
+			Assert.Equal("no", Rig.Answer(mouse));
+			StandIn.SetKey(KeyCode.LeftShift, true);
+			StandIn.SetMouseButton(1, true);
+			StandIn.Step();
+			Assert.Equal("yes passed:", Rig.Answer(keys));
+			Assert.Equal("yes passed:", Rig.Answer(mouse));
+		}
+
+		[Fact]
+		public void AxisInputAndControllerEventActionsFireTheirInputEventsWithTheValue()
+		{
+			Scene.Start(typeof(NameService));
+			StateMachine hero = Rig.Machine("Hero", "Walk");
+			AxisInputAction walk = Rig.Add<AxisInputAction>(hero, "Walk", "Walk axis");
+			walk.target = new CATarget(CATargetType.Owner);
+			walk.inputAxisName.value = "Vertical";
+			walk.inputType = InputEventType.OnWalk;
+			StateMachine pad = Rig.Machine("Pad", "Idle", "Jump");
+			ControllerEventAction jump = Rig.Add<ControllerEventAction>(pad, "Jump", "Send jump");
+			jump.target = new CATarget(CATargetType.Named, "Hero");
+			jump.inputValue.value = 0.7f;
+			jump.inputType = InputEventType.OnJump;
+			List<string> heard = new List<string>();
+			hero.Subscribe("OnWalk", e => heard.Add("walk " + e.data));
+			hero.Subscribe("OnJump", e => heard.Add("jump " + e.data));
+
+			StandIn.Step();
+			StandIn.SetAxis("Vertical", 0.5f);
+			StandIn.RunFrames(2);
+			StandIn.SetAxis("Vertical", 0f);
+			StandIn.RunFrames(2);
+			pad.ChangeState("Jump", new CATContext(pad.gameObject));
+			StandIn.Step();
+			// A walk axis speaks every frame while held and once when it comes back to 0.
+			Assert.Equal(new[] { "walk 0.5", "walk 0.5", "walk 0", "jump 0.7" }, heard);
+		}
+
+		[Fact]
+		public void SetInputAxisAndButtonActionsWinOverTheRealInputAndGiveItBackWhenStopped()
+		{
+			Scene.Start(typeof(NameService));
+			StateMachine player = Rig.Machine("Player", "Play");
+			InputAxisTrigger up = Rig.OnTrigger<InputAxisTrigger>(player, "Play", "up");
+			up.axisName.value = "Climb";
+			up.comparisonType = ComparisonType.GreaterThan;
+			up.comparison.value = 0.5f;
+			Rig.OnTrigger<InputButtonTrigger>(player, "Play", "use down").buttonName.value = "Use";
+			InputButtonTrigger released = Rig.OnTrigger<InputButtonTrigger>(player, "Play", "use up");
+			released.buttonName.value = "Use";
+			released.direction.value = PressType.Up;
+			StateMachine tutorial = Rig.Machine("Tutorial", "Wait", "Show", "Done");
+			SetInputAxisAction climb = Rig.Add<SetInputAxisAction>(tutorial, "Show", "Climb");
+			climb.axis.value = "Climb";
+			climb.value.value = 1f;
+			climb.continuous = true;
+			SetInputButtonAction use = Rig.Add<SetInputButtonAction>(tutorial, "Show", "Use");
+			use.button.value = "Use";
+			use.state = InputButtonState.Down;
+			use.revertOnStop = true;
+
+			using (Recorder log = new Recorder())
+			{
+				StandIn.SetAxis("Climb", -1f);
+				StandIn.RunFrames(2);
+				tutorial.ChangeState("Show", new CATContext(tutorial.gameObject));
+				StandIn.RunFrames(3);
+				Assert.Equal(new[] { "up", "use down" }, log.Lines);
+				tutorial.ChangeState("Done", new CATContext(tutorial.gameObject));
+				StandIn.RunFrames(2);
+				Assert.Equal(new[] { "up", "use down", "use up" }, log.Lines);
+			}
+		}
+	}
+}
