@@ -62,6 +62,8 @@ namespace UnityEngine.EventSystems
 	{
 		public Vector2 position;
 		public GameObject pointerDrag;
+		/// <summary>The camera of the canvas pressed on (null for a screen-space overlay).</summary>
+		public Camera pressEventCamera;
 	}
 
 	/// <summary>
@@ -93,6 +95,9 @@ namespace UnityEngine.EventSystems
 		}
 
 		public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
+
+		/// <summary>True when the pointer is over an active Graphic that blocks raycasts.</summary>
+		public bool IsPointerOverGameObject() { return RaycastAll(Input.mousePosition) != null; }
 
 		void Update()
 		{
