@@ -551,6 +551,13 @@ namespace UnityEngine
 			return n;
 		}
 
+		/// <summary>The colliders on the layers of layerMask touching or inside the circle.</summary>
+		public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = Physics.DefaultRaycastLayers)
+		{
+			Vector3 p = new Vector3(point.x, point.y, 0f);
+			return Candidates(layerMask).FindAll(c => (c.ClosestPointOnShape(p) - p).sqrMagnitude <= radius * radius).ToArray();
+		}
+
 		/// <summary>The nearest collider the ray meets (collider null when none).</summary>
 		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = Physics.DefaultRaycastLayers)
 		{

@@ -29,9 +29,9 @@ namespace EldeVia.RPG.Abilities
 				if (am == null) continue;
 				
 				List<GameObject> targets = target.GetTargets(context);
-				// With a Self target, the combat manager's current target is added to the target
+				// With an Owner target, the combat manager's current target is added to the target
 				// list when it is set, so the caster stays in the list as well.
-				if (target.type == ConditionTargetType.Self)
+				if (target.type == CATargetType.Owner)
 				{
 					// The combat manager has an interns target. If it's there, and
 					// we're targeting ourself, assume that the target is the internal target.

@@ -9,7 +9,7 @@ namespace EldeVia.RPG.Abilities
 {
     /// <summary>
     /// On Duration and Permanent the effects are copied onto a new object, which then outlives this
-    /// action; Instantious runs them in place.
+    /// action; Instant runs them in place.
     /// </summary>
     [CATegory("RPG/Abilities", 0, 1)]
     [CATAllowSubObjects(new System.Type[] { typeof(CATCondition), typeof(CATAction) })]
@@ -263,7 +263,7 @@ namespace EldeVia.RPG.Abilities
                             });
                         break;
                     }
-                case EffectGroupDurationType.Instantious:
+                case EffectGroupDurationType.Instant:
                     {
                         // Stop actions start only after the main actions finish. Their own
                         // completion is not awaited.

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using EldeVia.AI;
 using EldeVia.CAT;
-using EldeVia.CAT.Triggers;
 using EldeVia.CAT.Values;
 
 namespace EldeVia.RPG.NPCs {

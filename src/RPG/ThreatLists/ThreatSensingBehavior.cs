@@ -7,8 +7,6 @@ using Random = UnityEngine.Random;
 
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
-using EldeVia.CAT.RuntimeProperties;
-using EldeVia.MaraPlatformer;
 using EldeVia.RPG.Factions;
 using EldeVia.RPG.Combat;
 
