@@ -78,10 +78,10 @@ namespace EldeVia.CAT
 		/// <summary>
 		/// Parameter strings are kept in the given order and are expected to read as "field: text".
 		/// </summary>
-		public CATDescription( string desc, params string[] paramDescs)
+		public CATDescription( string summary, params string[] parameters)
 		{
-			this.description = desc;
-			this.parameters = paramDescs;
+			this.description = summary;
+			this.parameters = parameters;
 		}
 	}
 

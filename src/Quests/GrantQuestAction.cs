@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
-using EldeVia.CAT.UI;
 
 namespace EldeVia.Quests
 {

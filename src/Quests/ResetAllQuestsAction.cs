@@ -1,7 +1,6 @@
 using UnityEngine;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
-using EldeVia.CAT.UI;
 
 namespace EldeVia.Quests
 {
