@@ -22,6 +22,8 @@ namespace EldeVia.Example
 			AddService<EldeVia.Localization.LocalizationService>(root);
 			AddService<EldeVia.CAT.ObjectPooling.ObjectPoolService>(root);
 			AddService<EldeVia.Storage.LocalStorageService>(root);
+			AddService<EldeVia.Player.PlayerService>(root);
+			AddService<EldeVia.Quests.QuestService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{

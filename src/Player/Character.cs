@@ -99,8 +99,8 @@ namespace EldeVia.Player {
 				return Deferred.Fail(new Exception("No storage service."));
 			}
 
-			// return the deferred of the save operation
-			return storageService.Save(this);
+			// return the deferred of the save operation; the account's characters share one list
+			return storageService.UpdateListItem(this);
 		}
 
 		/// <summary>
@@ -118,10 +118,11 @@ namespace EldeVia.Player {
 			}
 
 			var keys = StorageUtilities.GenerateGenericStorageKeys(StorageLevel.Account);
-			keys.Add(name);
 
-			// return the deferred of the load operation
-			return storageService.Load<Character>(keys);
+			// return the deferred of the load operation: the character of that name in the account's list
+			return storageService.LoadList<Character>(keys).AddCallback(delegate (object res, object[] args) {
+				return ((List<Character>)res).Find(c => c.name == name);
+			});
 		}
 	}
 }

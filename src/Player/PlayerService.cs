@@ -119,7 +119,7 @@ namespace EldeVia.Player
             return character.Save().AddCallback(delegate (object res, object[] args)
             {
                 CATEventManager.FireGlobalEvent(this.gameObject, "CharactersChanged");
-                return res;
+                return character;
             });
         }
 
@@ -149,7 +149,7 @@ namespace EldeVia.Player
             }
 
             // Listeners are told only after the delete's callbacks run.
-            return storageService.Delete(character).AddCallback(delegate (object res, object[] args)
+            return storageService.DeleteListItem(character).AddCallback(delegate (object res, object[] args)
             {
                 CATEventManager.FireGlobalEvent(this.gameObject, "CharactersChanged");
                 return res;

@@ -33,9 +33,8 @@ namespace EldeVia.Player
                 return returnVal;
             }
 
-            // The start check looks at the account ID, not the character, so it fires once any
-            // login exists.
-            if (this.checkOnStart && !string.IsNullOrEmpty(playerService.GetAccountID()))
+            // With checkOnStart, a character selected before listening began still fires once.
+            if (this.checkOnStart && !string.IsNullOrEmpty(playerService.GetCharacterID()))
             {
                 Fire();
             }

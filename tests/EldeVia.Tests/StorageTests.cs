@@ -56,10 +56,10 @@ namespace EldeVia.Tests
 			Deferred saved = hero.Save();
 
 			Assert.Equal(true, saved.result);
-			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "acct1", "Hero", "Character.tfs")));
+			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "acct1", "Character.tfs")));
 			Character loaded = Character.Load("Hero").result as Character;
 			Assert.Equal("Hero", loaded.name);
-			Assert.Equal(true, conductor.GetLocalServiceByInterface<IStorageService>().Delete(hero).result);
+			Assert.Equal(true, conductor.GetLocalServiceByInterface<IStorageService>().DeleteListItem(hero).result);
 			Assert.Null(Character.Load("Hero").result);
 		}
 
