@@ -468,8 +468,8 @@ namespace EldeVia.Quests
                 } 
             }
 
-            // The completed entry is removed from storage and from memory, which lets GrantQuest
-            // grant the quest again.
+            // The completed entries are removed from storage and from memory, which lets GrantQuest
+            // grant the quest again. A quest granted twice has one entry per grant's handler.
             for(int i = 0; i < this.completedQuests.Count; i++)
             {
                 if (completedQuests[i].name == questName)
@@ -477,8 +477,7 @@ namespace EldeVia.Quests
                     IStorageService storage = Conductor.GetConductor().GetLocalServiceByInterface<IStorageService>();
                     if (storage != null)
                         storage.DeleteListItem(completedQuests[i]);
-                    this.completedQuests.RemoveAt(i);
-                    break;
+                    this.completedQuests.RemoveAt(i--);
                 }
             }
             return Deferred.Succeed(true);
@@ -527,13 +526,13 @@ namespace EldeVia.Quests
 
         /// <summary>
         /// Clones every Quest found in the given hierarchy, including nested and inactive ones,
-        /// without a duplicate-name check.
+        /// without a duplicate-name check. Each copy keeps its quest's name, by which it is granted.
         /// </summary>
         public void LoadQuests(GameObject quests)
         {
             Quest[] questSet = quests.GetComponentsInChildren<Quest>();
             for (int i = 0; i < questSet.Length; i++)
-                GameObject.Instantiate(questSet[i].gameObject, this.transform);
+                GameObject.Instantiate(questSet[i].gameObject, this.transform).name = questSet[i].name;
         }
 
         public void UnloadQuest(string questName)

@@ -12,9 +12,10 @@ namespace EldeVia.Tests
 	/// </summary>
 	public static class Scene
 	{
-		public static Conductor NewConductor()
+		/// <summary>A new scene's Conductor; keepData keeps the saved files, as a game started again would.</summary>
+		public static Conductor NewConductor(bool keepData = false)
 		{
-			StandIn.Reset();
+			StandIn.Reset(keepData);
 			return new GameObject("Conductor").AddComponent<Conductor>();
 		}
 

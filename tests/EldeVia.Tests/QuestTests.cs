@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using EldeVia.CAT;
+using EldeVia.Player;
+using EldeVia.Quests;
+using EldeVia.Storage;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class QuestTests
+	{
+		/// <summary>
+		/// The first scene with storage, a player signed in as ann playing Hero, and a quest service
+		/// that holds the quest Rats (stage Cellar: steps Kill and the optional Loot; stage Report:
+		/// step Talk) and the quest Wolves, which asks that Rats be completed first.
+		/// </summary>
+		static QuestService Start(bool again = false)
+		{
+			Conductor conductor = Scene.NewConductor(again);
+			Scene.AddService<LocalStorageService>(conductor);
+			PlayerService player = Scene.AddService<PlayerService>(conductor);
+			player.account.username = "ann";
+			player.character.name = "Hero";
+			QuestService quests = Scene.AddService<QuestService>(conductor);
+			Quest rats = Quest(quests, "Rats", "Cellar");
+			Stage(rats, "Cellar", "Kill", "Loot").Steps[1].isOptional.value = true;
+			Stage(rats, "Report", "Talk");
+			Quest wolves = Quest(quests, "Wolves", "Hunt");
+			Stage(wolves, "Hunt", "Howl");
+			Scene.Child<IsQuestCompletedCondition>(wolves.gameObject, "After Rats").questName.value = "Rats";
+			Assert.True(StandIn.RunUntil(() => conductor.Started && quests.HasLoaded, 10));
+			return quests;
+		}
+
+		static Quest Quest(Component parent, string name, string initialStage)
+		{
+			Quest quest = Scene.Child<Quest>(parent.gameObject, name);
+			quest.InitialStage.value = initialStage;
+			return quest;
+		}
+
+		/// <summary>A stage whose steps are each done when the global event "Quest.&lt;step&gt;" comes.</summary>
+		static Stage Stage(Quest quest, string name, params string[] steps)
+		{
+			Stage stage = Scene.Child<Stage>(quest.gameObject, name);
+			foreach (string step in steps)
+				Scene.Child<ConditionTriggerTests.BellTrigger>(Scene.Child<Step>(stage.gameObject, step).gameObject, "Done").ring = "Quest." + step;
+			return stage;
+		}
+
+		static void Ring(string step)
+		{
+			CATEventManager.FireGlobalEvent(null, "Quest." + step, null);
+			StandIn.RunFrames(2);
+		}
+
+		/// <summary>Runs the action as a state machine's only state would.</summary>
+		static void Do<T>(Action<T> set) where T : CATAction
+		{
+			GameObject go = new GameObject(typeof(T).Name);
+			set(Scene.Child<T>(Scene.Child<State>(go, "Do").gameObject, "Act"));
+			go.AddComponent<StateMachine>().InitialState.value = "Do";
+			StandIn.RunFrames(2);
+			UnityEngine.Object.Destroy(go);
+		}
+
+		static bool Passes<T>(Action<T> set) where T : CATCondition
+		{
+			T condition = new GameObject(typeof(T).Name).AddComponent<T>();
+			set(condition);
+			return (bool)condition.Check(new CATContext(condition.gameObject), new List<GameObject>()).result;
+		}
+
+		/// <summary>A machine that goes from "Waiting" to "Seen" when the trigger fires.</summary>
+		static StateMachine Watcher<T>(Action<T> set) where T : CATrigger
+		{
+			GameObject go = new GameObject(typeof(T).Name);
+			Scene.Child<State>(go, "Waiting");
+			Scene.Child<State>(go, "Seen");
+			TriggeredAction on = Scene.Child<TriggeredAction>(go.transform.Find("Waiting").gameObject, "On it");
+			set(Scene.Child<T>(on.gameObject, "Trigger"));
+			ChangeStateAction see = Scene.Child<ChangeStateAction>(on.gameObject, "See");
+			see.target = new CATarget(CATargetType.Owner);
+			see.stateName.value = "Seen";
+			StateMachine machine = go.AddComponent<StateMachine>();
+			machine.InitialState.value = "Waiting";
+			return machine;
+		}
+
+		static void Grant(string quest)
+		{
+			Do<GrantQuestAction>(a => a.questName.value = quest);
+		}
+
+		static string Status(QuestService service, string quest)
+		{
+			Quest q = service.GetQuest(quest);
+			return q.Status + ":" + (q.CurrentStage == null ? "-" : q.CurrentStage.name);
+		}
+
+		[Fact]
+		public void AGrantedQuestGoesThroughItsStepsAndStagesToCompletion()
+		{
+			QuestService quests = Start();
+			StateMachine loaded = Watcher<QuestsLoadedTrigger>(t => { });
+			StateMachine ratsActive = Watcher<QuestActiveTrigger>(t => t.questName.value = "Rats");
+			StateMachine reportActive = Watcher<QuestStageActiveTrigger>(t => { t.questName.value = "Rats"; t.stageName.value = "Report"; });
+			StateMachine cellarDone = Watcher<QuestStageCompleteTrigger>(t => { t.questName.value = "Rats"; t.stageName.value = "Cellar"; });
+			StateMachine ratsDone = Watcher<QuestCompleteTrigger>(t => t.questName.value = "Rats");
+			StandIn.RunFrames(2);
+			Assert.Equal("Seen", loaded.CurrentStateName);
+
+			// Wolves waits for Rats to be completed.
+			Grant("Wolves");
+			Grant("Rats");
+			Assert.Equal("Inactive:-", Status(quests, "Wolves"));
+			Assert.Equal("Active:Cellar", Status(quests, "Rats"));
+			Assert.Equal("Seen", ratsActive.CurrentStateName);
+			Assert.True(Passes<IsQuestActiveCondition>(c => c.questName.value = "Rats"));
+			Assert.True(Passes<IsQuestStageActiveCondition>(c => { c.questName.value = "Rats"; c.stageName.value = "Cellar"; }));
+			Assert.True(Passes<IsQuestStepActiveCondition>(c => { c.questName.value = "Rats"; c.stageName.value = "Cellar"; c.stepName.value = "Kill"; }));
+
+			// The optional Loot is not needed: Kill done finishes the Cellar and opens the Report.
+			Ring("Kill");
+			Assert.True(Passes<IsQuestStepCompletedCondition>(c => { c.questName.value = "Rats"; c.stageName.value = "Cellar"; c.stepName.value = "Kill"; }));
+			Assert.True(Passes<IsQuestStageCompletedCondition>(c => { c.questName.value = "Rats"; c.stageName.value = "Cellar"; }));
+			Assert.Equal("Active:Report", Status(quests, "Rats"));
+			Assert.Equal(new[] { "Seen", "Seen", "Waiting" }, new[] { cellarDone.CurrentStateName, reportActive.CurrentStateName, ratsDone.CurrentStateName });
+
+			Ring("Talk");
+			Assert.Equal("Complete:-", Status(quests, "Rats"));
+			Assert.Equal("Seen", ratsDone.CurrentStateName);
+			Assert.True(Passes<IsQuestCompletedCondition>(c => c.questName.value = "Rats"));
+			Assert.Equal(new[] { "Rats" }, quests.CompletedQuests.ConvertAll(c => c.name));
+
+			// A completed quest is not granted again; now Wolves may be.
+			Grant("Rats");
+			Grant("Wolves");
+			Assert.Equal("Complete:-", Status(quests, "Rats"));
+			Assert.Equal("Active:Hunt", Status(quests, "Wolves"));
+		}
+
+		[Fact]
+		public void TheQuestActionsChangeStagesTopQuestAndWhatIsActiveLoadedOrDone()
+		{
+			QuestService quests = Start();
+			// Bats is copied in from another object and granted by its own name.
+			GameObject caves = new GameObject("Caves");
+			Stage(Quest(caves.transform, "Bats", "Roost"), "Roost", "Smoke");
+			Do<LoadQuestAction>(a => a.questPrefab.value = caves);
+			Grant("Rats");
+			Grant("Bats");
+			Assert.Equal("Active:Roost", Status(quests, "Bats"));
+			Assert.Equal("Bats", quests.TopQuest.name);
+
+			Do<SetTopQuestAction>(a => a.questName.value = "Rats");
+			Assert.Equal("Rats", quests.TopQuest.name);
+			Do<ChangeQuestStageAction>(a => { a.questName.value = "Rats"; a.stageName.value = "Report"; });
+			Assert.Equal("Active:Report", Status(quests, "Rats"));
+			Do<RemoveQuestAction>(a => a.questName.value = "Bats");
+			Assert.Equal("Inactive:-", Status(quests, "Bats"));
+
+			// A reset quest starts again from its first stage.
+			Do<ResetQuestAction>(a => a.questName.value = "Rats");
+			Assert.Equal("Inactive:-", Status(quests, "Rats"));
+			Grant("Rats");
+			Assert.Equal("Active:Cellar", Status(quests, "Rats"));
+
+			// Once done, ResetQuest forgets that it was, and so does ResetAllQuests.
+			Ring("Kill");
+			Ring("Talk");
+			Do<ResetQuestAction>(a => a.questName.value = "Rats");
+			Assert.Empty(quests.CompletedQuests);
+			Grant("Rats");
+			Grant("Bats");
+			Do<ResetAllQuestsAction>(a => { });
+			Assert.Empty(quests.ActiveQuests);
+
+			Do<UnloadQuestAction>(a => a.questName.value = "Bats");
+			Assert.Null(quests.GetQuest("Bats"));
+			Assert.NotNull(quests.GetQuest("Rats"));
+		}
+
+		[Fact]
+		public void ActiveAndCompletedQuestsComeBackWhenTheGameStartsAgain()
+		{
+			QuestService quests = Start();
+			Grant("Rats");
+			Ring("Kill");
+			StandIn.RunSeconds(1);
+
+			// The quest goes on where it was left.
+			quests = Start(again: true);
+			Assert.Equal("Active:Report", Status(quests, "Rats"));
+			Assert.Equal(QuestStatus.Complete, quests.GetQuest("Rats").Stages[0].Status);
+			Ring("Talk");
+			Assert.Equal("Complete:-", Status(quests, "Rats"));
+			StandIn.RunSeconds(1);
+
+			quests = Start(again: true);
+			Assert.Equal(new[] { "Rats" }, quests.CompletedQuests.ConvertAll(c => c.name));
+			Assert.True(Passes<IsQuestCompletedCondition>(c => c.questName.value = "Rats"));
+			Grant("Rats");
+			Assert.Empty(quests.ActiveQuests);
+		}
+	}
+}
