@@ -22,31 +22,19 @@ namespace EldeVia.Tests
 			return player;
 		}
 
-		static void Run(PlayerService player)
+		static void Run()
 		{
 			Assert.True(StandIn.RunUntil(() => Conductor.GetConductor().Started, 10));
 		}
 
-		/// <summary>A machine that goes from "Waiting" to "Seen" when the trigger fires.</summary>
-		static StateMachine Watcher<T>(string name) where T : CATrigger
+		static StateMachine Watcher<T>() where T : CATrigger
 		{
-			GameObject go = new GameObject(name);
-			Scene.Child<State>(go, "Waiting");
-			Scene.Child<State>(go, "Seen");
-			TriggeredAction on = Scene.Child<TriggeredAction>(go.transform.Find("Waiting").gameObject, "On " + name);
-			Scene.Child<T>(on.gameObject, name);
-			ChangeStateAction see = Scene.Child<ChangeStateAction>(on.gameObject, "See");
-			see.target = new CATarget(CATargetType.Owner);
-			see.stateName.value = "Seen";
-			StateMachine machine = go.AddComponent<StateMachine>();
-			machine.InitialState.value = "Waiting";
-			return machine;
+			return QuestTests.Watcher<T>(t => { });
 		}
 
 		static bool Passes<T>() where T : CATCondition
 		{
-			T condition = new GameObject(typeof(T).Name).AddComponent<T>();
-			return (bool)condition.Check(new CATContext(condition.gameObject), new List<GameObject>()).result;
+			return QuestTests.Passes<T>(c => { });
 		}
 
 		[Fact]
@@ -55,9 +43,9 @@ namespace EldeVia.Tests
 			List<object> announced = new List<object>();
 			PlayerService player = SignedIn("ann");
 			CATEventManager.SubscribeGlobal("OnLoggedIn", e => announced.Add(e.data));
-			StateMachine door = Watcher<LogInTrigger>("Door");
-			StateMachine portrait = Watcher<SelectCharacterTrigger>("Portrait");
-			Run(player);
+			StateMachine door = Watcher<LogInTrigger>();
+			StateMachine portrait = Watcher<SelectCharacterTrigger>();
+			Run();
 			StandIn.RunFrames(3);
 
 			Assert.Equal(new object[] { player.account }, announced);
@@ -69,7 +57,8 @@ namespace EldeVia.Tests
 
 			// Nobody signed in: nothing announced and the condition fails.
 			announced.Clear();
-			Run(SignedIn(""));
+			SignedIn("");
+			Run();
 			Assert.Empty(announced);
 			Assert.False(Passes<LoggedInCondition>());
 		}
@@ -85,10 +74,10 @@ namespace EldeVia.Tests
 			CharacterRace elf = ScriptableObject.CreateInstance<CharacterRace>();
 			elf.name = "Elf";
 			player.races.Add(elf);
-			Run(player);
+			Run();
 			List<string> before = new List<string>();
 			CATEventManager.SubscribeGlobal("BeforeSelectCharacter", e => before.Add(player.GetCharacterID() + ">" + ((Character)e.data).name));
-			StateMachine portrait = Watcher<SelectCharacterTrigger>("Portrait");
+			StateMachine portrait = Watcher<SelectCharacterTrigger>();
 
 			// The lobby creates Hero, lists the account's characters and plays Hero.
 			GameObject lobby = new GameObject("Lobby");

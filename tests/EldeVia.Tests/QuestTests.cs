@@ -66,7 +66,7 @@ namespace EldeVia.Tests
 			UnityEngine.Object.Destroy(go);
 		}
 
-		static bool Passes<T>(Action<T> set) where T : CATCondition
+		internal static bool Passes<T>(Action<T> set) where T : CATCondition
 		{
 			T condition = new GameObject(typeof(T).Name).AddComponent<T>();
 			set(condition);
@@ -74,7 +74,7 @@ namespace EldeVia.Tests
 		}
 
 		/// <summary>A machine that goes from "Waiting" to "Seen" when the trigger fires.</summary>
-		static StateMachine Watcher<T>(Action<T> set) where T : CATrigger
+		internal static StateMachine Watcher<T>(Action<T> set) where T : CATrigger
 		{
 			GameObject go = new GameObject(typeof(T).Name);
 			Scene.Child<State>(go, "Waiting");
