@@ -33,10 +33,10 @@ namespace EldeVia.Player {
 			}
 			
 			if (characterRace != null) {
-				prop = characterRace.GetProperty<T>();
+				prop = characterRace.GetProperty<T>() ?? prop;
 			}
 			if (characterClass != null) {
-				prop = characterClass.GetProperty<T>();
+				prop = characterClass.GetProperty<T>() ?? prop;
 			}
 
 			return prop;

@@ -11,6 +11,7 @@ namespace EldeVia.Tests
 	public class PlayerTests
 	{
 		public class Strength : CharacterProperty { }
+		public class Speed : CharacterProperty { }
 
 		/// <summary>The Conductor with storage and a player service signed in as the given account.</summary>
 		static PlayerService SignedIn(string username)
@@ -73,6 +74,8 @@ namespace EldeVia.Tests
 			player.classes.Add(warrior);
 			CharacterRace elf = ScriptableObject.CreateInstance<CharacterRace>();
 			elf.name = "Elf";
+			elf.properties.Add(ScriptableObject.CreateInstance<Speed>());
+			elf.properties.Add(ScriptableObject.CreateInstance<Strength>());
 			player.races.Add(elf);
 			Run();
 			List<string> before = new List<string>();
@@ -111,7 +114,9 @@ namespace EldeVia.Tests
 			Character loaded = (Character)Character.Load("Hero").result;
 			Assert.Same(warrior, loaded.characterClass);
 			Assert.Same(elf, loaded.characterRace);
-			Assert.IsType<Strength>(loaded.GetProperty<Strength>());
+			// The class's property comes before the race's, and the race's is read where the class has none.
+			Assert.Same(warrior.properties[0], loaded.GetProperty<Strength>());
+			Assert.Same(elf.properties[0], loaded.GetProperty<Speed>());
 
 			machine.ChangeState("Quit", new CATContext(lobby));
 			StandIn.RunFrames(5);

@@ -107,6 +107,7 @@ namespace EldeVia.Tests
 			StateMachine loaded = Watcher<QuestsLoadedTrigger>(t => { });
 			StateMachine ratsActive = Watcher<QuestActiveTrigger>(t => t.questName.value = "Rats");
 			StateMachine reportActive = Watcher<QuestStageActiveTrigger>(t => { t.questName.value = "Rats"; t.stageName.value = "Report"; });
+			StateMachine talkActive = Watcher<QuestStepActiveTrigger>(t => { t.questName.value = "Rats"; t.stageName.value = "Report"; t.stepName.value = "Talk"; });
 			StateMachine cellarDone = Watcher<QuestStageCompleteTrigger>(t => { t.questName.value = "Rats"; t.stageName.value = "Cellar"; });
 			StateMachine ratsDone = Watcher<QuestCompleteTrigger>(t => t.questName.value = "Rats");
 			StandIn.RunFrames(2);
@@ -127,7 +128,7 @@ namespace EldeVia.Tests
 			Assert.True(Passes<IsQuestStepCompletedCondition>(c => { c.questName.value = "Rats"; c.stageName.value = "Cellar"; c.stepName.value = "Kill"; }));
 			Assert.True(Passes<IsQuestStageCompletedCondition>(c => { c.questName.value = "Rats"; c.stageName.value = "Cellar"; }));
 			Assert.Equal("Active:Report", Status(quests, "Rats"));
-			Assert.Equal(new[] { "Seen", "Seen", "Waiting" }, new[] { cellarDone.CurrentStateName, reportActive.CurrentStateName, ratsDone.CurrentStateName });
+			Assert.Equal(new[] { "Seen", "Seen", "Seen", "Waiting" }, new[] { cellarDone.CurrentStateName, reportActive.CurrentStateName, talkActive.CurrentStateName, ratsDone.CurrentStateName });
 
 			Ring("Talk");
 			Assert.Equal("Complete:-", Status(quests, "Rats"));
