@@ -313,6 +313,12 @@ namespace EldeVia.CAT.Values
 				return (T)value.GetGenericValue(context);
 			}
 			
+			// an untyped value reads anything as it is
+			if(typeof(T) == typeof(object))
+			{
+				return (T)value.GetGenericValue(context);
+			}
+
 			// string gets ToString() anything
 			if(typeof(T) == typeof(string))
 			{

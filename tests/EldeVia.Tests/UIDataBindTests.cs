@@ -1,0 +1,183 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using EldeVia.CAT;
+using EldeVia.CAT.Values;
+using EldeVia.UI;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class UIDataBindTests
+	{
+		static T Held<T>(GameObject holder, string name) where T : Component
+		{
+			return Scene.Child<T>(holder, name);
+		}
+
+		/// <summary>A widget of the window's prefab with its data bind, bound to the window's owner.</summary>
+		static T Bind<T>(GameObject window, string name) where T : DataBindBase
+		{
+			GameObject go = new GameObject(name, typeof(RectTransform));
+			go.transform.SetParent(window.transform, false);
+			T bind = go.AddComponent<T>();
+			bind.bindTo = new CATarget(CATargetType.Owner);
+			return bind;
+		}
+
+		static T Owner<T>(string name) where T : CATValueBase, new()
+		{
+			return ValueTests.Named<T>(CATargetType.Owner, name);
+		}
+
+		/// <summary>Opens the window prefab through the UIService for the given owner.</summary>
+		static GameObject Open(GameObject prefabRoot, GameObject owner)
+		{
+			prefabRoot.AddComponent<UIWindow>();
+			StandIn.MakePrefab(prefabRoot);
+			OpenUIScreenAction open = owner.AddComponent<OpenUIScreenAction>();
+			open.window = prefabRoot.GetComponent<UIWindow>();
+			open.Run(new CATContext(owner));
+			StandIn.RunFrames(2);
+			return GameObject.Find(prefabRoot.name);
+		}
+
+		[Fact]
+		public void WidgetsShowTheOwnersValuesAndWriteThePlayersChangesBack()
+		{
+			UIScreenTests.StartUI();
+			GameObject hero = new GameObject("Hero");
+			Held<StringValueComponent>(hero, "name").value = "Ada";
+			IntegerValueComponent gold = Held<IntegerValueComponent>(hero, "gold");
+			gold.value = 1200;
+			Held<FloatValueComponent>(hero, "speed").value = 2.25f;
+			Held<StringValueComponent>(hero, "motto").value = "Onward";
+			Sprite face = new Sprite();
+			Held<SpriteValueComponent>(hero, "face").value = face;
+			Held<FloatValueComponent>(hero, "health").value = 0.25f;
+			FloatValueComponent volume = Held<FloatValueComponent>(hero, "volume");
+			volume.value = 0.5f;
+			BoolValueComponent muted = Held<BoolValueComponent>(hero, "muted");
+			IntegerValueComponent job = Held<IntegerValueComponent>(hero, "job");
+			job.value = 1;
+			ValueHolder holder = hero.AddComponent<ValueHolder>();
+
+			GameObject sheet = new GameObject("Sheet", typeof(RectTransform));
+			UITextDataBind name = Bind<UITextDataBind>(sheet, "Name");
+			name.prefix.value = "hero: ";
+			name.textValue = Owner<LocalizedValue>("name");
+			name.gameObject.AddComponent<UppercaseDataBindText>().changePrefix = false;
+			Bind<UIIntegerTextDataBind>(sheet, "Gold").value = Owner<IntegerValue>("gold");
+			UIFloatTextDataBind speed = Bind<UIFloatTextDataBind>(sheet, "Speed");
+			speed.value = Owner<FloatValue>("speed");
+			speed.decimalPlaces.value = 1;
+			UIDateTextDataBind born = Bind<UIDateTextDataBind>(sheet, "Born");
+			born.dateValue.value = new System.DateTime(2020, 1, 2);
+			born.displayType = DateDisplayType.Formatted;
+			born.format.value = "yyyy-MM-dd";
+			GameObject mottoGo = new GameObject("Motto", typeof(RectTransform), typeof(InputField));
+			mottoGo.transform.SetParent(sheet.transform, false);
+			mottoGo.GetComponent<InputField>().textComponent = Scene.Child<Text>(mottoGo, "Text");
+			UIInputFieldTextDataBind motto = mottoGo.AddComponent<UIInputFieldTextDataBind>();
+			motto.bindTo = new CATarget(CATargetType.Owner);
+			motto.textValue = Owner<LocalizedValue>("motto");
+			Bind<UIImageDataBind>(sheet, "Face").spriteValue = Owner<SpriteValue>("face");
+			Bind<UIImageFillAmountDataBind>(sheet, "Health").imageFillAmount = Owner<FloatValue>("health");
+			Bind<UISliderDataBind>(sheet, "Volume").sliderValue = Owner<FloatValue>("volume");
+			Bind<UIToggleDataBind>(sheet, "Muted").toggleValue = Owner<BoolValue>("muted");
+			GameObject jobGo = new GameObject("Job", typeof(RectTransform), typeof(Dropdown));
+			jobGo.transform.SetParent(sheet.transform, false);
+			foreach (string option in new[] { "Smith", "Bard", "Monk" })
+				jobGo.GetComponent<Dropdown>().options.Add(new Dropdown.OptionData(option));
+			UIDropdownDataBind jobBind = jobGo.AddComponent<UIDropdownDataBind>();
+			jobBind.bindTo = new CATarget(CATargetType.Owner);
+			jobBind.dropdownValue = Owner<IntegerValue>("job");
+
+			GameObject open = Open(sheet, hero);
+			System.Func<string, Transform> part = n => open.transform.Find(n);
+
+			foreach (Transform t in open.transform) System.Console.WriteLine("DBG " + t.name + " " + (t.GetComponent<Text>() != null ? t.GetComponent<Text>().text : "-") + " " + t.GetComponent<DataBindBase>().Binding + " " + t.GetComponent<DataBindBase>().bindTo.type);
+			Assert.Equal("hero: ADA", part("Name").GetComponent<Text>().text);
+			Assert.Equal("1200", part("Gold").GetComponent<Text>().text);
+			Assert.Equal(2.25f.ToString("n1"), part("Speed").GetComponent<Text>().text);
+			Assert.Equal("2020-01-02", part("Born").GetComponent<Text>().text);
+			Assert.Equal("Onward", part("Motto/Text").GetComponent<Text>().text);
+			Assert.Same(face, part("Face").GetComponent<Image>().sprite);
+			Assert.Equal(0.25f, part("Health").GetComponent<Image>().fillAmount);
+			Assert.Equal(0.5f, part("Volume").GetComponent<Slider>().value);
+			Assert.False(part("Muted").GetComponent<Toggle>().isOn);
+			Assert.Equal(1, part("Job").GetComponent<Dropdown>().value);
+
+			// the held value changes: the text follows
+			gold.SetValue(new CATContext(hero), 7);
+			StandIn.Step();
+			Assert.Equal("7", part("Gold").GetComponent<Text>().text);
+
+			// the player moves the slider, ticks the box, types and picks: the held values follow
+			part("Volume").GetComponent<Slider>().value = 0.75f;
+			part("Muted").GetComponent<Toggle>().isOn = true;
+			part("Motto").GetComponent<InputField>().text = "Rest";
+			part("Job").GetComponent<Dropdown>().value = 2;
+			StandIn.Step();
+			CATContext heroContext = new CATContext(hero);
+			Assert.Equal(0.75f, holder["volume"].GetGenericValue(heroContext));
+			Assert.Equal(true, holder["muted"].GetGenericValue(heroContext));
+			Assert.Equal("Rest", holder["motto"].GetGenericValue(heroContext));
+			Assert.Equal(2, holder["job"].GetGenericValue(heroContext));
+		}
+
+		[Fact]
+		public void ALayoutGroupListsOnePageOfRowsSortedByAField()
+		{
+			UIScreenTests.StartUI();
+			GameObject hero = new GameObject("Hero");
+			List<GameObject> party = new List<GameObject>();
+			int[] levels = { 3, 9, 1, 7, 5 };
+			for (int i = 0; i < levels.Length; i++)
+			{
+				GameObject member = new GameObject("Member" + i);
+				Held<StringValueComponent>(member, "name").value = "M" + levels[i];
+				Held<IntegerValueComponent>(member, "level").value = levels[i];
+				member.AddComponent<ValueHolder>();
+				party.Add(member);
+			}
+			Held<GameObjectListValueComponent>(hero, "party").value = party;
+			hero.AddComponent<ValueHolder>();
+
+			GameObject row = new GameObject("Row", typeof(RectTransform));
+			UITextDataBind rowText = row.AddComponent<UITextDataBind>();
+			rowText.bindTo = new CATarget(CATargetType.Owner);
+			rowText.textValue = Owner<LocalizedValue>("name");
+			StandIn.MakePrefab(row);
+			GameObject window = new GameObject("Party", typeof(RectTransform));
+			UILayoutGroupDataBind list = Bind<UILayoutGroupDataBind>(window, "List");
+			list.gameObject.AddComponent<VerticalLayoutGroup>();
+			list.objectListValue = Owner<GameObjectListValue>("party");
+			list.listPrefab = row;
+			list.pageMode = PageMode.Paginated;
+			list.itemsPerPage.value = 2;
+			list.sortField = Owner<UntypedValue>("level");
+			list.sortDirection = SortDirection.descending;
+
+			Transform shown = Open(window, hero).transform.Find("List");
+			System.Func<string[]> rows = () =>
+			{
+				List<string> texts = new List<string>();
+				foreach (Transform child in shown)
+					texts.Add(child.GetComponent<Text>().text);
+				return texts.ToArray();
+			};
+
+			Assert.Equal(new[] { "M9", "M7" }, rows());
+			UILayoutGroupDataBind bound = shown.GetComponent<UILayoutGroupDataBind>();
+			Assert.Equal(3, bound.PageCount);
+			bound.CurrentPage = 2;
+			StandIn.Step();
+			Assert.Equal(new[] { "M1" }, rows());
+			bound.sortDirection = SortDirection.ascending;
+			bound.CurrentPage = 0;
+			StandIn.Step();
+			Assert.Equal(new[] { "M1", "M3" }, rows());
+		}
+	}
+}
