@@ -72,7 +72,8 @@ namespace EldeVia.Tests
 			speed.value = Owner<FloatValue>("speed");
 			speed.decimalPlaces.value = 1;
 			UIDateTextDataBind born = Bind<UIDateTextDataBind>(sheet, "Born");
-			born.dateValue.value = new System.DateTime(2020, 1, 2);
+			ValueHolder.Globals["born_UI"] = new DateTimeValue(new System.DateTime(2020, 1, 2));
+			born.dateValue = ValueTests.Named<DateTimeValue>(CATargetType.Global, "born_UI");
 			born.displayType = DateDisplayType.Formatted;
 			born.format.value = "yyyy-MM-dd";
 			GameObject mottoGo = new GameObject("Motto", typeof(RectTransform), typeof(InputField));
@@ -96,7 +97,6 @@ namespace EldeVia.Tests
 			GameObject open = Open(sheet, hero);
 			System.Func<string, Transform> part = n => open.transform.Find(n);
 
-			foreach (Transform t in open.transform) System.Console.WriteLine("DBG " + t.name + " " + (t.GetComponent<Text>() != null ? t.GetComponent<Text>().text : "-") + " " + t.GetComponent<DataBindBase>().Binding + " " + t.GetComponent<DataBindBase>().bindTo.type);
 			Assert.Equal("hero: ADA", part("Name").GetComponent<Text>().text);
 			Assert.Equal("1200", part("Gold").GetComponent<Text>().text);
 			Assert.Equal(2.25f.ToString("n1"), part("Speed").GetComponent<Text>().text);
