@@ -6,7 +6,8 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	/// <summary>A UI element that would be drawn with a colour.</summary>
+	/// <summary>A UI element that would be drawn with a colour; it lives on a RectTransform.</summary>
+	[RequireComponent(typeof(RectTransform))]
 	public class Graphic : Behaviour
 	{
 		public Color color = Color.white;
@@ -333,6 +334,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>The root of a UI: its render mode and drawing order are kept; nothing is drawn.</summary>
+	[RequireComponent(typeof(RectTransform))]
 	public class Canvas : Behaviour
 	{
 		public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
