@@ -12,9 +12,11 @@ namespace EldeVia.Tests
 	public class UIScreenTests
 	{
 		/// <summary>The Conductor with a UIService whose canvas prefab has a mount point per window type.</summary>
-		internal static UIService StartUI()
+		internal static UIService StartUI(params Resolution[] resolutions)
 		{
 			Conductor conductor = Scene.NewConductor();
+			if (resolutions.Length > 0)
+				StandIn.SetScreenResolutions(resolutions);
 			Scene.AddService<NameService>(conductor);
 			UIService ui = Scene.AddService<UIService>(conductor);
 			GameObject canvas = new GameObject("MainCanvas", typeof(RectTransform), typeof(Canvas));
