@@ -10,11 +10,6 @@ namespace EldeVia.Tests
 {
 	public class UIDataBindTests
 	{
-		static T Held<T>(GameObject holder, string name) where T : Component
-		{
-			return Scene.Child<T>(holder, name);
-		}
-
 		/// <summary>A widget of the window's prefab with its data bind, bound to the window's owner.</summary>
 		static T Bind<T>(GameObject window, string name) where T : DataBindBase
 		{
@@ -47,18 +42,18 @@ namespace EldeVia.Tests
 		{
 			UIScreenTests.StartUI();
 			GameObject hero = new GameObject("Hero");
-			Held<StringValueComponent>(hero, "name").value = "Ada";
-			IntegerValueComponent gold = Held<IntegerValueComponent>(hero, "gold");
+			Scene.Child<StringValueComponent>(hero, "name").value = "Ada";
+			IntegerValueComponent gold = Scene.Child<IntegerValueComponent>(hero, "gold");
 			gold.value = 1200;
-			Held<FloatValueComponent>(hero, "speed").value = 2.25f;
-			Held<StringValueComponent>(hero, "motto").value = "Onward";
+			Scene.Child<FloatValueComponent>(hero, "speed").value = 2.25f;
+			Scene.Child<StringValueComponent>(hero, "motto").value = "Onward";
 			Sprite face = new Sprite();
-			Held<SpriteValueComponent>(hero, "face").value = face;
-			Held<FloatValueComponent>(hero, "health").value = 0.25f;
-			FloatValueComponent volume = Held<FloatValueComponent>(hero, "volume");
+			Scene.Child<SpriteValueComponent>(hero, "face").value = face;
+			Scene.Child<FloatValueComponent>(hero, "health").value = 0.25f;
+			FloatValueComponent volume = Scene.Child<FloatValueComponent>(hero, "volume");
 			volume.value = 0.5f;
-			BoolValueComponent muted = Held<BoolValueComponent>(hero, "muted");
-			IntegerValueComponent job = Held<IntegerValueComponent>(hero, "job");
+			BoolValueComponent muted = Scene.Child<BoolValueComponent>(hero, "muted");
+			IntegerValueComponent job = Scene.Child<IntegerValueComponent>(hero, "job");
 			job.value = 1;
 			ValueHolder holder = hero.AddComponent<ValueHolder>();
 
@@ -136,12 +131,12 @@ namespace EldeVia.Tests
 			for (int i = 0; i < levels.Length; i++)
 			{
 				GameObject member = new GameObject("Member" + i);
-				Held<StringValueComponent>(member, "name").value = "M" + levels[i];
-				Held<IntegerValueComponent>(member, "level").value = levels[i];
+				Scene.Child<StringValueComponent>(member, "name").value = "M" + levels[i];
+				Scene.Child<IntegerValueComponent>(member, "level").value = levels[i];
 				member.AddComponent<ValueHolder>();
 				party.Add(member);
 			}
-			Held<GameObjectListValueComponent>(hero, "party").value = party;
+			Scene.Child<GameObjectListValueComponent>(hero, "party").value = party;
 			hero.AddComponent<ValueHolder>();
 
 			GameObject row = new GameObject("Row", typeof(RectTransform));
