@@ -275,5 +275,49 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(5);
 			Assert.Equal("Far", planner.CurrentStateName);
 		}
+
+		[Fact]
+		public void ClickToMoveWalksOrRunsThePlayerToTheGroundPointClicked()
+		{
+			Scene.Start(typeof(PathingService), typeof(NameService));
+			StandIn.SetScreen(1000, 1000);
+			GameObject ground = Put("Ground", 0, -0.5f);
+			ground.AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
+			Camera camera = Put("Camera", 0, 10).AddComponent<Camera>();
+			camera.tag = "MainCamera";
+			camera.orthographic = true;
+			camera.transform.rotation = Quaternion.Euler(90, 0, 0);
+			GameObject player = Put("Player", 0, 0);
+			player.tag = "Player";
+			Animator animator = Animated(player, "walking", AnimatorControllerParameterType.Float);
+			StateMachine controls = Machine("Controls", "Play");
+			PathingController click = In<PathingController>(controls, "Play");
+			click.animationTarget = new CATarget(CATargetType.Player);
+			click.walkingParameterName.value = "walking";
+			List<string> heard = new List<string>();
+			controls.Subscribe("Walking", e => heard.Add("Walking " + e.data));
+			controls.Subscribe("Stopped", e => heard.Add("Stopped"));
+			StandIn.Step();
+
+			// A click on the right half of the view: the ground 2.5 east of the player, walked at 1.
+			StandIn.SetMousePosition(new Vector3(750, 500, 0));
+			StandIn.Step();
+			controls.FireEvent("OnWalk", 1f);
+			StandIn.RunSeconds(1f);
+			Assert.Equal(1f, animator.GetFloat("walking"));
+			Assert.True(StandIn.RunUntil(() => heard.Contains("Stopped"), 300));
+			Assert.Equal(2.5f, player.transform.position.x, 3);
+			Assert.Equal(0f, player.transform.position.z, 3);
+			Assert.Equal(0f, animator.GetFloat("walking"));
+
+			// Running: back across to 2.5 west, at 2.
+			StandIn.SetMousePosition(new Vector3(250, 500, 0));
+			StandIn.Step();
+			controls.FireEvent("OnRun", 1f);
+			controls.FireEvent("OnWalk", 1f);
+			Assert.True(StandIn.RunUntil(() => heard.Count == 4, 200));
+			Assert.Equal(-2.5f, player.transform.position.x, 3);
+			Assert.Equal(new[] { "Walking 1", "Stopped", "Walking 2", "Stopped" }, heard);
+		}
 	}
 }
