@@ -113,6 +113,12 @@ namespace EldeVia.Areas
 				dfrd.Errback(oldArea);
 				return dfrd;
 			}
+			// The last loaded scene cannot be unloaded (null comes back); the single load that
+			// follows replaces it.
+			if (op == null) {
+				dfrd.Callback(oldArea);
+				return dfrd;
+			}
 
 			Stopwatch stopwatch = new Stopwatch();
 			stopwatch.Start();

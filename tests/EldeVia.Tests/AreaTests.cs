@@ -1,0 +1,140 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using EldeVia.Areas;
+using EldeVia.CAT;
+using EldeVia.Name;
+using EldeVia.Realms;
+using EldeVia.Storage;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class AreaTests
+	{
+		static StateMachine Machine(string name, params string[] states)
+		{
+			GameObject go = new GameObject(name);
+			foreach (string state in states)
+				Scene.Child<State>(go, state);
+			StateMachine machine = go.AddComponent<StateMachine>();
+			machine.InitialState.value = states[0];
+			Object.DontDestroyOnLoad(go);
+			return machine;
+		}
+
+		static T In<T>(StateMachine machine, string state) where T : Component
+		{
+			return Scene.Child<T>(machine.transform.Find(state).gameObject, typeof(T).Name);
+		}
+
+		static T Asset<T>(string name) where T : ScriptableObject
+		{
+			T asset = ScriptableObject.CreateInstance<T>();
+			asset.name = name;
+			return asset;
+		}
+
+		static Area NewArea(string realmID, string areaID, string sceneName)
+		{
+			Area area = Asset<Area>(areaID);
+			area.realmID = realmID;
+			area.areaID = areaID;
+			area.sceneName = sceneName;
+			return area;
+		}
+
+		static void Go(StateMachine machine, string state)
+		{
+			machine.ChangeState(state, new CATContext(machine.gameObject));
+			StandIn.RunFrames(10);
+		}
+
+		static void Travel(StateMachine traveler, string state, string areaID, string realmID, string door)
+		{
+			EnterAreaAction enter = In<EnterAreaAction>(traveler, state);
+			enter.areaID.value = areaID;
+			enter.realmID.value = realmID;
+			enter.doorName.value = door;
+		}
+
+		static ChangeStateAction Send(GameObject parent, string machine, string state)
+		{
+			ChangeStateAction send = Scene.Child<ChangeStateAction>(parent, "To " + state);
+			send.target = new CATarget(CATargetType.Named, machine);
+			send.stateName.value = state;
+			return send;
+		}
+
+		[Fact]
+		public void EnteringAreasLoadsTheirScenesInTheRealmAndPutsThePlayerAtTheDoor()
+		{
+			Conductor conductor = Scene.Start(typeof(NameService), typeof(LocalStorageService), typeof(RealmService), typeof(AreaService));
+			StandIn.SetBuildScenes("Start", "Town", "Forest", "Crypt");
+			Dictionary<string, Vector3> doors = new Dictionary<string, Vector3> { { "Town", new Vector3(1, 0, 0) }, { "Forest", new Vector3(2, 0, 0) }, { "Crypt", new Vector3(3, 0, 0) } };
+			SceneManager.sceneLoaded += (scene, mode) => {
+				GameObject door = new GameObject(scene.name == "Town" ? "DefaultDoor" : scene.name + " door");
+				door.tag = "Respawn";
+				door.transform.position = doors[scene.name];
+			};
+			Realm overworld = Asset<Realm>("Overworld"), underworld = Asset<Realm>("Underworld");
+			RealmService realms = conductor.GetLocalServiceByInterface<IRealmService>() as RealmService;
+			realms.realm = overworld;
+			realms.realms.AddRange(new[] { overworld, underworld });
+			AreaService areas = conductor.GetComponentInChildren<AreaService>();
+			areas.localAreas.AddRange(new[] { NewArea("Overworld", "town", "Town"), NewArea("Overworld", "forest", "Forest") });
+			// The crypt is known only to storage.
+			Assert.True((bool)NewArea("Underworld", "crypt", "Crypt").Save().result);
+
+			GameObject player = new GameObject("Player");
+			player.tag = "Player";
+			Object.DontDestroyOnLoad(player);
+			List<string> heard = new List<string>();
+			CATEventManager.SubscribeGlobal("BeforeAreaChange", e => heard.Add("Before " + ((Area)e.data).areaID));
+			CATEventManager.SubscribeGlobal("OnAreaChange", e => heard.Add("On " + ((Area)e.data).areaID));
+
+			StateMachine lamp = Machine("Lamp", "Off", "Entered", "Left");
+			StateMachine watcher = Machine("Watcher", "Watch");
+			TriggeredAction onEnter = In<TriggeredAction>(watcher, "Watch");
+			Scene.Child<EnterAreaTrigger>(onEnter.gameObject, "Enter forest").areaID.value = "forest";
+			Send(onEnter.gameObject, "Lamp", "Entered");
+			TriggeredAction onLeave = In<TriggeredAction>(watcher, "Watch");
+			LeaveAreaTrigger leave = Scene.Child<LeaveAreaTrigger>(onLeave.gameObject, "Leave forest");
+			leave.areaID.value = "forest";
+			leave.checkOnStart = false;
+			Send(onLeave.gameObject, "Lamp", "Left");
+			StateMachine check = Machine("Check", "Idle", "Ask", "Yes", "No");
+			ConditionalAction inCrypt = In<ConditionalAction>(check, "Ask");
+			Scene.Child<InAreaCondition>(inCrypt.gameObject, "In the crypt").areaID.value = "crypt";
+			Send(inCrypt.gameObject, "Check", "Yes");
+			Send(Scene.Child<ActionList>(inCrypt.gameObject, "Else").gameObject, "Check", "No");
+
+			StateMachine traveler = Machine("Traveler", "Home", "Town", "Forest", "Crypt");
+			Travel(traveler, "Town", "town", "", "");
+			Travel(traveler, "Forest", "forest", "", "Forest door");
+			Travel(traveler, "Crypt", "crypt", "Underworld", "Crypt door");
+			StandIn.Step();
+
+			Go(traveler, "Town");
+			Assert.Equal("Town", SceneManager.GetActiveScene().name);
+			Assert.Equal(new Vector3(1, 0, 0), player.transform.position);
+			Assert.Equal(new[] { "Before town", "On town" }, heard);
+
+			Go(traveler, "Forest");
+			Assert.Equal("Forest", SceneManager.GetActiveScene().name);
+			Assert.Equal(new Vector3(2, 0, 0), player.transform.position);
+			Assert.Equal("Entered", lamp.CurrentStateName);
+			Go(check, "Ask");
+			Assert.Equal("No", check.CurrentStateName);
+
+			Go(traveler, "Crypt");
+			Assert.Equal("Crypt", SceneManager.GetActiveScene().name);
+			Assert.Equal("Underworld", realms.GetRealmID());
+			Assert.Equal(new Vector3(3, 0, 0), player.transform.position);
+			Assert.Equal("Left", lamp.CurrentStateName);
+			Go(check, "Ask");
+			Assert.Equal("Yes", check.CurrentStateName);
+			Assert.Equal(new[] { "Before town", "On town", "Before forest", "On forest", "Before crypt", "On crypt" }, heard);
+		}
+	}
+}
