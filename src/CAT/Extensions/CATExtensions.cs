@@ -61,5 +61,28 @@ namespace EldeVia.CAT.Extensions
 			}
 			return null;
 		}
+
+		/// <summary>
+		/// Writes a float into the parameter by its type: a bool is set by any non-zero value, an int
+		/// takes the value truncated, and a trigger is set whatever the value.
+		/// </summary>
+		public static void SetAnimationValue(this Animator animator, AnimatorControllerParameter parameter, float value)
+		{
+			switch(parameter.type)
+			{
+				case AnimatorControllerParameterType.Bool:
+					animator.SetBool(parameter.name, value != 0f);
+					break;
+				case AnimatorControllerParameterType.Float:
+					animator.SetFloat(parameter.name, value);
+					break;
+				case AnimatorControllerParameterType.Int:
+					animator.SetInteger(parameter.name, (int)value);
+					break;
+				case AnimatorControllerParameterType.Trigger:
+					animator.SetTrigger(parameter.name);
+					break;
+			}
+		}
 	}
 }
