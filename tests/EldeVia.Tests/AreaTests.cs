@@ -14,18 +14,9 @@ namespace EldeVia.Tests
 	{
 		static StateMachine Machine(string name, params string[] states)
 		{
-			GameObject go = new GameObject(name);
-			foreach (string state in states)
-				Scene.Child<State>(go, state);
-			StateMachine machine = go.AddComponent<StateMachine>();
-			machine.InitialState.value = states[0];
-			Object.DontDestroyOnLoad(go);
+			StateMachine machine = ConditionTriggerTests.Machine(name, states);
+			Object.DontDestroyOnLoad(machine.gameObject);
 			return machine;
-		}
-
-		static T In<T>(StateMachine machine, string state) where T : Component
-		{
-			return Scene.Child<T>(machine.transform.Find(state).gameObject, typeof(T).Name);
 		}
 
 		static T Asset<T>(string name) where T : ScriptableObject
@@ -52,7 +43,7 @@ namespace EldeVia.Tests
 
 		static void Travel(StateMachine traveler, string state, string areaID, string realmID, string door)
 		{
-			EnterAreaAction enter = In<EnterAreaAction>(traveler, state);
+			EnterAreaAction enter = NavigationTests.In<EnterAreaAction>(traveler, state);
 			enter.areaID.value = areaID;
 			enter.realmID.value = realmID;
 			enter.doorName.value = door;
@@ -95,16 +86,16 @@ namespace EldeVia.Tests
 
 			StateMachine lamp = Machine("Lamp", "Off", "Entered", "Left");
 			StateMachine watcher = Machine("Watcher", "Watch");
-			TriggeredAction onEnter = In<TriggeredAction>(watcher, "Watch");
+			TriggeredAction onEnter = NavigationTests.In<TriggeredAction>(watcher, "Watch");
 			Scene.Child<EnterAreaTrigger>(onEnter.gameObject, "Enter forest").areaID.value = "forest";
 			Send(onEnter.gameObject, "Lamp", "Entered");
-			TriggeredAction onLeave = In<TriggeredAction>(watcher, "Watch");
+			TriggeredAction onLeave = NavigationTests.In<TriggeredAction>(watcher, "Watch");
 			LeaveAreaTrigger leave = Scene.Child<LeaveAreaTrigger>(onLeave.gameObject, "Leave forest");
 			leave.areaID.value = "forest";
 			leave.checkOnStart = false;
 			Send(onLeave.gameObject, "Lamp", "Left");
 			StateMachine check = Machine("Check", "Idle", "Ask", "Yes", "No");
-			ConditionalAction inCrypt = In<ConditionalAction>(check, "Ask");
+			ConditionalAction inCrypt = NavigationTests.In<ConditionalAction>(check, "Ask");
 			Scene.Child<InAreaCondition>(inCrypt.gameObject, "In the crypt").areaID.value = "crypt";
 			Send(inCrypt.gameObject, "Check", "Yes");
 			Send(Scene.Child<ActionList>(inCrypt.gameObject, "Else").gameObject, "Check", "No");

@@ -16,24 +16,9 @@ namespace EldeVia.Tests
 {
 	public class AssetBundleTests
 	{
-		static StateMachine Machine(string name, params string[] states)
-		{
-			GameObject go = new GameObject(name);
-			foreach (string state in states)
-				Scene.Child<State>(go, state);
-			StateMachine machine = go.AddComponent<StateMachine>();
-			machine.InitialState.value = states[0];
-			return machine;
-		}
-
-		static T In<T>(StateMachine machine, string state) where T : Component
-		{
-			return Scene.Child<T>(machine.transform.Find(state).gameObject, typeof(T).Name);
-		}
-
 		static LoadAssetBundleAction Load(StateMachine machine, string state, string file)
 		{
-			LoadAssetBundleAction load = In<LoadAssetBundleAction>(machine, state);
+			LoadAssetBundleAction load = NavigationTests.In<LoadAssetBundleAction>(machine, state);
 			load.bundle.value = file;
 			return load;
 		}
@@ -66,7 +51,7 @@ namespace EldeVia.Tests
 			local.basePath = Path.Combine(StandIn.DataPath, "bundles");
 			AssetBundleService bundles = Bundles(local, Path.Combine(StandIn.DataPath, "bundles"));
 			List<string> errors = Errors();
-			StateMachine loader = Machine("Loader", "Idle", "Load", "Vault", "Drop", "DropAll", "Missing");
+			StateMachine loader = ConditionTriggerTests.Machine("Loader", "Idle", "Load", "Vault", "Drop", "DropAll", "Missing");
 			LoadAssetBundleAction first = Load(loader, "Load", "items.bundle"), second = Load(loader, "Load", "items.bundle");
 			StandIn.Step();
 
@@ -87,7 +72,7 @@ namespace EldeVia.Tests
 
 			// The bundle's first scene, by index, with its loading progress held on the loader.
 			loader.gameObject.AddComponent<ValueHolder>();
-			LoadSceneFromAssetBundle vault = In<LoadSceneFromAssetBundle>(loader, "Vault");
+			LoadSceneFromAssetBundle vault = NavigationTests.In<LoadSceneFromAssetBundle>(loader, "Vault");
 			vault.bundle.value = "items.bundle";
 			vault.sceneNameOrIndex.value = "0";
 			vault.loadProgress = new ValueReference(CATargetType.Owner) { referenceName = "progress" };
@@ -99,7 +84,7 @@ namespace EldeVia.Tests
 			Assert.True(StandIn.RunUntil(() => !vault.IsRunning, 30));
 			Assert.Equal("Vault", SceneManager.GetActiveScene().name);
 
-			In<UnloadAssetBundlesAction>(loader, "Drop").bundle.value = "items.bundle";
+			NavigationTests.In<UnloadAssetBundlesAction>(loader, "Drop").bundle.value = "items.bundle";
 			loader.ChangeState("Drop", new CATContext(loader.gameObject));
 			StandIn.Step();
 			Assert.False(bundles.HaveBundle("items.bundle"));
@@ -109,7 +94,7 @@ namespace EldeVia.Tests
 			loader.ChangeState("Load", new CATContext(loader.gameObject));
 			StandIn.RunFrames(2);
 			Assert.True(bundles.HaveBundle("items.bundle"));
-			In<UnloadAllAssetBundlesAction>(loader, "DropAll");
+			NavigationTests.In<UnloadAllAssetBundlesAction>(loader, "DropAll");
 			loader.ChangeState("DropAll", new CATContext(loader.gameObject));
 			StandIn.Step();
 			Assert.False(bundles.HaveBundle("items.bundle"));
@@ -181,7 +166,7 @@ namespace EldeVia.Tests
 			List<string> errors = Errors();
 			List<float> progress = new List<float>();
 			bundles.Subscribe("ProgressChanged", e => progress.Add((float)e.data));
-			StateMachine loader = Machine("Loader", "Idle", "Load");
+			StateMachine loader = ConditionTriggerTests.Machine("Loader", "Idle", "Load");
 			LoadAssetBundleAction first = Load(loader, "Load", "items.bundle"), second = Load(loader, "Load", "items.bundle");
 			StandIn.Step();
 

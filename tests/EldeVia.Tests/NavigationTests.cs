@@ -10,17 +10,7 @@ namespace EldeVia.Tests
 {
 	public class NavigationTests
 	{
-		static StateMachine Machine(string name, params string[] states)
-		{
-			GameObject go = new GameObject(name);
-			foreach (string state in states)
-				Scene.Child<State>(go, state);
-			StateMachine machine = go.AddComponent<StateMachine>();
-			machine.InitialState.value = states[0];
-			return machine;
-		}
-
-		static T In<T>(StateMachine machine, string state) where T : Component
+		internal static T In<T>(StateMachine machine, string state) where T : Component
 		{
 			return Scene.Child<T>(machine.transform.Find(state).gameObject, typeof(T).Name);
 		}
@@ -88,7 +78,7 @@ namespace EldeVia.Tests
 		public void WaypointsGiveTheShortestRouteAndAWalkerFollowsItFiringItsEventsAndDirections()
 		{
 			Square();
-			StateMachine guide = Machine("Guide", "Plan");
+			StateMachine guide = ConditionTriggerTests.Machine("Guide", "Plan");
 			guide.gameObject.AddComponent<ValueHolder>();
 			CalculateWaypointPathAction plan = In<CalculateWaypointPathAction>(guide, "Plan");
 			plan.start = At("Start");
@@ -105,8 +95,8 @@ namespace EldeVia.Tests
 				pather.Subscribe(evt, e => heard.Add(e.name + (e.data is AgentDirection2D ? " " + e.data : "")));
 			Animator animator = Animated(walker, "moving", AnimatorControllerParameterType.Bool);
 			animator.runtimeAnimatorController.AddParameter("direction", AnimatorControllerParameterType.Int);
-			StateMachine compass = Machine("Compass", "Any", "North");
-			StateMachine legs = Machine("Legs", "Walk");
+			StateMachine compass = ConditionTriggerTests.Machine("Compass", "Any", "North");
+			StateMachine legs = ConditionTriggerTests.Machine("Legs", "Walk");
 			PathingAnimationController2D look = In<PathingAnimationController2D>(legs, "Walk");
 			look.pathingAgentTarget = new CATarget(CATargetType.Named, "Walker");
 			look.animationTarget = new CATarget(CATargetType.Named, "Walker");
@@ -121,7 +111,7 @@ namespace EldeVia.Tests
 			toNorth.stateName.value = "North";
 			StandIn.RunFrames(2);
 
-			StateMachine walk = Machine("Walk", "Go");
+			StateMachine walk = ConditionTriggerTests.Machine("Walk", "Go");
 			WaypointPathToAction go = In<WaypointPathToAction>(walk, "Go");
 			go.target = new CATarget(CATargetType.Named, "Walker");
 			go.start = At("Walker");
@@ -147,7 +137,7 @@ namespace EldeVia.Tests
 			GameObject walker = Put("Walker", -1, 0);
 			WaypointPathingManager pather = walker.AddComponent<WaypointPathingManager>();
 			pather.walkSpeed = 1f;
-			StateMachine driver = Machine("Driver", "Idle", "Drive", "Back", "Halt");
+			StateMachine driver = ConditionTriggerTests.Machine("Driver", "Idle", "Drive", "Back", "Halt");
 			SetWaypointPathSpeedAction fast = In<SetWaypointPathSpeedAction>(driver, "Drive");
 			fast.target = new CATarget(CATargetType.Named, "Walker");
 			fast.speed.value = 20f;
@@ -185,7 +175,7 @@ namespace EldeVia.Tests
 			GameObject runner = Put("Runner", 0, 0);
 			Put("Flag", 8, 0);
 			Animator animator = Animated(runner, "speed", AnimatorControllerParameterType.Float);
-			StateMachine coach = Machine("Coach", "Run");
+			StateMachine coach = ConditionTriggerTests.Machine("Coach", "Run");
 			SetNavigationSpeedAction pace = In<SetNavigationSpeedAction>(coach, "Run");
 			pace.target = new CATarget(CATargetType.Named, "Runner");
 			pace.speed.value = 4f;
@@ -204,7 +194,7 @@ namespace EldeVia.Tests
 			// With waypoint pathing the scout goes by the waypoints to its destination.
 			pathing.defaultPathingType = PathingType.Waypoint;
 			GameObject scout = Put("Scout", -1, 0);
-			StateMachine sender = Machine("Sender", "Send");
+			StateMachine sender = ConditionTriggerTests.Machine("Sender", "Send");
 			SetNavigationDestinationAction send = In<SetNavigationDestinationAction>(sender, "Send");
 			send.target = new CATarget(CATargetType.Named, "Scout");
 			send.destination = At("End");
@@ -221,7 +211,7 @@ namespace EldeVia.Tests
 		{
 			Square();
 			Put("Corner", 3, 4);
-			StateMachine planner = Machine("Planner", "Plan", "Near", "Far");
+			StateMachine planner = ConditionTriggerTests.Machine("Planner", "Plan", "Near", "Far");
 			planner.gameObject.AddComponent<ValueHolder>();
 			CalculatePathAction line = In<CalculatePathAction>(planner, "Plan");
 			line.start = At("Start");
@@ -254,7 +244,7 @@ namespace EldeVia.Tests
 			GameObject rover = Put("Rover", 0, 0);
 			UnityEngine.AI.NavMeshAgent agent = rover.AddComponent<UnityEngine.AI.NavMeshAgent>();
 			agent.destination = new Vector3(10, 0, 0);
-			StateMachine stopper = Machine("Stopper", "Wait", "Stop");
+			StateMachine stopper = ConditionTriggerTests.Machine("Stopper", "Wait", "Stop");
 			In<ClearNavigationDestinationAction>(stopper, "Stop").target = new CATarget(CATargetType.Named, "Rover");
 
 			StandIn.RunFrames(5);
@@ -290,7 +280,7 @@ namespace EldeVia.Tests
 			GameObject player = Put("Player", 0, 0);
 			player.tag = "Player";
 			Animator animator = Animated(player, "walking", AnimatorControllerParameterType.Float);
-			StateMachine controls = Machine("Controls", "Play");
+			StateMachine controls = ConditionTriggerTests.Machine("Controls", "Play");
 			PathingController click = In<PathingController>(controls, "Play");
 			click.animationTarget = new CATarget(CATargetType.Player);
 			click.walkingParameterName.value = "walking";
