@@ -9,10 +9,25 @@ namespace UnityEngine.UI
 		public Color color = Color.white;
 	}
 
-	/// <summary>A UI label: only its text is kept.</summary>
+	/// <summary>A UI label: only its text and size are kept.</summary>
 	public class Text : Graphic
 	{
 		public string text = "";
+		public int fontSize = 14;
+	}
+
+	/// <summary>A UI picture: its sprite and how much of it is filled.</summary>
+	public class Image : Graphic
+	{
+		float m_FillAmount = 1f;
+
+		public Sprite sprite;
+
+		public float fillAmount
+		{
+			get { return m_FillAmount; }
+			set { m_FillAmount = Mathf.Clamp01(value); }
+		}
 	}
 
 	/// <summary>Lays out its children; nothing is drawn, so the preferred size is what the host sets.</summary>

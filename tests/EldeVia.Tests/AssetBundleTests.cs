@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using EldeVia.AssetBundles;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
@@ -168,7 +169,13 @@ namespace EldeVia.Tests
 			bundles.Subscribe("ProgressChanged", e => progress.Add((float)e.data));
 			StateMachine loader = ConditionTriggerTests.Machine("Loader", "Idle", "Load");
 			LoadAssetBundleAction first = Load(loader, "Load", "items.bundle"), second = Load(loader, "Load", "items.bundle");
+			GameObject label = new GameObject("Progress");
+			Text text = label.AddComponent<Text>();
+			label.AddComponent<UIAssetBundleLoadProgressTextDataBind>().prefix.value = "Loading ";
+			Image bar = new GameObject("Bar").AddComponent<Image>();
+			bar.gameObject.AddComponent<UIAssetBundleLoadProgressFillDataBind>();
 			StandIn.Step();
+			Assert.Equal("Loading 1", text.text);
 
 			using (BundleServer server = new BundleServer(folder))
 			{
@@ -177,11 +184,15 @@ namespace EldeVia.Tests
 				StandIn.Step();
 				Assert.Equal(1, bundles.TotalDownloadingBundles);
 				Assert.True(bundles.TotalProgress < 1f);
+				Assert.Equal(bundles.TotalProgress, bar.fillAmount);
+				Assert.Equal("Loading " + bundles.TotalProgress, text.text);
 				Assert.True(Wait(() => !first.IsRunning && !second.IsRunning));
 			}
 			Assert.Empty(errors);
 			Assert.NotEmpty(progress);
 			Assert.Equal(1f, bundles.TotalProgress);
+			Assert.Equal(1f, bar.fillAmount);
+			Assert.Equal("Loading 1", text.text);
 			Assert.Equal("Sword", new BundledItemReference { assetBundleName = "items.bundle", assetName = "Sword" }.Load<GameObject>().name);
 
 			// The server is gone: the load ends instead of waiting.
