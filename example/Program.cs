@@ -23,6 +23,8 @@ namespace EldeVia.Example
 			AddService<EldeVia.CAT.ObjectPooling.ObjectPoolService>(root);
 			AddService<EldeVia.Storage.LocalStorageService>(root);
 			AddService<EldeVia.CAT.VirtualCurrencies.VirtualCurrencyService>(root);
+			AddService<EldeVia.Player.PlayerService>(root);
+			AddService<EldeVia.Quests.QuestService>(root);
 			AddService<EldeVia.AI.PathingService>(root);
 			AddService<EldeVia.Realms.RealmService>(root);
 			AddService<EldeVia.Areas.AreaService>(root);
