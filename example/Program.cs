@@ -26,6 +26,10 @@ namespace EldeVia.Example
 			AddService<EldeVia.Player.PlayerService>(root);
 			AddService<EldeVia.Quests.QuestService>(root);
 			AddService<EldeVia.UI.UIService>(root).MainCanvas = MainCanvas();
+			AddService<EldeVia.AI.PathingService>(root);
+			AddService<EldeVia.Realms.RealmService>(root);
+			AddService<EldeVia.Areas.AreaService>(root);
+			AddService<EldeVia.AssetBundles.AssetBundleService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{
