@@ -25,6 +25,7 @@ namespace EldeVia.Tests
 			Assert.Equal(0, code);
 			Assert.Contains("Conductor started with services:", output.ToString());
 			Assert.Contains("EldeVia.Name.NameService", output.ToString());
+			Assert.Contains("EldeVia.Audio.AudioService", output.ToString());
 		}
 	}
 }
