@@ -1,0 +1,117 @@
+using System.Collections.Generic;
+using UnityEngine;
+using EldeVia.CAT;
+using EldeVia.CAT.Values;
+using EldeVia.Name;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class ParticleTests
+	{
+		/// <summary>A particle system as a designer leaves it: not playing on awake.</summary>
+		static ParticleSystem Particles(string name)
+		{
+			GameObject go = new GameObject(name);
+			go.SetActive(false);
+			ParticleSystem system = go.AddComponent<ParticleSystem>();
+			system.playOnAwake = false;
+			go.SetActive(true);
+			return system;
+		}
+
+		static T On<T>(GameObject state, string name, string targetName) where T : Component
+		{
+			T component = Scene.Child<T>(state, name);
+			typeof(T).GetField("target").SetValue(component, new CATarget(CATargetType.Named, targetName));
+			return component;
+		}
+
+		static bool Is<T>(string targetName, System.Action<T> setUp = null) where T : CATCondition
+		{
+			T condition = On<T>(new GameObject("Probe"), "Probe", targetName);
+			typeof(T).GetField("evaluationRequirement").SetValue(condition, EvaluationRequirement.Any);
+			if (setUp != null)
+				setUp(condition);
+			return (bool)condition.Check(new CATContext(condition.gameObject), new List<GameObject>()).result;
+		}
+
+		static void Go(StateMachine machine, string state)
+		{
+			machine.ChangeState(state, new CATContext(machine.gameObject));
+			StandIn.Step();
+		}
+
+		[Fact]
+		public void PlayPauseStopTimeAndCollidersDriveTheSystemAndTheConditionsAnswer()
+		{
+			Scene.Start(typeof(NameService));
+			ParticleSystem sparks = Particles("Sparks");
+			StateMachine fire = ConditionTriggerTests.Machine("Fire", "Idle", "Burn", "Hold", "Out");
+			GameObject burn = fire.transform.Find("Burn").gameObject;
+			On<PlayParticleSystemAction>(burn, "Play", "Sparks");
+			On<SetParticleSystemTimeAction>(burn, "Skip", "Sparks").time.value = 2f;
+			EnableParticleCollidersAction colliders = On<EnableParticleCollidersAction>(burn, "Collide", "Sparks");
+			colliders.enable.value = true;
+			colliders.revertOnStop = true;
+			PauseParticleSystemAction pause = On<PauseParticleSystemAction>(fire.transform.Find("Hold").gameObject, "Pause", "Sparks");
+			pause.pause.value = true;
+			pause.revertOnStop = true;
+			On<StopParticleSystemAction>(fire.transform.Find("Out").gameObject, "Douse", "Sparks");
+			StandIn.RunFrames(3);
+			Assert.False(Is<ParticleSystemAliveCondition>("Sparks"));
+
+			Go(fire, "Burn");
+			StandIn.RunSeconds(1f);
+			Assert.True(sparks.collision.enabled);
+			Assert.InRange(sparks.time, 2.9f, 3.1f);
+			Assert.True(Is<ParticleSystemPlayingCondition>("Sparks") && Is<ParticleSystemEmittingCondition>("Sparks"));
+			Assert.True(Is<ParticleCountCondition>("Sparks", c => { c.comparisonType = ComparisonType.InRange; c.count.value = 10; c.range.value = 2; }));
+			Assert.False(Is<ParticleSystemPausedCondition>("Sparks"));
+
+			Go(fire, "Hold");
+			int held = sparks.particleCount;
+			StandIn.RunSeconds(1f);
+			Assert.False(sparks.collision.enabled);
+			Assert.True(Is<ParticleSystemPausedCondition>("Sparks"));
+			Assert.False(Is<ParticleSystemPlayingCondition>("Sparks"));
+			Assert.Equal(held, sparks.particleCount);
+
+			Go(fire, "Out");
+			Assert.False(Is<ParticleSystemPausedCondition>("Sparks") || Is<ParticleSystemEmittingCondition>("Sparks"));
+			Assert.True(Is<ParticleSystemAliveCondition>("Sparks"));
+			StandIn.RunSeconds(6f);
+			Assert.False(Is<ParticleSystemAliveCondition>("Sparks"));
+		}
+
+		[Fact]
+		public void EmitSimulateClearAndCopiedParticlesChangeTheCounts()
+		{
+			Scene.Start(typeof(NameService));
+			ParticleSystem sparks = Particles("Sparks"), smoke = Particles("Smoke");
+			StateMachine fx = ConditionTriggerTests.Machine("Fx", "Idle", "Burst", "Copy", "Wipe");
+			fx.gameObject.AddComponent<ValueHolder>();
+			GameObject burst = fx.transform.Find("Burst").gameObject;
+			On<EmitParticlesAction>(burst, "Emit", "Sparks").count.value = 7;
+			On<SimulateParticleSystemAction>(burst, "Simulate", "Smoke").time.value = 1f;
+			GameObject copy = fx.transform.Find("Copy").gameObject;
+			ValueReference kept = new ValueReference(CATargetType.Owner);
+			kept.referenceName = "kept";
+			On<GetParticlesAction>(copy, "Get", "Sparks").storeIn = kept;
+			On<SetParticlesAction>(copy, "Set", "Smoke").particles = ValueTests.Named<ParticleListValue>(CATargetType.Owner, "kept");
+			On<ClearParticleSystemAction>(fx.transform.Find("Wipe").gameObject, "Clear", "Sparks");
+			StandIn.RunFrames(3);
+
+			Go(fx, "Burst");
+			Assert.Equal(7, sparks.particleCount);
+			Assert.Equal(10, smoke.particleCount);
+			Assert.True(smoke.isPaused);
+
+			Go(fx, "Copy");
+			Assert.Equal(7, smoke.particleCount);
+
+			Go(fx, "Wipe");
+			Assert.Equal(0, sparks.particleCount);
+		}
+	}
+}
