@@ -115,6 +115,12 @@ namespace UnityEngine
 			m_AlphaKeys = new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 		}
 
+		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
+		{
+			m_ColorKeys = colorKeys;
+			m_AlphaKeys = alphaKeys;
+		}
+
 		public Color Evaluate(float time)
 		{
 			Color c = Color.white;
