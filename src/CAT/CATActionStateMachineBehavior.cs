@@ -54,9 +54,9 @@ namespace EldeVia.CAT
             if ( cachedContext != null )
                 return cachedContext;
 
-            // None gives the animator's own object a fresh context on each call; this path never
-            // caches.
-            if ( owner == ScriptableObjectOwnerSetting.None )
+            // AnimatorGameObject gives the animator's own object a fresh context on each call; this
+            // path never caches.
+            if ( owner == ScriptableObjectOwnerSetting.AnimatorGameObject )
                 return new CATContext(animator.gameObject);
 
             Conductor cond = Conductor.GetConductor();
@@ -147,8 +147,7 @@ namespace EldeVia.CAT
                         owner_ = GameObject.FindGameObjectWithTag(ownerString);
                     break;
 
-                // Unreachable, since None returns earlier; the value is overwritten below only
-                // when an owner was found.
+                // A context without an owner.
                 case ScriptableObjectOwnerSetting.None:
                     cachedContext = new CATContext();
                     break;

@@ -25,7 +25,8 @@ namespace EldeVia.Tests
 		{
 			T component = Scene.Child<T>(parent, name);
 			typeof(T).GetField("target").SetValue(component, new CATarget(CATargetType.Named, targetName));
-			((CAT.Values.StringValue)typeof(T).GetField("parameterName").GetValue(component)).value = parameter;
+			if (parameter != null)
+				((CAT.Values.StringValue)typeof(T).GetField("parameterName").GetValue(component)).value = parameter;
 			return component;
 		}
 
@@ -60,6 +61,153 @@ namespace EldeVia.Tests
 			hero.ChangeState("Rest", new CATContext(hero.gameObject));
 			Assert.Equal(0f, animator.GetFloat("Speed"));
 			Assert.True(animator.GetBool("Grounded"));
+		}
+
+		static bool Is<T>(string targetName, System.Action<T> setUp) where T : CATCondition
+		{
+			T condition = Add<T>(new GameObject("Probe"), "Probe", targetName, null);
+			setUp(condition);
+			return (bool)condition.Check(new CATContext(condition.gameObject), new List<GameObject>()).result;
+		}
+
+		[Fact]
+		public void ParameterConditionsAnswerAndTheIntegerTriggerFiresWhenTheValuePassesItsComparison()
+		{
+			Scene.Start(typeof(NameService));
+			GameObject hero = new GameObject("Hero");
+			Animator animator = Animated(hero, new[] { "Stand" }, ("Speed", AnimatorControllerParameterType.Float),
+				("Grounded", AnimatorControllerParameterType.Bool), ("Level", AnimatorControllerParameterType.Int));
+			StateMachine watcher = ConditionTriggerTests.Machine("Watcher", "Wait", "Promoted");
+			TriggeredAction watch = Scene.Child<TriggeredAction>(watcher.transform.Find("Wait").gameObject, "Watch");
+			IntegerAnimationParamTrigger level = Add<IntegerAnimationParamTrigger>(watch.gameObject, "Level up", "Hero", "Level");
+			level.comparison.value = 3;
+			level.comparisonType = ComparisonType.GreaterThan;
+			ConditionTriggerTests.Send(watch.gameObject, "Promote", CATargetType.Owner, "Promoted");
+			StandIn.RunFrames(3);
+
+			animator.SetFloat("Speed", 2.5f);
+			animator.SetBool("Grounded", true);
+			animator.SetInteger("Level", 2);
+			StandIn.RunFrames(2);
+			Assert.True(Is<FloatAnimationParamCondition>("Hero", c => { c.parameterName.value = "Speed"; c.comparison.value = 2f; c.range.value = 0.5f; c.comparisonType = ComparisonType.InRange; }));
+			Assert.False(Is<FloatAnimationParamCondition>("Hero", c => { c.parameterName.value = "Speed"; c.comparison.value = 3f; c.comparisonType = ComparisonType.GreaterThan; }));
+			Assert.True(Is<BoolAnimationParamCondition>("Hero", c => c.parameterName.value = "Grounded"));
+			Assert.False(Is<BoolAnimationParamCondition>("Hero", c => c.parameterName.value = "Missing"));
+			Assert.True(Is<IntegerAnimationParamCondition>("Hero", c => { c.parameterName.value = "Level"; c.comparison.value = 2; c.comparisonType = ComparisonType.Equal; }));
+			Assert.Equal("Wait", watcher.CurrentStateName);
+
+			animator.SetInteger("Level", 4);
+			StandIn.RunFrames(2);
+			Assert.Equal("Promoted", watcher.CurrentStateName);
+		}
+
+		[Fact]
+		public void ControllerAnimationWritesTheInputEventsValueIntoTheParameterAndRevertsIt()
+		{
+			Scene.Start(typeof(NameService));
+			StateMachine hero = ConditionTriggerTests.Machine("Hero", "Idle", "Walk", "Rest");
+			Animator animator = Animated(hero.gameObject, new[] { "Stand" }, ("Steps", AnimatorControllerParameterType.Int),
+				("Moving", AnimatorControllerParameterType.Bool));
+			GameObject walk = hero.transform.Find("Walk").gameObject;
+			foreach (string parameter in new[] { "Steps", "Moving" })
+			{
+				ControllerAnimationAction map = Scene.Child<ControllerAnimationAction>(walk, parameter);
+				map.controllerEventType = InputEventType.OnWalk;
+				map.animationTarget = new CATarget(CATargetType.Owner);
+				map.parameterName.value = parameter;
+				map.revertOnStop = true;
+			}
+			StandIn.RunFrames(3);
+
+			hero.ChangeState("Walk", new CATContext(hero.gameObject));
+			StandIn.Step();
+			hero.FireEvent("OnWalk", 2.9f);
+			Assert.Equal(2, animator.GetInteger("Steps"));
+			Assert.True(animator.GetBool("Moving"));
+
+			hero.ChangeState("Rest", new CATContext(hero.gameObject));
+			hero.FireEvent("OnWalk", 5f);
+			Assert.Equal(0, animator.GetInteger("Steps"));
+			Assert.False(animator.GetBool("Moving"));
+		}
+
+		/// <summary>A state bridge that fires global events when its Animator state is entered and left.</summary>
+		static CATActionStateMachineBehavior Bridge(string enterEvent, string exitEvent)
+		{
+			CATActionStateMachineBehavior bridge = ScriptableObject.CreateInstance<CATActionStateMachineBehavior>();
+			foreach (string name in new[] { enterEvent, exitEvent })
+			{
+				GameObject list = StandIn.NewPrefab(name);
+				ActionList actions = list.AddComponent<ActionList>();
+				FireEventAction fire = Scene.Child<FireEventAction>(list, "Fire");
+				fire.target.type = CATargetType.None;
+				fire.eventName.value = name;
+				if (name == enterEvent) bridge.enterActions = actions; else bridge.exitActions = actions;
+			}
+			return bridge;
+		}
+
+		[Fact]
+		public void TimedAnimationsReplaysItsStateAfterThePauseAndTheStateConditionTriggerAndBridgeFollow()
+		{
+			Scene.Start(typeof(NameService));
+			GameObject dancer = new GameObject("Dancer");
+			RuntimeAnimatorController controller = new RuntimeAnimatorController();
+			controller.AddState("Idle", new AnimationClip { name = "Idle" });
+			controller.AddState("PlayOnce", new AnimationClip { name = "PlayOnce" }, Bridge("AnimationTests.Bow", "AnimationTests.Rise"));
+			dancer.AddComponent<Animator>().runtimeAnimatorController = controller;
+			dancer.AddComponent<TimedAnimations>().PauseTime = 1f;
+			List<string> seen = new List<string>();
+			CATEventManager.SubscribeGlobal("AnimationTests.Bow", e => seen.Add("bow " + e.source.name), false);
+			CATEventManager.SubscribeGlobal("AnimationTests.Rise", e => seen.Add("rise"), false);
+			StateMachine watcher = ConditionTriggerTests.Machine("Watcher", "Wait", "Clap");
+			TriggeredAction watch = Scene.Child<TriggeredAction>(watcher.transform.Find("Wait").gameObject, "Watch");
+			Add<AnimationStateTrigger>(watch.gameObject, "Dancing", "Dancer", null).stateName.value = "PlayOnce";
+			ConditionTriggerTests.Send(watch.gameObject, "Clap", CATargetType.Owner, "Clap");
+
+			StandIn.RunSeconds(1.9f);
+			Assert.True(Is<AnimationStateCondition>("Dancer", c => c.stateName.value = "Idle"));
+			Assert.Equal("Wait", watcher.CurrentStateName);
+			Assert.Empty(seen);
+
+			StandIn.RunSeconds(0.2f);
+			Assert.True(Is<AnimationStateCondition>("Dancer", c => c.stateName.value = "PlayOnce"));
+			Assert.False(Is<AnimationStateCondition>("Dancer", c => c.stateName.value = "Idle"));
+			Assert.Equal("Clap", watcher.CurrentStateName);
+			Assert.Equal(new[] { "bow Dancer" }, seen);
+
+			StandIn.RunSeconds(2f);
+			Assert.Equal(new[] { "bow Dancer", "rise", "bow Dancer" }, seen);
+		}
+
+		[Fact]
+		public void AnAnimationEventReachesTheEventManagerAndFiresTheTriggerWithItsPayload()
+		{
+			Scene.Start(typeof(NameService));
+			GameObject hero = new GameObject("Hero");
+			AnimationClip swing = new AnimationClip { name = "Swing", isLooping = true };
+			swing.AddEvent(new AnimationEvent { time = 0.5f, functionName = "OnAnimationEventString", stringParameter = "Hit" });
+			RuntimeAnimatorController controller = new RuntimeAnimatorController();
+			controller.AddState("Swing", swing);
+			hero.AddComponent<Animator>().runtimeAnimatorController = controller;
+			StateMachine[] watchers = new StateMachine[3];
+			string[] payloads = { "Hit", "Miss", "Hit" };
+			for (int i = 0; i < 3; i++)
+			{
+				watchers[i] = ConditionTriggerTests.Machine("Watcher" + i, "Wait", "Seen");
+				TriggeredAction watch = Scene.Child<TriggeredAction>(watchers[i].transform.Find("Wait").gameObject, "Watch");
+				AnimationEventTrigger heard = Scene.Child<AnimationEventTrigger>(watch.gameObject, "Heard");
+				// The third listens to every animation event (a Targeted target).
+				heard.target = i < 2 ? new CATarget(CATargetType.Named, "Hero") : new CATarget(CATargetType.Targeted);
+				heard.eventName.value = payloads[i];
+				ConditionTriggerTests.Send(watch.gameObject, "See", CATargetType.Owner, "Seen");
+			}
+
+			StandIn.RunSeconds(0.4f);
+			Assert.All(watchers, w => Assert.Equal("Wait", w.CurrentStateName));
+			StandIn.RunSeconds(0.2f);
+			Assert.NotNull(hero.GetComponent<AnimationEventManager>());
+			Assert.Equal(new[] { "Seen", "Wait", "Seen" }, System.Array.ConvertAll(watchers, w => w.CurrentStateName));
 		}
 	}
 }
