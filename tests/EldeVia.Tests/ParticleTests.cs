@@ -36,7 +36,7 @@ namespace EldeVia.Tests
 			return (bool)condition.Check(new CATContext(condition.gameObject), new List<GameObject>()).result;
 		}
 
-		static void Go(StateMachine machine, string state)
+		internal static void Go(StateMachine machine, string state)
 		{
 			machine.ChangeState(state, new CATContext(machine.gameObject));
 			StandIn.Step();

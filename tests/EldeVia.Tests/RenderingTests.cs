@@ -17,12 +17,6 @@ namespace EldeVia.Tests
 			return component;
 		}
 
-		static void Go(StateMachine machine, string state)
-		{
-			machine.ChangeState(state, new CATContext(machine.gameObject));
-			StandIn.Step();
-		}
-
 		[Fact]
 		public void LightActionsSetTheLightAndRevertWhenTheStateIsLeft()
 		{
@@ -40,12 +34,12 @@ namespace EldeVia.Tests
 			On<SetLightFlareAction>(lit, "Lamp").flare = glare;
 			StandIn.RunFrames(3);
 
-			Go(show, "Lit");
+			ParticleTests.Go(show, "Lit");
 			Assert.Equal((25f, 3f, 60f, LightType.Spot), (lamp.range, lamp.intensity, lamp.spotAngle, lamp.type));
 			Assert.Same(stripes, lamp.cookie);
 			Assert.Same(glare, lamp.flare);
 
-			Go(show, "Dark");
+			ParticleTests.Go(show, "Dark");
 			Assert.Equal((10f, 1f, 30f, LightType.Point), (lamp.range, lamp.intensity, lamp.spotAngle, lamp.type));
 			Assert.Null(lamp.cookie);
 			Assert.Null(lamp.flare);
@@ -83,7 +77,7 @@ namespace EldeVia.Tests
 			Fade<SetMaterialColorAction>(fade, "Wall", toRed);
 			StandIn.RunFrames(3);
 
-			Go(show, "Fade");
+			ParticleTests.Go(show, "Fade");
 			StandIn.RunSeconds(0.5f);
 			foreach (Color c in new[] { lamp.color, sign.color, badge.color, label.color, wall.material.color })
 				Assert.InRange(c.g, 0.4f, 0.6f);
@@ -115,7 +109,7 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(3);
 			Material before = wall.material;
 
-			Go(show, "Change");
+			ParticleTests.Go(show, "Change");
 			Assert.Same(moss, wall.material);
 			StandIn.RunSeconds(0.5f);
 			Assert.InRange(floor.material.mainTextureOffset.x, 0.4f, 0.6f);
@@ -124,7 +118,7 @@ namespace EldeVia.Tests
 			Assert.Equal(new Vector2(1f, 0f), floor.material.mainTextureOffset);
 			Assert.Equal(new Vector2(3f, 3f), floor.material.mainTextureScale);
 
-			Go(show, "Back");
+			ParticleTests.Go(show, "Back");
 			Assert.Same(before, wall.material);
 			Assert.Equal(new Vector2(1f, 0f), floor.material.mainTextureOffset);
 		}
