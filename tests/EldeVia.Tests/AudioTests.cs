@@ -113,5 +113,29 @@ namespace EldeVia.Tests
 			StandIn.Step();
 			Assert.False(source.isPlaying);
 		}
+
+		[Fact]
+		public void ThePoolHandsOutFreeSourcesGrowsWhenAllPlayAndLoopsWhenTheOptionsSaySo()
+		{
+			Conductor conductor = Scene.NewConductor();
+			AudioService service = Scene.AddService<AudioService>(conductor);
+			service.configuration = ScriptableObject.CreateInstance<AudioServiceConfiguration>();
+			service.configuration.poolAmount = 2;
+			Assert.True(StandIn.RunUntil(() => conductor.Started, 10));
+			IAudioService audio = conductor.GetLocalServiceByInterface<IAudioService>();
+			AudioClip clip = AudioClip.Create("Step", 44100, 1, 44100, false);
+
+			AudioPlayer first = audio.PlayClip(clip, new AudioSourceOptions { loop = true });
+			AudioPlayer second = audio.PlayClip(clip, Vector3.one);
+			AudioPlayer third = audio.PlayClip(clip);
+			Assert.Equal(3, new[] { first.Player, second.Player, third.Player }.Distinct().Count());
+			StandIn.RunSeconds(1.5f);
+			Assert.True(first.Player.isPlaying);
+			Assert.False(second.Player.isPlaying || third.Player.isPlaying);
+
+			audio.StopClip(first);
+			Assert.False(first.Player.isPlaying);
+			Assert.Same(first.Player, audio.PlayClip(clip).Player);
+		}
 	}
 }
