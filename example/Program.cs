@@ -23,6 +23,8 @@ namespace EldeVia.Example
 			AddService<EldeVia.CAT.ObjectPooling.ObjectPoolService>(root);
 			AddService<EldeVia.Storage.LocalStorageService>(root);
 			AddService<EldeVia.CAT.VirtualCurrencies.VirtualCurrencyService>(root);
+			AddService<EldeVia.Player.PlayerService>(root);
+			AddService<EldeVia.Quests.QuestService>(root);
 			AddService<EldeVia.Audio.AudioService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
