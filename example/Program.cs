@@ -30,6 +30,7 @@ namespace EldeVia.Example
 			AddService<EldeVia.Realms.RealmService>(root);
 			AddService<EldeVia.Areas.AreaService>(root);
 			AddService<EldeVia.AssetBundles.AssetBundleService>(root);
+			AddService<EldeVia.Audio.AudioService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{
