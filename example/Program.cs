@@ -22,12 +22,15 @@ namespace EldeVia.Example
 			AddService<EldeVia.Localization.LocalizationService>(root);
 			AddService<EldeVia.CAT.ObjectPooling.ObjectPoolService>(root);
 			AddService<EldeVia.Storage.LocalStorageService>(root);
+			AddService<EldeVia.CAT.VirtualCurrencies.VirtualCurrencyService>(root);
+			AddService<EldeVia.Player.PlayerService>(root);
+			AddService<EldeVia.Quests.QuestService>(root);
+			AddService<EldeVia.UI.UIService>(root).MainCanvas = MainCanvas();
 			AddService<EldeVia.AI.PathingService>(root);
 			AddService<EldeVia.Realms.RealmService>(root);
 			AddService<EldeVia.Areas.AreaService>(root);
 			AddService<EldeVia.AssetBundles.AssetBundleService>(root);
-			AddService<EldeVia.UI.UIService>(root).MainCanvas = MainCanvas();
-			AddService<EldeVia.CAT.VirtualCurrencies.VirtualCurrencyService>(root);
+			AddService<EldeVia.Audio.AudioService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{
