@@ -31,6 +31,8 @@ namespace EldeVia.Example
 			AddService<EldeVia.Areas.AreaService>(root);
 			AddService<EldeVia.AssetBundles.AssetBundleService>(root);
 			AddService<EldeVia.Audio.AudioService>(root);
+			AddService<EldeVia.RPG.Combat.CombatService>(root);
+			AddService<EldeVia.RPG.Abilities.AbilityService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{

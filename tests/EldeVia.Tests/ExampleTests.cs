@@ -26,6 +26,8 @@ namespace EldeVia.Tests
 			Assert.Contains("Conductor started with services:", output.ToString());
 			Assert.Contains("EldeVia.Name.NameService", output.ToString());
 			Assert.Contains("EldeVia.Audio.AudioService", output.ToString());
+			Assert.Contains("EldeVia.RPG.Combat.CombatService", output.ToString());
+			Assert.Contains("EldeVia.RPG.Abilities.AbilityService", output.ToString());
 		}
 	}
 }
