@@ -182,5 +182,52 @@ namespace EldeVia.Tests
 			Run(onKnight, hero);
 			Assert.Equal(10f, Health(knight));
 		}
+
+		[Fact]
+		public void HealingStopsAtTheMaximumResurrectingRevivesAndTargetsAreSetButNotOnTheDead()
+		{
+			Start();
+			List<string> log = new List<string>();
+			CombatManager hero = Fighter("Hero", 50);
+			CombatManager wolf = Fighter("Wolf", 20, log);
+			HealAction heal = Scene.Child<HealAction>(hero.gameObject, "Heal");
+			heal.target = new CATarget(CATargetType.Named, "Wolf");
+			heal.minHealAmount = new FloatValue(5);
+			heal.maxHealAmount = new FloatValue(5);
+			StandIn.RunFrames(3);
+
+			Run(Attack(hero, "Wolf", 12), hero);
+			Run(heal, hero);
+			Assert.Equal(13f, Health(wolf));
+			heal.maxHealAmount = heal.minHealAmount = new FloatValue(100);
+			Run(heal, hero);
+			Assert.Equal(20f, Health(wolf));
+			Assert.Equal(new[] { "OnHit", "OnHeal", "OnHeal" }, log);
+
+			SetCombatTargetAction aim = Scene.Child<SetCombatTargetAction>(hero.gameObject, "Aim");
+			aim.target = new CATarget(CATargetType.Owner);
+			aim.combatTarget = new CATarget(CATargetType.Named, "Wolf");
+			Run(aim, hero);
+			Assert.Same(wolf.gameObject, hero.target.GetValue(new CATContext(hero.gameObject)));
+
+			// Clicking the wolf targets it, until it is dead; its death clears the hero's target.
+			CombatTargetInteraction click = wolf.gameObject.AddComponent<CombatTargetInteraction>();
+			click.targeter = new CATarget(CATargetType.Named, "Hero");
+			click.target = new CATarget(CATargetType.Owner);
+			CATContext byHero = new CATContext(wolf.gameObject);
+			Assert.True((bool)click.CanInteract(byHero).result);
+			Run(Attack(hero, "Wolf", 100), hero);
+			Assert.False(wolf.IsAlive);
+			Assert.Null(hero.target.GetValue(byHero));
+			Assert.False((bool)click.CanInteract(byHero).result);
+
+			RessurectAction raise = Scene.Child<RessurectAction>(hero.gameObject, "Raise");
+			raise.target = new CATarget(CATargetType.Named, "Wolf");
+			Run(raise, hero);
+			Assert.True(wolf.IsAlive);
+			Assert.True((bool)click.CanInteract(byHero).result);
+			click.Interact(byHero);
+			Assert.Same(wolf.gameObject, hero.target.GetValue(byHero));
+		}
 	}
 }
