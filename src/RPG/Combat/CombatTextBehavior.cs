@@ -117,7 +117,7 @@ namespace EldeVia.RPG.Combat {
 							subs.Add(manager.Subscribe("OnInCombat", (evt) => {
 								ShowHealthBar(evt.source, context);
 							}));
-							subs.Add(manager.Subscribe("OnCombatEnded", (evt) => {
+							subs.Add(manager.Subscribe("OnLeftCombat", (evt) => {
 								HideHealthBar(evt.source, context);
 							}));
 							break;
