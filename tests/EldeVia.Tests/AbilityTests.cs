@@ -1,0 +1,137 @@
+using System.Collections.Generic;
+using UnityEngine;
+using EldeVia.CAT;
+using EldeVia.CAT.Values;
+using EldeVia.Name;
+using EldeVia.Player;
+using EldeVia.Storage;
+using EldeVia.AssetBundles;
+using EldeVia.RPG.Abilities;
+using EldeVia.RPG.Combat;
+using EldeVia.RPG.Stats;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class AbilityTests
+	{
+		internal static AbilityService Start()
+		{
+			Conductor conductor = Scene.Start(typeof(NameService), typeof(LocalStorageService), typeof(PlayerService), typeof(CombatService), typeof(AbilityService));
+			return conductor.GetComponentInChildren<AbilityService>();
+		}
+
+		/// <summary>
+		/// An ability prefab as the designer saves it: warmup, release with one instant effect group
+		/// that damages its targets, and cooldown; range 0..5, costing Mana.
+		/// </summary>
+		internal static Ability Bolt(AbilityService service, string name, float damage, float mana, float warmup = 0.5f, float cooldown = 1f)
+		{
+			GameObject prefab = StandIn.NewPrefab(name);
+			Ability ability = prefab.AddComponent<Ability>();
+			ability.minRange = new FloatValue(0f);
+			ability.maxRange = new FloatValue(5);
+			ability.fuelCosts.Add(new FuelCost { fuelName = new StringValue("Mana"), cost = new FloatValue(mana), operations = new List<FloatOperation>() });
+			Scene.Child<WarmupStage>(prefab, "WarmupStage").duration = new FloatValue(warmup);
+			ReleaseStage release = Scene.Child<ReleaseStage>(prefab, "ReleaseStage");
+			Scene.Child<CooldownStage>(prefab, "CooldownStage").duration = new FloatValue(cooldown);
+			EffectGroup effect = Scene.Child<EffectGroup>(release.gameObject, "Effect");
+			DamageAction burn = Scene.Child<DamageAction>(effect.gameObject, "Burn");
+			burn.minDamageAmount = burn.maxDamageAmount = new FloatValue(damage);
+			burn.canMiss = new BoolValue(false);
+			service.abilities.Add(ability);
+			return ability;
+		}
+
+		/// <summary>A caster with Mana, whose manager holds the named abilities (found through the AbilityService).</summary>
+		internal static AbilityManager Caster(string name, float mana, params string[] abilities)
+		{
+			CombatManager fighter = CombatTests.Fighter(name, 50);
+			FuelStat fuel = Scene.Child<FuelStat>(fighter.gameObject, "Mana");
+			fuel.value = mana;
+			fuel.maxValue = new FloatValue(mana);
+			Object.DestroyImmediate(fighter.GetComponent<ValueHolder>());
+			fighter.gameObject.AddComponent<ValueHolder>();
+			AbilityManager manager = fighter.gameObject.AddComponent<AbilityManager>();
+			manager.globalCooldown = new FloatValue(1);
+			foreach (string ability in abilities)
+				manager.abilityNames.Add(new BundledItemReference { assetName = ability });
+			return manager;
+		}
+
+		static float Mana(Component caster)
+		{
+			return ((FuelStat)caster.GetComponent<ValueHolder>()["Mana"]).value;
+		}
+
+		/// <summary>The caster's CastAbilityAction of its ability at the named target.</summary>
+		static CastAbilityAction Cast(AbilityManager caster, string ability, string target)
+		{
+			CastAbilityAction cast = Scene.Child<CastAbilityAction>(caster.gameObject, "Cast " + ability);
+			cast.caster = new CATarget(CATargetType.Owner);
+			cast.target = new CATarget(CATargetType.Named, target);
+			cast.ability = new CATarget(CATargetType.Local) { referenceName = "ability" };
+			return cast;
+		}
+
+		static Deferred Run(CastAbilityAction cast, AbilityManager caster, string ability)
+		{
+			CATContext context = new CATContext(caster.gameObject);
+			context.scope["ability"] = new GameObjectValue(caster.GetAbility(ability).gameObject);
+			return cast.Run(context);
+		}
+
+		[Fact]
+		public void AnAbilityWarmsUpReleasesAndCoolsDownSpendingFuelAndIsRefusedWhenItCannotBeCast()
+		{
+			AbilityService service = Start();
+			Bolt(service, "Firebolt", 6, 4);
+			AbilityManager hero = Caster("Hero", 10, "Firebolt");
+			CombatManager wolf = CombatTests.Fighter("Wolf", 20);
+			wolf.transform.position = new Vector3(3, 0, 0);
+			CombatTests.Fighter("Far wolf", 20).transform.position = new Vector3(30, 0, 0);
+			List<string> log = new List<string>();
+			foreach (string evt in new[] { "OnCast", "OnCastFailed", "GlobalCooldownStarted", "GlobalCooldownFinished" })
+			{
+				string e = evt;
+				hero.Subscribe(e, x => log.Add(e));
+			}
+			StandIn.RunFrames(3);
+			Ability bolt = hero.GetAbility("Firebolt");
+			Assert.NotNull(bolt);
+			CastAbilityAction cast = Cast(hero, "Firebolt", "Wolf");
+
+			Deferred casting = Run(cast, hero, "Firebolt");
+			StandIn.RunSeconds(0.3f);
+			// Still warming up: nothing spent, nothing hit.
+			Assert.Equal(10f, Mana(hero));
+			Assert.Equal(20f, CombatTests.Health(wolf));
+			StandIn.RunSeconds(0.4f);
+			Assert.Equal(6f, Mana(hero));
+			Assert.Equal(14f, CombatTests.Health(wolf));
+			// Cooling down, then the global cooldown: no other cast now.
+			Assert.False((bool)bolt.CanCast(new CATContext(hero.gameObject, new List<GameObject> { wolf.gameObject })).result);
+			StandIn.RunSeconds(1.2f);
+			Assert.Equal(new[] { "OnCast", "GlobalCooldownStarted" }, log);
+			StandIn.RunSeconds(1f);
+			Assert.True(casting.called);
+			Assert.Equal(new[] { "OnCast", "GlobalCooldownStarted", "GlobalCooldownFinished" }, log);
+
+			// Out of range: no targets.
+			Run(Cast(hero, "Firebolt", "Far wolf"), hero, "Firebolt");
+			StandIn.RunSeconds(0.1f);
+			Assert.Equal(CastFailureType.NoTargets, bolt.LastFailure);
+			Assert.Equal("OnCastFailed", log[log.Count - 1]);
+			Assert.Equal(6f, Mana(hero));
+
+			// One more bolt leaves 2 mana, too little for a third.
+			Run(cast, hero, "Firebolt");
+			StandIn.RunSeconds(3f);
+			Assert.Equal(2f, Mana(hero));
+			Run(cast, hero, "Firebolt");
+			StandIn.RunSeconds(0.1f);
+			Assert.Equal(CastFailureType.InsufficientFuel, bolt.LastFailure);
+			Assert.Equal(8f, CombatTests.Health(wolf));
+		}
+	}
+}
