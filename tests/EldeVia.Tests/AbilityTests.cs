@@ -15,10 +15,16 @@ namespace EldeVia.Tests
 {
 	public class AbilityTests
 	{
-		internal static AbilityService Start()
+		internal static AbilityService Start(bool keepData = false)
 		{
-			Conductor conductor = Scene.Start(typeof(NameService), typeof(LocalStorageService), typeof(PlayerService), typeof(CombatService), typeof(AbilityService));
-			return conductor.GetComponentInChildren<AbilityService>();
+			Conductor conductor = Scene.NewConductor(keepData);
+			Scene.AddService<NameService>(conductor);
+			Scene.AddService<LocalStorageService>(conductor);
+			Scene.AddService<PlayerService>(conductor);
+			Scene.AddService<CombatService>(conductor);
+			AbilityService service = Scene.AddService<AbilityService>(conductor);
+			Assert.True(StandIn.RunUntil(() => conductor.Started, 10));
+			return service;
 		}
 
 		/// <summary>
@@ -96,6 +102,14 @@ namespace EldeVia.Tests
 				string e = evt;
 				hero.Subscribe(e, x => log.Add(e));
 			}
+			StateMachine watcher = new GameObject("Watcher").AddComponent<StateMachine>();
+			watcher.InitialState.value = "Calm";
+			TriggeredAction onFail = Scene.Child<TriggeredAction>(Scene.Child<State>(watcher.gameObject, "Calm").gameObject, "On a failed cast");
+			Scene.Child<State>(watcher.gameObject, "Failed");
+			Scene.Child<FailedCastTrigger>(onFail.gameObject, "Failed cast").target = new CATarget(CATargetType.Named, "Hero");
+			ChangeStateAction failed = Scene.Child<ChangeStateAction>(onFail.gameObject, "Go failed");
+			failed.target = new CATarget(CATargetType.Owner);
+			failed.stateName.value = "Failed";
 			StandIn.RunFrames(3);
 			Ability bolt = hero.GetAbility("Firebolt");
 			Assert.NotNull(bolt);
@@ -122,6 +136,7 @@ namespace EldeVia.Tests
 			StandIn.RunSeconds(0.1f);
 			Assert.Equal(CastFailureType.NoTargets, bolt.LastFailure);
 			Assert.Equal("OnCastFailed", log[log.Count - 1]);
+			Assert.Equal("Failed", watcher.CurrentStateName);
 			Assert.Equal(6f, Mana(hero));
 
 			// One more bolt leaves 2 mana, too little for a third.
@@ -132,6 +147,76 @@ namespace EldeVia.Tests
 			StandIn.RunSeconds(0.1f);
 			Assert.Equal(CastFailureType.InsufficientFuel, bolt.LastFailure);
 			Assert.Equal(8f, CombatTests.Health(wolf));
+		}
+
+		static T Do<T>(AbilityManager hero, string ability) where T : CATRevertOnStopAction
+		{
+			T action = Scene.Child<T>(hero.gameObject, typeof(T).Name);
+			typeof(T).GetField("target").SetValue(action, new CATarget(CATargetType.Owner));
+			((StringValue)typeof(T).GetField("abilityName").GetValue(action)).value = ability;
+			action.revertOnStop = true;
+			action.Run(new CATContext(hero.gameObject));
+			StandIn.RunFrames(3);
+			return action;
+		}
+
+		[Fact]
+		public void GrantedAbilitiesAreSavedRemovedWithRevertAndCastFromTheirButton()
+		{
+			AbilityService service = Start();
+			Bolt(service, "Firebolt", 6, 4, 0, 0);
+			AbilityManager hero = Caster("Hero", 10);
+			hero.storageLevel = StorageLevel.Global;
+			hero.storageKey = "hero abilities";
+			CombatManager wolf = CombatTests.Fighter("Wolf", 20);
+			wolf.transform.position = new Vector3(3, 0, 0);
+			StandIn.RunFrames(3);
+
+			GrantAbilityAction grant = Do<GrantAbilityAction>(hero, "Firebolt");
+			Ability bolt = hero.GetAbility("Firebolt");
+			Assert.NotNull(bolt);
+
+			// The button casts the ability at the wolf, and is not usable while it is cast.
+			ValueHolder.Globals["bolt"] = new GameObjectValue(bolt.gameObject);
+			GameObject buttonGo = new GameObject("Bolt button", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
+			UIAbilityButtonDataBind button = buttonGo.AddComponent<UIAbilityButtonDataBind>();
+			button.caster = new CATarget(CATargetType.Owner);
+			button.ability = new CATarget(CATargetType.Global) { referenceName = "bolt" };
+			button.target = new CATarget(CATargetType.Named, "Wolf");
+			StandIn.Step();
+			button.SetContext(new CATContext(hero.gameObject));
+			StandIn.RunSeconds(0.5f);
+			Assert.True(buttonGo.GetComponent<UnityEngine.UI.Button>().interactable);
+			buttonGo.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			StandIn.RunSeconds(0.3f);
+			Assert.Equal(14f, CombatTests.Health(wolf));
+			Assert.False(buttonGo.GetComponent<UnityEngine.UI.Button>().interactable);
+			StandIn.RunSeconds(1.5f);
+			Assert.True(buttonGo.GetComponent<UnityEngine.UI.Button>().interactable);
+
+			// Saved: a new run of the game loads the hero's abilities.
+			StandIn.RunSeconds(1f);
+			service = Start(keepData: true);
+			Bolt(service, "Firebolt", 6, 4, 0, 0);
+			Bolt(service, "Icebolt", 6, 4, 0, 0);
+			hero = Caster("Hero", 10);
+			hero.storageLevel = StorageLevel.Global;
+			hero.storageKey = "hero abilities";
+			StandIn.RunFrames(5);
+			Assert.NotNull(hero.GetAbility("Firebolt"));
+			Assert.Equal(1, hero.Abilities.Count);
+
+			RemoveAbilityAction remove = Do<RemoveAbilityAction>(hero, "Firebolt");
+			Assert.Null(hero.GetAbility("Firebolt"));
+			remove.Stop();
+			StandIn.RunFrames(3);
+			Assert.NotNull(hero.GetAbility("Firebolt"));
+			GrantAbilityAction ice = Do<GrantAbilityAction>(hero, "Icebolt");
+			Assert.NotNull(hero.GetAbility("Icebolt"));
+			ice.Stop();
+			StandIn.RunFrames(3);
+			Assert.Null(hero.GetAbility("Icebolt"));
+			Assert.NotNull(hero.GetAbility("Firebolt"));
 		}
 	}
 }
