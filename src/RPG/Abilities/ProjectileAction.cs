@@ -334,6 +334,8 @@ namespace EldeVia.RPG.Abilities
 		public void Update(ProjectileAction action, CATContext context)
 		{
 			if (projectile == null) return;
+			// A new projectile leaves from its start, whatever the prefab's own position.
+			if (elapsed == 0f) projectile.transform.position = start;
 
 			elapsed += Time.deltaTime;
 			if (action.movementType == MovementType.Duration)
