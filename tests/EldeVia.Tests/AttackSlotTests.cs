@@ -71,5 +71,36 @@ namespace EldeVia.Tests
 			Assert.Equal("Attack", watcher.CurrentStateName);
 			Assert.Equal(0, slots.Reserve(wolves[2]));
 		}
+
+		[Fact]
+		public void AttackersMoveOrNavigateToTheirOwnSlots()
+		{
+			CombatTests.Start();
+			AttackSlotManager slots = new GameObject("Boss").AddComponent<AttackSlotManager>();
+			slots.transform.position = new Vector3(10, 0, 0);
+			slots.distance = 2;
+			GameObject leaper = new GameObject("Leaper"), walker = new GameObject("Walker");
+			leaper.transform.position = new Vector3(10, 0, 6);
+			walker.transform.position = new Vector3(10, 0, -6);
+			walker.AddComponent<EldeVia.AI.StraightLinePathingManager>().speed = 2;
+			StandIn.RunFrames(2);
+			Reserve(leaper);
+			Reserve(walker);
+
+			MoveToAttackSlotAction leap = Action<MoveToAttackSlotAction>(leaper);
+			leap.target = new CATarget(CATargetType.Owner);
+			leap.attackTarget = new CATarget(CATargetType.Named, "Boss");
+			leap.Run(new CATContext(leaper));
+			Assert.Equal(new Vector3(10, 0, 2), leaper.transform.position);
+
+			SetNavigationDestinationToAttackSlotAction walk = Action<SetNavigationDestinationToAttackSlotAction>(walker);
+			walk.target = new CATarget(CATargetType.Owner);
+			walk.attackTarget = new CATarget(CATargetType.Named, "Boss");
+			walk.Run(new CATContext(walker));
+			StandIn.RunSeconds(1f);
+			Assert.True(walker.transform.position.z > -6f && walker.transform.position.z < -2f);
+			StandIn.RunSeconds(5f);
+			Assert.True((walker.transform.position - new Vector3(10, 0, -2)).magnitude < 0.2f);
+		}
 	}
 }

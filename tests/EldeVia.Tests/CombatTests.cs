@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using EldeVia.AI;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using EldeVia.Name;
@@ -16,7 +17,7 @@ namespace EldeVia.Tests
 	{
 		internal static void Start()
 		{
-			Scene.Start(typeof(NameService), typeof(LocalStorageService), typeof(PlayerService), typeof(CombatService));
+			Scene.Start(typeof(NameService), typeof(LocalStorageService), typeof(PlayerService), typeof(PathingService), typeof(CombatService));
 		}
 
 		/// <summary>The damage stack a designer builds: hit check, block, then armor.</summary>
