@@ -1,0 +1,132 @@
+using System.Collections.Generic;
+using UnityEngine;
+using EldeVia.CAT;
+using EldeVia.CAT.Values;
+using EldeVia.Name;
+using EldeVia.RPG.Combat;
+using EldeVia.RPG.Factions;
+using EldeVia.RPG.ThreatLists;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class ThreatTests
+	{
+		static T On<T>(Component guard, string target, float amount) where T : CATRevertOnStopAction
+		{
+			T action = Scene.Child<T>(guard.gameObject, typeof(T).Name);
+			typeof(T).GetField("target").SetValue(action, new CATarget(CATargetType.Owner));
+			typeof(T).GetField("source").SetValue(action, new CATarget(CATargetType.Named, target));
+			typeof(T).GetField("amount").SetValue(action, new FloatValue(amount));
+			action.revertOnStop = true;
+			action.Run(new CATContext(guard.gameObject));
+			return action;
+		}
+
+		static GameObject Biggest(ThreatManager guard)
+		{
+			GetBiggestThreatAction get = Scene.Child<GetBiggestThreatAction>(guard.gameObject, "Get biggest");
+			get.target = new CATarget(CATargetType.Owner);
+			get.storeIn = new ValueReference(CATargetType.Global) { referenceName = "biggest" };
+			ValueHolder.Globals["biggest"] = new GameObjectValue();
+			get.Run(new CATContext(guard.gameObject));
+			return (GameObject)ValueHolder.Globals["biggest"].GetGenericValue(new CATContext(guard.gameObject));
+		}
+
+		[Fact]
+		public void ThreatComesFromCombatAndActionsIsRevertedAndDropsOnDeath()
+		{
+			CombatTests.Start();
+			CombatManager guardFighter = CombatTests.Fighter("Guard", 50);
+			ThreatManager guard = guardFighter.gameObject.AddComponent<ThreatManager>();
+			guard.threatWhenAttacked = new FloatValue(10);
+			guard.threatWhenThreatened = new FloatValue(5);
+			CombatManager wolf = CombatTests.Fighter("Wolf", 20);
+			CombatTests.Fighter("Bear", 20);
+			CombatManager hero = CombatTests.Fighter("Hero", 50);
+			StandIn.RunFrames(3);
+
+			CombatTests.Run(CombatTests.Attack(wolf, "Guard", 1), wolf);
+			Assert.Equal(15f, guard.GetThreat(wolf.gameObject));
+			AddThreatAction roar = On<AddThreatAction>(guard, "Bear", 30);
+			Assert.Equal(30f, guard.TopThreatAmount);
+			Assert.Equal("Bear", Biggest(guard).name);
+			roar.Stop();
+			Assert.Equal("Wolf", Biggest(guard).name);
+
+			SetThreatAction calm = On<SetThreatAction>(guard, "Wolf", 2);
+			Assert.Equal(2f, guard.GetThreat(wolf.gameObject));
+			calm.Stop();
+			Assert.Equal(15f, guard.GetThreat(wolf.gameObject));
+			On<RemoveThreatAction>(guard, "Wolf", 5).revertOnStop = false;
+			Assert.Equal(10f, guard.GetThreat(wolf.gameObject));
+
+			CombatTests.Run(CombatTests.Attack(hero, "Wolf", 100), hero);
+			Assert.Empty(guard.Threats);
+		}
+
+		static FactionManager Member(GameObject go, string faction, int towardWolves)
+		{
+			FactionManager member = go.AddComponent<FactionManager>();
+			member.factionDispositions.Add(new FactionDisposition { name = faction, disposition = 100 });
+			if (faction != "Wolves")
+				member.factionDispositions.Add(new FactionDisposition { name = "Wolves", disposition = towardWolves });
+			return member;
+		}
+
+		/// <summary>A guard at (0,0,0) facing +z, sensing through vision and hearing, attacking at threat 10.</summary>
+		static StateMachine Guard(string name, float turn)
+		{
+			StateMachine guard = new GameObject(name).AddComponent<StateMachine>();
+			guard.transform.rotation = Quaternion.Euler(0, turn, 0);
+			guard.InitialState.value = "Idle";
+			Scene.Child<State>(guard.gameObject, "Idle");
+			Scene.Child<State>(guard.gameObject, "Attack");
+			guard.gameObject.AddComponent<ThreatManager>();
+			Member(guard.gameObject, "Guards", -100);
+			ThreatSensingBehavior sense = Scene.Child<ThreatSensingBehavior>(guard.gameObject, "Senses");
+			sense.target = new CATarget(CATargetType.Owner);
+			sense.checkFrequency = new FloatValue(0.2f);
+			sense.baseThreatMod = new FloatValue(1);
+			sense.enableVision = new BoolValue(true);
+			sense.visionRange = new FloatValue(10);
+			sense.fieldOfView = new FloatValue(60);
+			sense.visionThreatMod = new FloatValue(1);
+			sense.visualThreatFadeTime = new FloatValue(10);
+			sense.enableHearing = new BoolValue(true);
+			sense.hearingRange = new FloatValue(10);
+			sense.hearingThreatMod = new FloatValue(1);
+			sense.hearingThreatFadeTime = new FloatValue(10);
+			sense.threatenedAtLevel = new FloatValue(5);
+			sense.attackAtLevel = new FloatValue(10);
+			sense.defaultStateName.value = "Idle";
+			sense.attackStateName.value = "Attack";
+			return guard;
+		}
+
+		[Fact]
+		public void ASensingGuardSeesAHostileInItsConeHearsOneBehindAndAttacks()
+		{
+			Scene.Start(typeof(NameService), typeof(FactionService));
+			GameObject wolf = new GameObject("Wolf", typeof(SphereCollider));
+			wolf.transform.position = new Vector3(0, 0, 5);
+			Member(wolf, "Wolves", 0);
+			StateMachine watching = Guard("Watching guard", 0);
+			StateMachine turned = Guard("Turned guard", 180);
+			StandIn.RunFrames(3);
+			watching.transform.Find("Senses").GetComponent<ThreatSensingBehavior>().Run(new CATContext(watching.gameObject));
+			turned.transform.Find("Senses").GetComponent<ThreatSensingBehavior>().Run(new CATContext(turned.gameObject));
+			StandIn.RunSeconds(0.5f);
+
+			Assert.Equal("Attack", watching.CurrentStateName);
+			Assert.Equal(50f, watching.GetComponent<ThreatManager>().GetThreat(wolf));
+			// Behind its back the wolf is not seen, until it makes a sound.
+			Assert.Equal("Idle", turned.CurrentStateName);
+			Assert.Equal(0f, turned.GetComponent<ThreatManager>().GetThreat(wolf));
+			wolf.GetComponent<FactionManager>().FireEvent("OnMakeSound");
+			StandIn.RunSeconds(0.5f);
+			Assert.Equal(50f, turned.GetComponent<ThreatManager>().GetThreat(wolf));
+			Assert.Equal("Attack", turned.CurrentStateName);
+		}
+	}
+}
