@@ -204,7 +204,7 @@ namespace EldeVia.Tests
 			hero.storageKey = "hero abilities";
 			StandIn.RunFrames(5);
 			Assert.NotNull(hero.GetAbility("Firebolt"));
-			Assert.Equal(1, hero.Abilities.Count);
+			Assert.Single(hero.Abilities);
 
 			RemoveAbilityAction remove = Do<RemoveAbilityAction>(hero, "Firebolt");
 			Assert.Null(hero.GetAbility("Firebolt"));
