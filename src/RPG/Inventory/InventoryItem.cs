@@ -310,9 +310,11 @@ namespace EldeVia.RPG.Inventory
 				return null;
 			}
 
+			// The slot goes in as its GameObject, so a condition's CATarget (Local "slot") can
+			// reach it.
 			var newContext = new CATContext(context);
 			newContext.scope["item"] = new InventoryItemValue(this);
-			newContext.scope["slot"] = new EquipSlotValue(slot);
+			newContext.scope["slot"] = new GameObjectValue(slot != null ? slot.gameObject : null);
 
 			var dlist = new List<Deferred>();
 			var newTargets = new List<GameObject>();

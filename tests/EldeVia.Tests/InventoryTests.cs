@@ -1,0 +1,259 @@
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using EldeVia.CAT;
+using EldeVia.Name;
+using EldeVia.Storage;
+using EldeVia.RPG.Inventory;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class InventoryTests
+	{
+		/// <summary>An item template as a designer makes it: the editor's OnValidate adds its OnEquip, OnUse and Default states.</summary>
+		internal static InventoryItem Item(string name, InventoryItemType type)
+		{
+			InventoryItem item = StandIn.NewPrefab(name).AddComponent<InventoryItem>();
+			item.itemType = type;
+			typeof(InventoryItem).GetMethod("OnValidate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(item, null);
+			return item;
+		}
+
+		internal static GameObject ItemState(InventoryItem item, string state)
+		{
+			return item.transform.Find(state).gameObject;
+		}
+
+		/// <summary>A character whose inventory (saved under its name) has a weapon hand and two bags.</summary>
+		internal static InventoryManager Character(string name)
+		{
+			GameObject go = new GameObject(name);
+			Slot(go, "Hand", EquipSlotType.RightHand, InventoryItemType.Weapon).attachPoint = new CATarget(CATargetType.Owner);
+			Slot(go, "Bag0", EquipSlotType.Bag, InventoryItemType.All);
+			Slot(go, "Bag1", EquipSlotType.Bag, InventoryItemType.All);
+			InventoryManager inventory = go.AddComponent<InventoryManager>();
+			inventory.autoStackStackables = true;
+			inventory.storageLevel = StorageLevel.Global;
+			inventory.storageKey = name;
+			return inventory;
+		}
+
+		static EquipSlot Slot(GameObject owner, string name, EquipSlotType type, InventoryItemType allowed)
+		{
+			EquipSlot slot = Scene.Child<EquipSlot>(owner, name);
+			slot.slotType = type;
+			slot.allowedItemTypes = allowed;
+			return slot;
+		}
+
+		/// <summary>The Conductor with storage, names and an inventory service that lists the items made after the start.</summary>
+		internal static InventoryItem[] Start(System.Func<InventoryItem[]> items, params System.Type[] more)
+		{
+			List<System.Type> services = new List<System.Type> { typeof(NameService), typeof(LocalStorageService), typeof(InventoryService) };
+			services.AddRange(more);
+			Conductor conductor = Scene.Start(services.ToArray());
+			InventoryItem[] made = items();
+			conductor.GetComponentInChildren<InventoryService>().availableItems.AddRange(made);
+			return made;
+		}
+
+		/// <summary>A restart: everything is gone but the saved files, and the Conductor starts again.</summary>
+		internal static InventoryItem[] Restart(System.Func<InventoryItem[]> items, params System.Type[] more)
+		{
+			string kept = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N"));
+			Copy(StandIn.DataPath, kept);
+			InventoryItem[] made = Start(items, more);
+			Copy(kept, StandIn.DataPath);
+			System.IO.Directory.Delete(kept, true);
+			return made;
+		}
+
+		static void Copy(string from, string to)
+		{
+			foreach (string file in System.IO.Directory.GetFiles(from, "*", System.IO.SearchOption.AllDirectories))
+			{
+				string target = System.IO.Path.Combine(to, System.IO.Path.GetRelativePath(from, file));
+				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
+				System.IO.File.Copy(file, target);
+			}
+		}
+
+		internal static void Run(CATAction action, GameObject owner)
+		{
+			action.Run(new CATContext(owner));
+			StandIn.RunFrames(3);
+		}
+
+		internal static GiveItemAction Give(string itemName)
+		{
+			GiveItemAction give = new GameObject("Give " + itemName).AddComponent<GiveItemAction>();
+			give.target = new CATarget(CATargetType.Owner);
+			give.itemName.value = itemName;
+			return give;
+		}
+
+		static bool Check(CATCondition condition, GameObject owner)
+		{
+			return (bool)condition.Check(new CATContext(owner), new List<GameObject>()).result;
+		}
+
+		/// <summary>A sword that may only be equipped in a right hand, and a stackable potion.</summary>
+		static InventoryItem[] SwordAndPotion()
+		{
+			InventoryItem sword = Item("Sword", InventoryItemType.Weapon);
+			sword.equipPrefab = StandIn.NewPrefab("SwordModel");
+			SlotTypeCondition onlyInHand = Scene.Child<SlotTypeCondition>(ItemState(sword, "OnEquip"), "Only in a hand");
+			onlyInHand.slot = new CATarget(CATargetType.Local) { referenceName = "slot" };
+			onlyInHand.type = EquipSlotType.RightHand;
+			return new[] { sword, Item("Potion", InventoryItemType.Item | InventoryItemType.Stackable) };
+		}
+
+		[Fact]
+		public void ItemsAreGivenStackedEquippedMovedAndTakenOutAgain()
+		{
+			Start(SwordAndPotion);
+			InventoryManager hero = Character("Hero");
+			StandIn.Step();
+			int changes = 0;
+			hero.Subscribe("OnInventoryChanged", evt => changes++);
+
+			Run(Give("Potion"), hero.gameObject);
+			Run(Give("Potion"), hero.gameObject);
+			Run(Give("Sword"), hero.gameObject);
+			Assert.Equal(2, hero.GetSlotByName("Bag0").Item.count);
+			Assert.Equal("Sword", hero.GetSlotByName("Hand").Item.name);
+			Assert.NotNull(hero.transform.Find("SwordModel(Clone)"));
+			Assert.Equal(3, changes);
+
+			HaveItemQuantityCondition twoPotions = new GameObject("Two potions").AddComponent<HaveItemQuantityCondition>();
+			twoPotions.target = new CATarget(CATargetType.Owner);
+			twoPotions.itemName.value = "Potion";
+			twoPotions.quantity.value = 2;
+			twoPotions.comparison = ComparisonType.Equal;
+			Assert.True(Check(twoPotions, hero.gameObject));
+
+			// the sword refuses a bag; the potion moves to the other bag
+			MoveItemAction toBag = new GameObject("To bag").AddComponent<MoveItemAction>();
+			toBag.target = new CATarget(CATargetType.Owner);
+			toBag.sourceName.value = "Hand";
+			toBag.destinationName.value = "Bag1";
+			Run(toBag, hero.gameObject);
+			Assert.Equal("Sword", hero.GetSlotByName("Hand").Item.name);
+			toBag.sourceName.value = "Bag0";
+			Run(toBag, hero.gameObject);
+			Assert.Equal("Potion", hero.GetSlotByName("Bag1").Item.name);
+
+			RemoveItemQuantityAction drink = new GameObject("Drink").AddComponent<RemoveItemQuantityAction>();
+			drink.target = new CATarget(CATargetType.Owner);
+			drink.itemName.value = "Potion";
+			drink.count.value = 1;
+			Run(drink, hero.gameObject);
+			Assert.False(Check(twoPotions, hero.gameObject));
+			Assert.Equal(1, hero.GetItemCount("Potion"));
+
+			RemoveItemAction remove = new GameObject("Remove").AddComponent<RemoveItemAction>();
+			remove.target = new CATarget(CATargetType.Owner);
+			remove.itemName.value = "Potion";
+			Run(remove, hero.gameObject);
+			HaveItemCondition hasPotion = new GameObject("Has potion").AddComponent<HaveItemCondition>();
+			hasPotion.target = new CATarget(CATargetType.Owner);
+			hasPotion.itemName.value = "Potion";
+			Assert.False(Check(hasPotion, hero.gameObject));
+
+			ClearInventoryAction clear = new GameObject("Clear").AddComponent<ClearInventoryAction>();
+			clear.target = new CATarget(CATargetType.Owner);
+			Run(clear, hero.gameObject);
+			Assert.Empty(hero.Items);
+			Assert.Null(hero.transform.Find("SwordModel(Clone)"));
+		}
+
+		[Fact]
+		public void EquipItemTakesOnlyAnAllowedSlotAndItsConditionsAnswer()
+		{
+			InventoryItem[] items = Start(SwordAndPotion);
+			InventoryManager hero = Character("Hero");
+			InventoryItem sword = Object.Instantiate(items[0]);
+			sword.name = "Sword";
+			StandIn.Step();
+
+			CanEquipItemCondition canEquip = new GameObject("Can equip").AddComponent<CanEquipItemCondition>();
+			canEquip.target = new CATarget(CATargetType.Owner);
+			canEquip.item = new CATarget(CATargetType.Named, "Sword");
+			Assert.True(Check(canEquip, hero.gameObject));
+
+			EquipItemAction equip = new GameObject("Equip").AddComponent<EquipItemAction>();
+			equip.target = new CATarget(CATargetType.Owner);
+			equip.item = new CATarget(CATargetType.Named, "Sword");
+			equip.slot.value = hero.GetSlotByName("Bag0");
+			Run(equip, hero.gameObject);
+			Assert.Null(sword.Slot);
+
+			equip.slot.value = hero.GetSlotByName("Hand");
+			Run(equip, hero.gameObject);
+			Assert.Equal(hero.GetSlotByName("Hand"), sword.Slot);
+			Assert.Equal("OnEquip", sword.CurrentState.name);
+			Assert.NotNull(hero.transform.Find("SwordModel(Clone)"));
+
+			SlotTypeCondition isHand = new GameObject("Is a hand").AddComponent<SlotTypeCondition>();
+			isHand.slot = new CATarget(CATargetType.Named, "Hand");
+			isHand.type = EquipSlotType.RightHand;
+			Assert.True(Check(isHand, hero.gameObject));
+			isHand.type = EquipSlotType.Bag;
+			Assert.False(Check(isHand, hero.gameObject));
+		}
+
+		[Fact]
+		public void TheInventoryComesBackAfterARestartAndItsCountIsShown()
+		{
+			Start(SwordAndPotion);
+			InventoryManager hero = Character("Hero");
+			StandIn.Step();
+			Run(Give("Potion"), hero.gameObject);
+			Run(Give("Potion"), hero.gameObject);
+			Run(Give("Sword"), hero.gameObject);
+			StandIn.RunSeconds(1f);
+
+			Restart(SwordAndPotion);
+			hero = Character("Hero");
+			Text label = new GameObject("Potions").AddComponent<Text>();
+			UIItemCountDataBind count = label.gameObject.AddComponent<UIItemCountDataBind>();
+			count.target = new CATarget(CATargetType.Named, "Hero");
+			count.itemName.value = "Potion";
+			count.prefix.value = "Potions: ";
+			StandIn.RunFrames(3);
+
+			Assert.Equal(2, hero.GetItemCount("Potion"));
+			Assert.Equal("OnEquip", hero.GetSlotByName("Hand").Item.CurrentState.name);
+			Assert.Equal("Potions: 2", label.text);
+			Run(Give("Potion"), hero.gameObject);
+			Assert.Equal("Potions: 3", label.text);
+		}
+
+		[Fact]
+		public void HaveItemTriggersFollowTheInventory()
+		{
+			Start(SwordAndPotion);
+			InventoryManager hero = Character("Hero");
+			StandIn.Step();
+			List<bool> fired = new List<bool>();
+			HaveItemTrigger has = new GameObject("Has potion").AddComponent<HaveItemTrigger>();
+			has.target = new CATarget(CATargetType.Owner);
+			has.itemName.value = "Potion";
+			has.StartListening(new CATContext(hero.gameObject), (trigger, value, targets) => fired.Add(value));
+			HaveItemQuantityTrigger two = new GameObject("Two potions").AddComponent<HaveItemQuantityTrigger>();
+			two.target = new CATarget(CATargetType.Owner);
+			two.itemName.value = "Potion";
+			two.count.value = 2;
+			two.comparison = ComparisonType.GreaterThanOrEqualTo;
+			two.StartListening(new CATContext(hero.gameObject), (trigger, value, targets) => fired.Add(value));
+
+			Run(Give("Potion"), hero.gameObject);
+			Run(Give("Potion"), hero.gameObject);
+			hero.RemoveAllItems();
+			StandIn.RunFrames(3);
+			Assert.Equal(new[] { true, true, false, false }, fired);
+		}
+	}
+}
