@@ -3,6 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using EldeVia.CAT;
+using EldeVia.CAT.Values;
 using EldeVia.Name;
 using EldeVia.Storage;
 using EldeVia.RPG.Inventory;
@@ -254,6 +255,100 @@ namespace EldeVia.Tests
 			hero.RemoveAllItems();
 			StandIn.RunFrames(3);
 			Assert.Equal(new[] { true, true, false, false }, fired);
+		}
+			/// <summary>Sets the held string value "status" of the named character.</summary>
+		internal static SetStringValueAction SetStatus(GameObject parent, string character, string status)
+		{
+			SetStringValueAction set = Scene.Child<SetStringValueAction>(parent, "Status " + status);
+			set.value = ValueTests.Named<StringValue>(CATargetType.Named, "status");
+			set.value.referenceTarget.named = character;
+			set.newValue = new StringValue(status);
+			return set;
+		}
+
+		/// <summary>A character with held values, starting with "status".</summary>
+		internal static ValueHolder Holder(GameObject character)
+		{
+			Scene.Child<StringValueComponent>(character, "status").value = "idle";
+			return character.AddComponent<ValueHolder>();
+		}
+
+		[Fact]
+		public void AnItemIsUsedWhenItCanBeAndItsTriggerFires()
+		{
+			Start(() =>
+			{
+				InventoryItem potion = Item("Potion", InventoryItemType.Item);
+				SetStatus(ItemState(potion, "OnUse"), "Hero", "healed");
+				HaveItemCondition needsCup = Scene.Child<HaveItemCondition>(ItemState(potion, "OnUse"), "Needs a cup");
+				needsCup.target = new CATarget(CATargetType.Targeted);
+				needsCup.itemName.value = "Cup";
+				return new[] { potion, Item("Cup", InventoryItemType.Item) };
+			});
+			InventoryManager hero = Character("Hero");
+			ValueHolder values = Holder(hero.gameObject);
+			StandIn.Step();
+			Run(Give("Potion"), hero.gameObject);
+			List<string> used = new List<string>();
+			UseItemTrigger onUse = new GameObject("On use").AddComponent<UseItemTrigger>();
+			onUse.target = new CATarget(CATargetType.Owner);
+			onUse.StartListening(new CATContext(hero.gameObject), (trigger, value, targets) => used.Add(targets[0].name));
+
+			CanUseItemCondition canUse = new GameObject("Can use").AddComponent<CanUseItemCondition>();
+			canUse.target = new CATarget(CATargetType.Owner);
+			canUse.item = new CATarget(CATargetType.Named, "Potion");
+			Assert.False(Check(canUse, hero.gameObject));
+			Run(Give("Cup"), hero.gameObject);
+			Assert.True(Check(canUse, hero.gameObject));
+
+			UseItemAction use = new GameObject("Use").AddComponent<UseItemAction>();
+			use.target = new CATarget(CATargetType.Owner);
+			use.item = new CATarget(CATargetType.Named, "Potion");
+			use.useTarget = new CATarget(CATargetType.Owner);
+			Run(use, hero.gameObject);
+			Assert.Equal("healed", values["status"].GetGenericValue(new CATContext(hero.gameObject)));
+			Assert.Equal(new[] { "Potion" }, used);
+			Assert.Equal("OnEquip", hero.GetItemByName("Potion").CurrentState.name);
+		}
+
+		[Fact]
+		public void AttachmentsChangeTheItemWhereASocketIsFreeAndComeOffAgain()
+		{
+			Start(() => new[] { Item("Sword", InventoryItemType.Weapon) });
+			InventoryManager hero = Character("Hero");
+			ValueHolder values = Holder(hero.gameObject);
+			StandIn.Step();
+			Run(Give("Sword"), hero.gameObject);
+			InventoryItem sword = hero.GetItemByName("Sword");
+			sword.socketCount = 1;
+			typeof(InventoryItem).GetField("itemName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sword, new LocalizedValue { value = "Sword" });
+
+			Attachment flaming = StandIn.NewPrefab("Flaming").AddComponent<Attachment>();
+			flaming.attachmentType = AttachmentType.Prefix;
+			flaming.nameModifier.value = "Flaming ";
+			flaming.descriptionModifier.value = "It burns.";
+			SetStatus(flaming.gameObject, "Hero", "burning");
+			Attachment ruby = StandIn.NewPrefab("Ruby").AddComponent<Attachment>();
+			ruby.attachmentType = AttachmentType.Socket;
+			ruby.descriptionModifier.value = " A ruby shines.";
+
+			AddAttachmentAction add = new GameObject("Add").AddComponent<AddAttachmentAction>();
+			add.item = new CATarget(CATargetType.Named, "Sword");
+			add.attachment.value = flaming.gameObject;
+			Run(add, hero.gameObject);
+			add.attachment.value = ruby.gameObject;
+			Run(add, hero.gameObject);
+			Run(add, hero.gameObject);
+			Assert.Equal("Flaming Sword", sword.ItemName);
+			Assert.Equal("It burns. A ruby shines.", sword.Description);
+			Assert.Single(sword.Sockets);
+			Assert.Equal("burning", values["status"].GetGenericValue(new CATContext(hero.gameObject)));
+
+			RemoveAttachmentAction remove = new GameObject("Remove").AddComponent<RemoveAttachmentAction>();
+			remove.item = new CATarget(CATargetType.Named, "Sword");
+			remove.attachmentName.value = "Flaming";
+			Run(remove, hero.gameObject);
+			Assert.Equal("Sword", sword.ItemName);
 		}
 	}
 }
