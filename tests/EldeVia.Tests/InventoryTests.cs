@@ -350,5 +350,41 @@ namespace EldeVia.Tests
 			Run(remove, hero.gameObject);
 			Assert.Equal("Sword", sword.ItemName);
 		}
+			[Fact]
+		public void ADroppedItemLiesOnTheGroundUntilSomeonePicksItUp()
+		{
+			InventoryItem[] items = Start(() => new[] { Item("Sword", InventoryItemType.Weapon) });
+			InventoryService service = Conductor.GetConductor().GetComponentInChildren<InventoryService>();
+			service.defaultPlacedItemPrefab = StandIn.NewPrefab("Pickup");
+			service.defaultPlacedItemPrefab.AddComponent<PlacedItem>();
+			Assert.Same(items[0], service.GetItem(new EldeVia.AssetBundles.BundledItemReference { assetName = "Sword" }).result);
+			InventoryManager hero = Character("Hero");
+			InventoryManager squire = Character("Squire");
+			squire.transform.position = new Vector3(5f, 0f, 0f);
+			StandIn.Step();
+			Run(Give("Sword"), hero.gameObject);
+
+			DropItemAction drop = new GameObject("Drop").AddComponent<DropItemAction>();
+			drop.target = new CATarget(CATargetType.Owner);
+			drop.item = new CATarget(CATargetType.Named, "Sword");
+			drop.position = new CATargetPosition { type = CATargetType.Named, named = "Squire" };
+			Run(drop, hero.gameObject);
+			Assert.False(hero.HasItem("Sword"));
+			PlacedItem placed = Object.FindObjectsOfType<PlacedItem>()[0];
+			Assert.Equal("Sword", placed.name);
+			Assert.Same(items[0], placed.item);
+			Assert.Equal(new Vector3(5f, 0f, 0f), placed.transform.position);
+
+			List<string> pickedUpBy = new List<string>();
+			PickedUpTrigger pickedUp = new GameObject("Picked up").AddComponent<PickedUpTrigger>();
+			pickedUp.target = new CATarget(CATargetType.Named, "Sword");
+			pickedUp.StartListening(new CATContext(squire.gameObject), (trigger, value, targets) => pickedUpBy.Add(targets[0].name));
+			PickUpItemAction pickUp = new GameObject("Pick up").AddComponent<PickUpItemAction>();
+			pickUp.target = new CATarget(CATargetType.Owner);
+			pickUp.item = new CATarget(CATargetType.Named, "Sword");
+			Run(pickUp, squire.gameObject);
+			Assert.Equal("Sword", squire.GetSlotByName("Hand").Item.name);
+			Assert.Equal(new[] { "Squire" }, pickedUpBy);
+		}
 	}
 }
