@@ -55,11 +55,12 @@ namespace EldeVia.RPG.Stats
 				if (stat.value < 0f)
 					stat.value = 0f;
 				// The result is clamped to the range from 0 to max. For example, value 8, amount 5
-				// and max 10 give 10. The raw field is written directly, so MarkChanged is not
-				// called here, unlike FuelStat.ModifyValue.
+				// and max 10 give 10. The raw field is written directly, then the change is told to
+				// the fuel's listeners, as FuelStat.ModifyValue does.
 				var max = stat.maxValue.GetValue(context);
 				if (stat.value > max)
 					stat.value = max;
+				stat.MarkChanged(context);
 			});
 		}
 
