@@ -60,15 +60,14 @@ namespace EldeVia.Tests
 			return made;
 		}
 
-		/// <summary>A restart: everything is gone but the saved files, and the Conductor starts again.</summary>
-		internal static InventoryItem[] Restart(System.Func<InventoryItem[]> items, params System.Type[] more)
+		/// <summary>A restart: everything is gone but the saved files, and the game starts again.</summary>
+		internal static void Restart(System.Action start)
 		{
 			string kept = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N"));
 			Copy(StandIn.DataPath, kept);
-			InventoryItem[] made = Start(items, more);
+			start();
 			Copy(kept, StandIn.DataPath);
 			System.IO.Directory.Delete(kept, true);
-			return made;
 		}
 
 		static void Copy(string from, string to)
@@ -216,7 +215,7 @@ namespace EldeVia.Tests
 			Run(Give("Sword"), hero.gameObject);
 			StandIn.RunSeconds(1f);
 
-			Restart(SwordAndPotion);
+			Restart(() => Start(SwordAndPotion));
 			hero = Character("Hero");
 			Text label = new GameObject("Potions").AddComponent<Text>();
 			UIItemCountDataBind count = label.gameObject.AddComponent<UIItemCountDataBind>();

@@ -1,0 +1,198 @@
+using System.Collections.Generic;
+using UnityEngine;
+using EldeVia.CAT;
+using EldeVia.CAT.Values;
+using EldeVia.Name;
+using EldeVia.Storage;
+using EldeVia.RPG.Progression;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class ProgressionTests
+	{
+		static void Start()
+		{
+			Scene.Start(typeof(NameService), typeof(LocalStorageService), typeof(OnePlayer), typeof(ProgressionService));
+		}
+
+		/// <summary>An ActionList asset that sets the player's status.</summary>
+		static ActionList Status(string status)
+		{
+			ActionList list = StandIn.NewPrefab("Set " + status).AddComponent<ActionList>();
+			InventoryTests.SetStatus(list.gameObject, "Player", status);
+			return list;
+		}
+
+		static TableLevel Level(int experience, ActionList actions = null, ActionList removeActions = null)
+		{
+			return new TableLevel { experienceRequired = experience, title = new LocalizedValue(), actions = actions, removeActions = removeActions };
+		}
+
+		/// <summary>The player (found through the Player target): levels at 0, 100 and 250 experience, saved per character.</summary>
+		static ProgressionManager Player()
+		{
+			GameObject player = new GameObject("Player");
+			player.tag = "Player";
+			ExperienceTable table = ScriptableObject.CreateInstance<ExperienceTable>();
+			table.levels.Add(Level(0));
+			table.levels.Add(Level(100, Status("level 2"), Status("back to level 1")));
+			table.levels.Add(Level(250));
+			InventoryTests.Holder(player);
+			ProgressionManager progression = player.AddComponent<ProgressionManager>();
+			progression.table = table;
+			progression.storageLevel = StorageLevel.Character;
+			progression.storageKey = "progress";
+			return progression;
+		}
+
+		static CATContext On(ProgressionManager player, GameObject target = null)
+		{
+			return new CATContext(player.gameObject, target == null ? new List<GameObject>() : new List<GameObject> { target });
+		}
+
+		static void Run(CATAction action, ProgressionManager player)
+		{
+			action.Run(On(player));
+			StandIn.Step();
+		}
+
+		static bool Check(CATCondition condition, ProgressionManager player, GameObject target = null)
+		{
+			return (bool)condition.Check(On(player, target), new List<GameObject>()).result;
+		}
+
+		static string Status(ProgressionManager player)
+		{
+			return (string)player.GetComponent<ValueHolder>()["status"].GetGenericValue(On(player));
+		}
+
+		[Fact]
+		public void ExperienceRaisesAndLowersTheLevelAndRunsItsActions()
+		{
+			Start();
+			ProgressionManager player = Player();
+			StandIn.Step();
+			List<string> fired = new List<string>();
+			LevelUpTrigger levelUp = new GameObject("Level up").AddComponent<LevelUpTrigger>();
+			levelUp.StartListening(On(player), (trigger, value, targets) => fired.Add("level up " + value));
+			ExperienceTrigger experienced = new GameObject("Experienced").AddComponent<ExperienceTrigger>();
+			experienced.experience.value = 100;
+			experienced.comparison = ComparisonType.GreaterThanOrEqualTo;
+			experienced.StartListening(On(player), (trigger, value, targets) => fired.Add("experienced " + value));
+
+			GrantExperienceAction grant = new GameObject("Grant").AddComponent<GrantExperienceAction>();
+			grant.amount.value = 120;
+			Run(grant, player);
+			Assert.Equal(2, player.level);
+			Assert.Equal("level 2", Status(player));
+			LevelCondition atLeast2 = new GameObject("At least 2").AddComponent<LevelCondition>();
+			atLeast2.level.value = 2;
+			atLeast2.comparison = ComparisonType.GreaterThanOrEqualTo;
+			Assert.True(Check(atLeast2, player));
+			ExperienceCondition has100 = new GameObject("Has 100").AddComponent<ExperienceCondition>();
+			has100.experience.value = 100;
+			has100.comparison = ComparisonType.GreaterThanOrEqualTo;
+			Assert.True(Check(has100, player));
+
+			RevokeExperienceAction revoke = new GameObject("Revoke").AddComponent<RevokeExperienceAction>();
+			revoke.amount.value = 50;
+			Run(revoke, player);
+			Assert.Equal(1, player.level);
+			Assert.Equal("back to level 1", Status(player));
+			Assert.False(Check(atLeast2, player));
+
+			// two levels granted at once stop at the table's last level; revoked, they stop at 1
+			GrantLevelAction grantLevels = new GameObject("Grant levels").AddComponent<GrantLevelAction>();
+			grantLevels.levels.value = 5;
+			Run(grantLevels, player);
+			Assert.Equal(3, player.level);
+			RevokeLevelAction revokeLevels = new GameObject("Revoke levels").AddComponent<RevokeLevelAction>();
+			revokeLevels.levels.value = 5;
+			Run(revokeLevels, player);
+			Assert.Equal(1, player.level);
+			Assert.Equal(new[] { "experienced True", "level up True", "experienced False" }, fired.GetRange(0, 3));
+		}
+
+		[Fact]
+		public void ASkillIsBoughtWhenPointsAncestorsAndConditionsAllowAndComesBackAfterARestart()
+		{
+			Start();
+			ProgressionManager player = Player();
+			GameObject magic = new GameObject("Magic");
+			magic.AddComponent<SkillTree>();
+			SkillTreeItem spark = Scene.Child<SkillTreeItem>(magic, "Spark");
+			spark.skillPointCost.value = 1;
+			SkillTreeItem fireball = Scene.Child<SkillTreeItem>(spark.gameObject, "Fireball");
+			fireball.skillPointCost.value = 2;
+			fireball.conditionEvaluationRequirement = EvaluationRequirement.All;
+			LevelCondition atLeast2 = Scene.Child<LevelCondition>(fireball.gameObject, "At least level 2");
+			atLeast2.level.value = 2;
+			atLeast2.comparison = ComparisonType.GreaterThanOrEqualTo;
+			InventoryTests.SetStatus(fireball.gameObject, "Player", "burning");
+			StandIn.Step();
+
+			GrantSkillPointsAction points = new GameObject("Points").AddComponent<GrantSkillPointsAction>();
+			points.skillPoints.value = 4;
+			Run(points, player);
+			RevokeSkillPointsAction spend = new GameObject("Spend").AddComponent<RevokeSkillPointsAction>();
+			spend.skillPoints.value = 1;
+			Run(spend, player);
+			HasSkillPointsCondition hasThree = new GameObject("Has 3").AddComponent<HasSkillPointsCondition>();
+			hasThree.points.value = 3;
+			hasThree.comparison = ComparisonType.Equal;
+			Assert.True(Check(hasThree, player));
+
+			List<bool> canBuyFireball = new List<bool>();
+			CanPurchaseSkillTreeItemTrigger canBuy = new GameObject("Can buy").AddComponent<CanPurchaseSkillTreeItemTrigger>();
+			canBuy.treeItem = new CATarget(CATargetType.Targeted);
+			canBuy.StartListening(On(player, fireball.gameObject), (trigger, value, targets) => canBuyFireball.Add(value));
+			CanPurchaseSkillTreeItemCondition canPurchase = new GameObject("Can purchase").AddComponent<CanPurchaseSkillTreeItemCondition>();
+			canPurchase.treeItem = new CATarget(CATargetType.Targeted);
+			PurchaseSkillTreeItemAction purchase = new GameObject("Purchase").AddComponent<PurchaseSkillTreeItemAction>();
+			purchase.treeItem = new CATarget(CATargetType.Targeted);
+			HasSkillTreeItemCondition has = new GameObject("Has").AddComponent<HasSkillTreeItemCondition>();
+			has.item = new CATarget(CATargetType.Targeted);
+
+			Assert.False(Check(canPurchase, player, fireball.gameObject)); // no Spark yet
+			purchase.Run(On(player, spark.gameObject));
+			StandIn.Step();
+			Assert.True(Check(has, player, spark.gameObject));
+			Assert.False(Check(canPurchase, player, fireball.gameObject)); // level 1
+			player.GrantLevels(On(player), 1);
+			Assert.True(Check(canPurchase, player, fireball.gameObject));
+			purchase.Run(On(player, fireball.gameObject));
+			StandIn.Step();
+			Assert.True(Check(has, player, fireball.gameObject));
+			Assert.Equal(0, player.skillPoints);
+			Assert.Equal("burning", Status(player));
+			Assert.Equal(new[] { true, false }, canBuyFireball);
+			StandIn.RunSeconds(1f);
+
+			InventoryTests.Restart(Start);
+			player = Player();
+			StandIn.Step();
+			CATEventManager.FireGlobalEvent(null, "OnSelectCharacter", null);
+			Assert.Equal(2, player.level);
+			Assert.Equal(0, player.skillPoints);
+			Assert.True(player.HasSkillTreeItem("Magic", "Fireball"));
+		}
+
+		[Fact]
+		public void ALeveledStatReadsItsTableAtTheCurrentLevel()
+		{
+			Start();
+			StatLevelTable health = ScriptableObject.CreateInstance<StatLevelTable>();
+			health.name = "Health";
+			health.levels.AddRange(new[] { new FloatValue(10f), new FloatValue(25f) });
+			Conductor.GetConductor().GetComponentInChildren<ProgressionService>().tables.Add(health);
+			ProgressionManager player = Player();
+			LeveledStat stat = Scene.Child<LeveledStat>(player.gameObject, "MaxHealth");
+			stat.tableName.value = "Health";
+			StandIn.Step();
+			Assert.Equal(10f, stat.GetValue(On(player)));
+			player.GrantLevels(On(player), 1);
+			Assert.Equal(25f, stat.GetValue(On(player)));
+		}
+	}
+}
