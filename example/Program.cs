@@ -25,6 +25,8 @@ namespace EldeVia.Example
 			AddService<EldeVia.CAT.VirtualCurrencies.VirtualCurrencyService>(root);
 			AddService<EldeVia.Player.PlayerService>(root);
 			AddService<EldeVia.Quests.QuestService>(root);
+			AddService<EldeVia.RPG.Inventory.InventoryService>(root);
+			AddService<EldeVia.RPG.Progression.ProgressionService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{

@@ -25,6 +25,8 @@ namespace EldeVia.Tests
 			Assert.Equal(0, code);
 			Assert.Contains("Conductor started with services:", output.ToString());
 			Assert.Contains("EldeVia.Name.NameService", output.ToString());
+			Assert.Contains("EldeVia.RPG.Inventory.InventoryService", output.ToString());
+			Assert.Contains("EldeVia.RPG.Progression.ProgressionService", output.ToString());
 		}
 	}
 }
