@@ -180,6 +180,15 @@ namespace UnityEngine
 		public void SetBool(string name, bool value) { if (Param(name, true, 0) != null) m_Values[name] = value; }
 		public void SetFloat(string name, float value) { if (Param(name, false, AnimatorControllerParameterType.Float) != null) m_Values[name] = value; }
 		public void SetInteger(string name, int value) { if (Param(name, false, AnimatorControllerParameterType.Int) != null) m_Values[name] = value; }
+		public void SetBool(int id, bool value) { SetBool(NameOf(id), value); }
+		public void SetInteger(int id, int value) { SetInteger(NameOf(id), value); }
+
+		/// <summary>The name of the controller's parameter whose StringToHash is id; null when none.</summary>
+		string NameOf(int id)
+		{
+			AnimatorControllerParameter p = m_Controller == null ? null : m_Controller.m_Parameters.Find(x => StringToHash(x.name) == id);
+			return p == null ? null : p.name;
+		}
 		/// <summary>A trigger stays set until ResetTrigger (there are no transitions to use it up).</summary>
 		public void SetTrigger(string name) { if (Param(name, true, 0) != null) m_Values[name] = true; }
 		public void ResetTrigger(string name) { if (Param(name, true, 0) != null) m_Values[name] = false; }
