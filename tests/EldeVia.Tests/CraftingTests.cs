@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using EldeVia.Audio;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using EldeVia.RPG.Crafting;
@@ -52,7 +53,7 @@ namespace EldeVia.Tests
 		[Fact]
 		public void ARecipeTurnsItsIngredientsIntoTheCraftedItemAfterItsDuration()
 		{
-			InventoryTests.Start(HerbsPotionsAndARecipe);
+			InventoryTests.Start(HerbsPotionsAndARecipe, typeof(AudioService));
 			InventoryManager hero = Crafter();
 			CATContext onHero = new CATContext(hero.gameObject);
 			List<bool> canCraft = new List<bool>();
@@ -68,13 +69,20 @@ namespace EldeVia.Tests
 			Assert.Same(hero.GetItemByName("Potion Recipe"), hero.GetComponent<ValueHolder>()["recipe"].GetGenericValue(onHero));
 
 			CraftItemAction craft = Recipe<CraftItemAction>("Craft");
+			AudioClip bubbling = AudioClip.Create("Bubbling", 441000, 1, 44100, false);
+			AudioClip done = AudioClip.Create("Done", 441000, 1, 44100, false);
+			craft.craftSound.value = bubbling;
+			craft.craftSucceedSound.value = done;
 			craft.Run(onHero);
 			StandIn.Step();
+			Assert.True(InventoryTests.Playing(bubbling));
 			Assert.Equal(1, hero.GetItemCount("Herb"));
 			Assert.Equal("OnCrafting", hero.GetItemByName("Potion Recipe").CurrentState.name);
 			Assert.False(hero.HasItem("Potion"));
 			StandIn.RunSeconds(1.2f);
 			Assert.Equal(1, hero.GetItemCount("Potion"));
+			Assert.False(InventoryTests.Playing(bubbling));
+			Assert.True(InventoryTests.Playing(done));
 			Assert.False(hero.HasItem("Potion Recipe"));
 			Assert.False((bool)can.Check(onHero, new List<GameObject>()).result);
 			Assert.Equal(new[] { true, false }, canCraft);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
+using EldeVia.Audio;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using EldeVia.Name;
@@ -78,6 +79,15 @@ namespace EldeVia.Tests
 				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
 				System.IO.File.Copy(file, target);
 			}
+		}
+
+		/// <summary>Whether the audio service plays the clip now.</summary>
+		internal static bool Playing(AudioClip clip)
+		{
+			foreach (AudioSource source in Conductor.GetConductor().GetComponentInChildren<AudioService>().GetComponentsInChildren<AudioSource>())
+				if (source.clip == clip && source.isPlaying)
+					return true;
+			return false;
 		}
 
 		internal static void Run(CATAction action, GameObject owner)
@@ -352,10 +362,11 @@ namespace EldeVia.Tests
 			[Fact]
 		public void ADroppedItemLiesOnTheGroundUntilSomeonePicksItUp()
 		{
-			InventoryItem[] items = Start(() => new[] { Item("Sword", InventoryItemType.Weapon) });
+			InventoryItem[] items = Start(() => new[] { Item("Sword", InventoryItemType.Weapon) }, typeof(AudioService));
 			InventoryService service = Conductor.GetConductor().GetComponentInChildren<InventoryService>();
 			service.defaultPlacedItemPrefab = StandIn.NewPrefab("Pickup");
-			service.defaultPlacedItemPrefab.AddComponent<PlacedItem>();
+			AudioClip clink = AudioClip.Create("Clink", 44100, 1, 44100, false);
+			service.defaultPlacedItemPrefab.AddComponent<PlacedItem>().pickupSound.value = clink;
 			Assert.Same(items[0], service.GetItem(new EldeVia.AssetBundles.BundledItemReference { assetName = "Sword" }).result);
 			InventoryManager hero = Character("Hero");
 			InventoryManager squire = Character("Squire");
@@ -384,6 +395,7 @@ namespace EldeVia.Tests
 			Run(pickUp, squire.gameObject);
 			Assert.Equal("Sword", squire.GetSlotByName("Hand").Item.name);
 			Assert.Equal(new[] { "Squire" }, pickedUpBy);
+			Assert.True(Playing(clink));
 		}
 	}
 }
