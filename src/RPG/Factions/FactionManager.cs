@@ -313,14 +313,14 @@ namespace EldeVia.RPG.Factions
         }
 
         /// <summary>
-        /// Appends without clearing; throws if the state lacks the keys or the list is not a List
-        /// of object.
+        /// Appends without clearing; throws if the state lacks the keys or the list is not an
+        /// array, as the storage service reads it back.
         /// </summary>
         public void SetState(IStorageService service, Dictionary<string, object> state)
         {
             this.storageKey = (string)state["storageKey"];
-            List<object> facs = state["factionDispositions"] as List<object>;
-            for (int i = 0; i < facs.Count; i++)
+            object[] facs = state["factionDispositions"] as object[];
+            for (int i = 0; i < facs.Length; i++)
             {
                 FactionDisposition disp = new FactionDisposition();
                 disp.SetState(service, facs[i] as Dictionary<string, object>);
