@@ -80,6 +80,10 @@ namespace EldeVia.Tests
 			experienced.experience.value = 100;
 			experienced.comparison = ComparisonType.GreaterThanOrEqualTo;
 			experienced.StartListening(On(player), (trigger, value, targets) => fired.Add("experienced " + value));
+			LevelTrigger level2 = new GameObject("Level 2").AddComponent<LevelTrigger>();
+			level2.level.value = 2;
+			level2.comparison = ComparisonType.Equal;
+			level2.StartListening(On(player), (trigger, value, targets) => fired.Add("level 2 " + value));
 
 			GrantExperienceAction grant = new GameObject("Grant").AddComponent<GrantExperienceAction>();
 			grant.amount.value = 120;
@@ -111,7 +115,7 @@ namespace EldeVia.Tests
 			revokeLevels.levels.value = 5;
 			Run(revokeLevels, player);
 			Assert.Equal(1, player.level);
-			Assert.Equal(new[] { "experienced True", "level up True", "experienced False" }, fired.GetRange(0, 3));
+			Assert.Equal(new[] { "experienced True", "level up True", "level 2 True", "experienced False", "level 2 False" }, fired.GetRange(0, 5));
 		}
 
 		[Fact]
@@ -132,6 +136,14 @@ namespace EldeVia.Tests
 			InventoryTests.SetStatus(fireball.gameObject, "Player", "burning");
 			StandIn.Step();
 
+			List<string> fired = new List<string>();
+			HasSkillPointsTrigger hasPoints = new GameObject("Has points").AddComponent<HasSkillPointsTrigger>();
+			hasPoints.points.value = 3;
+			hasPoints.comparison = ComparisonType.GreaterThanOrEqualTo;
+			hasPoints.StartListening(On(player), (trigger, value, targets) => fired.Add("points " + value));
+			HasSkillTreeItemTrigger hasSpark = new GameObject("Has Spark").AddComponent<HasSkillTreeItemTrigger>();
+			hasSpark.item = new CATarget(CATargetType.Targeted);
+			hasSpark.StartListening(On(player, spark.gameObject), (trigger, value, targets) => fired.Add("spark " + value));
 			GrantSkillPointsAction points = new GameObject("Points").AddComponent<GrantSkillPointsAction>();
 			points.skillPoints.value = 4;
 			Run(points, player);
@@ -167,6 +179,7 @@ namespace EldeVia.Tests
 			Assert.Equal(0, player.skillPoints);
 			Assert.Equal("burning", Status(player));
 			Assert.Equal(new[] { true, false }, canBuyFireball);
+			Assert.Equal(new[] { "points True", "points False", "spark True" }, fired);
 			StandIn.RunSeconds(1f);
 
 			InventoryTests.Restart(Start);
