@@ -167,6 +167,9 @@ namespace UnityEngine.EventSystems
 			return target;
 		}
 
+		/// <summary>Whether a Graphic (as events find it) is under the mouse.</summary>
+		public bool IsPointerOverGameObject() { return RaycastAll(Input.mousePosition) != null; }
+
 		static GameObject RaycastAll(Vector2 position)
 		{
 			GameObject top = null;

@@ -227,6 +227,24 @@ namespace UnityEngine
 		}
 	}
 
+	/// <summary>2D queries: shapes are not modelled here, so a collider stands at its object's position.</summary>
+	public static class Physics2D
+	{
+		/// <summary>The enabled colliders on active objects in the mask whose position lies within the circle.</summary>
+		public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = Physics.AllLayers)
+		{
+			List<Collider2D> found = new List<Collider2D>();
+			foreach (Object o in Engine.FindObjects(typeof(Collider2D), false))
+			{
+				Collider2D c = (Collider2D)o;
+				Vector2 p = c.transform.position;
+				if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && (p - point).sqrMagnitude <= radius * radius)
+					found.Add(c);
+			}
+			return found.ToArray();
+		}
+	}
+
 	/// <summary>A 2D physics shape on a GameObject.</summary>
 	public class Collider2D : Component
 	{
