@@ -33,6 +33,7 @@ namespace EldeVia.Example
 			AddService<EldeVia.Audio.AudioService>(root);
 			AddService<EldeVia.RPG.Inventory.InventoryService>(root);
 			AddService<EldeVia.RPG.Progression.ProgressionService>(root);
+			AddService<EldeVia.RPG.Factions.FactionService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{

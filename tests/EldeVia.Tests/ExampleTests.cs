@@ -28,6 +28,7 @@ namespace EldeVia.Tests
 			Assert.Contains("EldeVia.Audio.AudioService", output.ToString());
 			Assert.Contains("EldeVia.RPG.Inventory.InventoryService", output.ToString());
 			Assert.Contains("EldeVia.RPG.Progression.ProgressionService", output.ToString());
+			Assert.Contains("EldeVia.RPG.Factions.FactionService", output.ToString());
 		}
 	}
 }

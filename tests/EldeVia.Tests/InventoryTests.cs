@@ -50,14 +50,21 @@ namespace EldeVia.Tests
 			return slot;
 		}
 
-		/// <summary>The Conductor with storage, names and an inventory service that lists the items made after the start.</summary>
+		/// <summary>The Conductor with storage, names and an inventory service that lists the items, set before it starts.</summary>
 		internal static InventoryItem[] Start(System.Func<InventoryItem[]> items, params System.Type[] more)
 		{
 			List<System.Type> services = new List<System.Type> { typeof(NameService), typeof(LocalStorageService), typeof(InventoryService) };
 			services.AddRange(more);
-			Conductor conductor = Scene.Start(services.ToArray());
+			Conductor conductor = Scene.NewConductor();
+			foreach (System.Type type in services)
+			{
+				GameObject child = new GameObject(type.Name);
+				child.transform.SetParent(conductor.transform, false);
+				child.AddComponent(type);
+			}
 			InventoryItem[] made = items();
 			conductor.GetComponentInChildren<InventoryService>().availableItems.AddRange(made);
+			Assert.True(StandIn.RunUntil(() => conductor.Started, 10));
 			return made;
 		}
 
