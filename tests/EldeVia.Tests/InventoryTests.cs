@@ -8,6 +8,7 @@ using EldeVia.CAT.Values;
 using EldeVia.Name;
 using EldeVia.Storage;
 using EldeVia.RPG.Inventory;
+using EldeVia.RPG.Interactions;
 using Xunit;
 
 namespace EldeVia.Tests
@@ -403,6 +404,66 @@ namespace EldeVia.Tests
 			Assert.Equal("Sword", squire.GetSlotByName("Hand").Item.name);
 			Assert.Equal(new[] { "Squire" }, pickedUpBy);
 			Assert.True(Playing(clink));
+		}
+			static CATContext Click(Component clicked, Component player)
+		{
+			return new CATContext(clicked.gameObject, new List<GameObject> { player.gameObject });
+		}
+
+		[Fact]
+		public void APickupInteractionMovesThePlacedItemIntoThePlayersInventory()
+		{
+			InventoryItem[] items = Start(() => new[] { Item("Sword", InventoryItemType.Weapon) });
+			InventoryManager player = Character("Player");
+			PlacedItem placed = new GameObject("Sword on the ground").AddComponent<PlacedItem>();
+			placed.item = items[0];
+			InteractionManager interactions = placed.gameObject.AddComponent<InteractionManager>();
+			PickupItemInteraction pickup = Scene.Child<PickupItemInteraction>(placed.gameObject, "Pick up");
+			pickup.target = new CATarget(CATargetType.Owner);
+			pickup.interactor = new CATarget(CATargetType.Targeted);
+			StandIn.Step();
+			List<string> pickedUpBy = new List<string>();
+			placed.Subscribe("OnPickedUp", evt => pickedUpBy.Add(((GameObject)evt.data).name));
+
+			interactions.Interact(Click(placed, player), null);
+			StandIn.RunFrames(3);
+			Assert.Equal("Sword", player.GetSlotByName("Hand").Item.name);
+			Assert.True(placed == null);
+			Assert.Equal(new[] { "Player" }, pickedUpBy);
+		}
+
+		[Fact]
+		public void AStorageOpensItsWindowAndItemsMoveInAndOut()
+		{
+			Start(() => new[] { Item("Sword", InventoryItemType.Weapon) });
+			InventoryManager player = Character("Player");
+			InventoryManager chest = Character("Chest");
+			InteractionManager interactions = chest.gameObject.AddComponent<InteractionManager>();
+			StorageInteraction storage = Scene.Child<StorageInteraction>(chest.gameObject, "Storage");
+			storage.target = new CATarget(CATargetType.Owner);
+			storage.windowPrefab.value = StandIn.NewPrefab("Chest window");
+			StandIn.Step();
+			Run(Give("Sword"), player.gameObject);
+
+			interactions.Interact(Click(chest, player), null);
+			StandIn.Step();
+			Assert.NotNull(GameObject.Find("Chest window(Clone)"));
+
+			AddItemToStorageAction store = new GameObject("Store").AddComponent<AddItemToStorageAction>();
+			store.target = new CATarget(CATargetType.Owner);
+			store.storage = new CATarget(CATargetType.Named, "Chest");
+			store.item = new CATarget(CATargetType.Named, "Sword");
+			Run(store, player.gameObject);
+			Assert.False(player.HasItem("Sword"));
+			Assert.True(chest.HasItem("Sword"));
+
+			RemoveItemFromStorageAction take = new GameObject("Take").AddComponent<RemoveItemFromStorageAction>();
+			take.target = new CATarget(CATargetType.Owner);
+			take.storage = new CATarget(CATargetType.Named, "Chest");
+			take.item = new CATarget(CATargetType.Named, "Sword");
+			Run(take, player.gameObject);
+			Assert.True(player.HasItem("Sword"));
+			Assert.False(chest.HasItem("Sword"));
 		}
 	}
 }

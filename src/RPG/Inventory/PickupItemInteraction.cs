@@ -89,14 +89,13 @@ namespace EldeVia.RPG.Inventory
                     if(inventoryItem == null) return res2;
                     pi.ApplyAttachments(context, inventoryItem);
                     pi.PickUp(pickerupper);
+                    // The pickup goes once its item is in the inventory and the pickup notice
+                    // has gone out.
+                    if(destroyOnPickup.GetValue(context)) {
+                        GameObject.Destroy(obj);
+                    }
                     return res2;
                 });
-
-                // Destruction happens right after AddItem is requested, not inside its callback,
-                // so the object may be gone before the add resolves or even if it fails.
-                if(destroyOnPickup.GetValue(context)) {
-                    GameObject.Destroy(obj);
-                }
             });
 
             return base.Interact(context);
