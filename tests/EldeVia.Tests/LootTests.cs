@@ -3,9 +3,13 @@ using UnityEngine;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using EldeVia.CAT.VirtualCurrencies;
+using EldeVia.Name;
+using EldeVia.RPG.Combat;
+using EldeVia.RPG.Interactions;
 using EldeVia.RPG.Inventory;
 using EldeVia.RPG.Loot;
 using EldeVia.RPG.Progression;
+using EldeVia.RPG.Stats;
 using Xunit;
 
 namespace EldeVia.Tests
@@ -89,6 +93,49 @@ namespace EldeVia.Tests
 			Assert.Equal("Sword", hero.GetSlotByName("Hand").Item.name);
 			Assert.Equal(10, Conductor.GetConductor().GetLocalServiceByInterface<IVirtualCurrencyService>().GetAmount("gold"));
 			Assert.Equal(150, progression.experience);
+		}
+			[Fact]
+		public void ADeadWolfIsLootedOnce()
+		{
+			Conductor conductor = Scene.Start(typeof(NameService), typeof(VirtualCurrencyService));
+			GameObject wolf = new GameObject("Wolf");
+			CombatManager combat = wolf.AddComponent<CombatManager>();
+			combat.damageApplicationStack = Scene.Child<DamageApplicationStack>(wolf, "Damage");
+			FuelStat health = Scene.Child<FuelStat>(wolf, "Health");
+			health.value = 5f;
+			health.maxValue = new FloatValue(5f);
+			wolf.AddComponent<ValueHolder>();
+			InteractionManager interactions = wolf.AddComponent<InteractionManager>();
+			LootInteraction loot = Scene.Child<LootInteraction>(wolf, "Loot");
+			loot.target = new CATarget(CATargetType.Owner);
+			loot.waitForDeath.value = true;
+			loot.minimumRollCount.value = 1;
+			loot.maximumRollCount.value = 1;
+			WeightedLootTable table = new GameObject("Table").AddComponent<WeightedLootTable>();
+			VirtualCurrencyLootItem pelt = Entry<VirtualCurrencyLootItem>(table.gameObject, "Pelt money", 1f);
+			pelt.currencyName.value = "gold";
+			pelt.minAmount.value = 7;
+			pelt.maxAmount.value = 8;
+			loot.lootTable.value = table;
+			GameObject hunter = new GameObject("Hunter");
+			StandIn.Step();
+			HasLootCondition hasLoot = new GameObject("Has loot").AddComponent<HasLootCondition>();
+			hasLoot.target = new CATarget(CATargetType.Named, "Wolf");
+			CATContext click = new CATContext(wolf, new List<GameObject> { hunter });
+			IVirtualCurrencyService currency = conductor.GetLocalServiceByInterface<IVirtualCurrencyService>();
+
+			Assert.False((bool)hasLoot.Check(click, new List<GameObject>()).result);
+			combat.ApplyDamage(new CATContext(wolf), hunter, 10f, "Arrow", false, false, false, false, 0);
+			StandIn.Step();
+			Assert.True((bool)hasLoot.Check(click, new List<GameObject>()).result);
+			interactions.Interact(click, null);
+			StandIn.RunFrames(3);
+			Assert.Equal(7, currency.GetAmount("gold"));
+			Assert.True(loot.Looted);
+			Assert.False((bool)hasLoot.Check(click, new List<GameObject>()).result);
+			interactions.Interact(click, null);
+			StandIn.RunFrames(3);
+			Assert.Equal(7, currency.GetAmount("gold"));
 		}
 	}
 }
