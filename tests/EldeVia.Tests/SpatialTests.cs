@@ -1,0 +1,150 @@
+using System.Collections.Generic;
+using UnityEngine;
+using EldeVia.CAT;
+using EldeVia.Name;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class SpatialTests
+	{
+		static GameObject Thing(string name, Vector3 position)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.position = position;
+			return go;
+		}
+
+		static CATarget Named(string name) { return new CATarget(CATargetType.Named, name); }
+
+		/// <summary>Points a position field (set up as the serializer leaves it) at the named object.</summary>
+		static void Aim(CATargetPosition position, string name)
+		{
+			position.type = CATargetType.Named;
+			position.named = name;
+		}
+
+		[Fact]
+		public void ProximityConeRaycastPositionAnd2DBoundsConditionsAnswerForWhatIsInRangeAndPassItOn()
+		{
+			Scene.Start(typeof(NameService));
+			Thing("Guard", Vector3.zero);
+			GameObject coin = Thing("Coin", new Vector3(0f, 0f, 3f));
+			coin.AddComponent<SphereCollider>();
+			GameObject bat = Thing("Bat", new Vector3(3f, 0f, 0f));
+			bat.AddComponent<CircleCollider2D>();
+			Thing("Rock", new Vector3(0f, 0f, 20f)).AddComponent<BoxCollider>();
+			Thing("Zone", new Vector3(100f, 0f, 0f)).AddComponent<BoxCollider2D>().size = new Vector2(4f, 4f);
+			GameObject mouse = Thing("Mouse", new Vector3(101f, 1f, 0f));
+			StateMachine near, cone, ray, position, bounds;
+			ProximityCondition proximity = Rig.Asker<ProximityCondition>("Near", out near);
+			Aim(proximity.target, "Guard");
+			proximity.radius.value = 5f;
+			proximity.collideTarget.type = CATargetType.None;
+			WithinConeCondition sight = Rig.Asker<WithinConeCondition>("Cone", out cone);
+			sight.target = Named("Guard");
+			sight.maxDistance.value = 10f;
+			sight.angle.value = 10f;
+			sight.collideTarget.type = CATargetType.None;
+			RayCastCondition line = Rig.Asker<RayCastCondition>("Ray", out ray);
+			line.source = Named("Guard");
+			Aim(line.destination, "Rock");
+			line.collideTarget = Named("Rock");
+			PositionCondition close = Rig.Asker<PositionCondition>("Position", out position);
+			close.target = Named("Coin");
+			Aim(close.position, "Guard");
+			close.comparison = ComparisonType.InRange;
+			close.range.value = 5f;
+			Collider2DBoundsCondition inZone = Rig.Asker<Collider2DBoundsCondition>("Bounds", out bounds);
+			inZone.target = Named("Mouse");
+			inZone.colliders = Named("Zone");
+			StandIn.Step();
+
+			Assert.Equal("yes passed:Coin,Bat", Rig.Answer(near));
+			Assert.Equal("yes passed:Coin", Rig.Answer(cone));
+			// The coin stands between the guard and the rock.
+			Assert.Equal("no", Rig.Answer(ray));
+			// What passes on is the object of the position compared with.
+			Assert.Equal("yes passed:Guard", Rig.Answer(position));
+			Assert.Equal("yes passed:Mouse", Rig.Answer(bounds));
+
+			coin.transform.position = new Vector3(2f, 0f, 8f);
+			bat.transform.position = new Vector3(30f, 0f, 0f);
+			mouse.transform.position = new Vector3(103f, 0f, 0f);
+			Assert.Equal("no", Rig.Answer(near));
+			Assert.Equal("no", Rig.Answer(cone));
+			Assert.Equal("yes passed:Rock", Rig.Answer(ray));
+			Assert.Equal("no", Rig.Answer(position));
+			Assert.Equal("no", Rig.Answer(bounds));
+		}
+
+		[Fact]
+		public void TagLayerVisibleAndEnabledConditionsAnswerForTheirTargets()
+		{
+			Scene.Start(typeof(NameService));
+			Thing("Main Camera", new Vector3(0f, 0f, -10f)).AddComponent<Camera>();
+			GameObject coin = Thing("Coin", Vector3.zero);
+			coin.AddComponent<Renderer>();
+			coin.tag = "Treasure";
+			coin.layer = 8;
+			StateMachine tagged, layered, seen, enabled;
+			TagCondition tag = Rig.Asker<TagCondition>("Tag", out tagged);
+			tag.target = Named("Coin");
+			tag.tagValue.value = "Treasure";
+			LayerCondition layer = Rig.Asker<LayerCondition>("Layer", out layered);
+			layer.target = Named("Coin");
+			layer.layers.value = 1 << 8;
+			Rig.Asker<IsVisibleCondition>("Visible", out seen).target = Named("Coin");
+			Rig.Asker<IsEnabledCondition>("Enabled", out enabled).target = Named("Coin");
+			StandIn.Step();
+
+			Assert.Equal("yes passed:Coin", Rig.Answer(tagged));
+			Assert.Equal("yes passed:Coin", Rig.Answer(layered));
+			Assert.Equal("yes passed:Coin", Rig.Answer(seen));
+			Assert.Equal("yes passed:Coin", Rig.Answer(enabled));
+
+			coin.tag = "Untagged";
+			coin.layer = 0;
+			coin.transform.position = new Vector3(0f, 0f, -20f);
+			Assert.Equal("no", Rig.Answer(tagged));
+			Assert.Equal("no", Rig.Answer(layered));
+			// Behind the camera.
+			Assert.Equal("no", Rig.Answer(seen));
+			coin.SetActive(false);
+			Assert.Equal("no", Rig.Answer(enabled));
+		}
+
+		[Fact]
+		public void ProximityAndRaycastTriggersFireWhenSomethingComesAndWhenItLeaves()
+		{
+			Scene.Start(typeof(NameService));
+			Thing("Guard", Vector3.zero);
+			Thing("Post", new Vector3(0f, 0f, 10f));
+			GameObject monster = Thing("Monster", new Vector3(20f, 0f, 0f));
+			monster.AddComponent<BoxCollider>();
+			StateMachine guard = Rig.Machine("Watch", "Watch");
+			ProximityTrigger near = Rig.OnTrigger<ProximityTrigger>(guard, "Watch", "near");
+			Aim(near.target, "Guard");
+			near.radius.value = 5f;
+			near.collideTarget.type = CATargetType.None;
+			Rig.Log(near.transform.parent.gameObject, "gone").name = "Else gone";
+			RaycastTrigger sight = Rig.OnTrigger<RaycastTrigger>(guard, "Watch", "seen");
+			Aim(sight.start, "Guard");
+			Aim(sight.end, "Post");
+			sight.collideTarget.type = CATargetType.None;
+			Rig.Log(sight.transform.parent.gameObject, "unseen").name = "Else unseen";
+
+			using (Recorder log = new Recorder())
+			{
+				StandIn.RunFrames(2);
+				log.Lines.Clear();
+				monster.transform.position = new Vector3(0f, 0f, 3f);
+				StandIn.RunFrames(2);
+				Assert.Equal(new[] { "near", "seen" }, log.Lines);
+				monster.transform.position = new Vector3(20f, 0f, 0f);
+				StandIn.RunFrames(2);
+				Assert.Equal(new[] { "near", "seen", "gone", "unseen" }, log.Lines);
+			}
+		}
+	}
+}
