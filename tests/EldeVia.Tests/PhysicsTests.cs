@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using EldeVia.CAT;
 using EldeVia.Name;
@@ -86,6 +87,80 @@ namespace EldeVia.Tests
 			Assert.True(ball.velocity.y < -9f);
 			Assert.True(wall.enabled);
 			Assert.Equal(-9.81f, Physics.gravity.y);
+		}
+
+		/// <summary>A trigger that fires each time its machine tells of the event named heard.</summary>
+		public class HeardTrigger : CATrigger
+		{
+			public string heard;
+			EventSubscription subscription;
+
+			public override Deferred StartListening(CATContext context, TriggerCallback callback)
+			{
+				Deferred listening = base.StartListening(context, callback);
+				subscription = context.owner.GetComponent<StateMachine>().Subscribe(heard, evt => Fire());
+				return listening;
+			}
+
+			public override void StopListening()
+			{
+				subscription.Unsubscribe();
+				base.StopListening();
+			}
+		}
+
+		static StateMachine Listener(string name, Vector3 position, params string[] events)
+		{
+			StateMachine machine = Rig.Machine(name, "Listen");
+			machine.transform.position = position;
+			foreach (string heard in events)
+				Rig.OnTrigger<HeardTrigger>(machine, "Listen", name + " " + heard).heard = heard;
+			return machine;
+		}
+
+		[Fact]
+		public void AStateMachineTurnsContactsAndTheMouseIntoEventsThatTriggersRunOn()
+		{
+			Scene.Start(typeof(NameService));
+			GameObject eye = new GameObject("Main Camera");
+			eye.tag = "MainCamera";
+			eye.transform.position = new Vector3(0f, 0f, -10f);
+			eye.AddComponent<Camera>();
+			Listener("Door", Vector3.zero, "OnCollisionEnter", "OnCollisionExit", "OnMouseEnter", "MouseDown", "MouseUp", "OnMouseExit")
+				.gameObject.AddComponent<BoxCollider>();
+			Listener("Gate", new Vector3(5f, 0f, 0f), "OnTriggerEnter", "OnTriggerExit")
+				.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			Rigidbody ball = Body<Rigidbody>("Ball", new Vector3(-3f, 0f, 0f));
+			ball.gameObject.AddComponent<SphereCollider>();
+			ball.useGravity = false;
+			ball.velocity = new Vector3(5f, 0f, 0f);
+			Rigidbody ghost = Body<Rigidbody>("Ghost", new Vector3(5f, 5f, 0f));
+			ghost.gameObject.AddComponent<BoxCollider>();
+			ghost.isKinematic = true;
+
+			using (Recorder log = new Recorder())
+			{
+				StandIn.RunSeconds(1f);
+				// The ball stops against the door.
+				Assert.Equal(-1f, ball.transform.position.x, 2);
+				ghost.transform.position = new Vector3(5f, 0f, 0f);
+				StandIn.RunFrames(2);
+				ghost.transform.position = new Vector3(5f, 5f, 0f);
+				ball.transform.position = new Vector3(-3f, 0f, 0f);
+				StandIn.RunFrames(2);
+				Assert.Equal(new[] { "Door OnCollisionEnter", "Gate OnTriggerEnter", "Door OnCollisionExit", "Gate OnTriggerExit" }, log.Lines);
+
+				log.Lines.Clear();
+				StandIn.SetMousePosition(new Vector3(960f, 540f, 0f));
+				StandIn.Step();
+				StandIn.SetMouseButton(0, true);
+				StandIn.Step();
+				StandIn.SetMouseButton(0, false);
+				StandIn.Step();
+				StandIn.SetMousePosition(Vector3.zero);
+				StandIn.Step();
+				Assert.Equal(new[] { "Door OnMouseEnter", "Door MouseDown", "Door MouseUp", "Door OnMouseExit" }, log.Lines);
+			}
 		}
 	}
 }
