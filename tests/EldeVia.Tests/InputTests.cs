@@ -204,5 +204,24 @@ namespace EldeVia.Tests
 				Assert.Equal(new[] { "up", "use down", "use up" }, log.Lines);
 			}
 		}
+
+		[Fact]
+		public void PlatformAndDeviceTypeConditionsAnswerForThePlatformTheHostSets()
+		{
+			Scene.Start(typeof(NameService));
+			StateMachine platform, device;
+			Rig.Asker<PlatformCondition>("Platform", out platform).platform = RuntimePlatform.Android;
+			Rig.Asker<DeviceTypeCondition>("Device", out device).deviceType = DeviceType.Mobile;
+			StandIn.Step();
+			Assert.Equal("no", Rig.Answer(platform));
+			Assert.Equal("no", Rig.Answer(device));
+
+			StandIn.Platform = RuntimePlatform.Android;
+			Assert.Equal("yes passed:", Rig.Answer(platform));
+			Assert.Equal("yes passed:", Rig.Answer(device));
+			StandIn.Platform = RuntimePlatform.IPhonePlayer;
+			Assert.Equal("no", Rig.Answer(platform));
+			Assert.Equal("yes passed:", Rig.Answer(device));
+		}
 	}
 }
