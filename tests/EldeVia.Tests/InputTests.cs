@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using EldeVia.CAT;
 using EldeVia.Name;
 using Xunit;
@@ -222,6 +224,53 @@ namespace EldeVia.Tests
 			StandIn.Platform = RuntimePlatform.IPhonePlayer;
 			Assert.Equal("no", Rig.Answer(platform));
 			Assert.Equal("yes passed:", Rig.Answer(device));
+		}
+
+		static RectTransform Panel(string name, Vector2 position, Vector2 size, Vector2 pivot)
+		{
+			RectTransform rect = (RectTransform)new GameObject(name, typeof(RectTransform), typeof(Image)).transform;
+			rect.position = position;
+			rect.sizeDelta = size;
+			rect.pivot = pivot;
+			return rect;
+		}
+
+		[Fact]
+		public void AVirtualJoystickDraggedOnScreenWinsOverTheRealAxisUntilLetGo()
+		{
+			Scene.Start(typeof(NameService));
+			new GameObject("EventSystem").AddComponent<EventSystem>();
+			Panel("Pad", new Vector2(100f, 100f), new Vector2(200f, 200f), Vector2.zero);
+			Panel("Stick", new Vector2(200f, 200f), new Vector2(50f, 50f), new Vector2(0.5f, 0.5f));
+			StateMachine hud = Rig.Machine("HUD", "Play");
+			VirtualJoystickControllerAction pad = Rig.Add<VirtualJoystickControllerAction>(hud, "Play", "Joystick");
+			pad.joystick = new CATarget(CATargetType.Named, "Stick");
+			pad.container = new CATarget(CATargetType.Named, "Pad");
+			pad.horizontalAxis.value = "JoyX";
+			pad.verticalAxis.value = "JoyY";
+			InputAxisTrigger right = Rig.OnTrigger<InputAxisTrigger>(hud, "Play", "right");
+			right.axisName.value = "JoyX";
+			right.comparisonType = ComparisonType.GreaterThan;
+			right.comparison.value = 0.5f;
+			InputAxisTrigger left = Rig.OnTrigger<InputAxisTrigger>(hud, "Play", "left");
+			left.axisName.value = "JoyX";
+			left.comparisonType = ComparisonType.LessThan;
+			left.comparison.value = -0.5f;
+
+			using (Recorder log = new Recorder())
+			{
+				StandIn.Step();
+				StandIn.SetAxis("JoyX", -1f);
+				StandIn.Step();
+				StandIn.SetMousePosition(new Vector3(210f, 200f, 0f));
+				StandIn.SetMouseButton(0, true);
+				StandIn.Step();
+				StandIn.SetMousePosition(new Vector3(290f, 200f, 0f));
+				StandIn.RunFrames(2);
+				StandIn.SetMouseButton(0, false);
+				StandIn.RunFrames(2);
+				Assert.Equal(new[] { "left", "right", "left" }, log.Lines);
+			}
 		}
 	}
 }
