@@ -39,7 +39,7 @@ namespace EldeVia.Tests
 			ThirdPersonCamera third = NewCamera<ThirdPersonCamera>("Main Camera", out catCamera);
 			third.initialCameraTargets = new CATarget(CATargetType.Named, "Hero");
 			third.smoothing = 0f;
-			StateMachine director = Rig.Machine("Director", "Wide", "Close");
+			StateMachine director = ConditionTriggerTests.Machine("Director", "Wide", "Close");
 			CATarget theCamera = new CATarget(CATargetType.Named, "Main Camera");
 			SetCameraDistanceAction distance = Rig.Add<SetCameraDistanceAction>(director, "Close", "Closest");
 			distance.target = theCamera;
@@ -90,7 +90,7 @@ namespace EldeVia.Tests
 			flat.positionOffset.value = new Vector3(0f, 1f, 0f);
 			flat.restrictX.value = true;
 			flat.maxPosition.value = new Vector3(2f, 0f, 0f);
-			StateMachine director = Rig.Machine("Director", "Calm", "Shaky");
+			StateMachine director = ConditionTriggerTests.Machine("Director", "Calm", "Shaky");
 			SetCameraBobAction bob = Rig.Add<SetCameraBobAction>(director, "Shaky", "Bob");
 			bob.target = new CATarget(CATargetType.Named, "Eyes");
 			bob.bobAmount.value = 0.5f;

@@ -15,16 +15,6 @@ namespace EldeVia.Tests
 	/// </summary>
 	static class Rig
 	{
-		public static StateMachine Machine(string name, params string[] states)
-		{
-			GameObject go = new GameObject(name);
-			foreach (string state in states)
-				Scene.Child<State>(go, state);
-			StateMachine machine = go.AddComponent<StateMachine>();
-			machine.InitialState.value = states[0];
-			return machine;
-		}
-
 		public static T Add<T>(StateMachine machine, string state, string name) where T : Component
 		{
 			return Scene.Child<T>(machine.transform.Find(state).gameObject, name);
@@ -49,7 +39,7 @@ namespace EldeVia.Tests
 		/// and "yes:" with the names of the targets the condition passed on.</summary>
 		public static T Asker<T>(string name, out StateMachine machine) where T : CATCondition
 		{
-			machine = Machine(name, "Idle", "Ask");
+			machine = ConditionTriggerTests.Machine(name, "Idle", "Ask");
 			ConditionalAction conditional = Add<ConditionalAction>(machine, "Ask", "If");
 			T condition = Scene.Child<T>(conditional.gameObject, "Condition");
 			Log(conditional.gameObject, "yes");
@@ -100,7 +90,7 @@ namespace EldeVia.Tests
 		public void KeysButtonsAxesAndMouseButtonsSetByTheHostFireTriggersAndAnswerConditions()
 		{
 			Scene.Start(typeof(NameService));
-			StateMachine player = Rig.Machine("Player", "Play");
+			StateMachine player = ConditionTriggerTests.Machine("Player", "Play");
 			Rig.OnTrigger<KeyboardTrigger>(player, "Play", "space down").key.value = KeyCode.Space;
 			KeyboardTrigger up = Rig.OnTrigger<KeyboardTrigger>(player, "Play", "space up");
 			up.key.value = KeyCode.Space;
@@ -146,12 +136,12 @@ namespace EldeVia.Tests
 		public void AxisInputAndControllerEventActionsFireTheirInputEventsWithTheValue()
 		{
 			Scene.Start(typeof(NameService));
-			StateMachine hero = Rig.Machine("Hero", "Walk");
+			StateMachine hero = ConditionTriggerTests.Machine("Hero", "Walk");
 			AxisInputAction walk = Rig.Add<AxisInputAction>(hero, "Walk", "Walk axis");
 			walk.target = new CATarget(CATargetType.Owner);
 			walk.inputAxisName.value = "Vertical";
 			walk.inputType = InputEventType.OnWalk;
-			StateMachine pad = Rig.Machine("Pad", "Idle", "Jump");
+			StateMachine pad = ConditionTriggerTests.Machine("Pad", "Idle", "Jump");
 			ControllerEventAction jump = Rig.Add<ControllerEventAction>(pad, "Jump", "Send jump");
 			jump.target = new CATarget(CATargetType.Named, "Hero");
 			jump.inputValue.value = 0.7f;
@@ -175,7 +165,7 @@ namespace EldeVia.Tests
 		public void SetInputAxisAndButtonActionsWinOverTheRealInputAndGiveItBackWhenStopped()
 		{
 			Scene.Start(typeof(NameService));
-			StateMachine player = Rig.Machine("Player", "Play");
+			StateMachine player = ConditionTriggerTests.Machine("Player", "Play");
 			InputAxisTrigger up = Rig.OnTrigger<InputAxisTrigger>(player, "Play", "up");
 			up.axisName.value = "Climb";
 			up.comparisonType = ComparisonType.GreaterThan;
@@ -184,7 +174,7 @@ namespace EldeVia.Tests
 			InputButtonTrigger released = Rig.OnTrigger<InputButtonTrigger>(player, "Play", "use up");
 			released.buttonName.value = "Use";
 			released.direction.value = PressType.Up;
-			StateMachine tutorial = Rig.Machine("Tutorial", "Wait", "Show", "Done");
+			StateMachine tutorial = ConditionTriggerTests.Machine("Tutorial", "Wait", "Show", "Done");
 			SetInputAxisAction climb = Rig.Add<SetInputAxisAction>(tutorial, "Show", "Climb");
 			climb.axis.value = "Climb";
 			climb.value.value = 1f;
@@ -242,7 +232,7 @@ namespace EldeVia.Tests
 			new GameObject("EventSystem").AddComponent<EventSystem>();
 			Panel("Pad", new Vector2(100f, 100f), new Vector2(200f, 200f), Vector2.zero);
 			Panel("Stick", new Vector2(200f, 200f), new Vector2(50f, 50f), new Vector2(0.5f, 0.5f));
-			StateMachine hud = Rig.Machine("HUD", "Play");
+			StateMachine hud = ConditionTriggerTests.Machine("HUD", "Play");
 			VirtualJoystickControllerAction pad = Rig.Add<VirtualJoystickControllerAction>(hud, "Play", "Joystick");
 			pad.joystick = new CATarget(CATargetType.Named, "Stick");
 			pad.container = new CATarget(CATargetType.Named, "Pad");

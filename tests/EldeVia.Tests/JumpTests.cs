@@ -24,7 +24,7 @@ namespace EldeVia.Tests
 			player.AddComponent<BoxCollider>();
 			Rigidbody body = player.AddComponent<Rigidbody>();
 
-			StateMachine controls = Rig.Machine("Controls", "Play");
+			StateMachine controls = ConditionTriggerTests.Machine("Controls", "Play");
 			JumpController jump = Rig.Add<JumpController>(controls, "Play", "Jump");
 			jump.groundTag.value = "Ground";
 			jump.numberOfJumpsAllowed.value = jumps;

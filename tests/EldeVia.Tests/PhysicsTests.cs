@@ -32,7 +32,7 @@ namespace EldeVia.Tests
 			Rigidbody box = Body<Rigidbody>("Box", new Vector3(0f, 0f, -10f));
 			Rigidbody2D ball = Body<Rigidbody2D>("Ball", new Vector3(10f, 0f, 0f));
 			BoxCollider wall = Body<BoxCollider>("Wall", new Vector3(0f, 0f, 20f));
-			StateMachine lab = Rig.Machine("Lab", "Off", "On");
+			StateMachine lab = ConditionTriggerTests.Machine("Lab", "Off", "On");
 			SetVelocityAction push = Act<SetVelocityAction>(lab, "Push", "Crate");
 			push.newVelocity.value = new Vector3(1f, 0f, 0f);
 			push.revertOnStop = true;
@@ -111,7 +111,7 @@ namespace EldeVia.Tests
 
 		static StateMachine Listener(string name, Vector3 position, params string[] events)
 		{
-			StateMachine machine = Rig.Machine(name, "Listen");
+			StateMachine machine = ConditionTriggerTests.Machine(name, "Listen");
 			machine.transform.position = position;
 			foreach (string heard in events)
 				Rig.OnTrigger<HeardTrigger>(machine, "Listen", name + " " + heard).heard = heard;

@@ -122,7 +122,7 @@ namespace EldeVia.Tests
 			Thing("Post", new Vector3(0f, 0f, 10f));
 			GameObject monster = Thing("Monster", new Vector3(20f, 0f, 0f));
 			monster.AddComponent<BoxCollider>();
-			StateMachine guard = Rig.Machine("Watch", "Watch");
+			StateMachine guard = ConditionTriggerTests.Machine("Watch", "Watch");
 			ProximityTrigger near = Rig.OnTrigger<ProximityTrigger>(guard, "Watch", "near");
 			Aim(near.target, "Guard");
 			near.radius.value = 5f;
