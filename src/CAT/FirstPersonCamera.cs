@@ -117,7 +117,7 @@ namespace EldeVia.CAT
 			List<ValidationResult> validation = base.Validate();
 
 			validation.AddRange(ValidateField("target"));
-			validation.AddRange(ValidateField("cameraTarget"));
+			validation.AddRange(ValidateField("initialCameraTarget"));
 			validation.AddRange(ValidateField("panSpeed"));
 			validation.AddRange(ValidateField("tiltSpeed"));
 			validation.AddRange(ValidateField("bobAmount"));

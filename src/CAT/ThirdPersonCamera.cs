@@ -127,7 +127,7 @@ namespace EldeVia.CAT
 			List<ValidationResult> results = base.Validate();
 
 			results.AddRange(ValidateField("target"));
-			results.AddRange(ValidateField("cameraTargets"));
+			results.AddRange(ValidateField("initialCameraTargets"));
 			results.AddRange(ValidateField("panSpeed"));
 			results.AddRange(ValidateField("tiltSpeed"));
 			results.AddRange(ValidateField("zoomSpeed"));

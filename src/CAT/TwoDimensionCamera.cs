@@ -93,7 +93,7 @@ namespace EldeVia.CAT
 			List<ValidationResult> results = base.Validate();
 
 			results.AddRange(ValidateField("target"));
-			results.AddRange(ValidateField("cameraTargets"));
+			results.AddRange(ValidateField("initialCameraTargets"));
 			results.AddRange(ValidateField("zoomSpeed"));
 			results.AddRange(ValidateField("minDistance"));
 			results.AddRange(ValidateField("maxDistance"));
