@@ -146,5 +146,48 @@ namespace EldeVia.Tests
 				Assert.Equal(new[] { "near", "seen", "gone", "unseen" }, log.Lines);
 			}
 		}
+
+		[Fact]
+		public void AProximityTriggerForNewTargetsPassesOnEachArrivalButTheExcludedAndRaysMeet2DColliders()
+		{
+			Scene.Start(typeof(NameService));
+			Thing("Guard", Vector3.zero);
+			Thing("Post", new Vector3(0f, 10f, 0f));
+			GameObject wolf = Thing("Wolf", new Vector3(20f, 0f, 0f));
+			wolf.AddComponent<BoxCollider>();
+			GameObject dog = Thing("Dog", new Vector3(-20f, 0f, 0f));
+			dog.AddComponent<BoxCollider>();
+			GameObject bear = Thing("Bear", new Vector3(0f, -20f, 0f));
+			bear.AddComponent<CircleCollider2D>();
+			StateMachine guard = ConditionTriggerTests.Machine("Guard post", "Watch");
+			TriggeredAction when = Rig.Add<TriggeredAction>(guard, "Watch", "When something comes");
+			Scene.Child<Rig.PassedOn>(when.gameObject, "Passed on");
+			ProximityTrigger near = Scene.Child<ProximityTrigger>(when.gameObject, "Near");
+			Aim(near.target, "Guard");
+			near.radius.value = 5f;
+			near.collideTarget.type = CATargetType.None;
+			near.excludeTarget = Named("Dog");
+			near.triggerForNewTargets.value = true;
+			StateMachine sight;
+			RayCastCondition line = Rig.Asker<RayCastCondition>("Sight", out sight);
+			line.source = Named("Guard");
+			Aim(line.destination, "Post");
+			line.collideTarget.type = CATargetType.None;
+
+			using (Recorder log = new Recorder())
+			{
+				StandIn.RunFrames(2);
+				wolf.transform.position = new Vector3(2f, 0f, 0f);
+				StandIn.RunFrames(2);
+				dog.transform.position = new Vector3(-2f, 0f, 0f);
+				StandIn.RunFrames(2);
+				bear.transform.position = new Vector3(0f, -2f, 0f);
+				StandIn.RunFrames(2);
+				Assert.Equal(new[] { "passed:Wolf", "passed:Bear" }, log.Lines);
+			}
+			Assert.Equal("no", Rig.Answer(sight));
+			bear.transform.position = new Vector3(0f, 5f, 0f);
+			Assert.Equal("yes passed:Bear", Rig.Answer(sight));
+		}
 	}
 }
