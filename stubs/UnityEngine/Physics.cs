@@ -270,7 +270,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// 3D physics queries against the colliders of active objects (enabled ones only): rays meet boxes (not
+	/// 3D physics queries against the colliders of active objects (enabled ones only): rays meet their shapes (not
 	/// from inside), the nearest hit first. Layers are picked by a mask (bit n for layer n);
 	/// without one, rays skip the Ignore Raycast layer (2). Trigger colliders are met (Unity's
 	/// default).
