@@ -62,6 +62,8 @@ namespace UnityEngine.EventSystems
 	{
 		public Vector2 position;
 		public GameObject pointerDrag;
+		/// <summary>The camera of the canvas pressed on (null for a screen-space overlay).</summary>
+		public Camera pressEventCamera;
 	}
 
 	/// <summary>
