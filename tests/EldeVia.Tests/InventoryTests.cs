@@ -432,6 +432,16 @@ namespace EldeVia.Tests
 			Assert.Equal(new[] { "Player" }, pickedUpBy);
 		}
 
+		/// <summary>A storage action on the owner, the chest and the sword, all three CATargets.</summary>
+		static T SwordAndChest<T>(string name) where T : CATAction
+		{
+			T action = new GameObject(name).AddComponent<T>();
+			typeof(T).GetField("target").SetValue(action, new CATarget(CATargetType.Owner));
+			typeof(T).GetField("storage").SetValue(action, new CATarget(CATargetType.Named, "Chest"));
+			typeof(T).GetField("item").SetValue(action, new CATarget(CATargetType.Named, "Sword"));
+			return action;
+		}
+
 		[Fact]
 		public void AStorageOpensItsWindowAndItemsMoveInAndOut()
 		{
@@ -449,19 +459,10 @@ namespace EldeVia.Tests
 			StandIn.Step();
 			Assert.NotNull(GameObject.Find("Chest window(Clone)"));
 
-			AddItemToStorageAction store = new GameObject("Store").AddComponent<AddItemToStorageAction>();
-			store.target = new CATarget(CATargetType.Owner);
-			store.storage = new CATarget(CATargetType.Named, "Chest");
-			store.item = new CATarget(CATargetType.Named, "Sword");
-			Run(store, player.gameObject);
+			Run(SwordAndChest<AddItemToStorageAction>("Store"), player.gameObject);
 			Assert.False(player.HasItem("Sword"));
 			Assert.True(chest.HasItem("Sword"));
-
-			RemoveItemFromStorageAction take = new GameObject("Take").AddComponent<RemoveItemFromStorageAction>();
-			take.target = new CATarget(CATargetType.Owner);
-			take.storage = new CATarget(CATargetType.Named, "Chest");
-			take.item = new CATarget(CATargetType.Named, "Sword");
-			Run(take, player.gameObject);
+			Run(SwordAndChest<RemoveItemFromStorageAction>("Take"), player.gameObject);
 			Assert.True(player.HasItem("Sword"));
 			Assert.False(chest.HasItem("Sword"));
 		}
