@@ -351,16 +351,6 @@ namespace UnityEngine
 	/// <summary>Screen-point tests on RectTransforms: a rect spans sizeDelta around its position, placed by its pivot.</summary>
 	public static class RectTransformUtility
 	{
-		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
-		{
-			if (rect == null)
-				return false;
-			Vector3 p = rect.position;
-			Vector2 size = rect.sizeDelta;
-			float left = p.x - rect.pivot.x * size.x, bottom = p.y - rect.pivot.y * size.y;
-			return screenPoint.x >= left && screenPoint.x <= left + size.x && screenPoint.y >= bottom && screenPoint.y <= bottom + size.y;
-		}
-
 		/// <summary>The screen point in the rectangle's local space: with no camera (a screen-space overlay
 		/// canvas) world units are pixels; with one, where its ray through the point meets the rectangle's
 		/// plane (false when it does not).</summary>
@@ -377,6 +367,16 @@ namespace UnityEngine
 			}
 			localPoint = rect.InverseTransformPoint(world);
 			return true;
+		}
+
+		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
+		{
+			if (rect == null)
+				return false;
+			Vector3 p = rect.position;
+			Vector2 size = rect.sizeDelta;
+			float left = p.x - rect.pivot.x * size.x, bottom = p.y - rect.pivot.y * size.y;
+			return screenPoint.x >= left && screenPoint.x <= left + size.x && screenPoint.y >= bottom && screenPoint.y <= bottom + size.y;
 		}
 	}
 }

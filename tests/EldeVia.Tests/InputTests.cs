@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using EldeVia.CAT;
 using EldeVia.Name;
 using Xunit;
@@ -13,16 +15,6 @@ namespace EldeVia.Tests
 	/// </summary>
 	static class Rig
 	{
-		public static StateMachine Machine(string name, params string[] states)
-		{
-			GameObject go = new GameObject(name);
-			foreach (string state in states)
-				Scene.Child<State>(go, state);
-			StateMachine machine = go.AddComponent<StateMachine>();
-			machine.InitialState.value = states[0];
-			return machine;
-		}
-
 		public static T Add<T>(StateMachine machine, string state, string name) where T : Component
 		{
 			return Scene.Child<T>(machine.transform.Find(state).gameObject, name);
@@ -47,7 +39,7 @@ namespace EldeVia.Tests
 		/// and "yes:" with the names of the targets the condition passed on.</summary>
 		public static T Asker<T>(string name, out StateMachine machine) where T : CATCondition
 		{
-			machine = Machine(name, "Idle", "Ask");
+			machine = ConditionTriggerTests.Machine(name, "Idle", "Ask");
 			ConditionalAction conditional = Add<ConditionalAction>(machine, "Ask", "If");
 			T condition = Scene.Child<T>(conditional.gameObject, "Condition");
 			Log(conditional.gameObject, "yes");
@@ -98,7 +90,7 @@ namespace EldeVia.Tests
 		public void KeysButtonsAxesAndMouseButtonsSetByTheHostFireTriggersAndAnswerConditions()
 		{
 			Scene.Start(typeof(NameService));
-			StateMachine player = Rig.Machine("Player", "Play");
+			StateMachine player = ConditionTriggerTests.Machine("Player", "Play");
 			Rig.OnTrigger<KeyboardTrigger>(player, "Play", "space down").key.value = KeyCode.Space;
 			KeyboardTrigger up = Rig.OnTrigger<KeyboardTrigger>(player, "Play", "space up");
 			up.key.value = KeyCode.Space;
@@ -144,12 +136,12 @@ namespace EldeVia.Tests
 		public void AxisInputAndControllerEventActionsFireTheirInputEventsWithTheValue()
 		{
 			Scene.Start(typeof(NameService));
-			StateMachine hero = Rig.Machine("Hero", "Walk");
+			StateMachine hero = ConditionTriggerTests.Machine("Hero", "Walk");
 			AxisInputAction walk = Rig.Add<AxisInputAction>(hero, "Walk", "Walk axis");
 			walk.target = new CATarget(CATargetType.Owner);
 			walk.inputAxisName.value = "Vertical";
 			walk.inputType = InputEventType.OnWalk;
-			StateMachine pad = Rig.Machine("Pad", "Idle", "Jump");
+			StateMachine pad = ConditionTriggerTests.Machine("Pad", "Idle", "Jump");
 			ControllerEventAction jump = Rig.Add<ControllerEventAction>(pad, "Jump", "Send jump");
 			jump.target = new CATarget(CATargetType.Named, "Hero");
 			jump.inputValue.value = 0.7f;
@@ -173,7 +165,7 @@ namespace EldeVia.Tests
 		public void SetInputAxisAndButtonActionsWinOverTheRealInputAndGiveItBackWhenStopped()
 		{
 			Scene.Start(typeof(NameService));
-			StateMachine player = Rig.Machine("Player", "Play");
+			StateMachine player = ConditionTriggerTests.Machine("Player", "Play");
 			InputAxisTrigger up = Rig.OnTrigger<InputAxisTrigger>(player, "Play", "up");
 			up.axisName.value = "Climb";
 			up.comparisonType = ComparisonType.GreaterThan;
@@ -182,7 +174,7 @@ namespace EldeVia.Tests
 			InputButtonTrigger released = Rig.OnTrigger<InputButtonTrigger>(player, "Play", "use up");
 			released.buttonName.value = "Use";
 			released.direction.value = PressType.Up;
-			StateMachine tutorial = Rig.Machine("Tutorial", "Wait", "Show", "Done");
+			StateMachine tutorial = ConditionTriggerTests.Machine("Tutorial", "Wait", "Show", "Done");
 			SetInputAxisAction climb = Rig.Add<SetInputAxisAction>(tutorial, "Show", "Climb");
 			climb.axis.value = "Climb";
 			climb.value.value = 1f;
@@ -202,6 +194,72 @@ namespace EldeVia.Tests
 				tutorial.ChangeState("Done", new CATContext(tutorial.gameObject));
 				StandIn.RunFrames(2);
 				Assert.Equal(new[] { "up", "use down", "use up" }, log.Lines);
+			}
+		}
+
+		[Fact]
+		public void PlatformAndDeviceTypeConditionsAnswerForThePlatformTheHostSets()
+		{
+			Scene.Start(typeof(NameService));
+			StateMachine platform, device;
+			Rig.Asker<PlatformCondition>("Platform", out platform).platform = RuntimePlatform.Android;
+			Rig.Asker<DeviceTypeCondition>("Device", out device).deviceType = DeviceType.Mobile;
+			StandIn.Step();
+			Assert.Equal("no", Rig.Answer(platform));
+			Assert.Equal("no", Rig.Answer(device));
+
+			StandIn.Platform = RuntimePlatform.Android;
+			Assert.Equal("yes passed:", Rig.Answer(platform));
+			Assert.Equal("yes passed:", Rig.Answer(device));
+			StandIn.Platform = RuntimePlatform.IPhonePlayer;
+			Assert.Equal("no", Rig.Answer(platform));
+			Assert.Equal("yes passed:", Rig.Answer(device));
+		}
+
+		static RectTransform Panel(string name, Vector2 position, Vector2 size, Vector2 pivot)
+		{
+			RectTransform rect = (RectTransform)new GameObject(name, typeof(RectTransform), typeof(Image)).transform;
+			rect.position = position;
+			rect.sizeDelta = size;
+			rect.pivot = pivot;
+			return rect;
+		}
+
+		[Fact]
+		public void AVirtualJoystickDraggedOnScreenWinsOverTheRealAxisUntilLetGo()
+		{
+			Scene.Start(typeof(NameService));
+			new GameObject("EventSystem").AddComponent<EventSystem>();
+			Panel("Pad", new Vector2(100f, 100f), new Vector2(200f, 200f), Vector2.zero);
+			Panel("Stick", new Vector2(200f, 200f), new Vector2(50f, 50f), new Vector2(0.5f, 0.5f));
+			StateMachine hud = ConditionTriggerTests.Machine("HUD", "Play");
+			VirtualJoystickControllerAction pad = Rig.Add<VirtualJoystickControllerAction>(hud, "Play", "Joystick");
+			pad.joystick = new CATarget(CATargetType.Named, "Stick");
+			pad.container = new CATarget(CATargetType.Named, "Pad");
+			pad.horizontalAxis.value = "JoyX";
+			pad.verticalAxis.value = "JoyY";
+			InputAxisTrigger right = Rig.OnTrigger<InputAxisTrigger>(hud, "Play", "right");
+			right.axisName.value = "JoyX";
+			right.comparisonType = ComparisonType.GreaterThan;
+			right.comparison.value = 0.5f;
+			InputAxisTrigger left = Rig.OnTrigger<InputAxisTrigger>(hud, "Play", "left");
+			left.axisName.value = "JoyX";
+			left.comparisonType = ComparisonType.LessThan;
+			left.comparison.value = -0.5f;
+
+			using (Recorder log = new Recorder())
+			{
+				StandIn.Step();
+				StandIn.SetAxis("JoyX", -1f);
+				StandIn.Step();
+				StandIn.SetMousePosition(new Vector3(210f, 200f, 0f));
+				StandIn.SetMouseButton(0, true);
+				StandIn.Step();
+				StandIn.SetMousePosition(new Vector3(290f, 200f, 0f));
+				StandIn.RunFrames(2);
+				StandIn.SetMouseButton(0, false);
+				StandIn.RunFrames(2);
+				Assert.Equal(new[] { "left", "right", "left" }, log.Lines);
 			}
 		}
 	}

@@ -496,8 +496,8 @@ namespace EldeVia.RPG.Interactions
         /// </summary>
         private bool CheckUI()
         {
-            // Any skips the EventSystem query entirely, so it works even when no
-            // EventSystem exists.
+            // Any skips the EventSystem query entirely, so it works even when no EventSystem
+            // exists.
             if (uiInteractionType == MouseUIInteractionType.Any)
             {
                 return true;
