@@ -6,6 +6,7 @@ using EldeVia.CAT.Values;
 using EldeVia.RPG.Abilities;
 using EldeVia.RPG.AttackSlot;
 using EldeVia.RPG.Combat;
+using EldeVia.RPG.Interactions;
 using EldeVia.RPG.NPCs;
 using Xunit;
 
@@ -112,6 +113,34 @@ namespace EldeVia.Tests
 			StandIn.RunSeconds(10f);
 			Assert.False(hero.IsAlive);
 			Assert.False(attack.IsRunning);
+		}
+
+		[Fact]
+		public void AnIndicatorShowsOverTheCharacterWhileThePlayerIsNear()
+		{
+			CombatTests.Start();
+			GameObject merchant = new GameObject("Merchant");
+			merchant.AddComponent<InteractionManager>();
+			Interaction talk = Scene.Child<Interaction>(merchant, "Talk");
+			talk.interactionType = StandIn.NewPrefab("Talk type").AddComponent<InteractionType>();
+			talk.interactionType.prefab.value = StandIn.NewPrefab("Bubble");
+			GameObject hero = new GameObject("Hero");
+			hero.transform.position = new Vector3(20, 0, 0);
+			OverHeadIndicatorBehavior indicator = Behaviour<OverHeadIndicatorBehavior>(merchant);
+			indicator.displayTrigger = IndicatorDisplayTrigger.Proximity;
+			indicator.proximityTargets = new CATarget(CATargetType.Named, "Hero");
+			indicator.proximityRange = new FloatValue(5);
+			StandIn.RunFrames(3);
+			indicator.Run(new CATContext(merchant));
+
+			StandIn.RunSeconds(1.5f);
+			Assert.Null(merchant.transform.Find("Bubble(Clone)"));
+			hero.transform.position = new Vector3(2, 0, 0);
+			StandIn.RunSeconds(1.5f);
+			Assert.NotNull(merchant.transform.Find("Bubble(Clone)"));
+			hero.transform.position = new Vector3(20, 0, 0);
+			StandIn.RunSeconds(1.5f);
+			Assert.Null(merchant.transform.Find("Bubble(Clone)"));
 		}
 	}
 }
