@@ -228,7 +228,7 @@ namespace EldeVia.RPG.Abilities
 		public Deferred CanCastInternal(CATContext context)
 		{
 			CATContext newContext = new CATContext(context);
-			newContext.scope["ability"] = new AbilityValue(this);
+			newContext.scope["Ability"] = new AbilityValue(this);
 
 			if (!CheckFuelCosts(newContext))
 			{
