@@ -218,5 +218,38 @@ namespace EldeVia.Tests
 			Assert.Null(hero.GetAbility("Icebolt"));
 			Assert.NotNull(hero.GetAbility("Firebolt"));
 		}
+
+		static ChangeStateAction Send(GameObject parent, string name, string state)
+		{
+			ChangeStateAction send = Scene.Child<ChangeStateAction>(parent, name);
+			send.target = new CATarget(CATargetType.Targeted);
+			send.stateName.value = state;
+			return send;
+		}
+
+		[Fact]
+		public void ATimedEffectGroupPicksItsTargetsAndEndsAfterItsDuration()
+		{
+			AbilityService service = Start();
+			Ability frost = Bolt(service, "Frost", 0, 0, 0, 0);
+			EffectGroup freeze = frost.transform.Find("ReleaseStage/Effect").GetComponent<EffectGroup>();
+			freeze.durationType = EffectGroupDurationType.Duration;
+			freeze.duration = new FloatValue(2);
+			Scene.Child<SetAbilityTargetsCondition>(freeze.gameObject, "The wolf").target = new CATarget(CATargetType.Named, "Wolf");
+			Send(freeze.gameObject, "Freeze", "Frozen");
+			Send(freeze.gameObject, "Thaw", "Free").actionTypes = CATActionType.Stop;
+			AbilityManager hero = Caster("Hero", 10, "Frost");
+			StateMachine wolf = new GameObject("Wolf").AddComponent<StateMachine>();
+			wolf.InitialState.value = "Free";
+			Scene.Child<State>(wolf.gameObject, "Free");
+			Scene.Child<State>(wolf.gameObject, "Frozen");
+			StandIn.RunFrames(3);
+
+			hero.Cast(new CATContext(hero.gameObject), hero.GetAbility("Frost"), new List<GameObject>());
+			StandIn.RunSeconds(1f);
+			Assert.Equal("Frozen", wolf.CurrentStateName);
+			StandIn.RunSeconds(1.5f);
+			Assert.Equal("Free", wolf.CurrentStateName);
+		}
 	}
 }
