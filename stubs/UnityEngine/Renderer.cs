@@ -5,6 +5,8 @@ namespace UnityEngine
 	/// <summary>
 	/// Draws nothing; holds its materials and sorting order. Reading material gives the renderer its
 	/// own copy of the shared material the first time (as Unity does), so changes to it stay on this renderer.
+	/// isVisible tells whether it would be seen: enabled, on an active object, its position in view of an
+	/// enabled camera.
 	/// </summary>
 	public class Renderer : Component
 	{
@@ -15,6 +17,20 @@ namespace UnityEngine
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 		public int sortingOrder { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
+
+		public bool isVisible
+		{
+			get
+			{
+				if (m_Destroyed || !m_Enabled || !m_GameObject.activeInHierarchy) return false;
+				foreach (Object o in Engine.FindObjects(typeof(Camera), false))
+				{
+					Camera c = (Camera)o;
+					if (c.isActiveAndEnabled && c.Sees(m_GameObject.m_Transform.position)) return true;
+				}
+				return false;
+			}
+		}
 
 		public Material sharedMaterial
 		{
