@@ -24,6 +24,7 @@ namespace EldeVia.Example
 			AddService<EldeVia.Storage.LocalStorageService>(root);
 			AddService<EldeVia.CAT.VirtualCurrencies.VirtualCurrencyService>(root);
 			AddService<EldeVia.UI.UIService>(root).MainCanvas = MainCanvas();
+			AddService<EldeVia.Audio.AudioService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{
