@@ -25,6 +25,10 @@ namespace EldeVia.Example
 			AddService<EldeVia.CAT.VirtualCurrencies.VirtualCurrencyService>(root);
 			AddService<EldeVia.UI.UIService>(root).MainCanvas = MainCanvas();
 			AddService<EldeVia.Audio.AudioService>(root);
+			AddService<EldeVia.AI.PathingService>(root);
+			AddService<EldeVia.Realms.RealmService>(root);
+			AddService<EldeVia.Areas.AreaService>(root);
+			AddService<EldeVia.AssetBundles.AssetBundleService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using EldeVia.CAT;
-using EldeVia.CAT.Codecs;
 using EldeVia.CAT.Values;
 using EldeVia.Storage;
 using EldeVia.Realms;
@@ -112,6 +111,12 @@ namespace EldeVia.Areas
 					Debug.LogError("Unloading area \"" + oldArea.name + "\": " + e.Message);
 				// Fails with the old area as the error value.
 				dfrd.Errback(oldArea);
+				return dfrd;
+			}
+			// The last loaded scene cannot be unloaded (null comes back); the single load that
+			// follows replaces it.
+			if (op == null) {
+				dfrd.Callback(oldArea);
 				return dfrd;
 			}
 
