@@ -29,6 +29,8 @@ namespace EldeVia.Example
 			AddService<EldeVia.Realms.RealmService>(root);
 			AddService<EldeVia.Areas.AreaService>(root);
 			AddService<EldeVia.AssetBundles.AssetBundleService>(root);
+			AddService<EldeVia.Player.PlayerService>(root);
+			AddService<EldeVia.Quests.QuestService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{
