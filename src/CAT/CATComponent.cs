@@ -114,6 +114,14 @@ namespace EldeVia.CAT
 			return results;
 		}
 
+		/// <summary>
+		/// The form some callers use, FilterChildren&lt;T&gt;(callStack: false): the enabled direct children.
+		/// </summary>
+		public List<T> FilterChildren<T>( bool callStack )
+		{
+			return FilterChildren<T>( null, false );
+		}
+
         protected Deferred RunActions( List<CATAction> actions, CATContext context )
         {
             List<Deferred> deferreds = new List<Deferred>();

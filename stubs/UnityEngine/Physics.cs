@@ -199,6 +199,16 @@ namespace UnityEngine
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { m_Push.Add(force, mode, mass); }
 		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { m_Spin.Add(torque, mode, mass); }
 
+		/// <summary>A push away from the explosion's centre, fading to nothing at its radius (none beyond).</summary>
+		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius)
+		{
+			Vector3 away = m_GameObject.m_Transform.position - explosionPosition;
+			float distance = away.magnitude;
+			if (explosionRadius > 0f && distance > explosionRadius) return;
+			float falloff = explosionRadius > 0f ? 1f - distance / explosionRadius : 1f;
+			AddForce((distance > 0f ? away / distance : Vector3.up) * (explosionForce * falloff));
+		}
+
 		public void WakeUp() { }
 
 		internal void Integrate(float dt)
@@ -248,18 +258,28 @@ namespace UnityEngine
 		public float gravityScale { get; set; } = 1f;
 		public bool isKinematic { get; set; }
 		public float mass { get; set; } = 1f;
+		/// <summary>A body that is not simulated does not move.</summary>
+		public bool simulated { get; set; } = true;
 
 		PendingChange m_Push, m_Spin;
 
 		public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force) { m_Push.Add(force, (ForceMode)mode, mass); }
 		public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force) { m_Spin.Add(new Vector3(0f, 0f, torque), (ForceMode)mode, mass); }
 
+		/// <summary>The force, and the turn it gives about the body's position when applied at that point.</summary>
+		public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode = ForceMode2D.Force)
+		{
+			Vector2 arm = position - (Vector2)m_GameObject.m_Transform.position;
+			AddForce(force, mode);
+			AddTorque(arm.x * force.y - arm.y * force.x, mode);
+		}
+
 		public void WakeUp() { }
 
 		internal void Integrate(float dt)
 		{
 			Vector3 push = m_Push.Take(dt), spin = m_Spin.Take(dt);
-			if (isKinematic) return;
+			if (isKinematic || !simulated) return;
 			velocity += (Vector2)push + Physics2D.gravity * (gravityScale * dt);
 			angularVelocity += spin.z;
 			Transform t = m_GameObject.m_Transform;
@@ -549,6 +569,16 @@ namespace UnityEngine
 				if ((c.ClosestPointOnShape(p) - p).sqrMagnitude <= radius * radius) results[n++] = c;
 			}
 			return n;
+		}
+
+		/// <summary>The colliders touching or inside the circle.</summary>
+		public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = Physics.AllLayers)
+		{
+			List<Collider2D> found = new List<Collider2D>();
+			Vector3 p = new Vector3(point.x, point.y, 0f);
+			foreach (Collider2D c in Candidates(layerMask))
+				if ((c.ClosestPointOnShape(p) - p).sqrMagnitude <= radius * radius) found.Add(c);
+			return found.ToArray();
 		}
 
 		/// <summary>The nearest collider the ray meets (collider null when none).</summary>

@@ -4,7 +4,6 @@ using EldeVia;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using UnityEngine;
-using UnityEngine.Playables;
 
 namespace EldeVia.RPG.Dialogues
 {

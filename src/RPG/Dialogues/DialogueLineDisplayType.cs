@@ -1,7 +1,7 @@
 namespace EldeVia.RPG.Dialogues
 {
     /// <summary>
-    /// None is 0 and is the default.
+    /// Default is 0 and is the default.
     /// </summary>
-    public enum DialogueLineDisplayType { None, Windowed, SpeechBubble}
+    public enum DialogueLineDisplayType { Default, Windowed, SpeechBubble}
 }

@@ -122,7 +122,7 @@ namespace EldeVia.RPG.Dialogues
                 }
                 // The pool name is built from the GameObject name, so managers on objects sharing
                 // a name get the same pool name.
-                bubblePool = pooling.CreatePool($"{name}Bubbles", prefab);
+                bubblePool = pooling.CreatePool($"{name}Bubbles", prefab, 0, int.MaxValue);
                 acquired = new List<GameObject>();
             }
         }

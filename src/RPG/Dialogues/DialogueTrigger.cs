@@ -3,7 +3,6 @@ using EldeVia;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using UnityEngine;
-using UnityEngine.Playables;
 
 namespace EldeVia.RPG.Dialogues
 {

@@ -5,12 +5,10 @@ using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using UnityEngine;
 using UnityEngine.UI;
-using EldeVia.RPG.Inventories;
 using EldeVia.Storage;
 using System.Xml.Serialization;
 using UnityEngine.Events;
 using EldeVia.RPG.Interactions;
-using EldeVia.RPG.Abilities;
 
 namespace EldeVia.RPG.Dialogues
 {

@@ -36,7 +36,7 @@ namespace EldeVia.RPG.Dialogues
 
             // Dialogues that are not multi-line have nothing to advance to, so the step hides
             // them.
-            if(d.playbackType != DialoguePlaybackType.MultipleLines)
+            if(d.playbackType != DialogPlaybackType.Sequential)
             {
                 d.Hide(context);
             }

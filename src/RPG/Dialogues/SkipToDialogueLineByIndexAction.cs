@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using EldeVia.CAT;
+using Values = EldeVia.CAT.Values;
 
 namespace EldeVia.RPG.Dialogues
 {

@@ -496,9 +496,9 @@ namespace EldeVia.RPG.Interactions
         /// </summary>
         private bool CheckUI()
         {
-            // AlwaysAllowed skips the EventSystem query entirely, so it works even when no
+            // Any skips the EventSystem query entirely, so it works even when no
             // EventSystem exists.
-            if (uiInteractionType == MouseUIInteractionType.AlwaysAllowed)
+            if (uiInteractionType == MouseUIInteractionType.Any)
             {
                 return true;
             }

@@ -1,12 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using XNode;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using EldeVia;
 using EldeVia.Audio;
-using EldeVia.Events;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using EldeVia.CAT.Extensions;

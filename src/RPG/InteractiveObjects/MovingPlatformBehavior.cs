@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using XNode;
 using UnityEngine;
 using EldeVia;
 using EldeVia.CAT;

@@ -4,17 +4,9 @@ using UnityEngine;
 using EldeVia.CAT;
 using EldeVia.CAT.Extensions;
 using EldeVia.CAT.Values;
-using EldeVia.Entity;
-using TrickyUnityUtils;
 
 using EldeVia.Audio;
-using EldeVia.RPG.Items;
 using EldeVia.RPG.Stats;
-using EldeVia.RPG.Characters;
-using EldeVia.RPG.Actions;
-using EldeVia.RPG.Actions.Modifiers;
-using EldeVia.RPG.Actions.Descriptors;
-using EldeVia.RPG.GameEvents;
 
 namespace EldeVia.RPG.InteractiveObjects
 {

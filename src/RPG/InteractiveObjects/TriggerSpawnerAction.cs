@@ -1,6 +1,5 @@
 using System;
 using EldeVia.CAT;
-using EldeVia.CAT.Events;
 using EldeVia.CAT.Extensions;
 using EldeVia.CAT.Values;
 using UnityEngine;
