@@ -21,10 +21,9 @@ namespace EldeVia.RPG.Dialogues
         #region Internals
 
         /// <summary>
-        /// Stop-type actions are left out; Else actions stay in this list as well as in
-        /// ElseActions.
+        /// Stop-type and Else actions are left out.
         /// </summary>
-        public List<CATAction> Actions => this.FilterChildren<CATAction>(a => !a.HasActionType(CATActionType.Stop));
+        public List<CATAction> Actions => this.FilterChildren<CATAction>(a => !a.HasActionType(CATActionType.Stop) && !a.HasActionType(CATActionType.Else));
 
         public List<CATAction> ElseActions => this.FilterChildren<CATAction>(a => a.HasActionType(CATActionType.Else));
 
@@ -64,6 +63,7 @@ namespace EldeVia.RPG.Dialogues
 
                 return r;
             });
+            GetComponentInParent<DialogueLine>().ResponseClicked(this);
         }
 
         public void SetContext(CATContext context)

@@ -1,0 +1,153 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using EldeVia.Audio;
+using EldeVia.CAT;
+using EldeVia.CAT.Values;
+using EldeVia.Player;
+using EldeVia.RPG.Dialogues;
+using EldeVia.Storage;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class DialogueTests
+	{
+		/// <summary>The Conductor with storage, audio, a player named Ada and the dialogue service,
+		/// whose default window shows the line, the speaker's name and the player's name.</summary>
+		internal static DialogueService StartDialogues(bool keepData = false)
+		{
+			// The lines and the next-line action keep the services they find in statics; a new run of
+			// the game starts with them empty.
+			foreach (System.Type type in new[] { typeof(DialogueLine), typeof(NextDialogueLineAction) })
+				foreach (var field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+					field.SetValue(null, null);
+			if (keepData)
+				StandIn.Reset(true);
+			Conductor conductor = keepData ? new GameObject("Conductor").AddComponent<Conductor>() : Scene.NewConductor();
+			Scene.AddService<LocalStorageService>(conductor);
+			Scene.AddService<AudioService>(conductor);
+			Scene.AddService<PlayerService>(conductor).character.name = "Ada";
+			DialogueService dialogues = Scene.AddService<DialogueService>(conductor);
+			GameObject window = StandIn.NewPrefab("DialogueWindow");
+			Widget<UIDialogueLineDataBind>(window, "Line");
+			Widget<UIDialogueCharacterNameDataBind>(window, "Speaker");
+			Widget<UIDialoguePlayerNameDataBind>(window, "Player");
+			dialogues.defaultDialogWindow.value = window;
+			Assert.True(StandIn.RunUntil(() => conductor.Started, 10));
+			return dialogues;
+		}
+
+		static T Widget<T>(GameObject window, string name) where T : DataBindBase
+		{
+			GameObject go = new GameObject(name, typeof(RectTransform));
+			go.transform.SetParent(window.transform, false);
+			go.AddComponent<Text>();
+			return go.AddComponent<T>();
+		}
+
+		internal static DialogueManager Npc(string name)
+		{
+			DialogueManager npc = new GameObject(name).AddComponent<DialogueManager>();
+			return npc;
+		}
+
+		internal static Dialogue Talk(DialogueManager npc, string name, bool available = true)
+		{
+			Dialogue dialogue = Scene.Child<Dialogue>(npc.gameObject, name);
+			dialogue.dialogueID = name;
+			dialogue.storageLevel = StorageLevel.Global;
+			if (!available)
+				Scene.Child<BoolValueCondition>(dialogue.gameObject, "Never").targetValue = new BoolValue(false);
+			return dialogue;
+		}
+
+		internal static DialogueLine Line(Dialogue dialogue, string name, string text, float delay = 0f, string next = null)
+		{
+			DialogueLine line = Scene.Child<DialogueLine>(dialogue.gameObject, name);
+			line.line.value = text;
+			line.delay.value = delay;
+			line.nextLineName.value = next;
+			return line;
+		}
+
+		internal static DialogueResponse Response(DialogueLine line, string name, string next = null, bool exits = false)
+		{
+			DialogueResponse response = Scene.Child<DialogueResponse>(line.gameObject, name);
+			response.line.value = name;
+			response.nextLineName.value = next;
+			response.exitsDialogue.value = exits;
+			return response;
+		}
+
+		/// <summary>An action that sets the global string "said" to what.</summary>
+		internal static SetStringValueAction Say(GameObject parent, string what, CATActionType type = CATActionType.None)
+		{
+			SetStringValueAction set = Scene.Child<SetStringValueAction>(parent, "Say " + what);
+			set.value = ValueTests.Named<StringValue>(CATargetType.Global, "said");
+			set.newValue = new StringValue(what);
+			set.actionTypes = type;
+			return set;
+		}
+
+		static string Said() { return ValueHolder.Globals.ContainsKey("said") ? (string)ValueHolder.Globals["said"].GetGenericValue(null) : null; }
+
+		static string Shown(string widget)
+		{
+			GameObject window = GameObject.Find("DialogueWindow(Clone)");
+			return window == null ? null : window.transform.Find(widget).GetComponent<Text>().text;
+		}
+
+		[Fact]
+		public void ShowDialoguePlaysTheFirstAvailableDialogueLineByLineThroughItsResponsesUntilItHides()
+		{
+			DialogueService service = StartDialogues();
+			DialogueManager sage = Npc("Sage");
+			sage.characterName.value = "Old Sage";
+			Talk(sage, "Later", available: false);
+			Dialogue greeting = Talk(sage, "Greeting");
+			DialogueLine hello = Line(greeting, "Hello", "Welcome, traveller.", 1f, "Question");
+			hello.voiceover = AudioClip.Create("Welcome", 88200, 1, 44100, false);
+			Say(hello.gameObject, "hello");
+			DialogueLine question = Line(greeting, "Question", "Will you help?");
+			Say(Response(question, "Yes", next: "Thanks").gameObject, "yes");
+			DialogueResponse no = Response(question, "No", exits: true);
+			Say(no.gameObject, "refused");
+			Say(no.gameObject, "agreed", CATActionType.Else);
+			Line(greeting, "Thanks", "Thank you!", 1f);
+			List<string> events = new List<string>();
+			sage.Subscribe("OnDialogueShown", e => events.Add("shown " + ((Dialogue)e.data).name));
+			sage.Subscribe("OnDialogueHidden", e => events.Add("hidden " + ((Dialogue)e.data).name));
+			CATEventManager.SubscribeGlobal("DialogueWindowActivated", e => events.Add("window open"));
+			CATEventManager.SubscribeGlobal("DialogueWindowDeactivated", e => events.Add("window closed"));
+			StandIn.RunFrames(2);
+
+			bool ended = false;
+			sage.ShowDialogue(new CATContext(sage.gameObject)).AddCallback((r, a) => { ended = (bool)r; return r; });
+			StandIn.RunFrames(2);
+
+			Assert.Equal("Welcome, traveller.", Shown("Line"));
+			Assert.Equal("Old Sage", Shown("Speaker"));
+			Assert.Equal("Ada", Shown("Player"));
+			Assert.Equal("hello", Said());
+			Assert.Same(greeting, service.ActiveDialogue);
+			Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying && s.clip == hello.voiceover);
+
+			StandIn.RunSeconds(1.1f);
+			Assert.Equal("Will you help?", Shown("Line"));
+			Assert.False(ended);
+
+			question.transform.Find("Yes").GetComponent<DialogueResponse>().Select();
+			StandIn.RunFrames(2);
+			Assert.Equal("Thank you!", Shown("Line"));
+			Assert.Equal("agreed", Said());
+
+			StandIn.RunSeconds(1.1f);
+			Assert.True(ended);
+			Assert.Null(GameObject.Find("DialogueWindow(Clone)"));
+			Assert.Null(service.ActiveDialogue);
+			Assert.Equal(new[] { "shown Greeting", "window open", "window closed", "hidden Greeting" }, events.Distinct());
+		}
+	}
+}
