@@ -26,6 +26,7 @@ namespace EldeVia.Tests
 			if (keepData)
 				StandIn.Reset(true);
 			Conductor conductor = keepData ? new GameObject("Conductor").AddComponent<Conductor>() : Scene.NewConductor();
+			Scene.AddService<EldeVia.Name.NameService>(conductor);
 			Scene.AddService<LocalStorageService>(conductor);
 			Scene.AddService<AudioService>(conductor);
 			Scene.AddService<PlayerService>(conductor).character.name = "Ada";
@@ -148,6 +149,57 @@ namespace EldeVia.Tests
 			Assert.Null(GameObject.Find("DialogueWindow(Clone)"));
 			Assert.Null(service.ActiveDialogue);
 			Assert.Equal(new[] { "shown Greeting", "window open", "window closed", "hidden Greeting" }, events.Distinct());
+		}
+
+		static T Act<T>(GameObject npc, System.Action<T> set = null) where T : CATAction
+		{
+			T action = Scene.Child<T>(new GameObject(typeof(T).Name), "Do");
+			System.Reflection.FieldInfo target = typeof(T).GetField("target") ?? typeof(T).GetField("targetDialogueManager");
+			if (target != null)
+				target.SetValue(action, new CATarget(CATargetType.Named, npc.name));
+			set?.Invoke(action);
+			StandIn.Step();
+			action.Run(new CATContext(action.gameObject));
+			StandIn.RunFrames(2);
+			return action;
+		}
+
+		[Fact]
+		public void DialogueActionsShowHideOverrideRevertAdvanceSkipAndReset()
+		{
+			DialogueService service = StartDialogues();
+			DialogueManager guard = Npc("Guard");
+			Dialogue usual = Talk(guard, "Usual");
+			usual.playbackType = DialogPlaybackType.Sequential;
+			Line(usual, "First", "Halt!");
+			Line(usual, "Second", "Who goes there?");
+			Line(usual, "Third", "Move along.");
+			Line(Talk(guard, "Secret"), "Whisper", "The king is a fraud.");
+			StandIn.RunFrames(2);
+
+			Act<SetDialogueAction>(guard.gameObject, a => a.dialogueName.value = "Secret");
+			ShowDialogueAction show = Act<ShowDialogueAction>(guard.gameObject);
+			Assert.Equal("The king is a fraud.", Shown("Line"));
+			Act<HideDialogueAction>(guard.gameObject);
+			Assert.Null(Shown("Line"));
+			Assert.False(show.IsRunning);
+
+			Act<RevertDialogueAction>(guard.gameObject);
+			show = Act<ShowDialogueAction>(guard.gameObject);
+			Assert.Equal("Halt!", Shown("Line"));
+			Act<NextDialogueLineAction>(guard.gameObject);
+			Assert.Equal("Who goes there?", Shown("Line"));
+			Act<SkipToDialogueLineByIndexAction>(guard.gameObject, a => a.index.value = 2);
+			Assert.Equal("Move along.", Shown("Line"));
+			Act<SkipToDialogueLineAction>(guard.gameObject, a => a.lineName.value = "First");
+			Assert.Equal("Halt!", Shown("Line"));
+			show.Stop();
+			StandIn.RunFrames(2);
+			Assert.Null(Shown("Line"));
+			Assert.Contains("Third", service.GetDialogueState("Usual").LinesViewedState);
+
+			Act<ResetDialogueAction>(guard.gameObject);
+			Assert.Null(service.GetDialogueState("Usual"));
 		}
 	}
 }

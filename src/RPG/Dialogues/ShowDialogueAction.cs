@@ -99,7 +99,7 @@ namespace EldeVia.RPG.Dialogues
         {
             bool rs =  base.Stop();
 
-            if (!IsRunning)
+            if (!rs)
             {
                 return rs;
             }
