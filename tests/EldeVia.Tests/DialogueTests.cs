@@ -16,7 +16,7 @@ namespace EldeVia.Tests
 	{
 		/// <summary>The Conductor with storage, audio, a player named Ada and the dialogue service,
 		/// whose default window shows the line, the speaker's name and the player's name.</summary>
-		internal static DialogueService StartDialogues(bool keepData = false)
+		internal static DialogueService StartDialogues(bool keepData = false, params System.Type[] services)
 		{
 			// The lines and the next-line action keep the services they find in statics; a new run of
 			// the game starts with them empty.
@@ -30,6 +30,8 @@ namespace EldeVia.Tests
 			Scene.AddService<LocalStorageService>(conductor);
 			Scene.AddService<AudioService>(conductor);
 			Scene.AddService<PlayerService>(conductor).character.name = "Ada";
+			foreach (System.Type type in services)
+				new GameObject(type.Name).AddComponent(type).transform.SetParent(conductor.transform, false);
 			DialogueService dialogues = Scene.AddService<DialogueService>(conductor);
 			GameObject window = StandIn.NewPrefab("DialogueWindow");
 			Widget<UIDialogueLineDataBind>(window, "Line");
@@ -200,6 +202,67 @@ namespace EldeVia.Tests
 
 			Act<ResetDialogueAction>(guard.gameObject);
 			Assert.Null(service.GetDialogueState("Usual"));
+		}
+
+		[Fact]
+		public void AccumulatedSpeechBubblesStayUntilTheyAreClearedBackIntoThePool()
+		{
+			DialogueService service = StartDialogues(services: typeof(EldeVia.CAT.ObjectPooling.ObjectPoolService));
+			service.defaultDisplayType = DialogueLineDisplayType.SpeechBubble;
+			GameObject bubble = StandIn.NewPrefab("Bubble");
+			Widget<UIDialogueLineDataBind>(bubble, "Line");
+			service.defaultSpeechBubblePrefab.value = bubble;
+			DialogueManager crowd = Npc("Crowd");
+			crowd.accumulateLines = true;
+			Dialogue chatter = Talk(crowd, "Chatter");
+			chatter.playbackType = DialogPlaybackType.Sequential;
+			Line(chatter, "One", "Did you hear?");
+			Line(chatter, "Two", "The bridge fell!");
+			StandIn.RunFrames(2);
+
+			crowd.ShowDialogue(new CATContext(crowd.gameObject));
+			StandIn.RunFrames(2);
+			Act<NextDialogueLineAction>(crowd.gameObject);
+			string[] shown = crowd.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+			Assert.Equal(new[] { "Did you hear?", "The bridge fell!" }, shown);
+
+			Act<ClearAccumulatedDialogueLinesAction>(crowd.gameObject);
+			Assert.Empty(crowd.GetComponentsInChildren<Text>());
+			Assert.Equal(2, GameObject.Find("CrowdBubbles").transform.childCount);
+		}
+
+		[Fact]
+		public void AClickOnTheNpcOpensItsDialogueAndAClickOnAResponseButtonChoosesIt()
+		{
+			StartDialogues();
+			GameObject smithy = new GameObject("Smith", typeof(StateMachine), typeof(BoxCollider));
+			DialogueManager smith = smithy.AddComponent<DialogueManager>();
+			DialogueLine offer = Line(Talk(smith, "Trade"), "Offer", "Need a sword?");
+			Say(Response(offer, "Buy", exits: true).gameObject, "bought");
+			Camera camera = new GameObject("Camera").AddComponent<Camera>();
+			camera.tag = "MainCamera";
+			camera.transform.position = new Vector3(0, 0, -10);
+			StateMachine player = ValueTests.Machine("Player", "Play");
+			GameObject play = Scene.Child<State>(player.gameObject, "Play").gameObject;
+			Scene.Child<DialogueInteractionBehavior>(play, "Talk").target = new CATarget(CATargetType.Named, "Smith");
+			GameObject buy = UIConditionTriggerTests.Widget<Button>("BuyButton", 100f, 100f).gameObject;
+			buy.AddComponent<Text>();
+			buy.AddComponent<UIDialogueResponseLineDataBind>().bindTo = new CATarget(CATargetType.Named, "Buy");
+			Scene.Child<DialogueResponseBehavior>(play, "Choose").target = new CATarget(CATargetType.Named, "BuyButton");
+			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+			StandIn.RunFrames(3);
+
+			StandIn.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+			StandIn.SetMouseButton(0, true);
+			StandIn.Step();
+			StandIn.SetMouseButton(0, false);
+			StandIn.RunFrames(2);
+			Assert.Equal("Need a sword?", Shown("Line"));
+
+			UIConditionTriggerTests.Click(100f, 100f);
+			StandIn.RunFrames(2);
+			Assert.Equal("bought", Said());
+			Assert.Null(Shown("Line"));
 		}
 	}
 }
