@@ -29,7 +29,9 @@ namespace EldeVia.Tests
 			Scene.AddService<EldeVia.Name.NameService>(conductor);
 			Scene.AddService<LocalStorageService>(conductor);
 			Scene.AddService<AudioService>(conductor);
-			Scene.AddService<PlayerService>(conductor).character.name = "Ada";
+			PlayerService player = Scene.AddService<PlayerService>(conductor);
+			player.account.username = "ann";
+			player.character.name = "Ada";
 			foreach (System.Type type in services)
 				new GameObject(type.Name).AddComponent(type).transform.SetParent(conductor.transform, false);
 			DialogueService dialogues = Scene.AddService<DialogueService>(conductor);
@@ -263,6 +265,83 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(2);
 			Assert.Equal("bought", Said());
 			Assert.Null(Shown("Line"));
+		}
+
+		/// <summary>A hermit whose progress is kept for every character, asking a riddle.</summary>
+		static DialogueManager Hermit()
+		{
+			GameObject go = new GameObject("Hermit");
+			go.AddComponent<StateMachine>().storageLevel = StorageLevel.Global;
+			DialogueManager hermit = go.AddComponent<DialogueManager>();
+			DialogueLine ask = Line(Talk(hermit, "Riddle"), "Ask", "What quenches fire?");
+			Response(ask, "Fire", exits: true);
+			Response(ask, "Water", exits: true);
+			return hermit;
+		}
+
+		static bool[] Answers()
+		{
+			return new[]
+			{
+				QuestTests.Passes<HasSeenDialogueCondition>(c => c.dialogueID.value = "Riddle"),
+				QuestTests.Passes<HasDialogueBeenActiveCondition>(c => c.dialogueID.value = "Riddle"),
+				QuestTests.Passes<HasSeenDialogueLineCondition>(c => { c.dialogueID.value = "Riddle"; c.lineName.value = "Ask"; }),
+				QuestTests.Passes<DialogueResponseCondition>(c => { c.dialogueID.value = "Riddle"; c.responseID.value = "Water"; }),
+				QuestTests.Passes<DialogueResponseCondition>(c => { c.dialogueID.value = "Riddle"; c.responseID.value = "Fire"; }),
+				QuestTests.Passes<HasSpokenWithCondition>(c => c.target = new CATarget(CATargetType.Named, "Hermit")),
+			};
+		}
+
+		static StateMachine[] Watchers()
+		{
+			return new[]
+			{
+				QuestTests.Watcher<DialogueTrigger>(t => t.dialogueID.value = "Riddle"),
+				QuestTests.Watcher<DialogueLineTrigger>(t => { t.dialogueID.value = "Riddle"; t.lineName.value = "Ask"; }),
+				QuestTests.Watcher<DialgoueResponseTrigger>(t => { t.dialogueID.value = "Riddle"; t.responseID.value = "Water"; }),
+				QuestTests.Watcher<SpeakWithTrigger>(t => t.target = new CATarget(CATargetType.Named, "Hermit")),
+			};
+		}
+
+		[Fact]
+		public void ProgressIsSavedAndAfterARestartTheConditionsAndTriggersStillAnswer()
+		{
+			StartDialogues();
+			DialogueManager hermit = Hermit();
+			StateMachine[] watchers = Watchers();
+			StandIn.RunFrames(2);
+			Assert.Equal(new[] { false, false, false, false, false, false }, Answers());
+
+			hermit.ShowDialogue(new CATContext(hermit.gameObject));
+			StandIn.RunFrames(2);
+			hermit.transform.Find("Riddle/Ask/Water").GetComponent<DialogueResponse>().Select();
+			StandIn.RunSeconds(1f);
+			Assert.Equal(new[] { true, true, true, true, false, true }, Answers());
+			Assert.All(watchers, w => Assert.Equal("Seen", w.CurrentStateName));
+
+			StartDialogues(keepData: true);
+			Hermit();
+			watchers = Watchers();
+			StandIn.RunFrames(3);
+			Assert.Equal(new[] { true, true, true, true, false, true }, Answers());
+			Assert.All(watchers, w => Assert.Equal("Seen", w.CurrentStateName));
+		}
+
+		[Fact]
+		public void HasDialogueAnswersForTheOverrideDialogueSetOnTheTarget()
+		{
+			StartDialogues();
+			DialogueManager hermit = Hermit();
+			Talk(hermit, "Farewell");
+			StateMachine watcher = QuestTests.Watcher<HasDialogueTrigger>(t => { t.target = new CATarget(CATargetType.Named, "Hermit"); t.dialogueID.value = "Farewell"; });
+			StandIn.RunFrames(2);
+			System.Func<string, bool> has = id => QuestTests.Passes<HasDialogueCondition>(c => { c.target = new CATarget(CATargetType.Named, "Hermit"); c.dialogueID.value = id; });
+			Assert.False(has("Farewell"));
+
+			Act<SetDialogueAction>(hermit.gameObject, a => a.dialogueName.value = "Farewell");
+			Assert.True(has("Farewell"));
+			Assert.False(has("Riddle"));
+			Assert.Equal("Seen", watcher.CurrentStateName);
 		}
 	}
 }

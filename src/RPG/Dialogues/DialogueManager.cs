@@ -294,8 +294,6 @@ namespace EldeVia.RPG.Dialogues
                             {
                                 npcStorageLevel = statemach.storageLevel;
                             }
-                            // A state created here is not added to the service's lists, so later
-                            // lookups by name do not find it.
                             if (npcState == null)
                             {
                                 npcState = new NPCDialogueState()
@@ -303,6 +301,7 @@ namespace EldeVia.RPG.Dialogues
                                     npcName = this.name,
                                     storageLevel = npcStorageLevel
                                 };
+                                dialog.AddNPCDialogueState(npcState);
                             }
                             npcState.lastDialogueID = dialogue.dialogueID;
                             npcState.QueueSave();

@@ -252,10 +252,6 @@ namespace EldeVia.RPG.Dialogues
             return null;
         }
 
-        /// <summary>
-        /// Only states already loaded from storage are found; a state created by DialogueManager is
-        /// not.
-        /// </summary>
         public NPCDialogueState GetNPCDialogueState(string npcName)
         {
             foreach (var levelStates in npcDialogueStates.Values)
@@ -269,6 +265,15 @@ namespace EldeVia.RPG.Dialogues
                 }
             }
             return null;
+        }
+
+        public void AddNPCDialogueState(NPCDialogueState state)
+        {
+            if (!npcDialogueStates.ContainsKey(state.storageLevel))
+            {
+                npcDialogueStates[state.storageLevel] = new List<NPCDialogueState>();
+            }
+            npcDialogueStates[state.storageLevel].Add(state);
         }
     }
 }

@@ -31,9 +31,7 @@ namespace EldeVia.RPG.Dialogues
                     return;
                 }
 
-                // The match is on any override dialogue being present; dialogueID is not compared
-                // here.
-                if (manager.OverrideDialogue != null) {
+                if (manager.OverrideDialogue != null && manager.OverrideDialogue.dialogueID == dialogueID.GetValue (context)) {
                     count++;
                 }
             });

@@ -23,6 +23,11 @@ namespace EldeVia.RPG.Dialogues
         DialogueState GetDialogueState(string dialogueID);
         NPCDialogueState GetNPCDialogueState(string npcName);
 
+        /// <summary>
+        /// Adds a new NPC state, so that GetNPCDialogueState finds it before the next load.
+        /// </summary>
+        void AddNPCDialogueState(NPCDialogueState state);
+
         bool DialogueWindowIsActive { get;  set; }
         Dialogue ActiveDialogue { get; set; }
         PortraitInsert PortraitInsertSlot { get; set; }
