@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using EldeVia.Audio;
+using EldeVia.CAT.RPG.Dialogues;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using EldeVia.Player;
@@ -342,6 +343,44 @@ namespace EldeVia.Tests
 			Assert.True(has("Farewell"));
 			Assert.False(has("Riddle"));
 			Assert.Equal("Seen", watcher.CurrentStateName);
+		}
+
+		[Fact]
+		public void TheWindowShowsTheLineNamesAndPlayerSpriteAndListsTheOfferedResponses()
+		{
+			DialogueService service = StartDialogues();
+			Sprite ada = new Sprite();
+			service.playerSprite.value = ada;
+			GameObject window = service.defaultDialogWindow.value;
+			GameObject face = new GameObject("Face", typeof(RectTransform), typeof(Image));
+			face.transform.SetParent(window.transform, false);
+			face.AddComponent<UIDialoguePlayerSpriteDataBind>();
+			GameObject row = StandIn.NewPrefab("Row");
+			row.AddComponent<Text>();
+			row.AddComponent<UIDialogueResponseLineDataBind>();
+			GameObject list = new GameObject("Responses", typeof(RectTransform), typeof(VerticalLayoutGroup));
+			list.transform.SetParent(window.transform, false);
+			list.AddComponent<UIDialogueResponsesLayoutGroupDataBind>().listPrefab = row;
+			Scene.Child<BoolValueCondition>(list, "Offered").targetValue = ValueTests.Named<BoolValue>(CATargetType.Owner, "offered");
+			DialogueManager innkeeper = Npc("Innkeeper");
+			DialogueLine order = Line(Talk(innkeeper, "Order"), "Order", "What will it be?");
+			foreach (string drink in new[] { "Ale", "Wine", "Mead" })
+			{
+				DialogueResponse response = Response(order, drink);
+				Scene.Child<BoolValueComponent>(response.gameObject, "offered").value = drink != "Wine";
+				response.gameObject.AddComponent<ValueHolder>();
+			}
+			StandIn.RunFrames(2);
+
+			innkeeper.ShowDialogue(new CATContext(innkeeper.gameObject));
+			StandIn.RunFrames(3);
+
+			Assert.Equal("What will it be?", Shown("Line"));
+			Assert.Equal("Innkeeper", Shown("Speaker"));
+			Assert.Equal("Ada", Shown("Player"));
+			Assert.Same(ada, GameObject.Find("DialogueWindow(Clone)/Face").GetComponent<Image>().sprite);
+			Text[] rows = GameObject.Find("DialogueWindow(Clone)/Responses").GetComponentsInChildren<Text>();
+			Assert.Equal(new[] { "Ale", "Mead" }, rows.Select(t => t.text));
 		}
 	}
 }
