@@ -23,14 +23,14 @@ namespace EldeVia.Example
 			AddService<EldeVia.CAT.ObjectPooling.ObjectPoolService>(root);
 			AddService<EldeVia.Storage.LocalStorageService>(root);
 			AddService<EldeVia.CAT.VirtualCurrencies.VirtualCurrencyService>(root);
+			AddService<EldeVia.Player.PlayerService>(root);
+			AddService<EldeVia.Quests.QuestService>(root);
 			AddService<EldeVia.UI.UIService>(root).MainCanvas = MainCanvas();
-			AddService<EldeVia.Audio.AudioService>(root);
 			AddService<EldeVia.AI.PathingService>(root);
 			AddService<EldeVia.Realms.RealmService>(root);
 			AddService<EldeVia.Areas.AreaService>(root);
 			AddService<EldeVia.AssetBundles.AssetBundleService>(root);
-			AddService<EldeVia.Player.PlayerService>(root);
-			AddService<EldeVia.Quests.QuestService>(root);
+			AddService<EldeVia.Audio.AudioService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{

@@ -36,7 +36,7 @@ namespace EldeVia.Tests
 			return (bool)condition.Check(new CATContext(condition.gameObject), new List<GameObject>()).result;
 		}
 
-		static void Go(StateMachine machine, string state)
+		internal static void Go(StateMachine machine, string state)
 		{
 			machine.ChangeState(state, new CATContext(machine.gameObject));
 			StandIn.Step();
@@ -95,9 +95,7 @@ namespace EldeVia.Tests
 			On<EmitParticlesAction>(burst, "Emit", "Sparks").count.value = 7;
 			On<SimulateParticleSystemAction>(burst, "Simulate", "Smoke").time.value = 1f;
 			GameObject copy = fx.transform.Find("Copy").gameObject;
-			ValueReference kept = new ValueReference(CATargetType.Owner);
-			kept.referenceName = "kept";
-			On<GetParticlesAction>(copy, "Get", "Sparks").storeIn = kept;
+			On<GetParticlesAction>(copy, "Get", "Sparks").storeIn = ValueActionTests.OwnerReference("kept");
 			On<SetParticlesAction>(copy, "Set", "Smoke").particles = ValueTests.Named<ParticleListValue>(CATargetType.Owner, "kept");
 			On<ClearParticleSystemAction>(fx.transform.Find("Wipe").gameObject, "Clear", "Sparks");
 			StandIn.RunFrames(3);
