@@ -571,14 +571,11 @@ namespace UnityEngine
 			return n;
 		}
 
-		/// <summary>The colliders touching or inside the circle.</summary>
-		public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = Physics.AllLayers)
+		/// <summary>The colliders on the layers of layerMask touching or inside the circle.</summary>
+		public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = Physics.DefaultRaycastLayers)
 		{
-			List<Collider2D> found = new List<Collider2D>();
 			Vector3 p = new Vector3(point.x, point.y, 0f);
-			foreach (Collider2D c in Candidates(layerMask))
-				if ((c.ClosestPointOnShape(p) - p).sqrMagnitude <= radius * radius) found.Add(c);
-			return found.ToArray();
+			return Candidates(layerMask).FindAll(c => (c.ClosestPointOnShape(p) - p).sqrMagnitude <= radius * radius).ToArray();
 		}
 
 		/// <summary>The nearest collider the ray meets (collider null when none).</summary>
