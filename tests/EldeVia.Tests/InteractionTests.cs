@@ -1,0 +1,141 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using EldeVia.CAT;
+using EldeVia.CAT.Values;
+using EldeVia.Name;
+using EldeVia.RPG.Interactions;
+using EldeVia.RPG.InteractiveObjects;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class InteractionTests
+	{
+		/// <summary>The Conductor with names, audio and interactions; the service's "Use" type fires on
+		/// the Interact button or a click on UseButton, for managers within 3 of the player.</summary>
+		internal static InteractionType StartInteractions(params System.Type[] services)
+		{
+			Conductor conductor = Scene.NewConductor();
+			Scene.AddService<NameService>(conductor);
+			Scene.AddService<EldeVia.Audio.AudioService>(conductor);
+			foreach (System.Type type in services)
+				new GameObject(type.Name).AddComponent(type).transform.SetParent(conductor.transform, false);
+			InteractionService service = Scene.AddService<InteractionService>(conductor);
+			InteractionType use = Scene.Child<InteractionType>(service.gameObject, "Use");
+			use.buttonName.value = "Interact";
+			use.uiButtonTarget = new CATarget(CATargetType.Named, "UseButton");
+			use.targetSelectionMethod = InteractionTargetSelectionMethod.ClosestWithinRadius3D;
+			use.radius.value = 3f;
+			UIConditionTriggerTests.Widget<Button>("UseButton", 100f, 100f);
+			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+			Assert.True(StandIn.RunUntil(() => conductor.Started, 10));
+			return use;
+		}
+
+		internal static GameObject Hero(Vector3 at)
+		{
+			GameObject hero = new GameObject("Hero", typeof(StateMachine));
+			hero.tag = "Player";
+			hero.transform.position = at;
+			return hero;
+		}
+
+		/// <summary>An object with an InteractionManager and a collider, and an interaction of the type that says what.</summary>
+		internal static InteractionManager Thing(string name, Vector3 at, InteractionType type, string what)
+		{
+			GameObject go = new GameObject(name, typeof(BoxCollider));
+			go.transform.position = at;
+			InteractionManager manager = go.AddComponent<InteractionManager>();
+			Offer<Interaction>(manager, type, what);
+			return manager;
+		}
+
+		internal static T Offer<T>(InteractionManager manager, InteractionType type, string what) where T : Interaction
+		{
+			T interaction = Scene.Child<T>(manager.gameObject, what);
+			interaction.interactionType = type;
+			DialogueTests.Say(interaction.gameObject, what);
+			return interaction;
+		}
+
+		static string Said() { return (string)ValueHolder.Globals["said"].GetGenericValue(null); }
+
+		static void Press(string button)
+		{
+			StandIn.SetButton(button, true);
+			StandIn.Step();
+			StandIn.SetButton(button, false);
+			StandIn.RunFrames(2);
+		}
+
+		[Fact]
+		public void AnInteractionTypePicksTheClosestManagerInRangeThatCanInteractOnItsButtonOrInput()
+		{
+			InteractionType use = StartInteractions();
+			GameObject hero = Hero(Vector3.zero);
+			Thing("Far lever", new Vector3(2f, 0f, 0f), use, "far lever");
+			Thing("Near lever", new Vector3(1f, 0f, 0f), use, "near lever");
+			Scene.Child<BoolValueCondition>(Thing("Broken lever", new Vector3(0.5f, 0f, 0f), use, "broken lever").transform.GetChild(0).gameObject, "Never")
+				.targetValue = new BoolValue(false);
+			Thing("Gate", new Vector3(8f, 0f, 0f), use, "gate");
+			StandIn.RunFrames(2);
+
+			Press("Interact");
+			Assert.Equal("near lever", Said());
+
+			hero.transform.position = new Vector3(7f, 0f, 0f);
+			UIConditionTriggerTests.Click(100f, 100f);
+			StandIn.RunFrames(2);
+			Assert.Equal("gate", Said());
+
+			hero.transform.position = new Vector3(20f, 0f, 0f);
+			ValueHolder.Globals["said"].SetGenericValue(null, "nothing");
+			Press("Interact");
+			Assert.Equal("nothing", Said());
+		}
+
+		[Fact]
+		public void OneAvailableInteractionRunsAtOnceAndSeveralShowTheSelectionMenu()
+		{
+			InteractionType use = StartInteractions();
+			InteractionService service = use.GetComponentInParent<InteractionService>();
+			GameObject menu = StandIn.NewPrefab("Menu");
+			GameObject list = new GameObject("List", typeof(RectTransform), typeof(VerticalLayoutGroup));
+			list.transform.SetParent(menu.transform, false);
+			list.AddComponent<UIInteractionLayoutGroupDataBind>().listPrefab = StandIn.NewPrefab("Row");
+			service.defaultInteractionSelectionPrefab = menu;
+			InteractionType talk = Scene.Child<InteractionType>(new GameObject("Types"), "Talk");
+			Hero(Vector3.zero);
+			InteractionManager sign = Thing("Sign", Vector3.one, use, "read");
+			InteractionManager merchant = Thing("Merchant", Vector3.one, use, "trade");
+			Offer<Interaction>(merchant, talk, "chat");
+			OpenUIInteraction shop = Offer<OpenUIInteraction>(merchant, talk, "shop");
+			shop.windowPrefab.value = StandIn.NewPrefab("ShopWindow");
+			StandIn.RunFrames(2);
+
+			sign.Interact(new CATContext(sign.gameObject), null);
+			Assert.Equal("read", Said());
+
+			bool closed = false;
+			merchant.Interact(new CATContext(merchant.gameObject), null).AddCallback((r, a) => { closed = true; return r; });
+			StandIn.RunFrames(3);
+			Transform shown = merchant.transform.Find("Menu(Clone)/List");
+			Assert.Equal(3, shown.GetComponentsInChildren<Transform>().Length - 1);
+			Assert.Equal("read", Said());
+
+			HideInteractionSelectionWindowAction hide = Scene.Child<HideInteractionSelectionWindowAction>(merchant.gameObject, "Close");
+			hide.target = new CATarget(CATargetType.Owner);
+			hide.Run(new CATContext(merchant.gameObject));
+			StandIn.Step();
+			Assert.True(closed);
+			Assert.Null(merchant.transform.Find("Menu(Clone)"));
+
+			merchant.Interact(new CATContext(merchant.gameObject), talk);
+			Assert.Equal("chat", Said());
+			shop.Interact(new CATContext(merchant.gameObject));
+			Assert.NotNull(GameObject.Find("ShopWindow(Clone)"));
+			Assert.Equal("shop", Said());
+		}
+	}
+}
