@@ -137,5 +137,72 @@ namespace EldeVia.Tests
 			Assert.NotNull(GameObject.Find("ShopWindow(Clone)"));
 			Assert.Equal("shop", Said());
 		}
+
+		static T Act<T>(GameObject on, System.Action<T> set) where T : CATAction
+		{
+			T action = Scene.Child<T>(on, typeof(T).Name);
+			typeof(T).GetField("target").SetValue(action, new CATarget(CATargetType.Named, "Bard"));
+			set(action);
+			action.Run(new CATContext(on));
+			StandIn.RunFrames(2);
+			return action;
+		}
+
+		/// <summary>The player clicks the middle of the screen, seen by a camera 10 back.</summary>
+		internal static void ClickCentre()
+		{
+			Camera camera = new GameObject("Camera").AddComponent<Camera>();
+			camera.tag = "MainCamera";
+			camera.transform.position = new Vector3(0, 0, -10);
+			StandIn.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+			StandIn.SetMouseButton(0, true);
+			StandIn.Step();
+			StandIn.SetMouseButton(0, false);
+			StandIn.RunFrames(2);
+		}
+
+		[Fact]
+		public void InteractionActionsAddEnableRemoveAndRunInteractionsThatTheConditionsAndTriggersSee()
+		{
+			InteractionType use = StartInteractions();
+			InteractionType talk = Scene.Child<InteractionType>(new GameObject("Types"), "Talk");
+			Hero(new Vector3(0, 0, -2));
+			InteractionManager bard = Thing("Bard", Vector3.zero, use, "sing");
+			bard.gameObject.AddComponent<StateMachine>();
+			bard.interactViaMouse.value = false;
+			GameObject chat = StandIn.NewPrefab("Chat");
+			Interaction chatting = chat.AddComponent<Interaction>();
+			chatting.interactionType = talk;
+			DialogueTests.Say(chat, "chat");
+			StateMachine hasTalk = QuestTests.Watcher<HasInteractionTypeTrigger>(t => { t.target = new CATarget(CATargetType.Named, "Bard"); t.interactionType.value = talk; });
+			StateMachine canTalk = QuestTests.Watcher<IsInteractableTrigger>(t => { t.target = new CATarget(CATargetType.Named, "Bard"); t.interactionType.value = talk; });
+			GameObject director = new GameObject("Director");
+			System.Func<InteractionType, bool> has = type => QuestTests.Passes<HasInteractionTypeCondition>(c => { c.target = new CATarget(CATargetType.Named, "Bard"); c.interactionType.value = type; });
+			System.Func<bool> interactable = () => QuestTests.Passes<IsInteractableCondition>(c => c.target = new CATarget(CATargetType.Named, "Bard"));
+			StandIn.RunFrames(2);
+			Assert.False(has(talk));
+
+			Act<AddInteractionAction>(director, a => a.interactionValue.value = chatting);
+			StandIn.RunSeconds(0.6f);
+			Assert.True(has(talk));
+			Assert.Equal("Seen", hasTalk.CurrentStateName);
+			Assert.Equal("Seen", canTalk.CurrentStateName);
+			Act<InteractAction>(director, a => a.interactionType.value = talk);
+			Assert.Equal("chat", Said());
+
+			EnableInteractionAction mute = Act<EnableInteractionAction>(director, a => { a.interactionType.value = use; a.revertOnStop = true; });
+			Act<InteractAction>(director, a => a.interactionType.value = use);
+			Assert.Equal("chat", Said());
+			Act<RemoveInteractionAction>(director, a => a.interactionType.value = talk);
+			Assert.False(has(talk));
+			Assert.False(interactable());
+			mute.Stop();
+			Assert.True(interactable());
+
+			Scene.Child<InteractableBehavior>(director, "Clickable").target = new CATarget(CATargetType.Named, "Bard");
+			director.GetComponentInChildren<InteractableBehavior>().Run(new CATContext(director));
+			ClickCentre();
+			Assert.Equal("sing", Said());
+		}
 	}
 }
