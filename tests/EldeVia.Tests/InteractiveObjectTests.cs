@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using UnityEngine;
+using EldeVia.CAT;
+using EldeVia.CAT.Values;
+using EldeVia.RPG.Interactions;
+using EldeVia.RPG.InteractiveObjects;
+using EldeVia.RPG.Inventory;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+	public class InteractiveObjectTests
+	{
+		/// <summary>The Conductor with names, storage, inventories, audio and interactions, and a hero
+		/// (the player) at the origin whose inventory holds a brass key.</summary>
+		static InventoryManager StartWithHero()
+		{
+			InventoryTests.Start(() => new[] { InventoryTests.Item("Brass Key", InventoryItemType.Item) }, typeof(EldeVia.Audio.AudioService), typeof(InteractionService));
+			InventoryManager hero = InventoryTests.Character("Hero");
+			hero.tag = "Player";
+			hero.gameObject.AddComponent<StateMachine>();
+			StandIn.Step();
+			InventoryTests.Run(InventoryTests.Give("Brass Key"), hero.gameObject);
+			return hero;
+		}
+
+		/// <summary>An object whose state machine runs the behaviour, on itself, from its first frame.</summary>
+		internal static T Behave<T>(string name, Vector3 at) where T : CATAction
+		{
+			StateMachine machine = ValueTests.Machine(name, "Idle");
+			machine.transform.position = at;
+			T behaviour = Scene.Child<T>(Scene.Child<State>(machine.gameObject, "Idle").gameObject, typeof(T).Name);
+			typeof(T).GetField("target").SetValue(behaviour, new CATarget(CATargetType.Owner));
+			return behaviour;
+		}
+
+		static bool Passes<T>(string on, System.Action<T> set = null) where T : CATCondition
+		{
+			return QuestTests.Passes<T>(c =>
+			{
+				c.GetType().GetField("target").SetValue(c, new CATarget(CATargetType.Named, on));
+				set?.Invoke(c);
+			});
+		}
+
+		static StateMachine Watch<T>(string on, System.Action<T> set = null) where T : CATrigger
+		{
+			return QuestTests.Watcher<T>(t =>
+			{
+				t.GetType().GetField("target").SetValue(t, new CATarget(CATargetType.Named, on));
+				set?.Invoke(t);
+			});
+		}
+
+		static string Said() { return ValueHolder.Globals.ContainsKey("said") ? (string)ValueHolder.Globals["said"].GetGenericValue(null) : null; }
+
+		static T Do<T>(string on, System.Action<T> set, GameObject by) where T : CATAction
+		{
+			T action = Scene.Child<T>(new GameObject(typeof(T).Name), "Do");
+			typeof(T).GetField("target").SetValue(action, new CATarget(CATargetType.Named, on));
+			set(action);
+			action.Run(new CATContext(by, new List<GameObject> { by }));
+			StandIn.RunFrames(2);
+			return action;
+		}
+
+		[Fact]
+		public void ALockedDoorOpensWithTheKeyItTakesSpringsItsTrapAndMovesItsUserToTheOtherDoor()
+		{
+			InventoryManager hero = StartWithHero();
+			DoorBehavior door = Behave<DoorBehavior>("Cellar door", Vector3.zero);
+			door.target = new CATarget(CATargetType.Named, "Cellar door");
+			door.isLocked.value = true;
+			door.requiredKeyName.value = "Brass Key";
+			door.destroyKeyOnUse.value = true;
+			door.unlockWhenKeyIsUsed.value = true;
+			door.destinationDoor = new CATarget(CATargetType.Named, "Cellar stairs");
+			door.closedColliderTarget = new CATarget(CATargetType.Named, "Bars");
+			TrapBehavior needle = Scene.Child<TrapBehavior>(door.gameObject, "Needle");
+			needle.maxTriggerCount.value = 1;
+			DialogueTests.Say(door.gameObject, "creak");
+			DialogueTests.Say(door.gameObject, "slam", CATActionType.Stop);
+			new GameObject("Cellar stairs").transform.position = new Vector3(0, -5, 0);
+			GameObject bars = new GameObject("Bars");
+			InteractionManager handle = new GameObject("Handle", typeof(BoxCollider)).AddComponent<InteractionManager>();
+			Scene.Child<DoorInteraction>(handle.gameObject, "Turn").target = new CATarget(CATargetType.Named, "Cellar door");
+			GameObject stranger = new GameObject("Stranger");
+			StandIn.RunFrames(2);
+			StateMachine opened = Watch<DoorTrigger>("Cellar door", t => t.isOpen.value = true);
+			StandIn.RunFrames(2);
+
+			Assert.True(Passes<IsDoorLockedCondition>("Cellar door"));
+			Assert.False(Passes<CanOpenDoorCondition>("Cellar door", c => c.opener = new CATarget(CATargetType.Named, "Stranger")));
+			Assert.True(Passes<CanOpenDoorCondition>("Cellar door", c => c.opener = new CATarget(CATargetType.Player)));
+			Do<OpenDoorAction>("Cellar door", a => a.doorAction = DoorActionType.Open, stranger);
+			Assert.False(Passes<IsDoorOpenCondition>("Cellar door"));
+
+			Do<OpenDoorAction>("Cellar door", a => a.doorAction = DoorActionType.Open, hero.gameObject);
+			Assert.True(Passes<IsDoorOpenCondition>("Cellar door"));
+			Assert.False(Passes<IsDoorLockedCondition>("Cellar door"));
+			Assert.False(hero.HasItem("Brass Key"));
+			Assert.Equal(new Vector3(0, -5, 0), hero.transform.position);
+			Assert.False(bars.activeSelf);
+			Assert.Equal("creak", Said());
+			Assert.Equal(0, needle.maxTriggerCount.value);
+			Assert.Equal("Seen", opened.CurrentStateName);
+
+			handle.Interact(new CATContext(handle.gameObject, new List<GameObject> { hero.gameObject }), null);
+			StandIn.RunFrames(2);
+			Assert.False(Passes<IsDoorOpenCondition>("Cellar door"));
+			Assert.Equal("slam", Said());
+
+			Do<LockDoorAction>("Cellar door", a => a.locked.value = true, hero.gameObject);
+			Assert.True(Passes<IsDoorLockedCondition>("Cellar door"));
+			Do<OpenDoorAction>("Cellar door", a => a.doorAction = DoorActionType.Toggle, hero.gameObject);
+			Assert.False(Passes<IsDoorOpenCondition>("Cellar door"));
+		}
+	}
+}
