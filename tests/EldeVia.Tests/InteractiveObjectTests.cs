@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using EldeVia.Areas;
+using EldeVia.Realms;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using EldeVia.RPG.Interactions;
@@ -114,6 +117,44 @@ namespace EldeVia.Tests
 			Assert.True(Passes<IsDoorLockedCondition>("Cellar door"));
 			Do<OpenDoorAction>("Cellar door", a => a.doorAction = DoorActionType.Toggle, hero.gameObject);
 			Assert.False(Passes<IsDoorOpenCondition>("Cellar door"));
+		}
+
+		[Fact]
+		public void ADoorLeadsItsUserToTheDoorOfAnotherSceneOrArea()
+		{
+			Conductor conductor = Scene.Start(typeof(EldeVia.Name.NameService), typeof(EldeVia.Storage.LocalStorageService), typeof(EldeVia.Realms.RealmService), typeof(AreaService));
+			StandIn.SetBuildScenes("Town", "Cellar", "Forest");
+			SceneManager.sceneLoaded += (scene, mode) => new GameObject(scene.name + " gate").transform.position = new Vector3(scene.buildIndex, 0, 0);
+			Realm overworld = ScriptableObject.CreateInstance<Realm>();
+			overworld.name = "Overworld";
+			conductor.GetComponentInChildren<EldeVia.Realms.RealmService>().realm = overworld;
+			Area forest = ScriptableObject.CreateInstance<Area>();
+			forest.realmID = "Overworld";
+			forest.areaID = "forest";
+			forest.sceneName = "Forest";
+			conductor.GetComponentInChildren<AreaService>().localAreas.Add(forest);
+			GameObject hero = new GameObject("Hero");
+			hero.tag = "Player";
+			Object.DontDestroyOnLoad(hero);
+			DoorBehavior trapdoor = Behave<DoorBehavior>("Trapdoor", Vector3.zero);
+			trapdoor.destinationScene.value = "Cellar";
+			trapdoor.mode = LoadSceneMode.Additive;
+			trapdoor.destinationDoor = new CATarget(CATargetType.Named, "Cellar gate");
+			StandIn.RunFrames(2);
+
+			Do<OpenDoorAction>("Trapdoor", a => a.doorAction = DoorActionType.Open, hero);
+			StandIn.RunFrames(10);
+			Assert.True(SceneManager.GetSceneByName("Cellar").IsValid());
+			Assert.Equal(new Vector3(1, 0, 0), hero.transform.position);
+
+			DoorBehavior hatch = Behave<DoorBehavior>("Hatch", Vector3.zero);
+			hatch.destinationAreaID.value = "forest";
+			hatch.destinationDoor = new CATarget(CATargetType.Named, "Forest gate");
+			StandIn.RunFrames(2);
+			Do<OpenDoorAction>("Hatch", a => a.doorAction = DoorActionType.Open, hero);
+			StandIn.RunFrames(10);
+			Assert.Equal("Forest", SceneManager.GetActiveScene().name);
+			Assert.Equal(new Vector3(2, 0, 0), hero.transform.position);
 		}
 	}
 }
