@@ -8,6 +8,7 @@ using EldeVia.CAT.Values;
 using EldeVia.RPG.Interactions;
 using EldeVia.RPG.InteractiveObjects;
 using EldeVia.RPG.Inventory;
+using EldeVia.RPG.Loot;
 using Xunit;
 
 namespace EldeVia.Tests
@@ -18,7 +19,7 @@ namespace EldeVia.Tests
 		/// (the player) at the origin whose inventory holds a brass key.</summary>
 		static InventoryManager StartWithHero()
 		{
-			InventoryTests.Start(() => new[] { InventoryTests.Item("Brass Key", InventoryItemType.Item) }, typeof(EldeVia.Audio.AudioService), typeof(InteractionService));
+			InventoryTests.Start(() => new[] { InventoryTests.Item("Brass Key", InventoryItemType.Item), InventoryTests.Item("Gold coin", InventoryItemType.Item) }, typeof(EldeVia.Audio.AudioService), typeof(InteractionService));
 			InventoryManager hero = InventoryTests.Character("Hero");
 			hero.tag = "Player";
 			hero.gameObject.AddComponent<StateMachine>();
@@ -155,6 +156,59 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(10);
 			Assert.Equal("Forest", SceneManager.GetActiveScene().name);
 			Assert.Equal(new Vector3(2, 0, 0), hero.transform.position);
+		}
+
+		[Fact]
+		public void ALockedChestOpensWithTheKeyAndGrantsItsLootOnce()
+		{
+			InventoryManager hero = StartWithHero();
+			ChestBehavior chest = Behave<ChestBehavior>("Strongbox", Vector3.zero);
+			chest.target = new CATarget(CATargetType.Named, "Strongbox");
+			chest.isLocked.value = true;
+			chest.requiredKeyName.value = "Brass Key";
+			TrapBehavior dart = Scene.Child<TrapBehavior>(chest.gameObject, "Dart");
+			dart.maxTriggerCount.value = 1;
+			GameObject box = GameObject.Find("Strongbox");
+			InteractionManager lid = box.AddComponent<InteractionManager>();
+			ChestInteraction lift = Scene.Child<ChestInteraction>(box, "Lift");
+			lift.target = new CATarget(CATargetType.Owner);
+			lift.opener = new CATarget(CATargetType.Player);
+			LootInteraction loot = Scene.Child<LootInteraction>(box, "Loot");
+			WeightedLootTable table = Scene.Child<WeightedLootTable>(loot.gameObject, "Table");
+			InventoryItemLootItem coin = Scene.Child<InventoryItemLootItem>(table.gameObject, "Coin");
+			coin.weight.value = 1f;
+			coin.target = new CATarget(CATargetType.Targeted);
+			coin.itemName.value = "Gold coin";
+			loot.lootTable.value = table;
+			loot.minimumRollCount.value = 1;
+			loot.maximumRollCount.value = 1;
+			loot.waitForOpen.value = true;
+			loot.target = new CATarget(CATargetType.Owner);
+			GameObject stranger = new GameObject("Stranger");
+			StandIn.RunFrames(2);
+			StateMachine opened = Watch<ChestTrigger>("Strongbox", t => t.isOpen.value = true);
+			StandIn.RunFrames(2);
+
+			Assert.True(Passes<IsChestLockedCondition>("Strongbox"));
+			Assert.False(Passes<CanOpenChestCondition>("Strongbox", c => c.opener = new CATarget(CATargetType.Named, "Stranger")));
+			Do<OpenChestAction>("Strongbox", a => a.chestAction = ChestActionType.Open, stranger);
+			Assert.False(Passes<IsChestOpenCondition>("Strongbox"));
+
+			lid.Interact(new CATContext(box), null);
+			StandIn.RunFrames(2);
+			Assert.True(Passes<IsChestOpenCondition>("Strongbox"));
+			Assert.True(hero.HasItem("Brass Key"));
+			Assert.Equal(1, hero.GetItemCount("Gold coin"));
+			Assert.Equal(0, dart.maxTriggerCount.value);
+			Assert.Equal("Seen", opened.CurrentStateName);
+
+			Do<OpenChestAction>("Strongbox", a => a.chestAction = ChestActionType.Toggle, hero.gameObject);
+			Assert.False(Passes<IsChestOpenCondition>("Strongbox"));
+			Do<OpenChestAction>("Strongbox", a => a.chestAction = ChestActionType.Open, hero.gameObject);
+			Assert.Equal(1, hero.GetItemCount("Gold coin"));
+
+			Do<LockChestAction>("Strongbox", a => a.locked.value = false, hero.gameObject);
+			Assert.False(Passes<IsChestLockedCondition>("Strongbox"));
 		}
 	}
 }
