@@ -61,7 +61,7 @@ namespace EldeVia.Tests
 
 		static string Said() { return (string)ValueHolder.Globals["said"].GetGenericValue(null); }
 
-		static void Press(string button)
+		internal static void Press(string button)
 		{
 			StandIn.SetButton(button, true);
 			StandIn.Step();

@@ -210,5 +210,83 @@ namespace EldeVia.Tests
 			Do<LockChestAction>("Strongbox", a => a.locked.value = false, hero.gameObject);
 			Assert.False(Passes<IsChestLockedCondition>("Strongbox"));
 		}
+
+		[Fact]
+		public void ASwitchTurnsOnAndOffNotifiesItsDoorAndAMomentaryOneSpringsBack()
+		{
+			Scene.Start(typeof(EldeVia.Name.NameService), typeof(InteractionService));
+			Behave<DoorBehavior>("Gate", Vector3.zero).closedColliderTarget = new CATarget(CATargetType.None);
+			SwitchBehavior lever = Behave<SwitchBehavior>("Lever", Vector3.zero);
+			lever.target = new CATarget(CATargetType.Named, "Lever");
+			lever.notificationTarget = new CATarget(CATargetType.Named, "Gate");
+			DialogueTests.Say(lever.gameObject, "clunk");
+			DialogueTests.Say(lever.gameObject, "clink", CATActionType.Stop);
+			GameObject handle = GameObject.Find("Lever");
+			InteractionManager pull = handle.AddComponent<InteractionManager>();
+			Scene.Child<SwitchInteraction>(handle, "Pull").target = new CATarget(CATargetType.Owner);
+			GameObject hand = new GameObject("Hand");
+			StandIn.RunFrames(2);
+			StateMachine on = Watch<SwitchTrigger>("Lever", t => t.state.value = true);
+			StandIn.RunFrames(2);
+
+			Do<FlipSwitchAction>("Lever", a => a.switchAction = SwitchActionType.On, hand);
+			Assert.True(Passes<SwitchCondition>("Lever"));
+			Assert.True(Passes<IsDoorOpenCondition>("Gate"));
+			Assert.Equal("clunk", Said());
+			Assert.Equal("Seen", on.CurrentStateName);
+
+			pull.Interact(new CATContext(handle), null);
+			StandIn.RunFrames(2);
+			Assert.False(Passes<SwitchCondition>("Lever"));
+			Assert.False(Passes<IsDoorOpenCondition>("Gate"));
+			Assert.Equal("clink", Said());
+
+			lever.isMomentary.value = true;
+			Do<FlipSwitchAction>("Lever", a => a.switchAction = SwitchActionType.Toggle, hand);
+			Assert.False(Passes<SwitchCondition>("Lever"));
+			Assert.False(Passes<IsDoorOpenCondition>("Gate"));
+			Assert.Equal("clink", Said());
+		}
+
+		[Fact]
+		public void ATrapFiresWithinItsCountAndChanceWhileArmedAndIsDetectedOrDisarmedAgainstTheActorsStat()
+		{
+			Scene.Start(typeof(EldeVia.Name.NameService));
+			TrapBehavior pit = Behave<TrapBehavior>("Pit", Vector3.zero);
+			pit.maxTriggerCount.value = 2;
+			Scene.Child<InputButtonTrigger>(pit.gameObject, "Step").buttonName.value = "Step";
+			DialogueTests.Say(pit.gameObject, "fell");
+			DialogueTests.Say(pit.gameObject, "missed", CATActionType.Else);
+			GameObject thief = new GameObject("Thief");
+			Scene.Child<FloatValueComponent>(thief, "nimbleness").value = 0.6f;
+			thief.AddComponent<ValueHolder>();
+			StandIn.RunFrames(2);
+			System.Func<string> step = () => { ValueHolder.Globals["said"] = new StringValue((string)null); InteractionTests.Press("Step"); return Said(); };
+
+			Assert.Equal("fell", step());
+			pit.triggerChance.value = 0f;
+			Assert.Equal("missed", step());
+			pit.triggerChance.value = 1f;
+			Assert.Equal("fell", step());
+			Assert.Null(step());
+
+			pit.maxTriggerCount.value = -1;
+			SetTrapArmedAction disarm = Do<SetTrapArmedAction>("Pit", a => { a.arm.value = false; a.revertOnStop = true; }, thief);
+			Assert.Null(step());
+			disarm.Stop();
+			Assert.Equal("fell", step());
+
+			// The roll must not exceed the difficulty less the actor's stat.
+			pit.detectionDifficulty.value = 0.5f;
+			pit.detectionStatName.value = "nimbleness";
+			System.Func<bool> spots = () => Passes<DetectTrapCondition>("Pit", c => c.detector = new CATarget(CATargetType.Named, "Thief"));
+			Assert.False(spots());
+			pit.detectionDifficulty.value = 1.6f;
+			Assert.True(spots());
+			pit.disarmDifficulty.value = 1f;
+			Do<DisarmTrapAction>("Pit", a => a.disarmer = new CATarget(CATargetType.Named, "Thief"), thief);
+			Assert.False(pit.armed.value);
+			Assert.Null(step());
+		}
 	}
 }
