@@ -5,6 +5,7 @@ using EldeVia.Areas;
 using EldeVia.Realms;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
+using EldeVia.RPG.Combat;
 using EldeVia.RPG.Interactions;
 using EldeVia.RPG.InteractiveObjects;
 using EldeVia.RPG.Inventory;
@@ -287,6 +288,62 @@ namespace EldeVia.Tests
 			Do<DisarmTrapAction>("Pit", a => a.disarmer = new CATarget(CATargetType.Named, "Thief"), thief);
 			Assert.False(pit.armed.value);
 			Assert.Null(step());
+		}
+
+		/// <summary>A destructible on the object's own state machine that breaks into two planks and grants a loot roll that says "loot".</summary>
+		static DestructibleBehavior Breakable(GameObject go)
+		{
+			StateMachine machine = go.AddComponent<StateMachine>();
+			machine.InitialState.value = "Idle";
+			DestructibleBehavior breaks = Scene.Child<DestructibleBehavior>(Scene.Child<State>(go, "Idle").gameObject, "Breaks");
+			breaks.target = new CATarget(CATargetType.Owner);
+			GameObject plank = StandIn.NewPrefab("Plank");
+			plank.AddComponent<Rigidbody>().useGravity = false;
+			breaks.destroyedPieces.value = new List<GameObject> { plank, plank };
+			breaks.spawnType = DestructionSpawnType.AllPieces;
+			breaks.outwardForce.value = 100f;
+			WeightedLootTable table = Scene.Child<WeightedLootTable>(breaks.gameObject, "Loot");
+			LootTableItem loot = Scene.Child<LootTableItem>(table.gameObject, "Shiny");
+			loot.weight.value = 1f;
+			DialogueTests.Say(loot.gameObject, "loot");
+			breaks.lootTable.value = table;
+			breaks.minimumRollCount.value = 1;
+			DialogueTests.Say(breaks.gameObject, "crash");
+			return breaks;
+		}
+
+		[Fact]
+		public void ADestructibleBreaksIntoItsPiecesGrantsItsLootAndGoesAwayOnDeathTriggerOrAction()
+		{
+			CombatTests.Start();
+			CombatManager hero = CombatTests.Fighter("Hero", 50);
+			CombatManager crate = CombatTests.Fighter("Crate", 5);
+			crate.transform.position = new Vector3(3, 0, 0);
+			Breakable(crate.gameObject).destructOnDeath.value = true;
+			GameObject barrel = new GameObject("Barrel");
+			Breakable(barrel);
+			GameObject vase = new GameObject("Vase");
+			Scene.Child<InputButtonTrigger>(Breakable(vase).gameObject, "Kick").buttonName.value = "Kick";
+			StandIn.RunFrames(2);
+
+			CombatTests.Run(CombatTests.Attack(hero, "Crate", 10), hero);
+			StandIn.RunFrames(3);
+			Assert.True(crate == null);
+			Rigidbody[] planks = Object.FindObjectsOfType<Rigidbody>();
+			Assert.Equal(2, planks.Length);
+			Assert.All(planks, p => Assert.True(p.velocity.magnitude > 0f && (p.transform.position - new Vector3(3, 0, 0)).magnitude < 1f));
+			Assert.Equal("loot", Said());
+
+			ValueHolder.Globals["said"] = new StringValue((string)null);
+			Do<DestroyDestructibleAction>("Barrel", a => { }, hero.gameObject);
+			StandIn.RunFrames(3);
+			Assert.True(barrel == null);
+			Assert.Equal("loot", Said());
+
+			InteractionTests.Press("Kick");
+			StandIn.RunFrames(3);
+			Assert.True(vase == null);
+			Assert.Equal(6, Object.FindObjectsOfType<Rigidbody>().Length);
 		}
 	}
 }
