@@ -345,5 +345,50 @@ namespace EldeVia.Tests
 			Assert.True(vase == null);
 			Assert.Equal(6, Object.FindObjectsOfType<Rigidbody>().Length);
 		}
+
+		static int Goblins() { return System.Array.FindAll(Object.FindObjectsOfType<CombatManager>(), c => c.name.StartsWith("Goblin")).Length; }
+
+		[Fact]
+		public void ASpawnerSpawnsWithinItsIntervalAliveLimitAndCountAndFreesTheSlotOfWhatDies()
+		{
+			CombatTests.Start();
+			CombatManager hero = CombatTests.Fighter("Hero", 50);
+			GameObject goblin = CombatTests.Fighter("Goblin", 5).gameObject;
+			StandIn.MakePrefab(goblin);
+			SpawnCampBehavior camp = Behave<SpawnCampBehavior>("Camp", new Vector3(5, 0, 0));
+			SpawnerBehavior spawner = Scene.Child<SpawnerBehavior>(camp.gameObject, "Goblins");
+			SpawnEntry entry = new SpawnEntry { weight = new FloatValue(1f), items = new GameObjectListValue(new List<GameObject> { goblin }), position = new CATargetPosition() };
+			spawner.entries.Add(entry);
+			spawner.minInterval.value = spawner.maxInterval.value = 1f;
+			spawner.maxSpawned.value = 2;
+			spawner.spawnCount.value = 4;
+			spawner.spawnImmediately.value = true;
+			StandIn.Step();
+			StateMachine spawned = Watch<SpawnTrigger>("Camp");
+
+			Assert.Equal(1, Goblins());
+			Assert.Equal(new Vector3(5, 0, 0), GameObject.Find("Goblin-0").transform.position);
+			StandIn.RunSeconds(3f);
+			Assert.Equal(2, Goblins());
+			Assert.Equal("Seen", spawned.CurrentStateName);
+
+			CombatTests.Run(CombatTests.Attack(hero, "Goblin-0", 10), hero);
+			StandIn.RunSeconds(2f);
+			Assert.Equal(3, Goblins());
+
+			PauseSpawnCampAction pause = Do<PauseSpawnCampAction>("Camp", a => { a.pause.value = true; a.revertOnStop = true; }, hero.gameObject);
+			Object.Destroy(GameObject.Find("Goblin-1"));
+			StandIn.RunSeconds(3f);
+			Assert.Equal(2, Goblins());
+			Do<TriggerSpawnerAction>("Camp", a => { }, camp.gameObject);
+			Assert.Equal(3, Goblins());
+			pause.Stop();
+			StandIn.RunSeconds(3f);
+			Assert.Equal(4, Goblins());
+			Assert.False(spawner.IsRunning);
+
+			Do<DestroySpawnCampSpawnedThingsAction>("Camp", a => { }, hero.gameObject);
+			Assert.Equal(2, Goblins());
+		}
 	}
 }
