@@ -390,5 +390,58 @@ namespace EldeVia.Tests
 			Do<DestroySpawnCampSpawnedThingsAction>("Camp", a => { }, hero.gameObject);
 			Assert.Equal(2, Goblins());
 		}
+
+		static MovingPlatformBehavior Platform(string name, float y, params float[] xs)
+		{
+			MovingPlatformBehavior platform = Behave<MovingPlatformBehavior>(name, new Vector3(0, y, 0));
+			platform.GetComponentInParent<StateMachine>().gameObject.AddComponent<BoxCollider>();
+			List<GameObject> points = new List<GameObject>();
+			foreach (float x in xs)
+			{
+				GameObject point = new GameObject(name + " stop");
+				point.transform.position = new Vector3(x, y, 0);
+				points.Add(point);
+			}
+			platform.waypoints.value = points;
+			platform.speed.value = 2f;
+			platform.pauseDuration.value = 0.5f;
+			return platform;
+		}
+
+		[Fact]
+		public void AMovingPlatformRidesItsWaypointsPausingAtEachCarryingItsRiderAndPausesUnderTheAction()
+		{
+			Scene.Start(typeof(EldeVia.Name.NameService));
+			MovingPlatformBehavior ferry = Platform("Ferry", 0, 0, 4);
+			ferry.pingPong.value = true;
+			Transform deck = ferry.GetComponentInParent<StateMachine>().transform;
+			GameObject rider = new GameObject("Rider", typeof(BoxCollider));
+			rider.AddComponent<Rigidbody>().isKinematic = true;
+			rider.transform.position = new Vector3(0, 1, 0);
+			MovingPlatformBehavior lift = Platform("Lift", 10, 0, 0, 2);
+			lift.loops.value = 1;
+			StandIn.Step();
+
+			StandIn.RunSeconds(1f);
+			Assert.InRange(deck.position.x, 1.9f, 2.1f);
+			Assert.Equal(deck.position.x, rider.transform.position.x, 3);
+			StandIn.RunSeconds(1.3f);
+			Assert.Equal(4f, deck.position.x, 3);
+			StandIn.RunSeconds(1.2f);
+			Assert.InRange(deck.position.x, 1.8f, 2.2f);
+
+			PauseMovingPlatformAction hold = Do<PauseMovingPlatformAction>("Ferry", a => { a.pause.value = true; a.revertOnStop = true; }, rider);
+			float held = deck.position.x;
+			StandIn.RunSeconds(1f);
+			Assert.Equal(held, deck.position.x, 3);
+			hold.Stop();
+			StandIn.RunSeconds(0.5f);
+			Assert.InRange(deck.position.x, held - 1.1f, held - 0.9f);
+			Assert.Equal(deck.position.x, rider.transform.position.x, 3);
+
+			StandIn.RunSeconds(6f);
+			Assert.False(lift.IsRunning);
+			Assert.Equal(2f, lift.GetComponentInParent<StateMachine>().transform.position.x, 3);
+		}
 	}
 }
