@@ -33,6 +33,8 @@ namespace EldeVia.Example
 			AddService<EldeVia.Audio.AudioService>(root);
 			AddService<EldeVia.RPG.Combat.CombatService>(root);
 			AddService<EldeVia.RPG.Abilities.AbilityService>(root);
+			AddService<EldeVia.RPG.Dialogues.DialogueService>(root);
+			AddService<EldeVia.RPG.Interactions.InteractionService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{

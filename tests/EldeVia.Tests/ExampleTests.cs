@@ -28,6 +28,8 @@ namespace EldeVia.Tests
 			Assert.Contains("EldeVia.Audio.AudioService", output.ToString());
 			Assert.Contains("EldeVia.RPG.Combat.CombatService", output.ToString());
 			Assert.Contains("EldeVia.RPG.Abilities.AbilityService", output.ToString());
+			Assert.Contains("EldeVia.RPG.Dialogues.DialogueService", output.ToString());
+			Assert.Contains("EldeVia.RPG.Interactions.InteractionService", output.ToString());
 		}
 	}
 }
