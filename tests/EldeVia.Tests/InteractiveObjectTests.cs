@@ -29,13 +29,13 @@ namespace EldeVia.Tests
 			return hero;
 		}
 
-		/// <summary>An object whose state machine runs the behaviour, on itself, from its first frame.</summary>
+		/// <summary>An object whose state machine runs the behaviour, on itself (by name), from its first frame.</summary>
 		internal static T Behave<T>(string name, Vector3 at) where T : CATAction
 		{
 			StateMachine machine = ValueTests.Machine(name, "Idle");
 			machine.transform.position = at;
 			T behaviour = Scene.Child<T>(Scene.Child<State>(machine.gameObject, "Idle").gameObject, typeof(T).Name);
-			typeof(T).GetField("target").SetValue(behaviour, new CATarget(CATargetType.Owner));
+			typeof(T).GetField("target").SetValue(behaviour, new CATarget(CATargetType.Named, name));
 			return behaviour;
 		}
 
@@ -74,7 +74,6 @@ namespace EldeVia.Tests
 		{
 			InventoryManager hero = StartWithHero();
 			DoorBehavior door = Behave<DoorBehavior>("Cellar door", Vector3.zero);
-			door.target = new CATarget(CATargetType.Named, "Cellar door");
 			door.isLocked.value = true;
 			door.requiredKeyName.value = "Brass Key";
 			door.destroyKeyOnUse.value = true;
@@ -164,7 +163,6 @@ namespace EldeVia.Tests
 		{
 			InventoryManager hero = StartWithHero();
 			ChestBehavior chest = Behave<ChestBehavior>("Strongbox", Vector3.zero);
-			chest.target = new CATarget(CATargetType.Named, "Strongbox");
 			chest.isLocked.value = true;
 			chest.requiredKeyName.value = "Brass Key";
 			TrapBehavior dart = Scene.Child<TrapBehavior>(chest.gameObject, "Dart");
@@ -218,7 +216,6 @@ namespace EldeVia.Tests
 			Scene.Start(typeof(EldeVia.Name.NameService), typeof(InteractionService));
 			Behave<DoorBehavior>("Gate", Vector3.zero).closedColliderTarget = new CATarget(CATargetType.None);
 			SwitchBehavior lever = Behave<SwitchBehavior>("Lever", Vector3.zero);
-			lever.target = new CATarget(CATargetType.Named, "Lever");
 			lever.notificationTarget = new CATarget(CATargetType.Named, "Gate");
 			DialogueTests.Say(lever.gameObject, "clunk");
 			DialogueTests.Say(lever.gameObject, "clink", CATActionType.Stop);
