@@ -35,6 +35,9 @@ namespace EldeVia.Example
 			AddService<EldeVia.RPG.Abilities.AbilityService>(root);
 			AddService<EldeVia.RPG.Dialogues.DialogueService>(root);
 			AddService<EldeVia.RPG.Interactions.InteractionService>(root);
+			AddService<EldeVia.RPG.Inventory.InventoryService>(root);
+			AddService<EldeVia.RPG.Progression.ProgressionService>(root);
+			AddService<EldeVia.RPG.Factions.FactionService>(root);
 
 			if (!StandIn.RunUntil(() => conductor.Started, 60))
 			{

@@ -96,12 +96,6 @@ namespace UnityEngine.EventSystems
 
 		public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
 
-		/// <summary>Whether the mouse is over an active Graphic that blocks raycasts.</summary>
-		public bool IsPointerOverGameObject()
-		{
-			return RaycastAll(Input.mousePosition) != null;
-		}
-
 		void Update()
 		{
 			Vector2 position = Input.mousePosition;
@@ -174,6 +168,9 @@ namespace UnityEngine.EventSystems
 						call(c as T);
 			return target;
 		}
+
+		/// <summary>Whether a Graphic (as events find it) is under the mouse.</summary>
+		public bool IsPointerOverGameObject() { return RaycastAll(Input.mousePosition) != null; }
 
 		static GameObject RaycastAll(Vector2 position)
 		{

@@ -290,7 +290,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// 3D physics queries against the colliders of active objects (enabled ones only): rays meet boxes (not
+	/// 3D physics queries against the colliders of active objects (enabled ones only): rays meet their shapes (not
 	/// from inside), the nearest hit first. Layers are picked by a mask (bit n for layer n);
 	/// without one, rays skip the Ignore Raycast layer (2). Trigger colliders are met (Unity's
 	/// default).
@@ -571,11 +571,14 @@ namespace UnityEngine
 			return n;
 		}
 
-		/// <summary>The colliders on the layers of layerMask touching or inside the circle.</summary>
-		public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = Physics.DefaultRaycastLayers)
+		/// <summary>The colliders touching or inside the circle.</summary>
+		public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = Physics.AllLayers)
 		{
+			List<Collider2D> found = new List<Collider2D>();
 			Vector3 p = new Vector3(point.x, point.y, 0f);
-			return Candidates(layerMask).FindAll(c => (c.ClosestPointOnShape(p) - p).sqrMagnitude <= radius * radius).ToArray();
+			foreach (Collider2D c in Candidates(layerMask))
+				if ((c.ClosestPointOnShape(p) - p).sqrMagnitude <= radius * radius) found.Add(c);
+			return found.ToArray();
 		}
 
 		/// <summary>The nearest collider the ray meets (collider null when none).</summary>

@@ -30,6 +30,9 @@ namespace EldeVia.Tests
 			Assert.Contains("EldeVia.RPG.Abilities.AbilityService", output.ToString());
 			Assert.Contains("EldeVia.RPG.Dialogues.DialogueService", output.ToString());
 			Assert.Contains("EldeVia.RPG.Interactions.InteractionService", output.ToString());
+			Assert.Contains("EldeVia.RPG.Inventory.InventoryService", output.ToString());
+			Assert.Contains("EldeVia.RPG.Progression.ProgressionService", output.ToString());
+			Assert.Contains("EldeVia.RPG.Factions.FactionService", output.ToString());
 		}
 	}
 }

@@ -2,11 +2,13 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
+using EldeVia.Audio;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using EldeVia.Name;
 using EldeVia.Storage;
 using EldeVia.RPG.Inventory;
+using EldeVia.RPG.Interactions;
 using Xunit;
 
 namespace EldeVia.Tests
@@ -49,26 +51,32 @@ namespace EldeVia.Tests
 			return slot;
 		}
 
-		/// <summary>The Conductor with storage, names and an inventory service that lists the items made after the start.</summary>
+		/// <summary>The Conductor with storage, names and an inventory service that lists the items, set before it starts.</summary>
 		internal static InventoryItem[] Start(System.Func<InventoryItem[]> items, params System.Type[] more)
 		{
 			List<System.Type> services = new List<System.Type> { typeof(NameService), typeof(LocalStorageService), typeof(InventoryService) };
 			services.AddRange(more);
-			Conductor conductor = Scene.Start(services.ToArray());
+			Conductor conductor = Scene.NewConductor();
+			foreach (System.Type type in services)
+			{
+				GameObject child = new GameObject(type.Name);
+				child.transform.SetParent(conductor.transform, false);
+				child.AddComponent(type);
+			}
 			InventoryItem[] made = items();
 			conductor.GetComponentInChildren<InventoryService>().availableItems.AddRange(made);
+			Assert.True(StandIn.RunUntil(() => conductor.Started, 10));
 			return made;
 		}
 
-		/// <summary>A restart: everything is gone but the saved files, and the Conductor starts again.</summary>
-		internal static InventoryItem[] Restart(System.Func<InventoryItem[]> items, params System.Type[] more)
+		/// <summary>A restart: everything is gone but the saved files, and the game starts again.</summary>
+		internal static void Restart(System.Action start)
 		{
 			string kept = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N"));
 			Copy(StandIn.DataPath, kept);
-			InventoryItem[] made = Start(items, more);
+			start();
 			Copy(kept, StandIn.DataPath);
 			System.IO.Directory.Delete(kept, true);
-			return made;
 		}
 
 		static void Copy(string from, string to)
@@ -79,6 +87,15 @@ namespace EldeVia.Tests
 				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
 				System.IO.File.Copy(file, target);
 			}
+		}
+
+		/// <summary>Whether the audio service plays the clip now.</summary>
+		internal static bool Playing(AudioClip clip)
+		{
+			foreach (AudioSource source in Conductor.GetConductor().GetComponentInChildren<AudioService>().GetComponentsInChildren<AudioSource>())
+				if (source.clip == clip && source.isPlaying)
+					return true;
+			return false;
 		}
 
 		internal static void Run(CATAction action, GameObject owner)
@@ -216,7 +233,7 @@ namespace EldeVia.Tests
 			Run(Give("Sword"), hero.gameObject);
 			StandIn.RunSeconds(1f);
 
-			Restart(SwordAndPotion);
+			Restart(() => Start(SwordAndPotion));
 			hero = Character("Hero");
 			Text label = new GameObject("Potions").AddComponent<Text>();
 			UIItemCountDataBind count = label.gameObject.AddComponent<UIItemCountDataBind>();
@@ -353,10 +370,11 @@ namespace EldeVia.Tests
 			[Fact]
 		public void ADroppedItemLiesOnTheGroundUntilSomeonePicksItUp()
 		{
-			InventoryItem[] items = Start(() => new[] { Item("Sword", InventoryItemType.Weapon) });
+			InventoryItem[] items = Start(() => new[] { Item("Sword", InventoryItemType.Weapon) }, typeof(AudioService));
 			InventoryService service = Conductor.GetConductor().GetComponentInChildren<InventoryService>();
 			service.defaultPlacedItemPrefab = StandIn.NewPrefab("Pickup");
-			service.defaultPlacedItemPrefab.AddComponent<PlacedItem>();
+			AudioClip clink = AudioClip.Create("Clink", 44100, 1, 44100, false);
+			service.defaultPlacedItemPrefab.AddComponent<PlacedItem>().pickupSound.value = clink;
 			Assert.Same(items[0], service.GetItem(new EldeVia.AssetBundles.BundledItemReference { assetName = "Sword" }).result);
 			InventoryManager hero = Character("Hero");
 			InventoryManager squire = Character("Squire");
@@ -385,6 +403,68 @@ namespace EldeVia.Tests
 			Run(pickUp, squire.gameObject);
 			Assert.Equal("Sword", squire.GetSlotByName("Hand").Item.name);
 			Assert.Equal(new[] { "Squire" }, pickedUpBy);
+			Assert.True(Playing(clink));
+		}
+			static CATContext Click(Component clicked, Component player)
+		{
+			return new CATContext(clicked.gameObject, new List<GameObject> { player.gameObject });
+		}
+
+		[Fact]
+		public void APickupInteractionMovesThePlacedItemIntoThePlayersInventory()
+		{
+			InventoryItem[] items = Start(() => new[] { Item("Sword", InventoryItemType.Weapon) });
+			InventoryManager player = Character("Player");
+			PlacedItem placed = new GameObject("Sword on the ground").AddComponent<PlacedItem>();
+			placed.item = items[0];
+			InteractionManager interactions = placed.gameObject.AddComponent<InteractionManager>();
+			PickupItemInteraction pickup = Scene.Child<PickupItemInteraction>(placed.gameObject, "Pick up");
+			pickup.target = new CATarget(CATargetType.Owner);
+			pickup.interactor = new CATarget(CATargetType.Targeted);
+			StandIn.Step();
+			List<string> pickedUpBy = new List<string>();
+			placed.Subscribe("OnPickedUp", evt => pickedUpBy.Add(((GameObject)evt.data).name));
+
+			interactions.Interact(Click(placed, player), null);
+			StandIn.RunFrames(3);
+			Assert.Equal("Sword", player.GetSlotByName("Hand").Item.name);
+			Assert.True(placed == null);
+			Assert.Equal(new[] { "Player" }, pickedUpBy);
+		}
+
+		/// <summary>A storage action on the owner, the chest and the sword, all three CATargets.</summary>
+		static T SwordAndChest<T>(string name) where T : CATAction
+		{
+			T action = new GameObject(name).AddComponent<T>();
+			typeof(T).GetField("target").SetValue(action, new CATarget(CATargetType.Owner));
+			typeof(T).GetField("storage").SetValue(action, new CATarget(CATargetType.Named, "Chest"));
+			typeof(T).GetField("item").SetValue(action, new CATarget(CATargetType.Named, "Sword"));
+			return action;
+		}
+
+		[Fact]
+		public void AStorageOpensItsWindowAndItemsMoveInAndOut()
+		{
+			Start(() => new[] { Item("Sword", InventoryItemType.Weapon) });
+			InventoryManager player = Character("Player");
+			InventoryManager chest = Character("Chest");
+			InteractionManager interactions = chest.gameObject.AddComponent<InteractionManager>();
+			StorageInteraction storage = Scene.Child<StorageInteraction>(chest.gameObject, "Storage");
+			storage.target = new CATarget(CATargetType.Owner);
+			storage.windowPrefab.value = StandIn.NewPrefab("Chest window");
+			StandIn.Step();
+			Run(Give("Sword"), player.gameObject);
+
+			interactions.Interact(Click(chest, player), null);
+			StandIn.Step();
+			Assert.NotNull(GameObject.Find("Chest window(Clone)"));
+
+			Run(SwordAndChest<AddItemToStorageAction>("Store"), player.gameObject);
+			Assert.False(player.HasItem("Sword"));
+			Assert.True(chest.HasItem("Sword"));
+			Run(SwordAndChest<RemoveItemFromStorageAction>("Take"), player.gameObject);
+			Assert.True(player.HasItem("Sword"));
+			Assert.False(chest.HasItem("Sword"));
 		}
 	}
 }
