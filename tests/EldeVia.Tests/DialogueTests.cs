@@ -17,7 +17,7 @@ namespace EldeVia.Tests
 	{
 		/// <summary>The Conductor with storage, audio, a player named Ada and the dialogue service,
 		/// whose default window shows the line, the speaker's name and the player's name.</summary>
-		internal static DialogueService StartDialogues(bool keepData = false, params System.Type[] services)
+		internal static DialogueService StartDialogues(bool keepData = false, string character = "Ada", params System.Type[] services)
 		{
 			// The lines and the next-line action keep the services they find in statics; a new run of
 			// the game starts with them empty.
@@ -32,7 +32,7 @@ namespace EldeVia.Tests
 			Scene.AddService<AudioService>(conductor);
 			PlayerService player = Scene.AddService<PlayerService>(conductor);
 			player.account.username = "ann";
-			player.character.name = "Ada";
+			player.character.name = character;
 			foreach (System.Type type in services)
 				new GameObject(type.Name).AddComponent(type).transform.SetParent(conductor.transform, false);
 			DialogueService dialogues = Scene.AddService<DialogueService>(conductor);
@@ -321,11 +321,21 @@ namespace EldeVia.Tests
 			Assert.All(watchers, w => Assert.Equal("Seen", w.CurrentStateName));
 
 			StartDialogues(keepData: true);
-			Hermit();
+			hermit = Hermit();
 			watchers = Watchers();
 			StandIn.RunFrames(3);
 			Assert.Equal(new[] { true, true, true, true, false, true }, Answers());
 			Assert.All(watchers, w => Assert.Equal("Seen", w.CurrentStateName));
+
+			// What a later session adds is kept at the dialogue's level too: another character sees it.
+			hermit.ShowDialogue(new CATContext(hermit.gameObject));
+			StandIn.RunFrames(2);
+			hermit.transform.Find("Riddle/Ask/Fire").GetComponent<DialogueResponse>().Select();
+			StandIn.RunSeconds(1f);
+			StartDialogues(keepData: true, character: "Bob");
+			Hermit();
+			StandIn.RunFrames(3);
+			Assert.Equal(new[] { true, true, true, true, true, true }, Answers());
 		}
 
 		[Fact]

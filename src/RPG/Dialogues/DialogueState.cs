@@ -77,6 +77,7 @@ namespace EldeVia.RPG.Dialogues
             state.Add(DIALOGUE_ACTIVATED, dialogueActivated);
             state.Add(LINES_VIEWED, linesViewedState);
             state.Add(RESPONSES_CHOSEN, responsesChosenState);
+            state.Add(STORAGE_LEVEL_KEY, storageLevel);
 
             return state;
         }
@@ -85,6 +86,7 @@ namespace EldeVia.RPG.Dialogues
         {
             dialogueID = (string)state[DIALOGUE_ID_KEY];
             dialogueActivated = (bool)state[DIALOGUE_ACTIVATED];
+            storageLevel = (StorageLevel)System.Enum.Parse(typeof(StorageLevel), state[STORAGE_LEVEL_KEY].ToString());
             
             // Saved lists come back as string arrays; any other shape leaves the current list as
             // it is.
