@@ -121,7 +121,9 @@ namespace EldeVia.Tests
 			DialogueResponse no = Response(question, "No", exits: true);
 			Say(no.gameObject, "refused");
 			Say(no.gameObject, "agreed", CATActionType.Else);
-			Line(greeting, "Thanks", "Thank you!", 1f);
+			Line(greeting, "Thanks", "Thank you!", 1f).overrideCharacterPortrait.value = StandIn.NewPrefab("SageSmiling");
+			sage.characterPortrait.value = StandIn.NewPrefab("SageFace");
+			PortraitInsert slot = new GameObject("Portrait").AddComponent<PortraitInsert>();
 			List<string> events = new List<string>();
 			sage.Subscribe("OnDialogueShown", e => events.Add("shown " + ((Dialogue)e.data).name));
 			sage.Subscribe("OnDialogueHidden", e => events.Add("hidden " + ((Dialogue)e.data).name));
@@ -139,6 +141,7 @@ namespace EldeVia.Tests
 			Assert.Equal("hello", Said());
 			Assert.Same(greeting, service.ActiveDialogue);
 			Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying && s.clip == hello.voiceover);
+			Assert.True(slot.transform.Find("SageFace").gameObject.activeSelf);
 
 			StandIn.RunSeconds(1.1f);
 			Assert.Equal("Will you help?", Shown("Line"));
@@ -148,6 +151,8 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(2);
 			Assert.Equal("Thank you!", Shown("Line"));
 			Assert.Equal("agreed", Said());
+			Assert.False(slot.transform.Find("SageFace").gameObject.activeSelf);
+			Assert.True(slot.transform.Find("SageSmiling").gameObject.activeSelf);
 
 			StandIn.RunSeconds(1.1f);
 			Assert.True(ended);
