@@ -54,8 +54,6 @@ namespace UnityEngine.AI
 			set { m_Destination = value; m_HasPath = true; }
 		}
 
-		public float remainingDistance { get { return m_HasPath ? (m_Destination - transform.position).magnitude : 0f; } }
-
 		public void ResetPath()
 		{
 			m_HasPath = false;

@@ -48,15 +48,9 @@ namespace UnityEngine
 		public float weight { get { return 1f; } }
 	}
 
+	/// <summary>What a state machine behaviour is told about its state (the project reads none of it).</summary>
 	public struct AnimatorStateInfo
 	{
-		internal string m_Name;
-		internal float m_Time, m_Length;
-		public bool IsName(string name) { return m_Name == name; }
-		public int shortNameHash { get { return Animator.StringToHash(m_Name); } }
-		public float length { get { return m_Length; } }
-		/// <summary>Time in the state divided by its clip's length (0 without a clip).</summary>
-		public float normalizedTime { get { return m_Length > 0f ? m_Time / m_Length : 0f; } }
 	}
 
 	/// <summary>A script on a state of an animator controller: told when the state is entered and left.</summary>
@@ -189,9 +183,8 @@ namespace UnityEngine
 			AnimatorControllerParameter p = m_Controller == null ? null : m_Controller.m_Parameters.Find(x => StringToHash(x.name) == id);
 			return p == null ? null : p.name;
 		}
-		/// <summary>A trigger stays set until ResetTrigger (there are no transitions to use it up).</summary>
+		/// <summary>A trigger stays set (there are no transitions to use it up).</summary>
 		public void SetTrigger(string name) { if (Param(name, true, 0) != null) m_Values[name] = true; }
-		public void ResetTrigger(string name) { if (Param(name, true, 0) != null) m_Values[name] = false; }
 
 		// ------------------------------------------------------------------ states
 
@@ -212,20 +205,10 @@ namespace UnityEngine
 		{
 			m_Entered = true;
 			if (m_State != null)
-			{
-				AnimatorStateInfo left = GetCurrentAnimatorStateInfo(0);
-				foreach (StateMachineBehaviour b in m_State.behaviours) b.OnStateExit(this, left, 0);
-			}
+				foreach (StateMachineBehaviour b in m_State.behaviours) b.OnStateExit(this, new AnimatorStateInfo(), 0);
 			m_State = next;
 			m_StateTime = next.clip != null ? normalizedTime * next.clip.length : 0f;
-			AnimatorStateInfo info = GetCurrentAnimatorStateInfo(0);
-			foreach (StateMachineBehaviour b in next.behaviours) b.OnStateEnter(this, info, 0);
-		}
-
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-		{
-			if (m_State == null) return new AnimatorStateInfo();
-			return new AnimatorStateInfo { m_Name = m_State.name, m_Time = m_StateTime, m_Length = m_State.clip != null ? m_State.clip.length : 0f };
+			foreach (StateMachineBehaviour b in next.behaviours) b.OnStateEnter(this, new AnimatorStateInfo(), 0);
 		}
 
 		/// <summary>The current state's clip (none before the first update, or for a state without one).</summary>

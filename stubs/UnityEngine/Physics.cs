@@ -152,8 +152,8 @@ namespace UnityEngine
 
 	/// <summary>
 	/// A capsule standing along the local Y axis that moves only by Move: the move is made, then the
-	/// capsule is pushed out of the solid colliders it ends in. isGrounded tells whether that push
-	/// went upwards; velocity is the last move over its frame's time.
+	/// capsule is pushed out of the solid colliders it ends in; velocity is the last move over its
+	/// frame's time.
 	/// </summary>
 	public class CharacterController : Collider
 	{
@@ -161,7 +161,6 @@ namespace UnityEngine
 		public float radius { get; set; } = 0.5f;
 		public float height { get; set; } = 2f;
 
-		public bool isGrounded { get; private set; }
 		public Vector3 velocity { get; private set; }
 
 		public void Move(Vector3 motion)
@@ -169,8 +168,7 @@ namespace UnityEngine
 			Transform t = m_GameObject.m_Transform;
 			Vector3 start = t.position;
 			t.position = start + motion;
-			Vector3 push = PhysicsWorld.PushOut<Collider>(m_GameObject, c => c.WorldBounds(), c => !c.isTrigger, false);
-			isGrounded = push.y > 0f;
+			PhysicsWorld.PushOut<Collider>(m_GameObject, c => c.WorldBounds(), c => !c.isTrigger, false);
 			velocity = Time.deltaTime > 0f ? (t.position - start) / Time.deltaTime : Vector3.zero;
 		}
 

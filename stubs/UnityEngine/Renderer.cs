@@ -16,7 +16,6 @@ namespace UnityEngine
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 		public int sortingOrder { get; set; }
-		public string sortingLayerName { get; set; } = "Default";
 
 		public bool isVisible
 		{
@@ -58,8 +57,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
-		public bool flipX { get; set; }
-		public bool flipY { get; set; }
 	}
 }
 
@@ -69,6 +66,5 @@ namespace UnityEngine.Rendering
 	public class SortingGroup : Behaviour
 	{
 		public int sortingOrder { get; set; }
-		public string sortingLayerName { get; set; } = "Default";
 	}
 }
