@@ -307,14 +307,8 @@ namespace EldeVia.CAT.Values
 				return (value as ICATValue<T>).GetValue(context);
 			}
 
-			// object value
-			if(value is CATValue<object>)
-			{
-				return (T)value.GetGenericValue(context);
-			}
-			
-			// an untyped value reads anything as it is
-			if(typeof(T) == typeof(object))
+			// object value, or an untyped value that reads anything as it is
+			if(value is CATValue<object> || typeof(T) == typeof(object))
 			{
 				return (T)value.GetGenericValue(context);
 			}
