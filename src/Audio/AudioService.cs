@@ -21,7 +21,6 @@ namespace EldeVia.Audio
 		private List<AudioSource> sources = new List<AudioSource>();
 		private AudioSource music;
 		private bool mute;
-		private float musicVolume = 1f;
 
 		public bool Mute {
 			get { return mute; }
@@ -35,11 +34,8 @@ namespace EldeVia.Audio
 		}
 
 		public float MusicVolume {
-			get { return musicVolume; }
-			set {
-				musicVolume = value;
-				music.volume = value;
-			}
+			get { return music.volume; }
+			set { music.volume = value; }
 		}
 
 		public void Initialize(Conductor conductor)
@@ -52,7 +48,6 @@ namespace EldeVia.Audio
 			}
 			music = NewSource("Music");
 			music.loop = true;
-			music.volume = musicVolume;
 		}
 
 		public Deferred Stop()
