@@ -35,12 +35,6 @@ namespace EldeVia.Tests
 			return area;
 		}
 
-		static void Go(StateMachine machine, string state)
-		{
-			machine.ChangeState(state, new CATContext(machine.gameObject));
-			StandIn.RunFrames(10);
-		}
-
 		static void Travel(StateMachine traveler, string state, string areaID, string realmID, string door)
 		{
 			EnterAreaAction enter = NavigationTests.In<EnterAreaAction>(traveler, state);
@@ -106,24 +100,24 @@ namespace EldeVia.Tests
 			Travel(traveler, "Crypt", "crypt", "Underworld", "Crypt door");
 			StandIn.Step();
 
-			Go(traveler, "Town");
+			ConditionTriggerTests.Press(traveler, "Town", 10);
 			Assert.Equal("Town", SceneManager.GetActiveScene().name);
 			Assert.Equal(new Vector3(1, 0, 0), player.transform.position);
 			Assert.Equal(new[] { "Before town", "On town" }, heard);
 
-			Go(traveler, "Forest");
+			ConditionTriggerTests.Press(traveler, "Forest", 10);
 			Assert.Equal("Forest", SceneManager.GetActiveScene().name);
 			Assert.Equal(new Vector3(2, 0, 0), player.transform.position);
 			Assert.Equal("Entered", lamp.CurrentStateName);
-			Go(check, "Ask");
+			ConditionTriggerTests.Press(check, "Ask", 10);
 			Assert.Equal("No", check.CurrentStateName);
 
-			Go(traveler, "Crypt");
+			ConditionTriggerTests.Press(traveler, "Crypt", 10);
 			Assert.Equal("Crypt", SceneManager.GetActiveScene().name);
 			Assert.Equal("Underworld", realms.GetRealmID());
 			Assert.Equal(new Vector3(3, 0, 0), player.transform.position);
 			Assert.Equal("Left", lamp.CurrentStateName);
-			Go(check, "Ask");
+			ConditionTriggerTests.Press(check, "Ask", 10);
 			Assert.Equal("Yes", check.CurrentStateName);
 			Assert.Equal(new[] { "Before town", "On town", "Before forest", "On forest", "Before crypt", "On crypt" }, heard);
 		}

@@ -95,10 +95,10 @@ namespace EldeVia.Tests
 			return room;
 		}
 
-		internal static void Press(StateMachine machine, string state)
+		internal static void Press(StateMachine machine, string state, int frames = 3)
 		{
 			machine.ChangeState(state, new CATContext(machine.gameObject));
-			StandIn.RunFrames(3);
+			StandIn.RunFrames(frames);
 		}
 
 		[Fact]

@@ -36,12 +36,6 @@ namespace EldeVia.Tests
 			return (bool)condition.Check(new CATContext(condition.gameObject), new List<GameObject>()).result;
 		}
 
-		internal static void Go(StateMachine machine, string state)
-		{
-			machine.ChangeState(state, new CATContext(machine.gameObject));
-			StandIn.Step();
-		}
-
 		[Fact]
 		public void PlayPauseStopTimeAndCollidersDriveTheSystemAndTheConditionsAnswer()
 		{
@@ -61,7 +55,7 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(3);
 			Assert.False(Is<ParticleSystemAliveCondition>("Sparks"));
 
-			Go(fire, "Burn");
+			ConditionTriggerTests.Press(fire, "Burn", 1);
 			StandIn.RunSeconds(1f);
 			Assert.True(sparks.collision.enabled);
 			Assert.InRange(sparks.time, 2.9f, 3.1f);
@@ -69,7 +63,7 @@ namespace EldeVia.Tests
 			Assert.True(Is<ParticleCountCondition>("Sparks", c => { c.comparisonType = ComparisonType.InRange; c.count.value = 10; c.range.value = 2; }));
 			Assert.False(Is<ParticleSystemPausedCondition>("Sparks"));
 
-			Go(fire, "Hold");
+			ConditionTriggerTests.Press(fire, "Hold", 1);
 			int held = sparks.particleCount;
 			StandIn.RunSeconds(1f);
 			Assert.False(sparks.collision.enabled);
@@ -77,7 +71,7 @@ namespace EldeVia.Tests
 			Assert.False(Is<ParticleSystemPlayingCondition>("Sparks"));
 			Assert.Equal(held, sparks.particleCount);
 
-			Go(fire, "Out");
+			ConditionTriggerTests.Press(fire, "Out", 1);
 			Assert.False(Is<ParticleSystemPausedCondition>("Sparks") || Is<ParticleSystemEmittingCondition>("Sparks"));
 			Assert.True(Is<ParticleSystemAliveCondition>("Sparks"));
 			StandIn.RunSeconds(6f);
@@ -100,15 +94,15 @@ namespace EldeVia.Tests
 			On<ClearParticleSystemAction>(fx.transform.Find("Wipe").gameObject, "Clear", "Sparks");
 			StandIn.RunFrames(3);
 
-			Go(fx, "Burst");
+			ConditionTriggerTests.Press(fx, "Burst", 1);
 			Assert.Equal(7, sparks.particleCount);
 			Assert.Equal(10, smoke.particleCount);
 			Assert.True(smoke.isPaused);
 
-			Go(fx, "Copy");
+			ConditionTriggerTests.Press(fx, "Copy", 1);
 			Assert.Equal(7, smoke.particleCount);
 
-			Go(fx, "Wipe");
+			ConditionTriggerTests.Press(fx, "Wipe", 1);
 			Assert.Equal(0, sparks.particleCount);
 		}
 	}

@@ -34,12 +34,12 @@ namespace EldeVia.Tests
 			On<SetLightFlareAction>(lit, "Lamp").flare = glare;
 			StandIn.RunFrames(3);
 
-			ParticleTests.Go(show, "Lit");
+			ConditionTriggerTests.Press(show, "Lit", 1);
 			Assert.Equal((25f, 3f, 60f, LightType.Spot), (lamp.range, lamp.intensity, lamp.spotAngle, lamp.type));
 			Assert.Same(stripes, lamp.cookie);
 			Assert.Same(glare, lamp.flare);
 
-			ParticleTests.Go(show, "Dark");
+			ConditionTriggerTests.Press(show, "Dark", 1);
 			Assert.Equal((10f, 1f, 30f, LightType.Point), (lamp.range, lamp.intensity, lamp.spotAngle, lamp.type));
 			Assert.Null(lamp.cookie);
 			Assert.Null(lamp.flare);
@@ -77,7 +77,7 @@ namespace EldeVia.Tests
 			Fade<SetMaterialColorAction>(fade, "Wall", toRed);
 			StandIn.RunFrames(3);
 
-			ParticleTests.Go(show, "Fade");
+			ConditionTriggerTests.Press(show, "Fade", 1);
 			StandIn.RunSeconds(0.5f);
 			foreach (Color c in new[] { lamp.color, sign.color, badge.color, label.color, wall.material.color })
 				Assert.InRange(c.g, 0.4f, 0.6f);
@@ -109,7 +109,7 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(3);
 			Material before = wall.material;
 
-			ParticleTests.Go(show, "Change");
+			ConditionTriggerTests.Press(show, "Change", 1);
 			Assert.Same(moss, wall.material);
 			StandIn.RunSeconds(0.5f);
 			Assert.InRange(floor.material.mainTextureOffset.x, 0.4f, 0.6f);
@@ -118,7 +118,7 @@ namespace EldeVia.Tests
 			Assert.Equal(new Vector2(1f, 0f), floor.material.mainTextureOffset);
 			Assert.Equal(new Vector2(3f, 3f), floor.material.mainTextureScale);
 
-			ParticleTests.Go(show, "Back");
+			ConditionTriggerTests.Press(show, "Back", 1);
 			Assert.Same(before, wall.material);
 			Assert.Equal(new Vector2(1f, 0f), floor.material.mainTextureOffset);
 		}
