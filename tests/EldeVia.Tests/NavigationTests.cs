@@ -42,15 +42,6 @@ namespace EldeVia.Tests
 			return (List<Vector3>)machine.GetComponent<ValueHolder>()[name].GetGenericValue(new CATContext(machine.gameObject));
 		}
 
-		static Animator Animated(GameObject go, string parameter, AnimatorControllerParameterType type)
-		{
-			Animator animator = go.AddComponent<Animator>();
-			RuntimeAnimatorController controller = new RuntimeAnimatorController();
-			controller.AddParameter(parameter, type);
-			animator.runtimeAnimatorController = controller;
-			return animator;
-		}
-
 		/// <summary>
 		/// A square of waypoints A (0,0) B (4,0) C (4,4) and a far D (-10,4): A to C runs through B,
 		/// not through D. Start stands west of A, End east of C.
@@ -93,7 +84,7 @@ namespace EldeVia.Tests
 			List<string> heard = new List<string>();
 			foreach (string evt in new[] { "StartedPathing", "NewWaypointTarget", "NavDirectionChanged2D", "StoppedPathing" })
 				pather.Subscribe(evt, e => heard.Add(e.name + (e.data is AgentDirection2D ? " " + e.data : "")));
-			Animator animator = Animated(walker, "moving", AnimatorControllerParameterType.Bool);
+			Animator animator = AnimationTests.Animated(walker, new string[0], ("moving", AnimatorControllerParameterType.Bool));
 			animator.runtimeAnimatorController.AddParameter("direction", AnimatorControllerParameterType.Int);
 			StateMachine compass = ConditionTriggerTests.Machine("Compass", "Any", "North");
 			StateMachine legs = ConditionTriggerTests.Machine("Legs", "Walk");
@@ -174,7 +165,7 @@ namespace EldeVia.Tests
 			PathingService pathing = Square();
 			GameObject runner = Put("Runner", 0, 0);
 			Put("Flag", 8, 0);
-			Animator animator = Animated(runner, "speed", AnimatorControllerParameterType.Float);
+			Animator animator = AnimationTests.Animated(runner, new string[0], ("speed", AnimatorControllerParameterType.Float));
 			StateMachine coach = ConditionTriggerTests.Machine("Coach", "Run");
 			SetNavigationSpeedAction pace = In<SetNavigationSpeedAction>(coach, "Run");
 			pace.target = new CATarget(CATargetType.Named, "Runner");
@@ -279,7 +270,7 @@ namespace EldeVia.Tests
 			camera.transform.rotation = Quaternion.Euler(90, 0, 0);
 			GameObject player = Put("Player", 0, 0);
 			player.tag = "Player";
-			Animator animator = Animated(player, "walking", AnimatorControllerParameterType.Float);
+			Animator animator = AnimationTests.Animated(player, new string[0], ("walking", AnimatorControllerParameterType.Float));
 			StateMachine controls = ConditionTriggerTests.Machine("Controls", "Play");
 			PathingController click = In<PathingController>(controls, "Play");
 			click.animationTarget = new CATarget(CATargetType.Player);
