@@ -9,6 +9,7 @@ using EldeVia.Storage;
 using System.Xml.Serialization;
 using UnityEngine.Events;
 using EldeVia.RPG.Interactions;
+using EldeVia.RPG.Abilities;
 
 namespace EldeVia.RPG.Dialogues
 {
