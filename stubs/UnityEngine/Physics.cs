@@ -152,8 +152,8 @@ namespace UnityEngine
 
 	/// <summary>
 	/// A capsule standing along the local Y axis that moves only by Move: the move is made, then the
-	/// capsule is pushed out of the solid colliders it ends in. isGrounded tells whether that push
-	/// went upwards; velocity is the last move over its frame's time.
+	/// capsule is pushed out of the solid colliders it ends in; velocity is the last move over its
+	/// frame's time.
 	/// </summary>
 	public class CharacterController : Collider
 	{
@@ -161,7 +161,6 @@ namespace UnityEngine
 		public float radius { get; set; } = 0.5f;
 		public float height { get; set; } = 2f;
 
-		public bool isGrounded { get; private set; }
 		public Vector3 velocity { get; private set; }
 
 		public void Move(Vector3 motion)
@@ -169,8 +168,7 @@ namespace UnityEngine
 			Transform t = m_GameObject.m_Transform;
 			Vector3 start = t.position;
 			t.position = start + motion;
-			Vector3 push = PhysicsWorld.PushOut<Collider>(m_GameObject, c => c.WorldBounds(), c => !c.isTrigger, false);
-			isGrounded = push.y > 0f;
+			PhysicsWorld.PushOut<Collider>(m_GameObject, c => c.WorldBounds(), c => !c.isTrigger, false);
 			velocity = Time.deltaTime > 0f ? (t.position - start) / Time.deltaTime : Vector3.zero;
 		}
 
@@ -198,6 +196,16 @@ namespace UnityEngine
 
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { m_Push.Add(force, mode, mass); }
 		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { m_Spin.Add(torque, mode, mass); }
+
+		/// <summary>A push away from the explosion's centre, fading to nothing at its radius (none beyond).</summary>
+		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius)
+		{
+			Vector3 away = m_GameObject.m_Transform.position - explosionPosition;
+			float distance = away.magnitude;
+			if (explosionRadius > 0f && distance > explosionRadius) return;
+			float falloff = explosionRadius > 0f ? 1f - distance / explosionRadius : 1f;
+			AddForce((distance > 0f ? away / distance : Vector3.up) * (explosionForce * falloff));
+		}
 
 		public void WakeUp() { }
 
@@ -248,18 +256,28 @@ namespace UnityEngine
 		public float gravityScale { get; set; } = 1f;
 		public bool isKinematic { get; set; }
 		public float mass { get; set; } = 1f;
+		/// <summary>A body that is not simulated does not move.</summary>
+		public bool simulated { get; set; } = true;
 
 		PendingChange m_Push, m_Spin;
 
 		public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force) { m_Push.Add(force, (ForceMode)mode, mass); }
 		public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force) { m_Spin.Add(new Vector3(0f, 0f, torque), (ForceMode)mode, mass); }
 
+		/// <summary>The force, and the turn it gives about the body's position when applied at that point.</summary>
+		public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode = ForceMode2D.Force)
+		{
+			Vector2 arm = position - (Vector2)m_GameObject.m_Transform.position;
+			AddForce(force, mode);
+			AddTorque(arm.x * force.y - arm.y * force.x, mode);
+		}
+
 		public void WakeUp() { }
 
 		internal void Integrate(float dt)
 		{
 			Vector3 push = m_Push.Take(dt), spin = m_Spin.Take(dt);
-			if (isKinematic) return;
+			if (isKinematic || !simulated) return;
 			velocity += (Vector2)push + Physics2D.gravity * (gravityScale * dt);
 			angularVelocity += spin.z;
 			Transform t = m_GameObject.m_Transform;

@@ -5,7 +5,6 @@ using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using UnityEngine;
 using UnityEngine.UI;
-using EldeVia.RPG.Inventories;
 using EldeVia.Storage;
 using System.Xml.Serialization;
 using UnityEngine.Events;
