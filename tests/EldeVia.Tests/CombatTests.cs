@@ -3,6 +3,9 @@ using UnityEngine;
 using EldeVia.AI;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
+using EldeVia.CAT.VirtualCurrencies;
+using EldeVia.RPG.Interactions;
+using EldeVia.RPG.Loot;
 using EldeVia.Name;
 using EldeVia.Player;
 using EldeVia.Storage;
@@ -17,7 +20,7 @@ namespace EldeVia.Tests
 	{
 		internal static void Start()
 		{
-			Scene.Start(typeof(NameService), typeof(LocalStorageService), typeof(PlayerService), typeof(PathingService), typeof(CombatService));
+			Scene.Start(typeof(NameService), typeof(LocalStorageService), typeof(PlayerService), typeof(PathingService), typeof(VirtualCurrencyService), typeof(CombatService));
 		}
 
 		/// <summary>The damage stack a designer builds: hit check, block, then armor.</summary>
@@ -122,6 +125,17 @@ namespace EldeVia.Tests
 			CombatManager wolf = Fighter("Wolf", 20, log, armor: 2);
 			wolf.experienceToGrantOnDeath = new IntegerValue(50);
 			wolf.leaveCombatAfter = new FloatValue(1);
+			// Its pelt money is looted by its killer when it dies.
+			wolf.autoLootOnDeath = new BoolValue(true);
+			wolf.gameObject.AddComponent<InteractionManager>();
+			LootInteraction loot = Scene.Child<LootInteraction>(wolf.gameObject, "Loot");
+			loot.target = new CATarget(CATargetType.Owner);
+			loot.minimumRollCount.value = loot.maximumRollCount.value = 1;
+			loot.lootTable.value = new GameObject("Table").AddComponent<WeightedLootTable>();
+			VirtualCurrencyLootItem pelt = Scene.Child<VirtualCurrencyLootItem>(loot.lootTable.value.gameObject, "Pelt money");
+			pelt.weight.value = 1;
+			pelt.currencyName.value = "gold";
+			pelt.minAmount.value = pelt.maxAmount.value = 7;
 			StateMachine watcher = Watcher();
 			DamageAction bite = Attack(hero, "Wolf", 10);
 			StandIn.RunFrames(3);
@@ -148,6 +162,8 @@ namespace EldeVia.Tests
 			Assert.Equal(new[] { "OnHit", "OnLeftCombat", "OnHit", "OnHit", "OnDeath", "OnLeftCombat" }, log);
 			Assert.Equal("Dead", watcher.CurrentStateName);
 			Assert.Equal(50, heroProgress.experience);
+			StandIn.RunFrames(3);
+			Assert.Equal(7, Conductor.GetConductor().GetLocalServiceByInterface<IVirtualCurrencyService>().GetAmount("gold"));
 		}
 
 		[Fact]
