@@ -56,8 +56,7 @@ namespace EldeVia.Tests
 			FuelStat fuel = Scene.Child<FuelStat>(fighter.gameObject, "Mana");
 			fuel.value = mana;
 			fuel.maxValue = new FloatValue(mana);
-			Object.DestroyImmediate(fighter.GetComponent<ValueHolder>());
-			fighter.gameObject.AddComponent<ValueHolder>();
+			fighter.GetComponent<ValueHolder>()["Mana"] = fuel;
 			AbilityManager manager = fighter.gameObject.AddComponent<AbilityManager>();
 			manager.globalCooldown = new FloatValue(1);
 			foreach (string ability in abilities)
