@@ -101,14 +101,7 @@ namespace EldeVia.Tests
 				string e = evt;
 				hero.Subscribe(e, x => log.Add(e));
 			}
-			StateMachine watcher = new GameObject("Watcher").AddComponent<StateMachine>();
-			watcher.InitialState.value = "Calm";
-			TriggeredAction onFail = Scene.Child<TriggeredAction>(Scene.Child<State>(watcher.gameObject, "Calm").gameObject, "On a failed cast");
-			Scene.Child<State>(watcher.gameObject, "Failed");
-			Scene.Child<FailedCastTrigger>(onFail.gameObject, "Failed cast").target = new CATarget(CATargetType.Named, "Hero");
-			ChangeStateAction failed = Scene.Child<ChangeStateAction>(onFail.gameObject, "Go failed");
-			failed.target = new CATarget(CATargetType.Owner);
-			failed.stateName.value = "Failed";
+			StateMachine watcher = QuestTests.Watcher<FailedCastTrigger>(t => t.target = new CATarget(CATargetType.Named, "Hero"));
 			StandIn.RunFrames(3);
 			Ability bolt = hero.GetAbility("Firebolt");
 			Assert.NotNull(bolt);
@@ -135,7 +128,7 @@ namespace EldeVia.Tests
 			StandIn.RunSeconds(0.1f);
 			Assert.Equal(CastFailureType.NoTargets, bolt.LastFailure);
 			Assert.Equal("OnCastFailed", log[log.Count - 1]);
-			Assert.Equal("Failed", watcher.CurrentStateName);
+			Assert.Equal("Seen", watcher.CurrentStateName);
 			Assert.Equal(6f, Mana(hero));
 
 			// One more bolt leaves 2 mana, too little for a third.
@@ -218,14 +211,6 @@ namespace EldeVia.Tests
 			Assert.NotNull(hero.GetAbility("Firebolt"));
 		}
 
-		static ChangeStateAction Send(GameObject parent, string name, string state)
-		{
-			ChangeStateAction send = Scene.Child<ChangeStateAction>(parent, name);
-			send.target = new CATarget(CATargetType.Targeted);
-			send.stateName.value = state;
-			return send;
-		}
-
 		[Fact]
 		public void ATimedEffectGroupPicksItsTargetsAndEndsAfterItsDuration()
 		{
@@ -235,13 +220,10 @@ namespace EldeVia.Tests
 			freeze.durationType = EffectGroupDurationType.Duration;
 			freeze.duration = new FloatValue(2);
 			Scene.Child<SetAbilityTargetsCondition>(freeze.gameObject, "The wolf").target = new CATarget(CATargetType.Named, "Wolf");
-			Send(freeze.gameObject, "Freeze", "Frozen");
-			Send(freeze.gameObject, "Thaw", "Free").actionTypes = CATActionType.Stop;
+			ConditionTriggerTests.Send(freeze.gameObject, "Freeze", CATargetType.Targeted, "Frozen");
+			ConditionTriggerTests.Send(freeze.gameObject, "Thaw", CATargetType.Targeted, "Free").actionTypes = CATActionType.Stop;
 			AbilityManager hero = Caster("Hero", 10, "Frost");
-			StateMachine wolf = new GameObject("Wolf").AddComponent<StateMachine>();
-			wolf.InitialState.value = "Free";
-			Scene.Child<State>(wolf.gameObject, "Free");
-			Scene.Child<State>(wolf.gameObject, "Frozen");
+			StateMachine wolf = ConditionTriggerTests.Machine("Wolf", "Free", "Frozen");
 			StandIn.RunFrames(3);
 
 			hero.Cast(new CATContext(hero.gameObject), hero.GetAbility("Frost"), new List<GameObject>());

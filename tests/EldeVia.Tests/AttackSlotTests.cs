@@ -44,23 +44,14 @@ namespace EldeVia.Tests
 			Assert.False(slots.HasAvailableSlot());
 			Assert.Equal(-1, slots.Reserve(wolves[2]));
 
-			// A watcher goes to "Attack" when the boss has a free slot.
-			StateMachine watcher = new GameObject("Watcher").AddComponent<StateMachine>();
-			watcher.InitialState.value = "Wait";
-			GameObject wait = Scene.Child<State>(watcher.gameObject, "Wait").gameObject;
-			Scene.Child<State>(watcher.gameObject, "Attack");
-			TriggeredAction onFree = Scene.Child<TriggeredAction>(wait, "When a slot is free");
-			HasAvailableAttackSlotTrigger free = Scene.Child<HasAvailableAttackSlotTrigger>(onFree.gameObject, "Free slot");
-			free.target = new CATarget(CATargetType.Named, "Boss");
-			ChangeStateAction attack = Scene.Child<ChangeStateAction>(onFree.gameObject, "Attack");
-			attack.target = new CATarget(CATargetType.Owner);
-			attack.stateName.value = "Attack";
+			// A watcher goes to "Seen" when the boss has a free slot.
+			StateMachine watcher = QuestTests.Watcher<HasAvailableAttackSlotTrigger>(t => t.target = new CATarget(CATargetType.Named, "Boss"));
 			StandIn.RunFrames(3);
 
 			HasAvailableAttackSlotCondition hasSlot = Action<HasAvailableAttackSlotCondition>(wolves[2]);
 			hasSlot.target = new CATarget(CATargetType.Named, "Boss");
 			Assert.False((bool)hasSlot.Check(new CATContext(wolves[2]), new List<GameObject>()).result);
-			Assert.Equal("Wait", watcher.CurrentStateName);
+			Assert.Equal("Waiting", watcher.CurrentStateName);
 
 			ReleaseAttackSlotAction release = Action<ReleaseAttackSlotAction>(wolves[0]);
 			release.attacker = new CATarget(CATargetType.Owner);
@@ -68,7 +59,7 @@ namespace EldeVia.Tests
 			release.Run(new CATContext(wolves[0]));
 			StandIn.RunFrames(3);
 			Assert.True((bool)hasSlot.Check(new CATContext(wolves[2]), new List<GameObject>()).result);
-			Assert.Equal("Attack", watcher.CurrentStateName);
+			Assert.Equal("Seen", watcher.CurrentStateName);
 			Assert.Equal(0, slots.Reserve(wolves[2]));
 		}
 

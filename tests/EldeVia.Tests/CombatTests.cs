@@ -95,13 +95,9 @@ namespace EldeVia.Tests
 		/// <summary>A watcher that goes to "Hurt" when the wolf is hit and to "Dead" when it dies.</summary>
 		static StateMachine Watcher()
 		{
-			StateMachine watcher = new GameObject("Watcher").AddComponent<StateMachine>();
-			watcher.InitialState.value = "Calm";
-			GameObject calm = Scene.Child<State>(watcher.gameObject, "Calm").gameObject;
-			GameObject hurt = Scene.Child<State>(watcher.gameObject, "Hurt").gameObject;
-			Scene.Child<State>(watcher.gameObject, "Dead");
-			When<OnHitTrigger>(calm, "Hurt");
-			When<OnDeathTrigger>(hurt, "Dead");
+			StateMachine watcher = ConditionTriggerTests.Machine("Watcher", "Calm", "Hurt", "Dead");
+			When<OnHitTrigger>(watcher.transform.Find("Calm").gameObject, "Hurt");
+			When<OnDeathTrigger>(watcher.transform.Find("Hurt").gameObject, "Dead");
 			return watcher;
 		}
 
@@ -110,9 +106,7 @@ namespace EldeVia.Tests
 			TriggeredAction on = Scene.Child<TriggeredAction>(state, "On " + typeof(T).Name);
 			T trigger = Scene.Child<T>(on.gameObject, typeof(T).Name);
 			typeof(T).GetField("target").SetValue(trigger, new CATarget(CATargetType.Named, "Wolf"));
-			ChangeStateAction go = Scene.Child<ChangeStateAction>(on.gameObject, "Go " + next);
-			go.target = new CATarget(CATargetType.Owner);
-			go.stateName.value = next;
+			ConditionTriggerTests.Send(on.gameObject, "Go " + next, CATargetType.Owner, next);
 		}
 
 		[Fact]
@@ -181,10 +175,7 @@ namespace EldeVia.Tests
 			Run(Attack(clumsy, "Wolf", 10), clumsy);
 			Run(Attack(hero, "Ghost", 10), hero);
 			DamageAction onKnight = Attack(hero, "Knight", 10);
-			StateMachine missed = new GameObject("Missed").AddComponent<StateMachine>();
-			Scene.Child<State>(missed.gameObject, "No");
-			Scene.Child<State>(missed.gameObject, "Yes");
-			missed.InitialState.value = "No";
+			StateMachine missed = ConditionTriggerTests.Machine("Missed", "No", "Yes");
 			ChangeStateAction elseSay = Scene.Child<ChangeStateAction>(onKnight.gameObject, "Else say yes");
 			elseSay.target = new CATarget(CATargetType.Named, "Missed");
 			elseSay.stateName.value = "Yes";

@@ -25,10 +25,7 @@ namespace EldeVia.Tests
 			archer.transform.position = new Vector3(10, 0, 0);
 			CombatTests.Fighter("Wolf", 20).transform.position = new Vector3(10, 0, 10);
 			CombatTests.Fighter("Wolf", 20).transform.position = new Vector3(20, 0, 10);
-			board = new GameObject("Board").AddComponent<StateMachine>();
-			board.InitialState.value = "Wait";
-			Scene.Child<State>(board.gameObject, "Wait");
-			Scene.Child<State>(board.gameObject, "Hit");
+			board = ConditionTriggerTests.Machine("Board", "Wait", "Hit");
 			ProjectileAction shoot = Scene.Child<ProjectileAction>(archer, "Shoot");
 			shoot.projectileType = type;
 			shoot.movementType = movement;

@@ -77,11 +77,8 @@ namespace EldeVia.Tests
 		/// <summary>A guard at (0,0,0) facing +z, sensing through vision and hearing, attacking at threat 10.</summary>
 		static StateMachine Guard(string name, float turn)
 		{
-			StateMachine guard = new GameObject(name).AddComponent<StateMachine>();
+			StateMachine guard = ConditionTriggerTests.Machine(name, "Idle", "Attack");
 			guard.transform.rotation = Quaternion.Euler(0, turn, 0);
-			guard.InitialState.value = "Idle";
-			Scene.Child<State>(guard.gameObject, "Idle");
-			Scene.Child<State>(guard.gameObject, "Attack");
 			guard.gameObject.AddComponent<ThreatManager>();
 			Member(guard.gameObject, "Guards", -100);
 			ThreatSensingBehavior sense = Scene.Child<ThreatSensingBehavior>(guard.gameObject, "Senses");
