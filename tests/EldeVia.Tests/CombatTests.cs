@@ -76,8 +76,7 @@ namespace EldeVia.Tests
 
 		internal static void Run(CATAction action, Component owner)
 		{
-			action.Run(new CATContext(owner.gameObject));
-			StandIn.RunFrames(3);
+			InventoryTests.Run(action, owner.gameObject);
 		}
 
 		static bool Check(CATCondition condition, Component owner, List<GameObject> found = null)
