@@ -46,7 +46,7 @@ namespace EldeVia.Tests
 			CombatTests.Start();
 			CombatManager hero = CombatTests.Fighter("Hero", 50);
 			CombatManager clumsy = CombatTests.Fighter("Clumsy", 50, accuracy: 0);
-			CombatManager wolf = CombatTests.Fighter("Wolf", 20, block: 0);
+			CombatManager wolf = CombatTests.Fighter("Wolf", 20);
 			wolf.leaveCombatAfter = new FloatValue(1);
 			CombatTextBehavior text = Scene.Child<CombatTextBehavior>(wolf.gameObject, "Combat text");
 			text.target = new CATarget(CATargetType.Owner);
