@@ -97,7 +97,8 @@ namespace EldeVia.Tests
 			return set;
 		}
 
-		static string Said() { return ValueHolder.Globals.ContainsKey("said") ? (string)ValueHolder.Globals["said"].GetGenericValue(null) : null; }
+		/// <summary>What the Say actions last set, or null.</summary>
+		internal static string Said() { return ValueHolder.Globals.ContainsKey("said") ? (string)ValueHolder.Globals["said"].GetGenericValue(null) : null; }
 
 		static string Shown(string widget)
 		{

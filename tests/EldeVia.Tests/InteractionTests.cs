@@ -59,8 +59,6 @@ namespace EldeVia.Tests
 			return interaction;
 		}
 
-		static string Said() { return (string)ValueHolder.Globals["said"].GetGenericValue(null); }
-
 		internal static void Press(string button)
 		{
 			StandIn.SetButton(button, true);
@@ -82,17 +80,17 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(2);
 
 			Press("Interact");
-			Assert.Equal("near lever", Said());
+			Assert.Equal("near lever", DialogueTests.Said());
 
 			hero.transform.position = new Vector3(7f, 0f, 0f);
 			UIConditionTriggerTests.Click(100f, 100f);
 			StandIn.RunFrames(2);
-			Assert.Equal("gate", Said());
+			Assert.Equal("gate", DialogueTests.Said());
 
 			hero.transform.position = new Vector3(20f, 0f, 0f);
 			ValueHolder.Globals["said"].SetGenericValue(null, "nothing");
 			Press("Interact");
-			Assert.Equal("nothing", Said());
+			Assert.Equal("nothing", DialogueTests.Said());
 		}
 
 		[Fact]
@@ -115,14 +113,14 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(2);
 
 			sign.Interact(new CATContext(sign.gameObject), null);
-			Assert.Equal("read", Said());
+			Assert.Equal("read", DialogueTests.Said());
 
 			bool closed = false;
 			merchant.Interact(new CATContext(merchant.gameObject), null).AddCallback((r, a) => { closed = true; return r; });
 			StandIn.RunFrames(3);
 			Transform shown = merchant.transform.Find("Menu(Clone)/List");
 			Assert.Equal(3, shown.GetComponentsInChildren<Transform>().Length - 1);
-			Assert.Equal("read", Said());
+			Assert.Equal("read", DialogueTests.Said());
 
 			HideInteractionSelectionWindowAction hide = Scene.Child<HideInteractionSelectionWindowAction>(merchant.gameObject, "Close");
 			hide.target = new CATarget(CATargetType.Owner);
@@ -132,10 +130,10 @@ namespace EldeVia.Tests
 			Assert.Null(merchant.transform.Find("Menu(Clone)"));
 
 			merchant.Interact(new CATContext(merchant.gameObject), talk);
-			Assert.Equal("chat", Said());
+			Assert.Equal("chat", DialogueTests.Said());
 			shop.Interact(new CATContext(merchant.gameObject));
 			Assert.NotNull(GameObject.Find("ShopWindow(Clone)"));
-			Assert.Equal("shop", Said());
+			Assert.Equal("shop", DialogueTests.Said());
 		}
 
 		static T Act<T>(GameObject on, System.Action<T> set) where T : CATAction
@@ -188,11 +186,11 @@ namespace EldeVia.Tests
 			Assert.Equal("Seen", hasTalk.CurrentStateName);
 			Assert.Equal("Seen", canTalk.CurrentStateName);
 			Act<InteractAction>(director, a => a.interactionType.value = talk);
-			Assert.Equal("chat", Said());
+			Assert.Equal("chat", DialogueTests.Said());
 
 			EnableInteractionAction mute = Act<EnableInteractionAction>(director, a => { a.interactionType.value = use; a.revertOnStop = true; });
 			Act<InteractAction>(director, a => a.interactionType.value = use);
-			Assert.Equal("chat", Said());
+			Assert.Equal("chat", DialogueTests.Said());
 			Act<RemoveInteractionAction>(director, a => a.interactionType.value = talk);
 			Assert.False(has(talk));
 			Assert.False(interactable());
@@ -202,7 +200,7 @@ namespace EldeVia.Tests
 			Scene.Child<InteractableBehavior>(director, "Clickable").target = new CATarget(CATargetType.Named, "Bard");
 			director.GetComponentInChildren<InteractableBehavior>().Run(new CATContext(director));
 			ClickCentre();
-			Assert.Equal("sing", Said());
+			Assert.Equal("sing", DialogueTests.Said());
 		}
 	}
 }

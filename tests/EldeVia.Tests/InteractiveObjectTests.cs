@@ -57,8 +57,6 @@ namespace EldeVia.Tests
 			});
 		}
 
-		static string Said() { return ValueHolder.Globals.ContainsKey("said") ? (string)ValueHolder.Globals["said"].GetGenericValue(null) : null; }
-
 		static T Do<T>(string on, System.Action<T> set, GameObject by) where T : CATAction
 		{
 			T action = Scene.Child<T>(new GameObject(typeof(T).Name), "Do");
@@ -105,14 +103,14 @@ namespace EldeVia.Tests
 			Assert.False(hero.HasItem("Brass Key"));
 			Assert.Equal(new Vector3(0, -5, 0), hero.transform.position);
 			Assert.False(bars.activeSelf);
-			Assert.Equal("creak", Said());
+			Assert.Equal("creak", DialogueTests.Said());
 			Assert.Equal(0, needle.maxTriggerCount.value);
 			Assert.Equal("Seen", opened.CurrentStateName);
 
 			handle.Interact(new CATContext(handle.gameObject, new List<GameObject> { hero.gameObject }), null);
 			StandIn.RunFrames(2);
 			Assert.False(Passes<IsDoorOpenCondition>("Cellar door"));
-			Assert.Equal("slam", Said());
+			Assert.Equal("slam", DialogueTests.Said());
 
 			Do<LockDoorAction>("Cellar door", a => a.locked.value = true, hero.gameObject);
 			Assert.True(Passes<IsDoorLockedCondition>("Cellar door"));
@@ -230,20 +228,20 @@ namespace EldeVia.Tests
 			Do<FlipSwitchAction>("Lever", a => a.switchAction = SwitchActionType.On, hand);
 			Assert.True(Passes<SwitchCondition>("Lever"));
 			Assert.True(Passes<IsDoorOpenCondition>("Gate"));
-			Assert.Equal("clunk", Said());
+			Assert.Equal("clunk", DialogueTests.Said());
 			Assert.Equal("Seen", on.CurrentStateName);
 
 			pull.Interact(new CATContext(handle), null);
 			StandIn.RunFrames(2);
 			Assert.False(Passes<SwitchCondition>("Lever"));
 			Assert.False(Passes<IsDoorOpenCondition>("Gate"));
-			Assert.Equal("clink", Said());
+			Assert.Equal("clink", DialogueTests.Said());
 
 			lever.isMomentary.value = true;
 			Do<FlipSwitchAction>("Lever", a => a.switchAction = SwitchActionType.Toggle, hand);
 			Assert.False(Passes<SwitchCondition>("Lever"));
 			Assert.False(Passes<IsDoorOpenCondition>("Gate"));
-			Assert.Equal("clink", Said());
+			Assert.Equal("clink", DialogueTests.Said());
 		}
 
 		[Fact]
@@ -259,7 +257,7 @@ namespace EldeVia.Tests
 			Scene.Child<FloatValueComponent>(thief, "nimbleness").value = 0.6f;
 			thief.AddComponent<ValueHolder>();
 			StandIn.RunFrames(2);
-			System.Func<string> step = () => { ValueHolder.Globals["said"] = new StringValue((string)null); InteractionTests.Press("Step"); return Said(); };
+			System.Func<string> step = () => { ValueHolder.Globals["said"] = new StringValue((string)null); InteractionTests.Press("Step"); return DialogueTests.Said(); };
 
 			Assert.Equal("fell", step());
 			pit.triggerChance.value = 0f;
@@ -329,13 +327,13 @@ namespace EldeVia.Tests
 			Rigidbody[] planks = Object.FindObjectsOfType<Rigidbody>();
 			Assert.Equal(2, planks.Length);
 			Assert.All(planks, p => Assert.True(p.velocity.magnitude > 0f && (p.transform.position - new Vector3(3, 0, 0)).magnitude < 1f));
-			Assert.Equal("loot", Said());
+			Assert.Equal("loot", DialogueTests.Said());
 
 			ValueHolder.Globals["said"] = new StringValue((string)null);
 			Do<DestroyDestructibleAction>("Barrel", a => { }, hero.gameObject);
 			StandIn.RunFrames(3);
 			Assert.True(barrel == null);
-			Assert.Equal("loot", Said());
+			Assert.Equal("loot", DialogueTests.Said());
 
 			InteractionTests.Press("Kick");
 			StandIn.RunFrames(3);
