@@ -248,9 +248,6 @@ namespace EldeVia.Tests
 			DialogueManager smith = smithy.AddComponent<DialogueManager>();
 			DialogueLine offer = Line(Talk(smith, "Trade"), "Offer", "Need a sword?");
 			Say(Response(offer, "Buy", exits: true).gameObject, "bought");
-			Camera camera = new GameObject("Camera").AddComponent<Camera>();
-			camera.tag = "MainCamera";
-			camera.transform.position = new Vector3(0, 0, -10);
 			StateMachine player = ValueTests.Machine("Player", "Play");
 			GameObject play = Scene.Child<State>(player.gameObject, "Play").gameObject;
 			Scene.Child<DialogueInteractionBehavior>(play, "Talk").target = new CATarget(CATargetType.Named, "Smith");
@@ -261,11 +258,7 @@ namespace EldeVia.Tests
 			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 			StandIn.RunFrames(3);
 
-			StandIn.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
-			StandIn.SetMouseButton(0, true);
-			StandIn.Step();
-			StandIn.SetMouseButton(0, false);
-			StandIn.RunFrames(2);
+			InteractionTests.ClickCentre();
 			Assert.Equal("Need a sword?", Shown("Line"));
 
 			UIConditionTriggerTests.Click(100f, 100f);
