@@ -24,9 +24,7 @@ namespace EldeVia.Tests
 			foreach (System.Type type in new[] { typeof(DialogueLine), typeof(NextDialogueLineAction) })
 				foreach (var field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
 					field.SetValue(null, null);
-			if (keepData)
-				StandIn.Reset(true);
-			Conductor conductor = keepData ? new GameObject("Conductor").AddComponent<Conductor>() : Scene.NewConductor();
+			Conductor conductor = Scene.NewConductor(keepData);
 			Scene.AddService<EldeVia.Name.NameService>(conductor);
 			Scene.AddService<LocalStorageService>(conductor);
 			Scene.AddService<AudioService>(conductor);
