@@ -14,13 +14,11 @@ namespace EldeVia.Tests
 	{
 		/// <summary>The Conductor with names, audio and interactions; the service's "Use" type fires on
 		/// the Interact button or a click on UseButton, for managers within 3 of the player.</summary>
-		internal static InteractionType StartInteractions(params System.Type[] services)
+		internal static InteractionType StartInteractions()
 		{
 			Conductor conductor = Scene.NewConductor();
 			Scene.AddService<NameService>(conductor);
 			Scene.AddService<EldeVia.Audio.AudioService>(conductor);
-			foreach (System.Type type in services)
-				new GameObject(type.Name).AddComponent(type).transform.SetParent(conductor.transform, false);
 			InteractionService service = Scene.AddService<InteractionService>(conductor);
 			InteractionType use = Scene.Child<InteractionType>(service.gameObject, "Use");
 			use.buttonName.value = "Interact";
