@@ -134,16 +134,6 @@ namespace EldeVia.Tests
 			Assert.Equal("shop", DialogueTests.Said());
 		}
 
-		static T Act<T>(GameObject on, System.Action<T> set) where T : CATAction
-		{
-			T action = Scene.Child<T>(on, typeof(T).Name);
-			typeof(T).GetField("target").SetValue(action, new CATarget(CATargetType.Named, "Bard"));
-			set(action);
-			action.Run(new CATContext(on));
-			StandIn.RunFrames(2);
-			return action;
-		}
-
 		/// <summary>The player clicks the middle of the screen, seen by a camera 10 back.</summary>
 		internal static void ClickCentre()
 		{
@@ -178,18 +168,18 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(2);
 			Assert.False(has(talk));
 
-			Act<AddInteractionAction>(director, a => a.interactionValue.value = chatting);
+			InteractiveObjectTests.Do<AddInteractionAction>("Bard", a => a.interactionValue.value = chatting, director);
 			StandIn.RunSeconds(0.6f);
 			Assert.True(has(talk));
 			Assert.Equal("Seen", hasTalk.CurrentStateName);
 			Assert.Equal("Seen", canTalk.CurrentStateName);
-			Act<InteractAction>(director, a => a.interactionType.value = talk);
+			InteractiveObjectTests.Do<InteractAction>("Bard", a => a.interactionType.value = talk, director);
 			Assert.Equal("chat", DialogueTests.Said());
 
-			EnableInteractionAction mute = Act<EnableInteractionAction>(director, a => { a.interactionType.value = use; a.revertOnStop = true; });
-			Act<InteractAction>(director, a => a.interactionType.value = use);
+			EnableInteractionAction mute = InteractiveObjectTests.Do<EnableInteractionAction>("Bard", a => { a.interactionType.value = use; a.revertOnStop = true; }, director);
+			InteractiveObjectTests.Do<InteractAction>("Bard", a => a.interactionType.value = use, director);
 			Assert.Equal("chat", DialogueTests.Said());
-			Act<RemoveInteractionAction>(director, a => a.interactionType.value = talk);
+			InteractiveObjectTests.Do<RemoveInteractionAction>("Bard", a => a.interactionType.value = talk, director);
 			Assert.False(has(talk));
 			Assert.False(interactable());
 			mute.Stop();

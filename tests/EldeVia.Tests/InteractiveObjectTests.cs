@@ -57,7 +57,8 @@ namespace EldeVia.Tests
 			});
 		}
 
-		static T Do<T>(string on, System.Action<T> set, GameObject by) where T : CATAction
+		/// <summary>Runs an action on the named target, as run by the given object, and steps two frames.</summary>
+		internal static T Do<T>(string on, System.Action<T> set, GameObject by) where T : CATAction
 		{
 			T action = Scene.Child<T>(new GameObject(typeof(T).Name), "Do");
 			typeof(T).GetField("target").SetValue(action, new CATarget(CATargetType.Named, on));
