@@ -140,11 +140,8 @@ namespace EldeVia.Tests
 			Camera camera = new GameObject("Camera").AddComponent<Camera>();
 			camera.tag = "MainCamera";
 			camera.transform.position = new Vector3(0, 0, -10);
-			StandIn.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
-			StandIn.SetMouseButton(0, true);
+			UIConditionTriggerTests.Click(Screen.width / 2f, Screen.height / 2f);
 			StandIn.Step();
-			StandIn.SetMouseButton(0, false);
-			StandIn.RunFrames(2);
 		}
 
 		[Fact]
