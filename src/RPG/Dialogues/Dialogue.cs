@@ -27,7 +27,7 @@ namespace EldeVia.RPG.Dialogues {
 		public string dialogueID; // Used to track which dialogue this is, if multiple that are keyed to this character are active, and stored
 
 		/// <summary>
-		/// Stays null when storageLevel is Temporary or no dialogue service is found. Every use
+		/// Stays null when storageLevel is None (temporary) or no dialogue service is found. Every use
 		/// below is null-guarded, so viewed and chosen tracking is silently skipped in that case.
 		/// </summary>
 		private DialogueState currentState;
