@@ -24,9 +24,7 @@ namespace EldeVia.Tests
 			foreach (System.Type type in new[] { typeof(DialogueLine), typeof(NextDialogueLineAction) })
 				foreach (var field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
 					field.SetValue(null, null);
-			if (keepData)
-				StandIn.Reset(true);
-			Conductor conductor = keepData ? new GameObject("Conductor").AddComponent<Conductor>() : Scene.NewConductor();
+			Conductor conductor = Scene.NewConductor(keepData);
 			Scene.AddService<EldeVia.Name.NameService>(conductor);
 			Scene.AddService<LocalStorageService>(conductor);
 			Scene.AddService<AudioService>(conductor);
@@ -97,7 +95,8 @@ namespace EldeVia.Tests
 			return set;
 		}
 
-		static string Said() { return ValueHolder.Globals.ContainsKey("said") ? (string)ValueHolder.Globals["said"].GetGenericValue(null) : null; }
+		/// <summary>What the Say actions last set, or null.</summary>
+		internal static string Said() { return ValueHolder.Globals.ContainsKey("said") ? (string)ValueHolder.Globals["said"].GetGenericValue(null) : null; }
 
 		static string Shown(string widget)
 		{
@@ -247,9 +246,6 @@ namespace EldeVia.Tests
 			DialogueManager smith = smithy.AddComponent<DialogueManager>();
 			DialogueLine offer = Line(Talk(smith, "Trade"), "Offer", "Need a sword?");
 			Say(Response(offer, "Buy", exits: true).gameObject, "bought");
-			Camera camera = new GameObject("Camera").AddComponent<Camera>();
-			camera.tag = "MainCamera";
-			camera.transform.position = new Vector3(0, 0, -10);
 			StateMachine player = ValueTests.Machine("Player", "Play");
 			GameObject play = Scene.Child<State>(player.gameObject, "Play").gameObject;
 			Scene.Child<DialogueInteractionBehavior>(play, "Talk").target = new CATarget(CATargetType.Named, "Smith");
@@ -260,11 +256,7 @@ namespace EldeVia.Tests
 			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 			StandIn.RunFrames(3);
 
-			StandIn.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
-			StandIn.SetMouseButton(0, true);
-			StandIn.Step();
-			StandIn.SetMouseButton(0, false);
-			StandIn.RunFrames(2);
+			InteractionTests.ClickCentre();
 			Assert.Equal("Need a sword?", Shown("Line"));
 
 			UIConditionTriggerTests.Click(100f, 100f);

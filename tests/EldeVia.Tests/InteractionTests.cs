@@ -14,13 +14,11 @@ namespace EldeVia.Tests
 	{
 		/// <summary>The Conductor with names, audio and interactions; the service's "Use" type fires on
 		/// the Interact button or a click on UseButton, for managers within 3 of the player.</summary>
-		internal static InteractionType StartInteractions(params System.Type[] services)
+		internal static InteractionType StartInteractions()
 		{
 			Conductor conductor = Scene.NewConductor();
 			Scene.AddService<NameService>(conductor);
 			Scene.AddService<EldeVia.Audio.AudioService>(conductor);
-			foreach (System.Type type in services)
-				new GameObject(type.Name).AddComponent(type).transform.SetParent(conductor.transform, false);
 			InteractionService service = Scene.AddService<InteractionService>(conductor);
 			InteractionType use = Scene.Child<InteractionType>(service.gameObject, "Use");
 			use.buttonName.value = "Interact";
@@ -59,8 +57,6 @@ namespace EldeVia.Tests
 			return interaction;
 		}
 
-		static string Said() { return (string)ValueHolder.Globals["said"].GetGenericValue(null); }
-
 		internal static void Press(string button)
 		{
 			StandIn.SetButton(button, true);
@@ -82,17 +78,17 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(2);
 
 			Press("Interact");
-			Assert.Equal("near lever", Said());
+			Assert.Equal("near lever", DialogueTests.Said());
 
 			hero.transform.position = new Vector3(7f, 0f, 0f);
 			UIConditionTriggerTests.Click(100f, 100f);
 			StandIn.RunFrames(2);
-			Assert.Equal("gate", Said());
+			Assert.Equal("gate", DialogueTests.Said());
 
 			hero.transform.position = new Vector3(20f, 0f, 0f);
 			ValueHolder.Globals["said"].SetGenericValue(null, "nothing");
 			Press("Interact");
-			Assert.Equal("nothing", Said());
+			Assert.Equal("nothing", DialogueTests.Said());
 		}
 
 		[Fact]
@@ -115,14 +111,14 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(2);
 
 			sign.Interact(new CATContext(sign.gameObject), null);
-			Assert.Equal("read", Said());
+			Assert.Equal("read", DialogueTests.Said());
 
 			bool closed = false;
 			merchant.Interact(new CATContext(merchant.gameObject), null).AddCallback((r, a) => { closed = true; return r; });
 			StandIn.RunFrames(3);
 			Transform shown = merchant.transform.Find("Menu(Clone)/List");
 			Assert.Equal(3, shown.GetComponentsInChildren<Transform>().Length - 1);
-			Assert.Equal("read", Said());
+			Assert.Equal("read", DialogueTests.Said());
 
 			HideInteractionSelectionWindowAction hide = Scene.Child<HideInteractionSelectionWindowAction>(merchant.gameObject, "Close");
 			hide.target = new CATarget(CATargetType.Owner);
@@ -132,20 +128,10 @@ namespace EldeVia.Tests
 			Assert.Null(merchant.transform.Find("Menu(Clone)"));
 
 			merchant.Interact(new CATContext(merchant.gameObject), talk);
-			Assert.Equal("chat", Said());
+			Assert.Equal("chat", DialogueTests.Said());
 			shop.Interact(new CATContext(merchant.gameObject));
 			Assert.NotNull(GameObject.Find("ShopWindow(Clone)"));
-			Assert.Equal("shop", Said());
-		}
-
-		static T Act<T>(GameObject on, System.Action<T> set) where T : CATAction
-		{
-			T action = Scene.Child<T>(on, typeof(T).Name);
-			typeof(T).GetField("target").SetValue(action, new CATarget(CATargetType.Named, "Bard"));
-			set(action);
-			action.Run(new CATContext(on));
-			StandIn.RunFrames(2);
-			return action;
+			Assert.Equal("shop", DialogueTests.Said());
 		}
 
 		/// <summary>The player clicks the middle of the screen, seen by a camera 10 back.</summary>
@@ -154,11 +140,8 @@ namespace EldeVia.Tests
 			Camera camera = new GameObject("Camera").AddComponent<Camera>();
 			camera.tag = "MainCamera";
 			camera.transform.position = new Vector3(0, 0, -10);
-			StandIn.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
-			StandIn.SetMouseButton(0, true);
+			UIConditionTriggerTests.Click(Screen.width / 2f, Screen.height / 2f);
 			StandIn.Step();
-			StandIn.SetMouseButton(0, false);
-			StandIn.RunFrames(2);
 		}
 
 		[Fact]
@@ -182,18 +165,18 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(2);
 			Assert.False(has(talk));
 
-			Act<AddInteractionAction>(director, a => a.interactionValue.value = chatting);
+			InteractiveObjectTests.Do<AddInteractionAction>("Bard", a => a.interactionValue.value = chatting, director);
 			StandIn.RunSeconds(0.6f);
 			Assert.True(has(talk));
 			Assert.Equal("Seen", hasTalk.CurrentStateName);
 			Assert.Equal("Seen", canTalk.CurrentStateName);
-			Act<InteractAction>(director, a => a.interactionType.value = talk);
-			Assert.Equal("chat", Said());
+			InteractiveObjectTests.Do<InteractAction>("Bard", a => a.interactionType.value = talk, director);
+			Assert.Equal("chat", DialogueTests.Said());
 
-			EnableInteractionAction mute = Act<EnableInteractionAction>(director, a => { a.interactionType.value = use; a.revertOnStop = true; });
-			Act<InteractAction>(director, a => a.interactionType.value = use);
-			Assert.Equal("chat", Said());
-			Act<RemoveInteractionAction>(director, a => a.interactionType.value = talk);
+			EnableInteractionAction mute = InteractiveObjectTests.Do<EnableInteractionAction>("Bard", a => { a.interactionType.value = use; a.revertOnStop = true; }, director);
+			InteractiveObjectTests.Do<InteractAction>("Bard", a => a.interactionType.value = use, director);
+			Assert.Equal("chat", DialogueTests.Said());
+			InteractiveObjectTests.Do<RemoveInteractionAction>("Bard", a => a.interactionType.value = talk, director);
 			Assert.False(has(talk));
 			Assert.False(interactable());
 			mute.Stop();
@@ -202,7 +185,7 @@ namespace EldeVia.Tests
 			Scene.Child<InteractableBehavior>(director, "Clickable").target = new CATarget(CATargetType.Named, "Bard");
 			director.GetComponentInChildren<InteractableBehavior>().Run(new CATContext(director));
 			ClickCentre();
-			Assert.Equal("sing", Said());
+			Assert.Equal("sing", DialogueTests.Said());
 		}
 	}
 }
