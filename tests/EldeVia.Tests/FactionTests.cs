@@ -45,11 +45,6 @@ namespace EldeVia.Tests
 			return member;
 		}
 
-		static bool Check(CATCondition condition, FactionManager owner)
-		{
-			return (bool)condition.Check(new CATContext(owner.gameObject), new List<GameObject>()).result;
-		}
-
 		[Fact]
 		public void DispositionsAnswerAndActionsChangeThemUntilReverted()
 		{
@@ -66,12 +61,12 @@ namespace EldeVia.Tests
 			enemy.target = new CATarget(CATargetType.Owner);
 			enemy.enemy = new CATarget(CATargetType.Named, "Bandit");
 			enemy.threshhold.value = -20;
-			Assert.True(Check(enemy, knight));
+			Assert.True(InventoryTests.Check(enemy, knight.gameObject));
 			IsFriendCondition friend = new GameObject("Friend").AddComponent<IsFriendCondition>();
 			friend.target = new CATarget(CATargetType.Owner);
 			friend.friend = new CATarget(CATargetType.Named, "Bandit");
 			friend.threshhold.value = 20;
-			Assert.False(Check(friend, knight));
+			Assert.False(InventoryTests.Check(friend, knight.gameObject));
 			List<string> fired = new List<string>();
 			IsEnemyTrigger enemyTrigger = new GameObject("Enemy trigger").AddComponent<IsEnemyTrigger>();
 			enemyTrigger.target = new CATarget(CATargetType.Owner);
@@ -103,8 +98,8 @@ namespace EldeVia.Tests
 			liked.factionName.value = "Bandits";
 			liked.disposition.value = 30;
 			liked.comparison = ComparisonType.Equal;
-			Assert.True(Check(liked, knight));
-			Assert.True(Check(enemy, knight)); // the condition asks the bandit, whose view has not changed
+			Assert.True(InventoryTests.Check(liked, knight.gameObject));
+			Assert.True(InventoryTests.Check(enemy, knight.gameObject)); // the condition asks the bandit, whose view has not changed
 			truce.Stop();
 			Assert.Equal(-50, knight.GetDisposition("Bandits"));
 

@@ -112,7 +112,7 @@ namespace EldeVia.Tests
 			return give;
 		}
 
-		static bool Check(CATCondition condition, GameObject owner)
+		internal static bool Check(CATCondition condition, GameObject owner)
 		{
 			return (bool)condition.Check(new CATContext(owner), new List<GameObject>()).result;
 		}
