@@ -273,7 +273,8 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(3);
 			Assert.Equal(new[] { true, true, false, false }, fired);
 		}
-			/// <summary>Sets the held string value "status" of the named character.</summary>
+
+		/// <summary>Sets the held string value "status" of the named character.</summary>
 		internal static SetStringValueAction SetStatus(GameObject parent, string character, string status)
 		{
 			SetStringValueAction set = Scene.Child<SetStringValueAction>(parent, "Status " + status);
@@ -367,7 +368,8 @@ namespace EldeVia.Tests
 			Run(remove, hero.gameObject);
 			Assert.Equal("Sword", sword.ItemName);
 		}
-			[Fact]
+
+		[Fact]
 		public void ADroppedItemLiesOnTheGroundUntilSomeonePicksItUp()
 		{
 			InventoryItem[] items = Start(() => new[] { Item("Sword", InventoryItemType.Weapon) }, typeof(AudioService));
@@ -405,7 +407,8 @@ namespace EldeVia.Tests
 			Assert.Equal(new[] { "Squire" }, pickedUpBy);
 			Assert.True(Playing(clink));
 		}
-			static CATContext Click(Component clicked, Component player)
+
+		static CATContext Click(Component clicked, Component player)
 		{
 			return new CATContext(clicked.gameObject, new List<GameObject> { player.gameObject });
 		}

@@ -94,7 +94,8 @@ namespace EldeVia.Tests
 			Assert.Equal(10, Conductor.GetConductor().GetLocalServiceByInterface<IVirtualCurrencyService>().GetAmount("gold"));
 			Assert.Equal(150, progression.experience);
 		}
-			[Fact]
+
+		[Fact]
 		public void ADeadWolfIsLootedOnce()
 		{
 			Conductor conductor = Scene.Start(typeof(NameService), typeof(VirtualCurrencyService));
