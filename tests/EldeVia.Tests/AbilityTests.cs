@@ -8,6 +8,7 @@ using EldeVia.Storage;
 using EldeVia.AssetBundles;
 using EldeVia.RPG.Abilities;
 using EldeVia.RPG.Combat;
+using EldeVia.RPG.Inventory;
 using EldeVia.RPG.Stats;
 using Xunit;
 
@@ -231,6 +232,35 @@ namespace EldeVia.Tests
 			Assert.Equal("Frozen", wolf.CurrentStateName);
 			StandIn.RunSeconds(1.5f);
 			Assert.Equal("Free", wolf.CurrentStateName);
+		}
+
+		[Fact]
+		public void AnAbilityCastWithAnItemThatMissesFiresTheItemsMissedTriggerButADodgeDoesNot()
+		{
+			AbilityService service = Start();
+			Ability slash = Bolt(service, "Slash", 5, 0, 0, 0);
+			slash.useItemInEquipSlotNamed.value = "Hand";
+			slash.GetComponentInChildren<DamageAction>(true).canMiss = new BoolValue(true);
+			AbilityManager hero = Caster("Hero", 10, "Slash");
+			Scene.Child<InventoryItem>(Scene.Child<EquipSlot>(hero.gameObject, "Hand").gameObject, "Sword");
+			hero.gameObject.AddComponent<InventoryManager>();
+			CombatManager ghost = CombatTests.Fighter("Ghost", 20, dodge: 1);
+			ghost.transform.position = new Vector3(3, 0, 0);
+			StateMachine missed = QuestTests.Watcher<AbilityMissedWithItemTrigger>(t => t.target = new CATarget(CATargetType.Named, "Sword"));
+			StandIn.RunFrames(3);
+			CastAbilityAction cast = Cast(hero, "Slash", "Ghost");
+
+			// The hero's sure hit is dodged by the ghost: that is no miss.
+			Run(cast, hero, "Slash");
+			StandIn.RunSeconds(1.5f);
+			Assert.Equal("Waiting", missed.CurrentStateName);
+
+			// With no accuracy the sword misses.
+			hero.transform.Find("Accuracy").GetComponent<BaseStat>().value = new FloatValue(0f);
+			Run(cast, hero, "Slash");
+			StandIn.RunSeconds(1.5f);
+			Assert.Equal("Seen", missed.CurrentStateName);
+			Assert.Equal(20f, CombatTests.Health(ghost));
 		}
 	}
 }

@@ -6,8 +6,8 @@ namespace EldeVia.RPG.Inventory {
     using UnityEngine;
 
     /// <summary>
-    /// Fires only on the "OnAbilityDodged" event of an item, so it reports misses and never hits,
-    /// despite the handler's name.
+    /// Fires on the "OnAbilityMissed" event of an item, so it reports misses, never hits or
+    /// dodges (AbilityDodgedWithItemTrigger reports those).
     /// </summary>
     [CATegory("Trigger/RPG/Inventory")]
     [CATDescription("Fires when an item misses another character when used with an ability.",
@@ -47,7 +47,7 @@ namespace EldeVia.RPG.Inventory {
             target.WithTargets(context, (obj) => {
                 InventoryItem item = obj.GetComponent<InventoryItem>();
                 if (item != null) {
-                    subscriptions.Add(item.Subscribe("OnAbilityDodged", OnHit));
+                    subscriptions.Add(item.Subscribe("OnAbilityMissed", OnHit));
                 }
 
                 InventoryManager mgr = obj.GetComponent<InventoryManager>();
@@ -56,7 +56,7 @@ namespace EldeVia.RPG.Inventory {
                     // begins are not watched.
                     List<InventoryItem> items = mgr.GetItemsByName(itemName.GetValue(context));
                     for (int i = 0, c = items.Count; i < c; i++) {
-                        subscriptions.Add(items[i].Subscribe("OnAbilityDodged", OnHit));
+                        subscriptions.Add(items[i].Subscribe("OnAbilityMissed", OnHit));
                     }
                 }
             });
