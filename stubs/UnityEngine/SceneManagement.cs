@@ -44,8 +44,6 @@ namespace UnityEngine.SceneManagement
 	public static class SceneManager
 	{
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-		public static event Action<Scene> sceneUnloaded;
-		public static event Action<Scene, Scene> activeSceneChanged;
 
 		public static int sceneCount { get { return SceneRegistry.s_Loaded.Count; } }
 
@@ -127,31 +125,9 @@ namespace UnityEngine.SceneManagement
 			}
 		}
 
-		internal static void RaiseUnloaded(Scene s)
-		{
-			Action<Scene> h = sceneUnloaded;
-			if (h == null) return;
-			foreach (Action<Scene> d in h.GetInvocationList())
-			{
-				try { d(s); } catch (Exception e) { Engine.LogException(e, null); }
-			}
-		}
-
-		internal static void RaiseActiveChanged(Scene from, Scene to)
-		{
-			Action<Scene, Scene> h = activeSceneChanged;
-			if (h == null) return;
-			foreach (Action<Scene, Scene> d in h.GetInvocationList())
-			{
-				try { d(from, to); } catch (Exception e) { Engine.LogException(e, null); }
-			}
-		}
-
 		internal static void ClearEvents()
 		{
 			sceneLoaded = null;
-			sceneUnloaded = null;
-			activeSceneChanged = null;
 		}
 	}
 
@@ -353,14 +329,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void SetActive(SceneData d)
-		{
-			if (ReferenceEquals(d, s_Active)) return;
-			SceneData old = s_Active;
-			s_Active = d;
-			SceneManager.RaiseActiveChanged(old == null ? default(Scene) : new Scene(old.handle), new Scene(d.handle));
-		}
-
 		internal static AsyncOperation Enqueue(int buildIndex, LoadSceneMode mode, bool sync)
 		{
 			Operation o = new Operation { op = new AsyncOperation(), load = true, sync = sync, buildIndex = buildIndex, entry = s_Build[buildIndex], mode = mode };
@@ -450,7 +418,7 @@ namespace UnityEngine
 			BuildEntry e = o.entry;
 			SceneData scene = NewScene(e.name, e.path, o.buildIndex);
 			s_Loaded.Add(scene);
-			SetActive(scene);
+			s_Active = scene;
 			SceneManager.RaiseLoaded(new Scene(scene.handle), o.mode);
 			o.op.Complete();
 		}
@@ -471,8 +439,7 @@ namespace UnityEngine
 			d.loaded = false;
 			d.valid = false;
 			s_Loaded.Remove(d);
-			if (ReferenceEquals(s_Active, d) && s_Loaded.Count > 0) SetActive(s_Loaded[0]);
-			SceneManager.RaiseUnloaded(new Scene(d.handle));
+			if (ReferenceEquals(s_Active, d) && s_Loaded.Count > 0) s_Active = s_Loaded[0];
 		}
 
 		internal static void Reset()
