@@ -34,8 +34,8 @@ namespace UnityEngine.AI
 	}
 
 	/// <summary>
-	/// Each frame, while it has a destination and is not stopped, moves its object straight toward it at
-	/// its speed, and stops within stoppingDistance of it.
+	/// Each frame, while it has a destination, moves its object straight toward it at its speed, and
+	/// stops on it.
 	/// </summary>
 	public class NavMeshAgent : Behaviour
 	{
@@ -43,8 +43,6 @@ namespace UnityEngine.AI
 		bool m_HasPath;
 
 		public float speed = 3.5f;
-		public float stoppingDistance;
-		public bool isStopped;
 
 		public Vector3 velocity { get; set; }
 
@@ -62,14 +60,14 @@ namespace UnityEngine.AI
 
 		void Update()
 		{
-			if (!m_HasPath || isStopped || Time.deltaTime <= 0f)
+			if (!m_HasPath || Time.deltaTime <= 0f)
 			{
 				velocity = Vector3.zero;
 				return;
 			}
 			Vector3 to = m_Destination - transform.position;
 			float distance = to.magnitude;
-			if (distance <= stoppingDistance || distance < Vector3.kEpsilon)
+			if (distance < Vector3.kEpsilon)
 			{
 				velocity = Vector3.zero;
 				return;

@@ -45,7 +45,6 @@ namespace UnityEngine
 	{
 		internal AnimationClip m_Clip;
 		public AnimationClip clip { get { return m_Clip; } }
-		public float weight { get { return 1f; } }
 	}
 
 	/// <summary>What a state machine behaviour is told about its state (the project reads none of it).</summary>
@@ -76,11 +75,6 @@ namespace UnityEngine
 
 		internal readonly List<AnimatorControllerParameter> m_Parameters = new List<AnimatorControllerParameter>();
 		internal readonly List<State> m_States = new List<State>();
-
-		public AnimationClip[] animationClips
-		{
-			get { return m_States.FindAll(s => s.clip != null).ConvertAll(s => s.clip).ToArray(); }
-		}
 
 		/// <summary>Host side: adds a parameter.</summary>
 		public AnimatorControllerParameter AddParameter(string name, AnimatorControllerParameterType type)

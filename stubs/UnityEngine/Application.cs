@@ -42,8 +42,6 @@ namespace UnityEngine
 
 		public static RuntimePlatform platform { get { return StandIn.Platform; } }
 
-		public static bool runInBackground { get; set; }
-
 		/// <summary>Records the request (StandIn.QuitRequested) and saves PlayerPrefs; the host decides to stop.</summary>
 		public static void Quit()
 		{
@@ -58,11 +56,5 @@ namespace UnityEngine
 		}
 
 		[Obsolete("Use SceneManager.LoadScene")]
-		public static void LoadLevel(int index) { SceneManager.LoadScene(index, LoadSceneMode.Single); }
-
-		internal static void Reset()
-		{
-			runInBackground = false;
-		}
-	}
+		public static void LoadLevel(int index) { SceneManager.LoadScene(index, LoadSceneMode.Single); }	}
 }

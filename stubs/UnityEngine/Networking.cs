@@ -87,7 +87,7 @@ namespace UnityEngine.Networking
 		{
 			if (m_Disposed) throw new ObjectDisposedException("UnityWebRequest");
 			if (m_Operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its field cannot be altered");
-			m_Operation = new UnityWebRequestAsyncOperation(this);
+			m_Operation = new UnityWebRequestAsyncOperation();
 			m_Cancel = new CancellationTokenSource();
 			Uri uri;
 			if (!Uri.TryCreate(m_Url, UriKind.Absolute, out uri) || (uri.Scheme != "http" && uri.Scheme != "https" && uri.Scheme != "file"))
@@ -207,12 +207,6 @@ namespace UnityEngine.Networking
 	/// <summary>The operation of UnityWebRequest.SendWebRequest: done when the request is.</summary>
 	public class UnityWebRequestAsyncOperation : AsyncOperation
 	{
-		internal UnityWebRequestAsyncOperation(UnityWebRequest request)
-		{
-			webRequest = request;
-		}
-
-		public UnityWebRequest webRequest { get; private set; }
 	}
 
 	/// <summary>What a web request does with the bytes it received.</summary>

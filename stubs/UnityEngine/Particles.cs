@@ -52,7 +52,6 @@ namespace UnityEngine
 		public bool isPaused { get { return m_Paused; } }
 		/// <summary>Playing and still within its duration (or looping).</summary>
 		public bool isEmitting { get { return isPlaying && (loop || m_Time < duration); } }
-		public bool isStopped { get { return !m_Playing && !m_Paused && m_Particles.Count == 0; } }
 
 		/// <summary>Playing, paused, or with particles still alive.</summary>
 		public bool IsAlive() { return m_Playing || m_Paused || m_Particles.Count > 0; }

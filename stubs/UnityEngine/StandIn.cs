@@ -69,7 +69,6 @@ namespace UnityEngine
 			SceneRegistry.Reset();
 			Time.Reset();
 			Input.Reset();
-			Application.Reset();
 			Random.ResetStandIn();
 			if (keepData)
 			{
@@ -172,9 +171,6 @@ namespace UnityEngine
 			if (path == null) throw new ArgumentNullException("path");
 			File.WriteAllText(path, AssetBundle.Write(Path.GetFileName(path), assets, scenes), new System.Text.UTF8Encoding(false));
 		}
-
-		/// <summary>The CRC that UnityWebRequest.GetAssetBundle(url, crc) expects for a bundle file's bytes.</summary>
-		public static uint AssetBundleCrc(byte[] data) { return UnityEngine.Networking.Crc32.Of(data); }
 
 		// ------------------------------------------------------------------ application
 
