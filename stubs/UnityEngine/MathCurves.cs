@@ -125,36 +125,36 @@ namespace UnityEngine
 		{
 			Color c = Color.white;
 			GradientColorKey[] ck = m_ColorKeys;
+			int a, b;
+			float t;
 			if (ck != null && ck.Length > 0)
 			{
-				if (time <= ck[0].time) c = ck[0].color;
-				else if (time >= ck[ck.Length - 1].time) c = ck[ck.Length - 1].color;
-				else
-				{
-					int i = 1;
-					while (i < ck.Length - 1 && ck[i].time < time) i++;
-					float span = ck[i].time - ck[i - 1].time;
-					float t = span <= 0f ? 1f : (time - ck[i - 1].time) / span;
-					c = Color.LerpUnclamped(ck[i - 1].color, ck[i].color, t);
-				}
+				Between(ck.Length, i => ck[i].time, time, out a, out b, out t);
+				c = Color.LerpUnclamped(ck[a].color, ck[b].color, t);
 			}
 			float alpha = 1f;
 			GradientAlphaKey[] ak = m_AlphaKeys;
 			if (ak != null && ak.Length > 0)
 			{
-				if (time <= ak[0].time) alpha = ak[0].alpha;
-				else if (time >= ak[ak.Length - 1].time) alpha = ak[ak.Length - 1].alpha;
-				else
-				{
-					int i = 1;
-					while (i < ak.Length - 1 && ak[i].time < time) i++;
-					float span = ak[i].time - ak[i - 1].time;
-					float t = span <= 0f ? 1f : (time - ak[i - 1].time) / span;
-					alpha = ak[i - 1].alpha + (ak[i].alpha - ak[i - 1].alpha) * t;
-				}
+				Between(ak.Length, i => ak[i].time, time, out a, out b, out t);
+				alpha = ak[a].alpha + (ak[b].alpha - ak[a].alpha) * t;
 			}
 			c.a = alpha;
 			return c;
+		}
+
+		/// <summary>The keys on either side of a time (the first or last key twice outside them) and how
+		/// far between them it lies.</summary>
+		static void Between(int count, Func<int, float> timeOf, float time, out int a, out int b, out float t)
+		{
+			t = 0f;
+			if (time <= timeOf(0)) { a = b = 0; return; }
+			if (time >= timeOf(count - 1)) { a = b = count - 1; return; }
+			b = 1;
+			while (b < count - 1 && timeOf(b) < time) b++;
+			a = b - 1;
+			float span = timeOf(b) - timeOf(a);
+			t = span <= 0f ? 1f : (time - timeOf(a)) / span;
 		}
 	}
 }
