@@ -9,8 +9,6 @@ namespace UnityEngine
 	/// </summary>
 	public class AudioSource : Behaviour
 	{
-		bool m_Playing, m_Paused;
-
 		public AudioClip clip { get; set; }
 		public bool loop { get; set; }
 		public bool mute { get; set; }
@@ -22,31 +20,27 @@ namespace UnityEngine
 		/// <summary>Seconds played of the clip.</summary>
 		public float time { get; set; }
 
-		public bool isPlaying { get { return !m_Paused && m_Playing; } }
+		public bool isPlaying { get; private set; }
 
 		public void Play()
 		{
 			time = 0f;
-			m_Paused = false;
-			m_Playing = clip != null;
+			isPlaying = clip != null;
 		}
 
 		public void Stop()
 		{
-			m_Playing = false;
-			m_Paused = false;
+			isPlaying = false;
 			time = 0f;
 		}
 
-		public void Pause() { m_Paused = true; }
-
 		void Update()
 		{
-			if (m_Paused || !m_Playing || clip == null) return;
+			if (!isPlaying || clip == null) return;
 			time += Time.deltaTime * System.Math.Abs(pitch);
 			if (time < clip.length) return;
 			if (loop && clip.length > 0f) time %= clip.length;
-			else { m_Playing = false; time = 0f; }
+			else { isPlaying = false; time = 0f; }
 		}
 	}
 

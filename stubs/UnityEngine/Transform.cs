@@ -5,12 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum Space
-	{
-		World = 0,
-		Self = 1
-	}
-
 	/// <summary>Place in the hierarchy (parent, children in order) and local/world position, rotation and scale.</summary>
 	public class Transform : Component, IEnumerable
 	{
@@ -216,13 +210,8 @@ namespace UnityEngine
 
 		// ------------------------------------------------------------------ moving
 
-		public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
-
-		public void Rotate(Vector3 axis, float angle, Space relativeTo)
-		{
-			if (relativeTo == Space.Self) localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
-			else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-		}
+		/// <summary>Turns about the axis in local space.</summary>
+		public void Rotate(Vector3 axis, float angle) { localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis); }
 	}
 
 	/// <summary>The Transform of a UI object: its rectangle values are plain fields (no layout is computed).</summary>

@@ -75,7 +75,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	/// <summary>An on/off switch; within a ToggleGroup that does not allow switching off, turning one on turns the others off.</summary>
+	/// <summary>An on/off switch; within a ToggleGroup, turning one on turns the others off, and a click does not turn the one that is on off.</summary>
 	public class Toggle : Selectable, IPointerClickHandler
 	{
 		public class ToggleEvent : UnityEvent<bool>
@@ -122,7 +122,7 @@ namespace UnityEngine.UI
 		{
 			if (!isActiveAndEnabled || !interactable)
 				return;
-			if (m_IsOn && m_Group != null && !m_Group.allowSwitchOff)
+			if (m_IsOn && m_Group != null)
 				return;
 			isOn = !isOn;
 		}
@@ -132,8 +132,6 @@ namespace UnityEngine.UI
 	public class ToggleGroup : Behaviour
 	{
 		internal readonly List<Toggle> m_Toggles = new List<Toggle>();
-
-		public bool allowSwitchOff;
 
 		internal void NotifyToggleOn(Toggle toggle)
 		{
