@@ -213,6 +213,7 @@ namespace EldeVia.Tests
 			Assert.Equal(hero.GetSlotByName("Hand"), sword.Slot);
 			Assert.Equal("OnEquip", sword.CurrentState.name);
 			Assert.NotNull(hero.transform.Find("SwordModel(Clone)"));
+			Assert.False(Check(canEquip, hero.gameObject)); // the hand is taken: only a bag is left
 
 			SlotTypeCondition isHand = new GameObject("Is a hand").AddComponent<SlotTypeCondition>();
 			isHand.slot = new CATarget(CATargetType.Named, "Hand");

@@ -172,6 +172,9 @@ namespace EldeVia.Tests
 			Assert.True(Check(has, player, spark.gameObject));
 			Assert.False(Check(canPurchase, player, fireball.gameObject)); // level 1
 			player.GrantLevels(On(player), 1);
+			fireball.skillPointCost.value = 3;
+			Assert.False(Check(canPurchase, player, fireball.gameObject)); // 2 points left
+			fireball.skillPointCost.value = 2;
 			Assert.True(Check(canPurchase, player, fireball.gameObject));
 			purchase.Run(On(player, fireball.gameObject));
 			StandIn.Step();
