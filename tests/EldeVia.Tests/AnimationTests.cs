@@ -36,27 +36,45 @@ namespace EldeVia.Tests
 			Scene.Start(typeof(NameService));
 			StateMachine hero = ConditionTriggerTests.Machine("Hero", "Idle", "Run", "Rest");
 			Animator animator = Animated(hero.gameObject, new[] { "Stand" }, ("Speed", AnimatorControllerParameterType.Float),
-				("Grounded", AnimatorControllerParameterType.Bool), ("Level", AnimatorControllerParameterType.Int));
+				("Grounded", AnimatorControllerParameterType.Bool), ("Level", AnimatorControllerParameterType.Int),
+				("Jump", AnimatorControllerParameterType.Trigger));
 			GameObject run = hero.transform.Find("Run").gameObject;
 			SetFloatAnimationParamAction speed = Add<SetFloatAnimationParamAction>(run, "Speed up", "Hero", "Speed");
 			speed.value.value = 5f;
 			speed.revertOnStop = true;
 			Add<SetBoolAnimationParamAction>(run, "Land", "Hero", "Grounded").value.value = true;
+			Add<SetIntegerAnimationParamAction>(run, "Level up", "Hero", "Level").value.value = 2;
 			Add<SetIntegerAnimationParamAction>(run, "No such", "Hero", "Missing").value.value = 3;
+			Add<SetTriggerAnimationParamAction>(run, "Leap", "Hero", "Jump");
 
 			StateMachine watcher = ConditionTriggerTests.Machine("Watcher", "Wait", "Moving");
 			TriggeredAction watch = Scene.Child<TriggeredAction>(watcher.transform.Find("Wait").gameObject, "Watch");
 			BoolAnimationParamTrigger landed = Add<BoolAnimationParamTrigger>(watch.gameObject, "Landed", "Hero", "Grounded");
 			landed.comparison.value = true;
 			ConditionTriggerTests.Send(watch.gameObject, "See", CATargetType.Owner, "Moving");
+			StateMachine radar = ConditionTriggerTests.Machine("Radar", "Wait", "Fast");
+			TriggeredAction clock = Scene.Child<TriggeredAction>(radar.transform.Find("Wait").gameObject, "Clock");
+			FloatAnimationParamTrigger speeding = Add<FloatAnimationParamTrigger>(clock.gameObject, "Speeding", "Hero", "Speed");
+			speeding.comparison.value = 4f;
+			speeding.comparisonType = ComparisonType.GreaterThan;
+			ConditionTriggerTests.Send(clock.gameObject, "See", CATargetType.Owner, "Fast");
 			StandIn.RunFrames(3);
 			Assert.Equal("Wait", watcher.CurrentStateName);
+			Assert.Equal("Wait", radar.CurrentStateName);
 
-			hero.ChangeState("Run", new CATContext(hero.gameObject));
-			StandIn.RunFrames(3);
+			using (Recorder log = new Recorder())
+			{
+				hero.ChangeState("Run", new CATContext(hero.gameObject));
+				StandIn.RunFrames(3);
+				// The parameter the Animator lacks is skipped, not set (the Animator would warn).
+				Assert.Empty(log.Lines);
+			}
 			Assert.Equal(5f, animator.GetFloat("Speed"));
 			Assert.True(animator.GetBool("Grounded"));
+			Assert.Equal(2, animator.GetInteger("Level"));
+			Assert.True(animator.GetBool("Jump"));
 			Assert.Equal("Moving", watcher.CurrentStateName);
+			Assert.Equal("Fast", radar.CurrentStateName);
 
 			hero.ChangeState("Rest", new CATContext(hero.gameObject));
 			Assert.Equal(0f, animator.GetFloat("Speed"));

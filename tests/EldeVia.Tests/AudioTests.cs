@@ -93,6 +93,7 @@ namespace EldeVia.Tests
 			SetSoundPitchAction pitch = Scene.Child<SetSoundPitchAction>(fade, "Pitch");
 			pitch.target = new CATarget(CATargetType.Owner);
 			pitch.pitch.value = 2f;
+			pitch.duration.value = 1f;
 			SetGameVolumeAction game = Scene.Child<SetGameVolumeAction>(fade, "Game");
 			game.volume.value = 0.5f;
 			game.duration.value = 1f;
@@ -104,6 +105,7 @@ namespace EldeVia.Tests
 			StandIn.RunSeconds(0.5f);
 			Assert.InRange(source.volume, 0.5f, 0.7f);
 			Assert.InRange(AudioListener.volume, 0.7f, 0.8f);
+			Assert.InRange(source.pitch, 1.4f, 1.6f);
 			StandIn.RunSeconds(0.6f);
 			Assert.Equal(0.2f, source.volume);
 			Assert.Equal(2f, source.pitch);

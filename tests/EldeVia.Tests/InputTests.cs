@@ -101,6 +101,9 @@ namespace EldeVia.Tests
 			right.comparisonType = ComparisonType.GreaterThan;
 			right.comparison.value = 0.5f;
 			Rig.OnTrigger<MouseButtonTrigger>(player, "Play", "click").button.value = 0;
+			MouseButtonTrigger release = Rig.OnTrigger<MouseButtonTrigger>(player, "Play", "release");
+			release.button.value = 0;
+			release.direction.value = PressType.Up;
 			StateMachine keys, mouse;
 			Rig.Asker<KeyboardCondition>("Keys", out keys).key.value = KeyCode.LeftShift;
 			Rig.Asker<MouseButtonCondition>("Mouse", out mouse).mouseButton.value = MouseButton.Right;
@@ -120,6 +123,9 @@ namespace EldeVia.Tests
 				StandIn.SetMouseButton(0, true);
 				StandIn.Step();
 				Assert.Equal(new[] { "space down", "space up", "fire", "right", "click" }, log.Lines);
+				StandIn.SetMouseButton(0, false);
+				StandIn.Step();
+				Assert.Equal("release", log.Lines[log.Lines.Count - 1]);
 			}
 
 			// Held keys and buttons answer the conditions (Down: held, Up: not held).
