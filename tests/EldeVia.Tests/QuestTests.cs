@@ -123,12 +123,22 @@ namespace EldeVia.Tests
 			Assert.True(Passes<IsQuestStageActiveCondition>(c => { c.questName.value = "Rats"; c.stageName.value = "Cellar"; }));
 			Assert.True(Passes<IsQuestStepActiveCondition>(c => { c.questName.value = "Rats"; c.stageName.value = "Cellar"; c.stepName.value = "Kill"; }));
 
+			Assert.False(Passes<IsQuestActiveCondition>(c => c.questName.value = "Wolves"));
+			Assert.False(Passes<IsQuestStageActiveCondition>(c => { c.questName.value = "Rats"; c.stageName.value = "Report"; }));
+			Assert.False(Passes<IsQuestStepCompletedCondition>(c => { c.questName.value = "Rats"; c.stageName.value = "Cellar"; c.stepName.value = "Kill"; }));
+			Assert.False(Passes<IsQuestStageCompletedCondition>(c => { c.questName.value = "Rats"; c.stageName.value = "Cellar"; }));
+
 			// The optional Loot is not needed: Kill done finishes the Cellar and opens the Report.
 			Ring("Kill");
 			Assert.True(Passes<IsQuestStepCompletedCondition>(c => { c.questName.value = "Rats"; c.stageName.value = "Cellar"; c.stepName.value = "Kill"; }));
 			Assert.True(Passes<IsQuestStageCompletedCondition>(c => { c.questName.value = "Rats"; c.stageName.value = "Cellar"; }));
 			Assert.Equal("Active:Report", Status(quests, "Rats"));
 			Assert.Equal(new[] { "Seen", "Seen", "Seen", "Waiting" }, new[] { cellarDone.CurrentStateName, reportActive.CurrentStateName, talkActive.CurrentStateName, ratsDone.CurrentStateName });
+			Assert.False(Passes<IsQuestStepActiveCondition>(c => { c.questName.value = "Rats"; c.stageName.value = "Cellar"; c.stepName.value = "Kill"; }));
+			Assert.False(Passes<IsQuestCompletedCondition>(c => c.questName.value = "Rats"));
+			// An active quest granted again stays where it is.
+			Grant("Rats");
+			Assert.Equal("Active:Report", Status(quests, "Rats"));
 
 			Ring("Talk");
 			Assert.Equal("Complete:-", Status(quests, "Rats"));
