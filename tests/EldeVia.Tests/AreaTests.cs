@@ -104,6 +104,7 @@ namespace EldeVia.Tests
 			Assert.Equal("Town", SceneManager.GetActiveScene().name);
 			Assert.Equal(new Vector3(1, 0, 0), player.transform.position);
 			Assert.Equal(new[] { "Before town", "On town" }, heard);
+			Assert.Equal("Off", lamp.CurrentStateName);
 
 			ConditionTriggerTests.Press(traveler, "Forest", 10);
 			Assert.Equal("Forest", SceneManager.GetActiveScene().name);
