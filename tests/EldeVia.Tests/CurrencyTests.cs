@@ -61,6 +61,7 @@ namespace EldeVia.Tests
 
 			Assert.Equal("Empty", purse.CurrentStateName);
 			Assert.Equal(0, currency.GetAmount("gold"));
+			Assert.Equal(false, canAfford.Check(new CATContext(purse.gameObject), new System.Collections.Generic.List<GameObject>()).result);
 		}
 	}
 }

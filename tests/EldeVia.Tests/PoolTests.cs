@@ -66,6 +66,9 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(3);
 			ObjectPool arrows = pools.GetPool("Arrows");
 			Assert.Equal(2, arrows.pool.Count);
+			HasObjectPoolCondition has = new GameObject("Has arrows").AddComponent<HasObjectPoolCondition>();
+			has.poolName.value = "Arrows";
+			Assert.Equal(true, has.Check(new CATContext(has.gameObject), new System.Collections.Generic.List<GameObject>()).result);
 
 			ConditionTriggerTests.Press(armory, "Fill");
 			Assert.Equal("Drawn", armory.CurrentStateName);

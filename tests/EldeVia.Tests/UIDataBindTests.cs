@@ -52,7 +52,7 @@ namespace EldeVia.Tests
 			Scene.Child<FloatValueComponent>(hero, "health").value = 0.25f;
 			FloatValueComponent volume = Scene.Child<FloatValueComponent>(hero, "volume");
 			volume.value = 0.5f;
-			BoolValueComponent muted = Scene.Child<BoolValueComponent>(hero, "muted");
+			Scene.Child<BoolValueComponent>(hero, "muted").value = true;
 			IntegerValueComponent job = Scene.Child<IntegerValueComponent>(hero, "job");
 			job.value = 1;
 			ValueHolder holder = hero.AddComponent<ValueHolder>();
@@ -77,6 +77,11 @@ namespace EldeVia.Tests
 			UIInputFieldTextDataBind motto = mottoGo.AddComponent<UIInputFieldTextDataBind>();
 			motto.bindTo = new CATarget(CATargetType.Owner);
 			motto.textValue = Owner<LocalizedValue>("motto");
+			UITextDataBind title = Bind<UITextDataBind>(sheet, "Title");
+			title.textValue = Owner<LocalizedValue>("motto");
+			TypeOutDataBindText typing = title.gameObject.AddComponent<TypeOutDataBindText>();
+			typing.duration.value = 0.6f;
+			typing.cursor.value = "_";
 			Bind<UIImageDataBind>(sheet, "Face").spriteValue = Owner<SpriteValue>("face");
 			Bind<UIImageFillAmountDataBind>(sheet, "Health").imageFillAmount = Owner<FloatValue>("health");
 			Bind<UISliderDataBind>(sheet, "Volume").sliderValue = Owner<FloatValue>("volume");
@@ -100,8 +105,15 @@ namespace EldeVia.Tests
 			Assert.Same(face, part("Face").GetComponent<Image>().sprite);
 			Assert.Equal(0.25f, part("Health").GetComponent<Image>().fillAmount);
 			Assert.Equal(0.5f, part("Volume").GetComponent<Slider>().value);
-			Assert.False(part("Muted").GetComponent<Toggle>().isOn);
+			Assert.True(part("Muted").GetComponent<Toggle>().isOn);
 			Assert.Equal(1, part("Job").GetComponent<Dropdown>().value);
+
+			// the typing modifier shows the cursor first, then the text a letter at a time
+			Assert.Equal("_", part("Title").GetComponent<Text>().text);
+			StandIn.RunSeconds(0.25f);
+			Assert.Equal("On_", part("Title").GetComponent<Text>().text);
+			StandIn.RunSeconds(0.5f);
+			Assert.Equal("Onward", part("Title").GetComponent<Text>().text);
 
 			// the held value changes: the text follows
 			gold.SetValue(new CATContext(hero), 7);
@@ -110,13 +122,13 @@ namespace EldeVia.Tests
 
 			// the player moves the slider, ticks the box, types and picks: the held values follow
 			part("Volume").GetComponent<Slider>().value = 0.75f;
-			part("Muted").GetComponent<Toggle>().isOn = true;
+			part("Muted").GetComponent<Toggle>().isOn = false;
 			part("Motto").GetComponent<InputField>().text = "Rest";
 			part("Job").GetComponent<Dropdown>().value = 2;
 			StandIn.Step();
 			CATContext heroContext = new CATContext(hero);
 			Assert.Equal(0.75f, holder["volume"].GetGenericValue(heroContext));
-			Assert.Equal(true, holder["muted"].GetGenericValue(heroContext));
+			Assert.Equal(false, holder["muted"].GetGenericValue(heroContext));
 			Assert.Equal("Rest", holder["motto"].GetGenericValue(heroContext));
 			Assert.Equal(2, holder["job"].GetGenericValue(heroContext));
 		}
