@@ -54,11 +54,14 @@ namespace EldeVia.Tests
 
 			Assert.Equal("Bazaar", Sent("screen_visit")["screen_name"]);
 			Assert.Equal(12, Sent("screen_visit")["coins"]);
+			Assert.Equal("store", Sent("iap_transaction")["transaction_context"]);
 			Assert.Equal(0.99f, Sent("iap_transaction")["price"]);
 			Assert.Equal("gem pack", Sent("iap_transaction")["item_id"]);
 			Assert.Equal("Town", Sent("iap_transaction")["level"]);
 			Assert.Equal("Premium", Sent("item_spent")["currency_type"]);
 			Assert.Equal(2f, Sent("item_spent")["amount"]);
+			Assert.Equal("gem", Sent("item_spent")["item_id"]);
+			Assert.Equal("crafting", Sent("item_spent")["transaction_context"]);
 			Assert.Equal("Short sword", Sent("store_item_click")["item_name"]);
 			Assert.Equal("Premium", Sent("store_opened")["store_type"]);
 			Assert.Equal("basics", Sent("tutorial_complete")["tutorial_id"]);

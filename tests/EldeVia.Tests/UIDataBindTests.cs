@@ -71,6 +71,7 @@ namespace EldeVia.Tests
 			born.dateValue = ValueTests.Named<DateTimeValue>(CATargetType.Global, "born_UI");
 			born.displayType = DateDisplayType.Formatted;
 			born.format.value = "yyyy-MM-dd";
+			born.gameObject.AddComponent<ReplaceCharsDataBindText>().replaceOptions.Add(new ReplaceOptions { oldValue = new StringValue("-"), newValue = new StringValue("/") });
 			GameObject mottoGo = new GameObject("Motto", typeof(RectTransform), typeof(InputField));
 			mottoGo.transform.SetParent(sheet.transform, false);
 			mottoGo.GetComponent<InputField>().textComponent = Scene.Child<Text>(mottoGo, "Text");
@@ -100,7 +101,7 @@ namespace EldeVia.Tests
 			Assert.Equal("hero: ADA", part("Name").GetComponent<Text>().text);
 			Assert.Equal("1200", part("Gold").GetComponent<Text>().text);
 			Assert.Equal(2.25f.ToString("n1"), part("Speed").GetComponent<Text>().text);
-			Assert.Equal("2020-01-02", part("Born").GetComponent<Text>().text);
+			Assert.Equal("2020/01/02", part("Born").GetComponent<Text>().text);
 			Assert.Equal("Onward", part("Motto/Text").GetComponent<Text>().text);
 			Assert.Same(face, part("Face").GetComponent<Image>().sprite);
 			Assert.Equal(0.25f, part("Health").GetComponent<Image>().fillAmount);
