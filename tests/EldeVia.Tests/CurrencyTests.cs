@@ -48,7 +48,7 @@ namespace EldeVia.Tests
 				Scene.Child<State>(purse.gameObject, name);
 			Gold<GrantVirtualCurrencyAction>(earn, 10);
 			Gold<SpendVirtualCurrencyAction>(earn, 4);
-			GoldIs(earn, 6, "Rich");
+			VirtualCurrencyCondition six = GoldIs(earn, 6, "Rich");
 			Gold<SpendVirtualCurrencyAction>(rich, 50);
 			CanAffordCondition canAfford = SceneTests.If<CanAffordCondition>(rich, "Shop", "Broke");
 			canAfford.item = new CATarget(CATargetType.Tagged, "Ware");
@@ -62,6 +62,7 @@ namespace EldeVia.Tests
 			Assert.Equal("Empty", purse.CurrentStateName);
 			Assert.Equal(0, currency.GetAmount("gold"));
 			Assert.Equal(false, canAfford.Check(new CATContext(purse.gameObject), new System.Collections.Generic.List<GameObject>()).result);
+			Assert.Equal(false, six.Check(new CATContext(purse.gameObject), new System.Collections.Generic.List<GameObject>()).result);
 		}
 	}
 }

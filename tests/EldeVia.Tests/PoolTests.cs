@@ -77,6 +77,7 @@ namespace EldeVia.Tests
 			Assert.True(arrow.activeSelf);
 			Assert.Same(armory.transform, arrow.transform.parent);
 			Assert.Equal(5, arrows.pool.Count);
+			Assert.Equal(false, six.Check(new CATContext(armory.gameObject), new System.Collections.Generic.List<GameObject>()).result);
 
 			ConditionTriggerTests.Press(armory, "Put back");
 			Assert.Equal("Gone", armory.CurrentStateName);
