@@ -66,6 +66,9 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(3);
 			ObjectPool arrows = pools.GetPool("Arrows");
 			Assert.Equal(2, arrows.pool.Count);
+			HasObjectPoolCondition has = new GameObject("Has arrows").AddComponent<HasObjectPoolCondition>();
+			has.poolName.value = "Arrows";
+			Assert.Equal(true, has.Check(new CATContext(has.gameObject), new System.Collections.Generic.List<GameObject>()).result);
 
 			ConditionTriggerTests.Press(armory, "Fill");
 			Assert.Equal("Drawn", armory.CurrentStateName);
@@ -74,6 +77,7 @@ namespace EldeVia.Tests
 			Assert.True(arrow.activeSelf);
 			Assert.Same(armory.transform, arrow.transform.parent);
 			Assert.Equal(5, arrows.pool.Count);
+			Assert.Equal(false, six.Check(new CATContext(armory.gameObject), new System.Collections.Generic.List<GameObject>()).result);
 
 			ConditionTriggerTests.Press(armory, "Put back");
 			Assert.Equal("Gone", armory.CurrentStateName);
