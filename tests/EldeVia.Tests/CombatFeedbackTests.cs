@@ -56,6 +56,8 @@ namespace EldeVia.Tests
 			text.damagePrefab.value = Text("Damage", CATargetType.Local, "damage");
 			text.healPrefab.value = Text("Heal", CATargetType.Local, "healing");
 			text.missPrefab.value = Text("Miss");
+			text.blockPrefab.value = Text("Block");
+			text.dodgePrefab.value = Text("Dodge");
 			HealAction heal = Scene.Child<HealAction>(hero.gameObject, "Heal");
 			heal.target = new CATarget(CATargetType.Named, "Wolf");
 			heal.minHealAmount = heal.maxHealAmount = new FloatValue(3);
@@ -69,6 +71,13 @@ namespace EldeVia.Tests
 			Assert.Equal(8f.ToString("n0"), Shown(wolf.transform, "Damage"));
 			Assert.Equal(3f.ToString("n0"), Shown(wolf.transform, "Heal"));
 			Assert.Equal(1, Count(wolf.transform, "Miss"));
+			wolf.transform.Find("Dodge").GetComponent<EldeVia.RPG.Stats.BaseStat>().value = new FloatValue(1);
+			CombatTests.Run(CombatTests.Attack(hero, "Wolf", 8), hero);
+			wolf.transform.Find("Dodge").GetComponent<EldeVia.RPG.Stats.BaseStat>().value = new FloatValue(0f);
+			wolf.transform.Find("Block").GetComponent<EldeVia.RPG.Stats.BaseStat>().value = new FloatValue(1);
+			CombatTests.Run(CombatTests.Attack(hero, "Wolf", 8), hero);
+			StandIn.RunFrames(3);
+			Assert.Equal(new[] { 1, 1 }, new[] { Count(wolf.transform, "Dodge"), Count(wolf.transform, "Block") });
 			Assert.Equal(15f.ToString("n0"), Shown(wolf.transform, "Bar"));
 
 			StandIn.RunSeconds(2.5f);

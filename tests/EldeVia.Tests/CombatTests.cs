@@ -130,6 +130,7 @@ namespace EldeVia.Tests
 			pelt.currencyName.value = "gold";
 			pelt.minAmount.value = pelt.maxAmount.value = 7;
 			StateMachine watcher = Watcher();
+			StateMachine fighting = QuestTests.Watcher<InCombatTrigger>(t => t.target = new CATarget(CATargetType.Named, "Wolf"));
 			DamageAction bite = Attack(hero, "Wolf", 10);
 			StandIn.RunFrames(3);
 
@@ -137,6 +138,8 @@ namespace EldeVia.Tests
 			Assert.Equal(12f, Health(wolf));
 			Assert.Equal(new[] { "OnHit" }, log);
 			Assert.Equal("Hurt", watcher.CurrentStateName);
+			StandIn.RunFrames(2);
+			Assert.Equal("Seen", fighting.CurrentStateName);
 			Assert.True(Check(Asking<InCombatCondition>("Wolf"), hero));
 			List<GameObject> targets = new List<GameObject>();
 			Assert.True(Check(Asking<CombatTargetCondition>("Wolf"), hero, targets));
@@ -169,6 +172,9 @@ namespace EldeVia.Tests
 			CombatManager ghost = Fighter("Ghost", 20, log, dodge: 1);
 			CombatManager knight = Fighter("Knight", 20, log, block: 1);
 			CombatManager wolf = Fighter("Wolf", 20, log);
+			StateMachine sawMiss = QuestTests.Watcher<OnMissTrigger>(t => t.target = new CATarget(CATargetType.Named, "Wolf"));
+			StateMachine sawDodge = QuestTests.Watcher<OnDodgeTrigger>(t => t.target = new CATarget(CATargetType.Named, "Ghost"));
+			StateMachine sawBlock = QuestTests.Watcher<OnBlockTrigger>(t => t.target = new CATarget(CATargetType.Named, "Knight"));
 			StandIn.RunFrames(3);
 
 			Run(Attack(clumsy, "Wolf", 10), clumsy);
@@ -184,6 +190,8 @@ namespace EldeVia.Tests
 			Assert.Equal(new[] { "OnMiss", "OnDodge", "OnBlock" }, log);
 			Assert.Equal(new[] { 20f, 20f, 20f }, new[] { Health(wolf), Health(ghost), Health(knight) });
 			Assert.Equal("Yes", missed.CurrentStateName);
+			StandIn.RunFrames(2);
+			Assert.Equal(new[] { "Seen", "Seen", "Seen" }, new[] { sawMiss.CurrentStateName, sawDodge.CurrentStateName, sawBlock.CurrentStateName });
 			// Without the avoidance rolls the hit lands.
 			onKnight.canBlock = new BoolValue(false);
 			Run(onKnight, hero);
@@ -201,6 +209,7 @@ namespace EldeVia.Tests
 			heal.target = new CATarget(CATargetType.Named, "Wolf");
 			heal.minHealAmount = new FloatValue(5);
 			heal.maxHealAmount = new FloatValue(5);
+			StateMachine sawHeal = QuestTests.Watcher<OnHealTrigger>(t => t.target = new CATarget(CATargetType.Named, "Wolf"));
 			StandIn.RunFrames(3);
 
 			Run(Attack(hero, "Wolf", 12), hero);
@@ -210,6 +219,8 @@ namespace EldeVia.Tests
 			Run(heal, hero);
 			Assert.Equal(20f, Health(wolf));
 			Assert.Equal(new[] { "OnHit", "OnHeal", "OnHeal" }, log);
+			StandIn.RunFrames(2);
+			Assert.Equal("Seen", sawHeal.CurrentStateName);
 
 			SetCombatTargetAction aim = Scene.Child<SetCombatTargetAction>(hero.gameObject, "Aim");
 			aim.target = new CATarget(CATargetType.Owner);
