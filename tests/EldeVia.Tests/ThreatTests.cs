@@ -51,6 +51,20 @@ namespace EldeVia.Tests
 			AddThreatAction roar = On<AddThreatAction>(guard, "Bear", 30);
 			Assert.Equal(30f, guard.TopThreatAmount);
 			Assert.Equal("Bear", Biggest(guard).name);
+			// The guard turns on its biggest threat and lists its threats, highest first.
+			TargetBiggestThreatAction turn = Scene.Child<TargetBiggestThreatAction>(guard.gameObject, "Turn on it");
+			turn.target = new CATarget(CATargetType.Owner);
+			SetCombatTargetAction aim = Scene.Child<SetCombatTargetAction>(turn.gameObject, "Aim");
+			aim.target = new CATarget(CATargetType.Owner);
+			aim.combatTarget = new CATarget(CATargetType.Targeted);
+			CombatTests.Run(turn, guard);
+			Assert.Equal("Bear", ((GameObject)guardFighter.target.GetValue(new CATContext(guard.gameObject))).name);
+			GetThreatListAction list = Scene.Child<GetThreatListAction>(guard.gameObject, "List");
+			list.target = new CATarget(CATargetType.Owner);
+			list.storeIn = new ValueReference(CATargetType.Global) { referenceName = "threats" };
+			ValueHolder.Globals["threats"] = new GameObjectListValue();
+			list.Run(new CATContext(guard.gameObject));
+			Assert.Equal(new[] { "Bear", "Wolf" }, ((List<GameObject>)ValueHolder.Globals["threats"].GetGenericValue(new CATContext(guard.gameObject))).ConvertAll(g => g.name));
 			roar.Stop();
 			Assert.Equal("Wolf", Biggest(guard).name);
 
