@@ -92,7 +92,8 @@ namespace EldeVia.Tests
 		{
 			AbilityService service = Start();
 			Bolt(service, "Firebolt", 6, 4);
-			AbilityManager hero = Caster("Hero", 10, "Firebolt");
+			Bolt(service, "Frostbolt", 1, 1);
+			AbilityManager hero = Caster("Hero", 10, "Firebolt", "Frostbolt");
 			CombatManager wolf = CombatTests.Fighter("Wolf", 20);
 			wolf.transform.position = new Vector3(3, 0, 0);
 			CombatTests.Fighter("Far wolf", 20).transform.position = new Vector3(30, 0, 0);
@@ -120,8 +121,11 @@ namespace EldeVia.Tests
 			Assert.False((bool)bolt.CanCast(new CATContext(hero.gameObject, new List<GameObject> { wolf.gameObject })).result);
 			StandIn.RunSeconds(1.2f);
 			Assert.Equal(new[] { "OnCast", "GlobalCooldownStarted" }, log);
+			CATContext atWolf = new CATContext(hero.gameObject, new List<GameObject> { wolf.gameObject });
+			Assert.False((bool)hero.GetAbility("Frostbolt").CanCast(atWolf).result);
 			StandIn.RunSeconds(1f);
 			Assert.True(casting.called);
+			Assert.True((bool)hero.GetAbility("Frostbolt").CanCast(atWolf).result);
 			Assert.Equal(new[] { "OnCast", "GlobalCooldownStarted", "GlobalCooldownFinished" }, log);
 
 			// Out of range: no targets.
