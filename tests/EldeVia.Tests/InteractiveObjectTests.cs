@@ -387,6 +387,36 @@ namespace EldeVia.Tests
 			Assert.Equal(2, Goblins());
 		}
 
+		[Fact]
+		public void TheSpawnerActionsPauseTriggerAndClearTheSpawnersUnderTheirTarget()
+		{
+			CombatTests.Start();
+			GameObject goblin = CombatTests.Fighter("Goblin", 5).gameObject;
+			StandIn.MakePrefab(goblin);
+			int none = Goblins();
+			SpawnCampBehavior camp = Behave<SpawnCampBehavior>("Camp", new Vector3(5, 0, 0));
+			SpawnerBehavior spawner = Scene.Child<SpawnerBehavior>(camp.gameObject, "Goblins");
+			spawner.entries.Add(new SpawnEntry { weight = new FloatValue(1f), items = new GameObjectListValue(new List<GameObject> { goblin }), position = new CATargetPosition() });
+			spawner.minInterval.value = spawner.maxInterval.value = 1f;
+			spawner.maxSpawned.value = 5;
+			spawner.spawnCount.value = 10;
+			spawner.spawnImmediately.value = true;
+			StandIn.Step();
+			Assert.Equal(none + 1, Goblins());
+
+			PauseSpawnerAction pause = Do<PauseSpawnerAction>("Camp", a => { a.pause.value = true; a.revertOnStop = true; }, camp.gameObject);
+			StandIn.RunSeconds(3f);
+			Assert.Equal(none + 1, Goblins());
+			pause.Stop();
+			StandIn.RunSeconds(0.6f);
+			Assert.Equal(none + 2, Goblins());
+
+			Do<DestroySpawnerSpawnedThingsAction>("Camp", a => { }, camp.gameObject);
+			Assert.Equal(none, Goblins());
+			Do<TriggerSpawnCampAction>("Camp", a => { }, camp.gameObject);
+			Assert.Equal(none + 1, Goblins());
+		}
+
 		static MovingPlatformBehavior Platform(string name, float y, params float[] xs)
 		{
 			MovingPlatformBehavior platform = Behave<MovingPlatformBehavior>(name, new Vector3(0, y, 0));
