@@ -93,6 +93,7 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(2);
 
 			Assert.True(Passes<IsDoorLockedCondition>("Cellar door"));
+			Assert.True(Passes<IsDoorTrappedCondition>("Cellar door"));
 			Assert.False(Passes<CanOpenDoorCondition>("Cellar door", c => c.opener = new CATarget(CATargetType.Named, "Stranger")));
 			Assert.True(Passes<CanOpenDoorCondition>("Cellar door", c => c.opener = new CATarget(CATargetType.Player)));
 			Do<OpenDoorAction>("Cellar door", a => a.doorAction = DoorActionType.Open, stranger);
@@ -117,6 +118,8 @@ namespace EldeVia.Tests
 			Assert.True(Passes<IsDoorLockedCondition>("Cellar door"));
 			Do<OpenDoorAction>("Cellar door", a => a.doorAction = DoorActionType.Toggle, hero.gameObject);
 			Assert.False(Passes<IsDoorOpenCondition>("Cellar door"));
+			needle.armed.value = false;
+			Assert.False(Passes<IsDoorTrappedCondition>("Cellar door"));
 		}
 
 		[Fact]
@@ -188,6 +191,7 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(2);
 
 			Assert.True(Passes<IsChestLockedCondition>("Strongbox"));
+			Assert.True(Passes<IsChestTrappedCondition>("Strongbox"));
 			Assert.False(Passes<CanOpenChestCondition>("Strongbox", c => c.opener = new CATarget(CATargetType.Named, "Stranger")));
 			Do<OpenChestAction>("Strongbox", a => a.chestAction = ChestActionType.Open, stranger);
 			Assert.False(Passes<IsChestOpenCondition>("Strongbox"));
@@ -204,7 +208,11 @@ namespace EldeVia.Tests
 			Assert.False(Passes<IsChestOpenCondition>("Strongbox"));
 			Do<OpenChestAction>("Strongbox", a => a.chestAction = ChestActionType.Open, hero.gameObject);
 			Assert.Equal(1, hero.GetItemCount("Gold coin"));
+			Do<OpenChestAction>("Strongbox", a => a.chestAction = ChestActionType.Close, hero.gameObject);
+			Assert.False(Passes<IsChestOpenCondition>("Strongbox"));
 
+			dart.armed.value = false;
+			Assert.False(Passes<IsChestTrappedCondition>("Strongbox"));
 			Do<LockChestAction>("Strongbox", a => a.locked.value = false, hero.gameObject);
 			Assert.False(Passes<IsChestLockedCondition>("Strongbox"));
 		}

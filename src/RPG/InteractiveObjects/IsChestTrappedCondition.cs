@@ -45,9 +45,8 @@ namespace EldeVia.RPG.InteractiveObjects
 
         protected override Deferred DoCheck(CATContext context, List<UnityEngine.GameObject> newTargets)
         {
-            // The value read per chest is isLocked, so passed counts the chests whose isLocked is
-            // true.
-            List<bool> results = CallOnChests(context, chest => chest.isLocked.GetValue(context));
+            // A chest is trapped while any of its traps is armed.
+            List<bool> results = CallOnChests(context, chest => chest.Traps.Exists(trap => trap.armed.GetValue(context)));
             int count = results.Count;
             int passed = 0;
             for (int i = 0; i < results.Count; i++)

@@ -45,9 +45,8 @@ namespace EldeVia.RPG.InteractiveObjects
 
         protected override Deferred DoCheck(CATContext context, List<UnityEngine.GameObject> newTargets)
         {
-            // The value read per door is isLocked, so passed counts the doors whose isLocked is
-            // true.
-            List<bool> results = CallOnDoors(context, door => door.isLocked.GetValue(context));
+            // A door is trapped while any of its traps is armed.
+            List<bool> results = CallOnDoors(context, door => door.Traps.Exists(trap => trap.armed.GetValue(context)));
             int count = results.Count;
             int passed = 0;
             for (int i = 0; i < results.Count; i++)
