@@ -222,6 +222,7 @@ namespace EldeVia.Tests
 		{
 			Scene.Start(typeof(EldeVia.Name.NameService), typeof(InteractionService));
 			Behave<DoorBehavior>("Gate", Vector3.zero).closedColliderTarget = new CATarget(CATargetType.None);
+			Behave<ChestBehavior>("Coffer", Vector3.zero);
 			SwitchBehavior lever = Behave<SwitchBehavior>("Lever", Vector3.zero);
 			lever.notificationTarget = new CATarget(CATargetType.Named, "Gate");
 			DialogueTests.Say(lever.gameObject, "clunk");
@@ -232,6 +233,8 @@ namespace EldeVia.Tests
 			GameObject hand = new GameObject("Hand");
 			StandIn.RunFrames(2);
 			StateMachine on = Watch<SwitchTrigger>("Lever", t => t.state.value = true);
+			int gateOpenings = 0;
+			GameObject.Find("Gate").GetComponent<StateMachine>().Subscribe("OnSwitchOn", e => gateOpenings++);
 			StandIn.RunFrames(2);
 
 			Do<FlipSwitchAction>("Lever", a => a.switchAction = SwitchActionType.On, hand);
@@ -251,6 +254,12 @@ namespace EldeVia.Tests
 			Assert.False(Passes<SwitchCondition>("Lever"));
 			Assert.False(Passes<IsDoorOpenCondition>("Gate"));
 			Assert.Equal("clink", DialogueTests.Said());
+			Assert.Equal(2, gateOpenings);
+
+			lever.isMomentary.value = false;
+			lever.notificationTarget = new CATarget(CATargetType.Named, "Coffer");
+			Do<FlipSwitchAction>("Lever", a => a.switchAction = SwitchActionType.On, hand);
+			Assert.True(Passes<IsChestOpenCondition>("Coffer"));
 		}
 
 		[Fact]
@@ -312,7 +321,9 @@ namespace EldeVia.Tests
 			DialogueTests.Say(loot.gameObject, "loot");
 			breaks.lootTable.value = table;
 			breaks.minimumRollCount.value = 1;
-			DialogueTests.Say(breaks.gameObject, "crash");
+			SetStringValueAction crash = Scene.Child<SetStringValueAction>(breaks.gameObject, "Crash");
+			crash.value = ValueTests.Named<StringValue>(CATargetType.Global, "broken");
+			crash.newValue = new StringValue(go.name);
 			return breaks;
 		}
 
@@ -337,12 +348,14 @@ namespace EldeVia.Tests
 			Assert.Equal(2, planks.Length);
 			Assert.All(planks, p => Assert.True(p.velocity.magnitude > 0f && (p.transform.position - new Vector3(3, 0, 0)).magnitude < 1f));
 			Assert.Equal("loot", DialogueTests.Said());
+			Assert.Equal("Crate", ValueHolder.Globals["broken"].GetGenericValue(null));
 
 			ValueHolder.Globals["said"] = new StringValue((string)null);
 			Do<DestroyDestructibleAction>("Barrel", a => { }, hero.gameObject);
 			StandIn.RunFrames(3);
 			Assert.True(barrel == null);
 			Assert.Equal("loot", DialogueTests.Said());
+			Assert.Equal("Barrel", ValueHolder.Globals["broken"].GetGenericValue(null));
 
 			InteractionTests.Press("Kick");
 			StandIn.RunFrames(3);
