@@ -113,6 +113,10 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(2);
 			Assert.False(Passes<IsDoorOpenCondition>("Cellar door"));
 			Assert.Equal("slam", DialogueTests.Said());
+			Do<OpenDoorAction>("Cellar door", a => a.doorAction = DoorActionType.Toggle, hero.gameObject);
+			Assert.True(Passes<IsDoorOpenCondition>("Cellar door"));
+			Do<OpenDoorAction>("Cellar door", a => a.doorAction = DoorActionType.Close, hero.gameObject);
+			Assert.False(Passes<IsDoorOpenCondition>("Cellar door"));
 
 			Do<LockDoorAction>("Cellar door", a => a.locked.value = true, hero.gameObject);
 			Assert.True(Passes<IsDoorLockedCondition>("Cellar door"));
