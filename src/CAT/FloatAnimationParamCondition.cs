@@ -74,6 +74,11 @@ namespace EldeVia.CAT
 							validCount++;
 						break;
 
+					case ComparisonType.GreaterThanOrEqualTo:
+						if( value >= 0.0f )
+							validCount++;
+						break;
+
 					case ComparisonType.InRange:
 						// The range bound is inclusive; a negative range value means InRange never
 						// passes.
@@ -83,6 +88,11 @@ namespace EldeVia.CAT
 
 					case ComparisonType.LessThan:
 						if( value < 0.0f )
+							validCount++;
+						break;
+
+					case ComparisonType.LessThanOrEqualTo:
+						if( value <= 0.0f )
 							validCount++;
 						break;
 

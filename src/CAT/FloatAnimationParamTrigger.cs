@@ -186,6 +186,14 @@ namespace EldeVia.CAT
                             triggeredObjects.Add(animator.gameObject);
                         }
                         break;
+                    case ComparisonType.GreaterThanOrEqualTo:
+                        if (difference >= 0)
+                        {
+                            count++;
+                            animatorStates[animator] = newValue;
+                            triggeredObjects.Add(animator.gameObject);
+                        }
+                        break;
                     case ComparisonType.InRange:
                         // Range is an integer, so the tolerance is in whole units: with comparison
                         // 2.0 and range 1, values from 1.0 to 3.0 match.
@@ -198,6 +206,14 @@ namespace EldeVia.CAT
                         break;
                     case ComparisonType.LessThan:
                         if (difference < 0)
+                        {
+                            count++;
+                            animatorStates[animator] = newValue;
+                            triggeredObjects.Add(animator.gameObject);
+                        }
+                        break;
+                    case ComparisonType.LessThanOrEqualTo:
+                        if (difference <= 0)
                         {
                             count++;
                             animatorStates[animator] = newValue;

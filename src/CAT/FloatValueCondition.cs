@@ -64,6 +64,12 @@ namespace EldeVia.CAT
                         return Deferred.Succeed(false);
                     }
                     break;
+                case ComparisonType.GreaterThanOrEqualTo:
+                    if (diff < 0.0)
+                    {
+                        return Deferred.Succeed(false);
+                    }
+                    break;
                 case ComparisonType.InRange:
                     // Strict bound: target 1.0, comparison 0.9975, range 0.001 gives a diff of
                     // 0.0025, so it fails. A range of 0 or less always fails.
@@ -74,6 +80,12 @@ namespace EldeVia.CAT
                     break;
                 case ComparisonType.LessThan:
                     if (diff >= 0.0)
+                    {
+                        return Deferred.Succeed(false);
+                    }
+                    break;
+                case ComparisonType.LessThanOrEqualTo:
+                    if (diff > 0.0)
                     {
                         return Deferred.Succeed(false);
                     }

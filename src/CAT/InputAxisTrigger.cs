@@ -120,8 +120,20 @@ namespace EldeVia.CAT
                         Fire(true, new List<GameObject>());
                     }
                     break;
+                case ComparisonType.GreaterThanOrEqualTo:
+                    if (axisVal >= comparison.GetValue(cachedContext))
+                    {
+                        Fire(true, new List<GameObject>());
+                    }
+                    break;
                 case ComparisonType.LessThan:
                     if (axisVal < comparison.GetValue(cachedContext))
+                    {
+                        Fire(true, new List<GameObject>());
+                    }
+                    break;
+                case ComparisonType.LessThanOrEqualTo:
+                    if (axisVal <= comparison.GetValue(cachedContext))
                     {
                         Fire(true, new List<GameObject>());
                     }

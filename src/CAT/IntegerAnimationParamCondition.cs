@@ -71,6 +71,11 @@ namespace EldeVia.CAT
 							validCount++;
 						break;
 
+					case ComparisonType.GreaterThanOrEqualTo:
+						if( value >= 0 )
+							validCount++;
+						break;
+
 					case ComparisonType.InRange:
 						// A negative range means InRange never passes.
 						if( Math.Abs(value) <= range.GetValue( context ) )
@@ -79,6 +84,11 @@ namespace EldeVia.CAT
 
 					case ComparisonType.LessThan:
 						if( value < 0 )
+							validCount++;
+						break;
+
+					case ComparisonType.LessThanOrEqualTo:
+						if( value <= 0 )
 							validCount++;
 						break;
 

@@ -182,6 +182,14 @@ namespace EldeVia.CAT
                             triggeredObjects.Add(animator.gameObject);
                         }
                         break;
+                    case ComparisonType.GreaterThanOrEqualTo:
+                        if (difference >= 0)
+                        {
+                            count++;
+                            animatorStates[animator] = newValue;
+                            triggeredObjects.Add(animator.gameObject);
+                        }
+                        break;
                     case ComparisonType.InRange:
                         // Math.Abs(int.MinValue) throws OverflowException, so a difference equal
                         // to int.MinValue would stop this check.
@@ -194,6 +202,14 @@ namespace EldeVia.CAT
                         break;
                     case ComparisonType.LessThan:
                         if (difference < 0)
+                        {
+                            count++;
+                            animatorStates[animator] = newValue;
+                            triggeredObjects.Add(animator.gameObject);
+                        }
+                        break;
+                    case ComparisonType.LessThanOrEqualTo:
+                        if (difference <= 0)
                         {
                             count++;
                             animatorStates[animator] = newValue;

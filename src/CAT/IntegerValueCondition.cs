@@ -67,6 +67,12 @@ namespace EldeVia.CAT
                         return Deferred.Succeed(false);
                     }
                     break;
+                case ComparisonType.GreaterThanOrEqualTo:
+                    if (diff < 0)
+                    {
+                        return Deferred.Succeed(false);
+                    }
+                    break;
                 case ComparisonType.InRange:
                     // Exclusive bound: comparison 10, range 2 passes for 9 to 11 only, not for 8
                     // or 12. Math.Abs(int.MinValue) throws.
@@ -77,6 +83,12 @@ namespace EldeVia.CAT
                     break;
                 case ComparisonType.LessThan:
                     if (diff >= 0)
+                    {
+                        return Deferred.Succeed(false);
+                    }
+                    break;
+                case ComparisonType.LessThanOrEqualTo:
+                    if (diff > 0)
                     {
                         return Deferred.Succeed(false);
                     }

@@ -57,6 +57,11 @@ namespace EldeVia.CAT
 								++succeeded;
 							break;
 
+						case ComparisonType.GreaterThanOrEqualTo:
+							if( partSys.particleCount >= cnt )
+								++succeeded;
+							break;
+
 						case ComparisonType.InRange:
 							// Unlike the animation conditions, this bound is exclusive: count 10
 							// with range 3 accepts 8 to 12 but not 7 or 13, and a range of 0 never
@@ -67,6 +72,11 @@ namespace EldeVia.CAT
 
 						case ComparisonType.LessThan:
 							if( partSys.particleCount < cnt )
+								++succeeded;
+							break;
+
+						case ComparisonType.LessThanOrEqualTo:
+							if( partSys.particleCount <= cnt )
 								++succeeded;
 							break;
 

@@ -62,6 +62,9 @@ namespace EldeVia.CAT
 							case ComparisonType.GreaterThan:
 								if (diff.x <= 0) return;
 								break;
+							case ComparisonType.GreaterThanOrEqualTo:
+								if (diff.x < 0) return;
+								break;
 							case ComparisonType.InRange:
 								// The range bound is exclusive, so a difference exactly equal to
 								// range fails.
@@ -69,6 +72,9 @@ namespace EldeVia.CAT
 								break;
 							case ComparisonType.LessThan:
 								if (diff.x >= 0) return;
+								break;
+							case ComparisonType.LessThanOrEqualTo:
+								if (diff.x > 0) return;
 								break;
 							case ComparisonType.NotEqual:
 								if (diff.x == 0) return;
@@ -86,11 +92,17 @@ namespace EldeVia.CAT
 							case ComparisonType.GreaterThan:
 								if (diff.y <= 0) return;
 								break;
+							case ComparisonType.GreaterThanOrEqualTo:
+								if (diff.y < 0) return;
+								break;
 							case ComparisonType.InRange:
 								if (Mathf.Abs(diff.y) >= range.GetValue(context)) return;
 								break;
 							case ComparisonType.LessThan:
 								if (diff.y >= 0) return;
+								break;
+							case ComparisonType.LessThanOrEqualTo:
+								if (diff.y > 0) return;
 								break;
 							case ComparisonType.NotEqual:
 								if (diff.y == 0) return;
@@ -108,11 +120,17 @@ namespace EldeVia.CAT
 							case ComparisonType.GreaterThan:
 								if (diff.z <= 0) return;
 								break;
+							case ComparisonType.GreaterThanOrEqualTo:
+								if (diff.z < 0) return;
+								break;
 							case ComparisonType.InRange:
 								if (Mathf.Abs(diff.z) >= range.GetValue(context)) return;
 								break;
 							case ComparisonType.LessThan:
 								if (diff.z >= 0) return;
+								break;
+							case ComparisonType.LessThanOrEqualTo:
+								if (diff.z > 0) return;
 								break;
 							case ComparisonType.NotEqual:
 								if (diff.z == 0) return;

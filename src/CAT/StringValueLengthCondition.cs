@@ -40,6 +40,12 @@ namespace EldeVia.CAT
 						return Deferred.Succeed(false);
 					}
 					break;
+				case ComparisonType.GreaterThanOrEqualTo:
+					if (difference < 0)
+					{
+						return Deferred.Succeed(false);
+					}
+					break;
 				case ComparisonType.InRange:
 					// InRange is exclusive: with a range of 2, lengths differing by 0 or 1 pass
 					// and a difference of 2 fails.
@@ -50,6 +56,12 @@ namespace EldeVia.CAT
 					break;
 				case ComparisonType.LessThan:
 					if (difference >= 0)
+					{
+						return Deferred.Succeed(false);
+					}
+					break;
+				case ComparisonType.LessThanOrEqualTo:
+					if (difference > 0)
 					{
 						return Deferred.Succeed(false);
 					}

@@ -60,6 +60,12 @@ namespace EldeVia.CAT
                         return Deferred.Succeed(false);
                     }
                     break;
+                case ComparisonType.GreaterThanOrEqualTo:
+                    if (diff < 0.0)
+                    {
+                        return Deferred.Succeed(false);
+                    }
+                    break;
                 case ComparisonType.InRange:
                     // The range is exclusive: comparison 1, range 0.5 passes for 0.6 but not for
                     // 0.5 or 1.5. A range of 0 or less never passes.
@@ -70,6 +76,12 @@ namespace EldeVia.CAT
                     break;
                 case ComparisonType.LessThan:
                     if (diff >= 0.0)
+                    {
+                        return Deferred.Succeed(false);
+                    }
+                    break;
+                case ComparisonType.LessThanOrEqualTo:
+                    if (diff > 0.0)
                     {
                         return Deferred.Succeed(false);
                     }

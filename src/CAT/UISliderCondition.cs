@@ -64,6 +64,13 @@ namespace EldeVia.CAT
 					}
 					break;
 
+				case ComparisonType.GreaterThanOrEqualTo:
+					if(sliderValue < compare)
+					{
+						return Deferred.Succeed(false);
+					}
+					break;
+
 				case ComparisonType.InRange:
 					// InRange is exclusive: with compare 0.5 and range 0.1, a value of 0.45 passes
 					// and 0.6 fails.
@@ -75,6 +82,13 @@ namespace EldeVia.CAT
 
 				case ComparisonType.LessThan:
 					if(sliderValue >= compare)
+					{
+						return Deferred.Succeed(false);
+					}
+					break;
+
+				case ComparisonType.LessThanOrEqualTo:
+					if(sliderValue > compare)
 					{
 						return Deferred.Succeed(false);
 					}

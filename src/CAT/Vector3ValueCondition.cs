@@ -84,8 +84,12 @@ namespace EldeVia.CAT
 					return Deferred.Succeed (!(baseValue == value));
 				case ComparisonType.GreaterThan:
 					return Deferred.Succeed (value > baseValue);
+				case ComparisonType.GreaterThanOrEqualTo:
+					return Deferred.Succeed (value >= baseValue);
 				case ComparisonType.LessThan:
 					return Deferred.Succeed (value < baseValue);
+				case ComparisonType.LessThanOrEqualTo:
+					return Deferred.Succeed (value <= baseValue);
 				case ComparisonType.InRange:
 					// InRange here is inclusive, unlike the string length condition: value 5 with
 					// scalar 4 and range 1 passes.

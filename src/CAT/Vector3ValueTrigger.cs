@@ -89,8 +89,12 @@ namespace EldeVia.CAT
                     return scal != scalarComp;
                 case ComparisonType.GreaterThan:
                     return scalarComp > scal;
+                case ComparisonType.GreaterThanOrEqualTo:
+                    return scalarComp >= scal;
                 case ComparisonType.LessThan:
                     return scalarComp < scal;
+                case ComparisonType.LessThanOrEqualTo:
+                    return scalarComp <= scal;
                 case ComparisonType.InRange:
                     return Math.Abs(scalarComp - scal) <= rangeVal;
                 default:

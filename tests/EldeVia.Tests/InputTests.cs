@@ -139,6 +139,30 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void AnAxisTriggerOrEqualToFiresAtAndBeyondItsThreshold()
+		{
+			Scene.Start(typeof(NameService));
+			StateMachine player = ConditionTriggerTests.Machine("Player", "Play");
+			InputAxisTrigger high = Rig.OnTrigger<InputAxisTrigger>(player, "Play", "high");
+			high.axisName.value = "Pitch";
+			high.comparisonType = ComparisonType.GreaterThanOrEqualTo;
+			high.comparison.value = 1f;
+			InputAxisTrigger low = Rig.OnTrigger<InputAxisTrigger>(player, "Play", "low");
+			low.axisName.value = "Pitch";
+			low.comparisonType = ComparisonType.LessThanOrEqualTo;
+			low.comparison.value = 0f;
+			using (Recorder log = new Recorder())
+			{
+				foreach (float pitch in new[] { 0.5f, 1f, 0f, -0.5f, 2f })
+				{
+					StandIn.SetAxis("Pitch", pitch);
+					StandIn.Step();
+				}
+				Assert.Equal(new[] { "high", "low", "low", "high" }, log.Lines);
+			}
+		}
+
+		[Fact]
 		public void AxisInputAndControllerEventActionsFireTheirInputEventsWithTheValue()
 		{
 			Scene.Start(typeof(NameService));

@@ -114,5 +114,28 @@ namespace EldeVia.Tests
 			ValueTests.Named<IntegerValue>(CATargetType.Global, "alarm_T2").SetValue(context, 1);
 			Assert.Equal("up", holder["alert"].GetGenericValue(context));
 		}
+
+		[Fact]
+		public void OrEqualToComparisonsHoldAtAndBeyondTheirThreshold()
+		{
+			Scene.Start();
+			GameObject hero = new GameObject("Hero");
+			IntegerValueCondition level = hero.AddComponent<IntegerValueCondition>();
+			FloatValueCondition speed = hero.AddComponent<FloatValueCondition>();
+			level.comparisonValue = new IntegerValue(5);
+			speed.comparisonValue = new FloatValue(5f);
+			string answers = "";
+			foreach (ComparisonType type in new[] { ComparisonType.GreaterThanOrEqualTo, ComparisonType.LessThanOrEqualTo })
+			{
+				foreach (int value in new[] { 4, 5, 6 })
+				{
+					level.comparisonType = speed.comparisonType = type;
+					level.targetValue = new IntegerValue(value);
+					speed.targetValue = new FloatValue(value);
+					answers += (InventoryTests.Check(level, hero) ? "y" : "n") + (InventoryTests.Check(speed, hero) ? "y" : "n") + " ";
+				}
+			}
+			Assert.Equal("nn yy yy yy yy nn ", answers);
+		}
 	}
 }
