@@ -41,14 +41,16 @@ namespace EldeVia.CAT {
 
 				if(body!=null){
 					originalTargets.Add(obj);
-					// 3D values and 2D scales go into separate lists while originalTargets holds
-					// both, so the lists are indexed differently.
+					// 3D values and 2D scales go into separate lists, each given an entry per
+					// target so both are indexed as originalTargets is.
 					originalValues.Add(body.useGravity);
+					originalValues2d.Add(0);
 					body.useGravity = useGravity.GetValue(context);
 					body.WakeUp();
 				}
 				else if(body2D!=null){
 					originalTargets.Add(obj);
+					originalValues.Add(false);
 					originalValues2d.Add(body2D.gravityScale);
 					// In 2D, gravity is a scale rather than a flag: true becomes 1 and false
 					// becomes 0, discarding any previous custom scale until reverted.
@@ -64,8 +66,7 @@ namespace EldeVia.CAT {
 			if(!IsRunning) return false;
 
 			if(revertOnStop){
-				// originalTargets[i] indexes the 3D or 2D list by its shared position, so the
-				// indices only line up when all targets are of one kind.
+				// originalTargets[i] indexes the 3D or 2D list by its shared position.
 				for(int i=0;i<originalTargets.Count;i++){
 					Rigidbody body = originalTargets[i].GetComponent<Rigidbody>();
 					Rigidbody2D body2D = originalTargets[i].GetComponent<Rigidbody2D>();

@@ -60,8 +60,10 @@ namespace EldeVia.CAT
 
         public override bool Stop()
         {
-            // Cleared before the base Stop so Update can no longer resolve values through a stale
-            // context.
+            // A continuous run gives the axis back to real input; then the context is cleared
+            // before the base Stop so Update can no longer resolve values through a stale context.
+            if (cachedContext != null)
+                InputWrapper.UnsetAxis(axis.GetValue(cachedContext));
             cachedContext = null;
 
             return base.Stop();

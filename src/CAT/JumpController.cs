@@ -322,6 +322,11 @@ public class JumpController : CATAction
                 }
             }
         }
+        else
+        {
+            // A refused press plays no sound and fires no JumpStarted.
+            return;
+        }
 
         if (this.soundSource != null)
         {
@@ -431,6 +436,9 @@ public class JumpController : CATAction
 
 	void Update () 
 	{
+		// Nothing to do before the first Run, which finds the player.
+		if( this.cachedContext == null )
+			return;
 		switch( this.jumpState )
 		{
 			case JumpState.JumpFrame:

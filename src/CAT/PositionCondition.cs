@@ -120,11 +120,10 @@ namespace EldeVia.CAT
 						}
 					}
 
-					// The object that supplied the position is added, not the checked target, and
-					// duplicates are skipped.
-					if (!newTargets.Contains(tobj))
+					// The checked target is added, and duplicates are skipped.
+					if (!newTargets.Contains(obj))
 					{
-						newTargets.Add(tobj);
+						newTargets.Add(obj);
 					}
 				});
 			});

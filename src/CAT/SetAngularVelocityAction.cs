@@ -51,11 +51,13 @@ namespace EldeVia.CAT {
 					v = new Vector3(x.GetValue(context) ? v.x : body.angularVelocity.x, y.GetValue(context) ? v.y : body.angularVelocity.y, z.GetValue(context) ? v.z : body.angularVelocity.z);
 					originalTargets.Add(obj);
 					originalValues.Add(body.angularVelocity);
+					original2DValues.Add(0);
 					body.angularVelocity = v;
 					body.WakeUp();
 				}
 				else if(body2D!=null){
 					originalTargets.Add(obj);
+					originalValues.Add(Vector3.zero);
 					original2DValues.Add(body2D.angularVelocity);
 					// A 2D body spins only around z, so the z component is used and x and y are
 					// ignored.
@@ -76,8 +78,7 @@ namespace EldeVia.CAT {
 			if(!IsRunning) return false;
 
 			if(revertOnStop){
-				// One index serves both the 3D and 2D lists, so pairing is only correct when all
-				// targets share a kind.
+				// One index serves both the 3D and 2D lists, which Run fills for every target.
 				for(int i=0;i<originalTargets.Count;i++){
 					Rigidbody body = originalTargets[i].GetComponent<Rigidbody>();
 					Rigidbody2D body2D = originalTargets[i].GetComponent<Rigidbody2D>();

@@ -66,10 +66,9 @@ namespace EldeVia.CAT
 				return false;
 			}
 
-			if (revertOnStop)
+			if (revertOnStop && catCamera != null)
 			{
-				// Restores the angle saved at Run; this assumes a camera was found, or catCamera
-				// is null here.
+				// Restores the angle saved at Run, when a camera was found.
 				catCamera.ActiveCameraType.CameraAngle = originalAngle;
 			}
 

@@ -65,7 +65,7 @@ namespace EldeVia.CAT
 				return false;
 			}
 
-			if (revertOnStop)
+			if (revertOnStop && catCamera != null)
 			{
 				// Restores the bob saved at Run onto whatever camera type is active now, which may
 				// differ from the one changed.

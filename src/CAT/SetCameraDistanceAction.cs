@@ -65,7 +65,7 @@ namespace EldeVia.CAT
 				return false;
 			}
 
-			if (revertOnStop)
+			if (revertOnStop && catCamera != null)
 			{
 				// Writes back the distance read at Run, even if something else changed it in
 				// between.

@@ -65,7 +65,7 @@ namespace EldeVia.CAT
 				return false;
 			}
 
-			if (revertOnStop)
+			if (revertOnStop && catCamera != null)
 			{
 				catCamera.CameraTargets = originalTargets;
 			}

@@ -44,10 +44,10 @@ namespace EldeVia.CAT {
 			// container yields infinity or NaN.
 			position.x = position.x / container.sizeDelta.x;
 			position.y = position.y / container.sizeDelta.y;
-			// Shifts the fraction into a -1..1 range by pivot: with pivot 1, local x spans -1..0,
-			// so x*2+1 gives -1..1; with pivot 0 it spans 0..1, so x*2-1 does the same.
-			float x = (container.pivot.x == 1) ? position.x * 2 + 1 : position.x * 2 - 1;
-			float y = (container.pivot.y == 1) ? position.y * 2 + 1 : position.y * 2 - 1;
+			// Shifts the fraction into a -1..1 range by pivot: local x spans -pivot..1-pivot, so
+			// (x+pivot)*2-1 gives -1..1 for any pivot.
+			float x = (position.x + container.pivot.x) * 2 - 1;
+			float y = (position.y + container.pivot.y) * 2 - 1;
 			Vector3 inputVector = new Vector3 (x, y, 0);
 			// Clamps to the unit circle so diagonals do not exceed 1, e.g. (1,1) becomes about
 			// (0.707,0.707).

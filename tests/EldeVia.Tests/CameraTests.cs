@@ -71,6 +71,34 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void CameraActionsAimedAtAnObjectWithoutACameraLetTheirStateBeLeft()
+		{
+			Scene.Start(typeof(NameService));
+			new GameObject("Prop");
+			StateMachine director = ConditionTriggerTests.Machine("Director", "Wide", "Close");
+			CATarget prop = new CATarget(CATargetType.Named, "Prop");
+			SetCameraDistanceAction distance = Rig.Add<SetCameraDistanceAction>(director, "Close", "Distance");
+			distance.target = prop;
+			distance.revertOnStop = true;
+			SetCameraAngleAction angle = Rig.Add<SetCameraAngleAction>(director, "Close", "Angle");
+			angle.target = prop;
+			angle.revertOnStop = true;
+			SetCameraBobAction bob = Rig.Add<SetCameraBobAction>(director, "Close", "Bob");
+			bob.target = prop;
+			bob.revertOnStop = true;
+			SetCameraTargetAction follow = Rig.Add<SetCameraTargetAction>(director, "Close", "Follow");
+			follow.target = prop;
+			follow.revertOnStop = true;
+
+			StandIn.Step();
+			director.ChangeState("Close", new CATContext(director.gameObject));
+			StandIn.Step();
+			director.ChangeState("Wide", new CATContext(director.gameObject));
+			StandIn.Step();
+			Assert.Equal("Wide", director.CurrentStateName);
+		}
+
+		[Fact]
 		public void AFirstPersonCameraSitsAtItsTargetsEyesAndA2DCameraAtItsOffsetWithinItsLimits()
 		{
 			Scene.Start(typeof(NameService));

@@ -200,6 +200,9 @@ namespace EldeVia.Tests
 				tutorial.ChangeState("Done", new CATContext(tutorial.gameObject));
 				StandIn.RunFrames(2);
 				Assert.Equal(new[] { "up", "use down", "use up" }, log.Lines);
+				StandIn.SetAxis("Climb", 0.9f);
+				StandIn.Step();
+				Assert.Equal(new[] { "up", "use down", "use up", "up" }, log.Lines);
 			}
 		}
 
@@ -236,7 +239,7 @@ namespace EldeVia.Tests
 		{
 			Scene.Start(typeof(NameService));
 			new GameObject("EventSystem").AddComponent<EventSystem>();
-			Panel("Pad", new Vector2(100f, 100f), new Vector2(200f, 200f), Vector2.zero);
+			Panel("Pad", new Vector2(200f, 200f), new Vector2(200f, 200f), new Vector2(0.5f, 0.5f));
 			Panel("Stick", new Vector2(200f, 200f), new Vector2(50f, 50f), new Vector2(0.5f, 0.5f));
 			StateMachine hud = ConditionTriggerTests.Machine("HUD", "Play");
 			VirtualJoystickControllerAction pad = Rig.Add<VirtualJoystickControllerAction>(hud, "Play", "Joystick");

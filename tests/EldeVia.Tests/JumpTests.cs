@@ -82,6 +82,7 @@ namespace EldeVia.Tests
 			float rising = body.velocity.y;
 			Press(true, 2);
 			Assert.True(body.velocity.y < rising);
+			Assert.Single(heard.FindAll(h => h == "JumpStarted"));
 			Press(false, 100);
 			Assert.Equal(0.5f, body.transform.position.y, 2);
 			Assert.Equal(new[] { "Jumping 1", "JumpStarted", "Grounded 0", "Grounded 1", "Landed" }, heard.Distinct());
@@ -106,6 +107,19 @@ namespace EldeVia.Tests
 			float tap = Peak(body, 1);
 			float held = Peak(body, 60);
 			Assert.True(held > tap + 0.5f, tap + " " + held);
+		}
+
+		[Fact]
+		public void AJumpControllerInAStateNotYetEnteredWaitsQuietly()
+		{
+			Scene.Start(typeof(NameService));
+			StateMachine controls = ConditionTriggerTests.Machine("Controls", "Menu", "Play");
+			Rig.Add<JumpController>(controls, "Play", "Jump");
+			using (Recorder log = new Recorder())
+			{
+				StandIn.RunFrames(3);
+				Assert.Empty(log.Lines);
+			}
 		}
 	}
 }

@@ -89,6 +89,34 @@ namespace EldeVia.Tests
 			Assert.Equal(-9.81f, Physics.gravity.y);
 		}
 
+		[Fact]
+		public void GravityAndSpinOverATagHoldingA3DAndA2DBodyRevertEachBody()
+		{
+			Scene.Start(typeof(NameService));
+			Rigidbody crate = Body<Rigidbody>("Crate", Vector3.zero);
+			Rigidbody2D ball = Body<Rigidbody2D>("Ball", new Vector3(10f, 0f, 0f));
+			crate.gameObject.tag = ball.gameObject.tag = "Floating";
+			StateMachine lab = ConditionTriggerTests.Machine("Lab", "Off", "On");
+			EnableGravityAction weightless = Rig.Add<EnableGravityAction>(lab, "On", "Weightless");
+			weightless.target = new CATarget(CATargetType.Tagged, "Floating");
+			weightless.revertOnStop = true;
+			SetAngularVelocityAction spin = Rig.Add<SetAngularVelocityAction>(lab, "On", "Spin");
+			spin.target = weightless.target;
+			spin.newVelocity.value = new Vector3(0f, 0f, 2f);
+			spin.revertOnStop = true;
+
+			StandIn.Step();
+			lab.ChangeState("On", new CATContext(lab.gameObject));
+			StandIn.Step();
+			Assert.Equal(0f, ball.gravityScale);
+			lab.ChangeState("Off", new CATContext(lab.gameObject));
+			StandIn.Step();
+			Assert.Equal("Off", lab.CurrentStateName);
+			Assert.True(crate.useGravity);
+			Assert.Equal(1f, ball.gravityScale);
+			Assert.Equal(0f, ball.angularVelocity);
+		}
+
 		/// <summary>A trigger that fires each time its machine tells of the event named heard.</summary>
 		public class HeardTrigger : CATrigger
 		{

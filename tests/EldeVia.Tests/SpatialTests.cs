@@ -64,8 +64,7 @@ namespace EldeVia.Tests
 			Assert.Equal("yes passed:Coin", Rig.Answer(cone));
 			// The coin stands between the guard and the rock.
 			Assert.Equal("no", Rig.Answer(ray));
-			// What passes on is the object of the position compared with.
-			Assert.Equal("yes passed:Guard", Rig.Answer(position));
+			Assert.Equal("yes passed:Coin", Rig.Answer(position));
 			Assert.Equal("yes passed:Mouse", Rig.Answer(bounds));
 
 			coin.transform.position = new Vector3(2f, 0f, 8f);
