@@ -41,8 +41,8 @@ namespace EldeVia.CAT
         public bool revertOnStop;
 
         /// <summary>
-        /// This map is kept across runs and is never cleared, so a restore always returns to the
-        /// first position recorded for each Scroll Rect.
+        /// This map is cleared on Stop, so a restore returns to the position each Scroll Rect had
+        /// when that run began.
         /// </summary>
         private Dictionary<ScrollRect, Vector2> originalScrollValues = new Dictionary<ScrollRect, Vector2>();
 
@@ -78,8 +78,8 @@ namespace EldeVia.CAT
                     return;
                 }
 
-                // Only the first position is recorded, so a repeat run cannot overwrite the
-                // restore point.
+                // Only the first position of a run is recorded, so a Scroll Rect targeted twice
+                // cannot overwrite the restore point.
                 if (!originalScrollValues.ContainsKey(scroll))
                 {
                     originalScrollValues.Add(scroll, scroll.normalizedPosition);
@@ -143,6 +143,7 @@ namespace EldeVia.CAT
                     pair.Key.normalizedPosition = pair.Value;
                 }
             }
+            originalScrollValues.Clear();
 
             return base.Stop();
         }

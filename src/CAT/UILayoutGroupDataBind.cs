@@ -90,7 +90,7 @@ namespace EldeVia.CAT {
                         pool = poolService.GetPool(poolName);
                         // Padding tiles come from a second pool whose name is the main pool name
                         // with an "empty_" prefix.
-                        emptyPool = poolService.GetPool("empty_" + poolName);
+                        emptyPool = poolService.HasPool("empty_" + poolName) ? poolService.GetPool("empty_" + poolName) : null;
                     }
                 }
             }

@@ -21,8 +21,8 @@ namespace EldeVia.UI
 			}
 
 			List<Deferred> dlist = new List<Deferred>();
-			// A target of None closes all screens; any other target closes only the matching
-			// windows.
+			// A target of None closes all screens but the HUD and dialogs; any other target closes
+			// only the matching windows.
 			if(window.type != CATargetType.None)
 			{
 				window.WithTargets (context, delegate(GameObject obj) {

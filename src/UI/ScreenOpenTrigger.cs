@@ -6,8 +6,8 @@ using Values = EldeVia.CAT.Values;
 namespace EldeVia.UI
 {
 	/// <summary>
-	/// Listens for the global "&lt;name&gt;Open" and "&lt;name&gt;Close" events, firing once on
-	/// open and again on close.
+	/// Listens for the global "&lt;name&gt;Open" and "&lt;name&gt;Close" events, firing on when
+	/// the screen opens and off when it closes.
 	/// </summary>
 	public class ScreenOpenTrigger : CATrigger
 	{
@@ -23,6 +23,7 @@ namespace EldeVia.UI
 			// This assumes a UI service exists; a missing one fails on the open check below.
 			_uiService = Conductor.GetConductor().GetLocalServiceByInterface<IUIService>();
 			_context = context;
+			Deferred deferred = base.StartListening(context, callback);
 
 			subs = new List<EventSubscription>();
 			// Fires immediately if the screen was already open before listening started.
@@ -37,7 +38,7 @@ namespace EldeVia.UI
 			subs.Add(CATEventManager.SubscribeGlobal(screenName.GetValue(context) + "Open", OnOpen));
 			subs.Add(CATEventManager.SubscribeGlobal(screenName.GetValue(context) + "Close", OnClose));
 
-			return base.StartListening(context, callback);
+			return deferred;
 		}
 
 		void OnOpen(CATEvent evt)
@@ -53,12 +54,12 @@ namespace EldeVia.UI
 
 		void OnClose(CATEvent evt)
 		{
-			// A close only counts after an open has triggered, and it fires with no targets.
+			// A close only counts after an open has triggered, and it fires off with no targets.
 			if (!triggered)
 				return;
 
 			List<GameObject> targets = new List<GameObject>();
-			Fire(true, targets);
+			Fire(false, targets);
 		}
 
 		public override void StopListening()

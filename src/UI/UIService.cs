@@ -115,7 +115,7 @@ namespace EldeVia.UI
 		}
 
 		/// <summary>
-		/// Dialogs stay open; only the other windows are closed.
+		/// Dialogs and the HUD stay open; only the other windows are closed.
 		/// </summary>
 		public Deferred CloseAllScreens(CATContext context)
 		{
@@ -123,7 +123,7 @@ namespace EldeVia.UI
 			List<UIWindow> onlyPanels = new List<UIWindow>();
 			foreach (UIWindow open in _activeUIElements.Values)
 			{
-				if (open != null && open.windowType != UIWindowType.Dialog)
+				if (open != null && open.windowType != UIWindowType.Dialog && open.windowType != UIWindowType.HUD)
 					onlyPanels.Add(open);
 			}
 

@@ -106,6 +106,13 @@ namespace EldeVia.Tests
 			Assert.True(scroll.normalizedPosition.y < y);
 			down.Stop();
 			Assert.Equal(new Vector2(0f, 1f), scroll.normalizedPosition);
+
+			// scrolled by hand, then run again: it goes back to where this run began
+			scroll.normalizedPosition = new Vector2(0f, 0.3f);
+			down.Run(new CATContext(scroll.gameObject));
+			StandIn.RunFrames(10);
+			down.Stop();
+			Assert.Equal(new Vector2(0f, 0.3f), scroll.normalizedPosition);
 		}
 	}
 }

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
+using EldeVia.CAT.ObjectPooling;
 using EldeVia.UI;
 using Xunit;
 
@@ -186,6 +187,28 @@ namespace EldeVia.Tests
 			bound.CurrentPage = 0;
 			StandIn.Step();
 			Assert.Equal(new[] { "M1", "M3" }, rows());
+		}
+
+		[Fact]
+		public void ALayoutGroupTakesItsRowsFromItsPoolWhenThereIsNoPoolForEmptyRows()
+		{
+			Conductor conductor = Scene.NewConductor();
+			ObjectPool pool = Scene.Child<ObjectPool>(Scene.AddService<ObjectPoolService>(conductor).gameObject, "rows");
+			pool.prefab = StandIn.NewPrefab("Row");
+			pool.maximumPoolSize = 5;
+			Assert.True(StandIn.RunUntil(() => conductor.Started, 10));
+			GameObject hero = new GameObject("Hero");
+			Scene.Child<GameObjectListValueComponent>(hero, "party").value = new List<GameObject> { new GameObject("Ada"), new GameObject("Bo") };
+			hero.AddComponent<ValueHolder>();
+			UILayoutGroupDataBind list = new GameObject("List", typeof(RectTransform), typeof(VerticalLayoutGroup)).AddComponent<UILayoutGroupDataBind>();
+			list.bindTo = new CATarget(CATargetType.Owner);
+			list.objectListValue = Owner<GameObjectListValue>("party");
+			list.listPrefab = pool.prefab;
+			list.objectPoolName.value = "rows";
+
+			list.SetContext(new CATContext(hero));
+			StandIn.RunFrames(2);
+			Assert.Equal(2, list.transform.childCount);
 		}
 	}
 }

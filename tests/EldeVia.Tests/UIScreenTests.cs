@@ -121,7 +121,7 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
-		public void CloseActionsCloseTheirTargetsOrAllButDialogsAndOpenTheNextScreen()
+		public void CloseActionsCloseTheirTargetsOrAllButDialogsAndTheHudAndOpenTheNextScreen()
 		{
 			UIService ui = StartUI();
 			UIWindow hud = Window("Hud", UIWindowType.HUD);
@@ -141,13 +141,33 @@ namespace EldeVia.Tests
 			Assert.False(ui.IsUIElementOpen("Bag"));
 			Assert.Equal(new[] { "Shop stopped", "Bag stopped" }, logs);
 
-			Run<CloseUIScreenAction>(caller, a => a.window = new CATarget(CATargetType.Named, "Hud"));
-			Assert.False(ui.IsUIElementOpen("Hud"));
-			Assert.True(ui.IsUIElementOpen("Shop"));
 			Run<CloseUIScreenAction>(caller, a => a.window = new CATarget(CATargetType.None));
 			Assert.False(ui.IsUIElementOpen("Shop"));
 			Assert.True(ui.IsUIElementOpen("Help"));
-			Assert.Equal(new[] { "Shop stopped", "Bag stopped", "Hud stopped", "Shop stopped" }, logs);
+			Assert.True(ui.IsUIElementOpen("Hud"));
+			Run<CloseUIScreenAction>(caller, a => a.window = new CATarget(CATargetType.Named, "Hud"));
+			Assert.False(ui.IsUIElementOpen("Hud"));
+			Assert.Equal(new[] { "Shop stopped", "Bag stopped", "Shop stopped", "Hud stopped" }, logs);
+		}
+
+		[Fact]
+		public void AScreenOpenTriggerFiresOnForAScreenOpenWhenItStartsOrOpeningAndOffWhenItCloses()
+		{
+			StartUI();
+			UIWindow shop = Window("Shop", UIWindowType.Popup);
+			GameObject caller = new GameObject("Caller");
+			Run<OpenUIScreenAction>(caller, a => a.window = shop);
+			ScreenOpenTrigger trigger = Scene.Child<ScreenOpenTrigger>(caller, "On shop");
+			trigger.screenName.value = "Shop";
+			List<bool> fired = new List<bool>();
+			trigger.StartListening(new CATContext(caller), (t, state, targets) => fired.Add(state));
+			Assert.Equal(new[] { true }, fired);
+
+			CATarget shopTarget = new CATarget(CATargetType.Named, "Shop");
+			Run<CloseUIScreenAction>(caller, a => a.window = shopTarget);
+			Run<OpenUIScreenAction>(caller, a => a.window = shop);
+			Run<CloseUIScreenAction>(caller, a => a.window = shopTarget);
+			Assert.Equal(new[] { true, false, true, false }, fired);
 		}
 	}
 }
