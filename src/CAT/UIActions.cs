@@ -242,14 +242,13 @@ namespace EldeVia.CAT
 				}
 				evt.source.transform.SetParent(canvas);
 			}
+			RunActions(StartActions, cachedContext);
 		}
 
 		private void OnDrag(CATEvent evt)
 		{
-			// The object follows the mouse by screen position, and the start actions are run again
-			// on every drag event.
+			// The object follows the mouse by screen position.
 			evt.source.transform.position = Input.mousePosition;
-			RunActions(StartActions, cachedContext);
 			
 		}
 

@@ -14,7 +14,7 @@ namespace EldeVia.CAT
 
 		public override CATriggerType TriggerType
 		{
-			get { return fireWhilePressed.GetValue(null)? CATriggerType.FiresOnAndOff: CATriggerType.FiresOnOnly; }
+			get { return fireWhilePressed.GetValue(new CATContext(gameObject))? CATriggerType.FiresOnAndOff: CATriggerType.FiresOnOnly; }
 		}
 
 		/// <summary>

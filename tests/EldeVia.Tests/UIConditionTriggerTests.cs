@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using EldeVia.CAT;
+using EldeVia.CAT.Values;
 using Xunit;
 
 namespace EldeVia.Tests
@@ -95,6 +96,34 @@ namespace EldeVia.Tests
 			icon.sprite = new Sprite();
 			StandIn.Step();
 			Assert.Equal(new[] { "buy True", "fire True", "fire False", "icon Icon" }, fired);
+		}
+
+		[Fact]
+		public void ATriggeredActionRunsWhileAButtonIsPressedWhenItsTriggerHoldsFireWhilePressed()
+		{
+			UIScreenTests.StartUI();
+			new GameObject("EventSystem").AddComponent<EventSystem>();
+			Widget<Button>("Fire", 300f, 100f);
+			Text shots = new GameObject("Shots", typeof(RectTransform)).AddComponent<Text>();
+			TriggeredAction whilePressed = new GameObject("While pressed").AddComponent<TriggeredAction>();
+			UIButtonTrigger onFire = Scene.Child<UIButtonTrigger>(whilePressed.gameObject, "On fire");
+			onFire.target = new CATarget(CATargetType.Named, "Fire");
+			Scene.Child<BoolValueComponent>(onFire.gameObject, "hold").value = true;
+			onFire.gameObject.AddComponent<ValueHolder>();
+			onFire.fireWhilePressed = ValueTests.Named<BoolValue>(CATargetType.Owner, "hold");
+			SetUITextAction show = Scene.Child<SetUITextAction>(whilePressed.gameObject, "Show");
+			show.target = new CATarget(CATargetType.Named, "Shots");
+			show.body.value = "Firing";
+			show.revertOnStop = true;
+			whilePressed.Run(new CATContext(onFire.gameObject));
+
+			StandIn.SetMousePosition(new Vector3(300f, 100f, 0f));
+			StandIn.SetMouseButton(0, true);
+			StandIn.Step();
+			Assert.Equal("Firing", shots.text);
+			StandIn.SetMouseButton(0, false);
+			StandIn.Step();
+			Assert.Equal("", shots.text);
 		}
 	}
 }

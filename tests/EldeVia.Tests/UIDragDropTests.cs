@@ -9,14 +9,17 @@ namespace EldeVia.Tests
 {
 	public class UIDragDropTests
 	{
-		/// <summary>The player presses at from, drags to to and releases there, a frame each.</summary>
-		static void Drag(Vector2 from, Vector2 to)
+		/// <summary>The player presses at from, drags through to and releases at its end, a frame each.</summary>
+		static void Drag(Vector2 from, params Vector2[] to)
 		{
 			StandIn.SetMousePosition(from);
 			StandIn.SetMouseButton(0, true);
 			StandIn.Step();
-			StandIn.SetMousePosition(to);
-			StandIn.Step();
+			foreach (Vector2 point in to)
+			{
+				StandIn.SetMousePosition(point);
+				StandIn.Step();
+			}
 			StandIn.SetMouseButton(0, false);
 			StandIn.Step();
 		}
@@ -49,6 +52,12 @@ namespace EldeVia.Tests
 			Scene.Child<BoolValueCondition>(onDrop.gameObject, "Fits").targetValue = ValueTests.Named<BoolValue>(CATargetType.Targeted, "fits");
 			List<string> dropped = new List<string>();
 			onDrop.StartListening(new CATContext(hand), (t, state, targets) => dropped.Add(targets[0].name));
+			IntegerValueComponent picked = Scene.Child<IntegerValueComponent>(bag, "picked");
+			bag.AddComponent<ValueHolder>();
+			ModifyIntegerValueAction pick = Scene.Child<ModifyIntegerValueAction>(sword.transform.Find("Drag").gameObject, "Pick");
+			pick.sourceValue = pick.targetValue = ValueTests.Named<IntegerValue>(CATargetType.Named, "picked");
+			pick.targetValue.referenceTarget.named = "Bag";
+			pick.modificationAmount.value = 1;
 			StandIn.Step();
 
 			Drag(new Vector2(250f, 100f), new Vector2(410f, 90f));
@@ -56,7 +65,8 @@ namespace EldeVia.Tests
 			Assert.Equal(new Vector3(250f, 100f, 0f), rock.transform.position);
 			Assert.Empty(dropped);
 
-			Drag(new Vector2(100f, 100f), new Vector2(410f, 90f));
+			Drag(new Vector2(100f, 100f), new Vector2(200f, 95f), new Vector2(300f, 90f), new Vector2(410f, 90f));
+			Assert.Equal(1, picked.value);
 			Assert.Same(hand.transform, sword.transform.parent);
 			Assert.Equal(new Vector3(410f, 90f, 0f), sword.transform.position);
 			Assert.Equal(new[] { "Sword" }, dropped);
