@@ -51,12 +51,12 @@ namespace EldeVia.Player
 
         public string GetAccountID()
         {
-            return this.account.username;
+            return this.account == null ? null : this.account.username;
         }
 
         public string GetCharacterID()
         {
-            return this.character.name;
+            return this.character == null ? null : this.character.name;
         }
 
         public Account GetAccount()

@@ -20,6 +20,7 @@ namespace EldeVia.Quests
         /// </summary>
         List<CompletedQuest> completedQuests;
         bool hasLoaded;
+        EventSubscription selectSubscription;
 
         public QuestService() { }
 
@@ -238,7 +239,7 @@ namespace EldeVia.Quests
         {
             // Deferred until the conductor has finished initializing so the storage service can be
             // looked up.
-            conductor.CallOnInitialized((Conductor obj) =>
+            System.Action<Conductor> load = (Conductor obj) =>
             {
                 IStorageService ssvc = conductor.GetLocalServiceByInterface<IStorageService>();
                 
@@ -297,11 +298,24 @@ namespace EldeVia.Quests
                     hasLoaded = true;
                 }
                 
+            };
+            conductor.CallOnInitialized(load);
+            // A character selected later (in a lobby) gets its own quests: the loaded ones go back
+            // to inactive and the selected character's are loaded, as at the start.
+            selectSubscription = SubscribeGlobal("OnSelectCharacter", (CATEvent evt) =>
+            {
+                if (!hasLoaded)
+                    return;
+                List<Quest> quests = this.LoadedQuests;
+                for (int i = 0; i < quests.Count; i++)
+                    Deactivate(quests[i]);
+                load(conductor);
             });
         }
 
         public Deferred Stop()
         {
+            selectSubscription.Unsubscribe();
             return Deferred.Succeed(true);
         }
 
@@ -451,19 +465,20 @@ namespace EldeVia.Quests
         }
 
         /// <summary>
-        /// Resets an active quest first. When storage exists, its delete result is returned and the
-        /// completed list is not checked.
+        /// Resets the loaded quest with its stages and steps first. For an active quest, when storage
+        /// exists, its delete result is returned and the completed list is not checked.
         /// </summary>
         public Deferred ResetQuest(string questName)
         {
-            List<Quest> quests = this.ActiveQuests;
+            List<Quest> quests = this.LoadedQuests;
             for (int i = 0; i < quests.Count; i++)
             {
                 if (quests[i].name == questName)
                 {
-                    quests[i].Status = QuestStatus.Inactive;
+                    bool wasActive = quests[i].Status == QuestStatus.Active;
+                    Deactivate(quests[i]);
                     IStorageService storage = Conductor.GetConductor().GetLocalServiceByInterface<IStorageService>();
-                    if (storage != null)
+                    if (storage != null && wasActive)
                         return storage.DeleteListItem(quests[i]);
                 } 
             }
@@ -494,19 +509,7 @@ namespace EldeVia.Quests
             for (int i = 0; i < quests.Count; i++)
             {
 
-                quests[i].Status = QuestStatus.Inactive;
-
-                List<Stage> stages = quests[i].Stages;
-                for(int s = 0; s < stages.Count; s++)
-                {
-                    stages[s].Status = QuestStatus.Inactive;
-
-                    List<Step> steps = stages[s].Steps;
-                    for (int t = 0; t < steps.Count; t++)
-                    {
-                        steps[t].Status = QuestStatus.Inactive;
-                    }
-                }
+                Deactivate(quests[i]);
 
                 if (storage != null)
                     storage.DeleteListItem(quests[i]);
@@ -525,12 +528,32 @@ namespace EldeVia.Quests
         }
 
         /// <summary>
+        /// Sets the quest, its stages and their steps back to inactive.
+        /// </summary>
+        static void Deactivate(Quest quest)
+        {
+            quest.Status = QuestStatus.Inactive;
+
+            List<Stage> stages = quest.Stages;
+            for(int s = 0; s < stages.Count; s++)
+            {
+                stages[s].Status = QuestStatus.Inactive;
+
+                List<Step> steps = stages[s].Steps;
+                for (int t = 0; t < steps.Count; t++)
+                {
+                    steps[t].Status = QuestStatus.Inactive;
+                }
+            }
+        }
+
+        /// <summary>
         /// Clones every Quest found in the given hierarchy, including nested and inactive ones,
         /// without a duplicate-name check. Each copy keeps its quest's name, by which it is granted.
         /// </summary>
         public void LoadQuests(GameObject quests)
         {
-            Quest[] questSet = quests.GetComponentsInChildren<Quest>();
+            Quest[] questSet = quests.GetComponentsInChildren<Quest>(true);
             for (int i = 0; i < questSet.Length; i++)
                 GameObject.Instantiate(questSet[i].gameObject, this.transform).name = questSet[i].name;
         }

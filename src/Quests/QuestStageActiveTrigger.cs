@@ -68,8 +68,13 @@ namespace EldeVia.Quests
 				return deferred;
 			}
 
-			// No checkOnStart check here, so a stage that is already active does not fire until
-			// its status changes.
+			// With checkOnStart, a stage that is already active fires immediately rather than
+			// waiting for a change.
+			if (checkOnStart && stage.Status == QuestStatus.Active)
+			{
+				Fire(true, new List<GameObject>() { quest.gameObject });
+			}
+
 			subscription = stage.Subscribe("Status", delegate (CATEvent evt)
 			{
 				QuestStatus state = (QuestStatus)evt.data;

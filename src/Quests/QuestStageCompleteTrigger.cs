@@ -68,8 +68,13 @@ namespace EldeVia.Quests
 				return deferred;
 			}
 
-			// No checkOnStart check, so an already complete stage fires only after a later status
-			// change.
+			// With checkOnStart, a stage that is already complete fires immediately rather than
+			// waiting for a change.
+			if (checkOnStart && stage.Status == QuestStatus.Complete)
+			{
+				Fire(true, new List<GameObject>() { quest.gameObject });
+			}
+
 			subscription = stage.Subscribe("Status", delegate (CATEvent evt)
 			{
 				QuestStatus state = (QuestStatus)evt.data;

@@ -86,8 +86,13 @@ namespace EldeVia.Quests
 				return deferred;
 			}
 
-			// No checkOnStart check, so an already active step fires only on a later status
-			// change.
+			// With checkOnStart, a step that is already active fires immediately rather than
+			// waiting for a change.
+			if (checkOnStart && step.Status == QuestStatus.Active)
+			{
+				Fire(true, new List<GameObject>() { quest.gameObject });
+			}
+
 			subscription = step.Subscribe("Status", delegate (CATEvent evt)
 			{
 				QuestStatus state = (QuestStatus)evt.data;

@@ -120,10 +120,9 @@ namespace EldeVia.Quests
                     this.stepSubscriptions = new List<EventSubscription>();
                     for (int i = 0; i < steps.Count; i++)
                     {
-                        // Every step is activated. The handler on each one completes the stage
-                        // once all non-optional steps are Complete; optional steps never block
-                        // completion.
-                        steps[i].Status = QuestStatus.Active;
+                        // Every step is activated after its handler is in place, so a step done
+                        // as it starts is seen. The handler completes the stage once all
+                        // non-optional steps are Complete; optional steps never block completion.
                         this.stepSubscriptions.Add(steps[i].Subscribe("Status", (CATEvent evt) =>
                         {
                             QuestStatus status = (QuestStatus)evt.data;
@@ -139,6 +138,7 @@ namespace EldeVia.Quests
                             
 
                         }));
+                        steps[i].Status = QuestStatus.Active;
                     }
                 }
                 else if(oldStatus == QuestStatus.Active)
@@ -168,8 +168,9 @@ namespace EldeVia.Quests
                 }
 
                 // Completion runs after the deactivation branch, so stop actions run before
-                // complete actions.
-                if (status == QuestStatus.Complete)
+                // complete actions; only for this assignment, not again after a step done as the
+                // stage started has completed it.
+                if (value == QuestStatus.Complete)
                 {
                     List<CATAction> actions = this.CompleteActions;
                     for (int i = 0; i < actions.Count; i++)

@@ -173,9 +173,9 @@ namespace EldeVia.Quests
 						// Only a true firing counts; a trigger reporting false never decrements or
 						// completes.
 						if (!State) return;
-						// Completion needs remain plus one firings: with count 2, firings 1 and 2
-						// drop remain to 0 and firing 3 completes. Remain never goes below zero.
-						if (remain == 0)
+						// Completion needs count firings (0 and 1 both complete on the first): with
+						// count 2, firing 1 drops remain to 1 and firing 2 completes.
+						if (remain <= 1)
 						{
 							Status = QuestStatus.Complete;
 						}

@@ -187,12 +187,13 @@ namespace UnityEngine
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
 			CheckAlive();
-			return FindInChildren(this, type, includeInactive);
+			return FindInChildren(this, type, includeInactive, true);
 		}
 
-		static Component FindInChildren(GameObject go, Type type, bool includeInactive)
+		// The object the call is made on is always searched, whatever includeInactive says.
+		static Component FindInChildren(GameObject go, Type type, bool includeInactive, bool self = false)
 		{
-			if (includeInactive || go.activeInHierarchy)
+			if (self || includeInactive || go.activeInHierarchy)
 			{
 				Component c = go.FirstComponent(type);
 				if (c != null) return c;
@@ -211,13 +212,13 @@ namespace UnityEngine
 		{
 			CheckAlive();
 			List<T> list = new List<T>();
-			CollectInChildren(this, typeof(T), includeInactive, list);
+			CollectInChildren(this, typeof(T), includeInactive, list, true);
 			return list.ToArray();
 		}
 
-		static void CollectInChildren<T>(GameObject go, Type type, bool includeInactive, List<T> into)
+		static void CollectInChildren<T>(GameObject go, Type type, bool includeInactive, List<T> into, bool self = false)
 		{
-			if (includeInactive || go.activeInHierarchy)
+			if (self || includeInactive || go.activeInHierarchy)
 				go.CollectOwn(type, into);
 			foreach (Transform child in go.m_Transform.m_Children)
 				CollectInChildren(child.m_GameObject, type, includeInactive, into);

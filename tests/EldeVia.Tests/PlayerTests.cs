@@ -122,6 +122,7 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(5);
 			Assert.Empty((List<Character>)values["characters"].GetGenericValue(new CATContext(lobby)));
 			Assert.Null(player.GetCharacter());
+			Assert.False(Passes<SelectedCharacterCondition>());
 		}
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using EldeVia.CAT;
+using EldeVia.CAT.Values;
 using EldeVia.Player;
 using EldeVia.Quests;
 using EldeVia.Storage;
@@ -157,10 +158,15 @@ namespace EldeVia.Tests
 		public void TheQuestActionsChangeStagesTopQuestAndWhatIsActiveLoadedOrDone()
 		{
 			QuestService quests = Start();
-			// Bats is copied in from another object and granted by its own name.
-			GameObject caves = new GameObject("Caves");
+			// Bats and Moths are copied in from a prefab, Spiders from a prefab that is the quest itself.
+			GameObject caves = StandIn.NewPrefab("Caves");
 			Stage(Quest(caves.transform, "Bats", "Roost"), "Roost", "Smoke");
+			Stage(Quest(caves.transform, "Moths", "Lamp"), "Lamp", "Light");
+			Quest spiders = StandIn.NewPrefab("Spiders").AddComponent<Quest>();
 			Do<LoadQuestAction>(a => a.questPrefab.value = caves);
+			Do<LoadQuestAction>(a => a.questPrefab.value = spiders.gameObject);
+			Assert.NotNull(quests.GetQuest("Moths"));
+			Assert.NotNull(quests.GetQuest("Spiders"));
 			Grant("Rats");
 			Grant("Bats");
 			Assert.Equal("Active:Roost", Status(quests, "Bats"));
@@ -206,6 +212,12 @@ namespace EldeVia.Tests
 			quests = Start(again: true);
 			Assert.Equal("Active:Report", Status(quests, "Rats"));
 			Assert.Equal(QuestStatus.Complete, quests.GetQuest("Rats").Stages[0].Status);
+			// Triggers that start now see the active stage and step and the completed stage.
+			StateMachine reportActive = Watcher<QuestStageActiveTrigger>(t => { t.questName.value = "Rats"; t.stageName.value = "Report"; });
+			StateMachine talkActive = Watcher<QuestStepActiveTrigger>(t => { t.questName.value = "Rats"; t.stageName.value = "Report"; t.stepName.value = "Talk"; });
+			StateMachine cellarDone = Watcher<QuestStageCompleteTrigger>(t => { t.questName.value = "Rats"; t.stageName.value = "Cellar"; });
+			StandIn.RunFrames(2);
+			Assert.Equal(new[] { "Seen", "Seen", "Seen" }, new[] { reportActive.CurrentStateName, talkActive.CurrentStateName, cellarDone.CurrentStateName });
 			Ring("Talk");
 			Assert.Equal("Complete:-", Status(quests, "Rats"));
 			StandIn.RunSeconds(1);
@@ -215,6 +227,67 @@ namespace EldeVia.Tests
 			Assert.True(Passes<IsQuestCompletedCondition>(c => c.questName.value = "Rats"));
 			Grant("Rats");
 			Assert.Empty(quests.ActiveQuests);
+		}
+
+		[Fact]
+		public void AResetQuestLosesItsFinishedStagesAndStaysUndoneAfterARestart()
+		{
+			Start();
+			Grant("Rats");
+			Ring("Kill");
+			Do<ResetQuestAction>(a => a.questName.value = "Rats");
+			Assert.False(Passes<IsQuestStageCompletedCondition>(c => { c.questName.value = "Rats"; c.stageName.value = "Cellar"; }));
+
+			Grant("Rats");
+			Ring("Kill");
+			Ring("Talk");
+			Do<ResetQuestAction>(a => a.questName.value = "Rats");
+			Assert.False(Passes<IsQuestCompletedCondition>(c => c.questName.value = "Rats"));
+			StandIn.RunSeconds(1);
+			Start(again: true);
+			Assert.False(Passes<IsQuestCompletedCondition>(c => c.questName.value = "Rats"));
+		}
+
+		[Fact]
+		public void AStepWaitsForItsCountAndAStepDoneAsItStartsEndsItsStage()
+		{
+			QuestService quests = Start();
+			// Bounty's Proof is done at once (3 is 3); its Hunt asks for two heads.
+			Quest bounty = Quest(quests, "Bounty", "Proof");
+			IntegerValueTrigger tails = Scene.Child<IntegerValueTrigger>(Scene.Child<Step>(Scene.Child<Stage>(bounty.gameObject, "Proof").gameObject, "Tails").gameObject, "Shown");
+			tails.target = new IntegerValue(3);
+			tails.comparison = new IntegerValue(3);
+			Stage(bounty, "Hunt", "Heads").Steps[0].count.value = 2;
+			int stagesDone = 0;
+			quests.Subscribe("QuestStageCompleted", e => stagesDone++);
+			Grant("Bounty");
+			Assert.Equal("Active:Hunt", Status(quests, "Bounty"));
+			Assert.Equal(1, stagesDone);
+			Ring("Heads");
+			Assert.Equal("Active:Hunt", Status(quests, "Bounty"));
+			Ring("Heads");
+			Assert.Equal("Complete:-", Status(quests, "Bounty"));
+		}
+
+		[Fact]
+		public void EachSelectedCharacterHasItsOwnQuests()
+		{
+			QuestService quests = Start();
+			IPlayerService player = Conductor.GetConductor().GetLocalServiceByInterface<IPlayerService>();
+			player.SelectCharacter(new Character { name = "Aria" });
+			Grant("Rats");
+			Ring("Kill");
+			Ring("Talk");
+			StandIn.RunSeconds(1);
+
+			player.SelectCharacter(new Character { name = "Borin" });
+			Assert.False(Passes<IsQuestCompletedCondition>(c => c.questName.value = "Rats"));
+			Grant("Rats");
+			Assert.Equal("Active:Cellar", Status(quests, "Rats"));
+			StandIn.RunSeconds(1);
+
+			player.SelectCharacter(new Character { name = "Aria" });
+			Assert.True(Passes<IsQuestCompletedCondition>(c => c.questName.value = "Rats"));
 		}
 	}
 }
