@@ -147,9 +147,8 @@ namespace EldeVia.CAT
         }
         
         /// <summary>
-        /// Runs every frame while listening and fires on every call, passing true or false
-        /// according to the evaluation requirement, so listeners receive a result each frame, not
-        /// only when it changes.
+        /// Runs every frame while listening and fires true or false, according to the evaluation
+        /// requirement, only when the result changes.
         /// </summary>
         private void Check()
         {
@@ -230,41 +229,41 @@ namespace EldeVia.CAT
                 case EvaluationRequirement.All:
                     // With no Animators found the length and count are both 0, so All passes and
                     // so does None, while Any and One fail.
-                    if (animatorList.Length == count)
+                    if (!triggered && animatorList.Length == count)
                     {
                         Fire(true, triggeredObjects);
                     }
-                    else
+                    else if (triggered && animatorList.Length != count)
                     {
                         Fire(false, triggeredObjects);
                     }
                     break;
                 case EvaluationRequirement.Any:
-                    if (count > 0)
+                    if (!triggered && count > 0)
                     {
                         Fire(true, triggeredObjects);
                     }
-                    else
+                    else if (triggered && count == 0)
                     {
                         Fire(false, triggeredObjects);
                     }
                     break;
                 case EvaluationRequirement.None:
-                    if (count == 0)
+                    if (!triggered && count == 0)
                     {
                         Fire(true, triggeredObjects);
                     }
-                    else
+                    else if (triggered && count > 0)
                     {
                         Fire(false, triggeredObjects);
                     }
                     break;
                 case EvaluationRequirement.One:
-                    if (count == 1)
+                    if (!triggered && count == 1)
                     {
                         Fire(true, triggeredObjects);
                     }
-                    else
+                    else if (triggered && count != 1)
                     {
                         Fire(false, triggeredObjects);
                     }

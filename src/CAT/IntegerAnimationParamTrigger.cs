@@ -146,8 +146,8 @@ namespace EldeVia.CAT
         }
         
         /// <summary>
-        /// Runs every frame while listening and fires on every call, with true or false from the
-        /// evaluation requirement, so listeners get a result each frame.
+        /// Runs every frame while listening and fires true or false, from the evaluation
+        /// requirement, only when the result changes.
         /// </summary>
         private void Check()
         {
@@ -226,41 +226,41 @@ namespace EldeVia.CAT
                 case EvaluationRequirement.All:
                     // With no Animators found the length and count are both 0, so All passes and
                     // so does None, while Any and One fail.
-                    if (animatorList.Length == count)
+                    if (!triggered && animatorList.Length == count)
                     {
                         Fire(true, triggeredObjects);
                     }
-                    else
+                    else if (triggered && animatorList.Length != count)
                     {
                         Fire(false, triggeredObjects);
                     }
                     break;
                 case EvaluationRequirement.Any:
-                    if (count > 0)
+                    if (!triggered && count > 0)
                     {
                         Fire(true, triggeredObjects);
                     }
-                    else
+                    else if (triggered && count == 0)
                     {
                         Fire(false, triggeredObjects);
                     }
                     break;
                 case EvaluationRequirement.None:
-                    if (count == 0)
+                    if (!triggered && count == 0)
                     {
                         Fire(true, triggeredObjects);
                     }
-                    else
+                    else if (triggered && count > 0)
                     {
                         Fire(false, triggeredObjects);
                     }
                     break;
                 case EvaluationRequirement.One:
-                    if (count == 1)
+                    if (!triggered && count == 1)
                     {
                         Fire(true, triggeredObjects);
                     }
-                    else
+                    else if (triggered && count != 1)
                     {
                         Fire(false, triggeredObjects);
                     }

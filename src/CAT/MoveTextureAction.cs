@@ -40,6 +40,8 @@ namespace EldeVia.CAT
 		protected Vector2 cachedOffsetScale;
 		/// <summary>Cached WaitForEndOfFrame</summary>
 		protected WaitForEndOfFrame waitForEndOfFrame;
+		/// <summary>The DoUpdate that is running, so Stop ends that one</summary>
+		protected IEnumerator updateRoutine;
 
 		/// <summary>If this action is continuous.</summary>
 		public override bool IsContinuous => movementType.Equals(MovementType.Continuous);
@@ -77,7 +79,7 @@ namespace EldeVia.CAT
 				originalValues.Add(new RendererMaterial(rend));
 			});
 
-			StartCoroutine(DoUpdate());
+			StartCoroutine(updateRoutine = DoUpdate());
 			return def;
 		}
 
@@ -86,7 +88,7 @@ namespace EldeVia.CAT
 			if (!IsRunning) return false;
 			// Revert happens before the base stop, while the recorded renderers are still known;
 			// the list is cleared afterwards so a new Run starts from scratch.
-			StopCoroutine(DoUpdate());
+			StopCoroutine(updateRoutine);
 			if (revertOnStop && originalValues != null)
 			{
 				for (int i = 0; i < originalValues.Count; i++)

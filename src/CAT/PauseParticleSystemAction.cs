@@ -25,11 +25,16 @@ namespace EldeVia.CAT
     /// Records isPaused for each system, at the same index as systems.
     /// </summary>
     List<bool> originalValues;
+    /// <summary>
+    /// Records isPlaying for each system, at the same index as systems.
+    /// </summary>
+    List<bool> wasPlaying;
 
     protected override void DoAction(CATContext context)
     {
       systems = new List<ParticleSystem>();
       originalValues = new List<bool>();
+      wasPlaying = new List<bool>();
 
       bool paus = pause.GetValue(context);
       target.WithTargets(context, obj =>
@@ -39,6 +44,7 @@ namespace EldeVia.CAT
         {
           systems.Add(sys);
           originalValues.Add(sys.isPaused);
+          wasPlaying.Add(sys.isPlaying);
           if (paus)
           {
             sys.Pause();
@@ -54,8 +60,7 @@ namespace EldeVia.CAT
     }
 
     /// <summary>
-    /// A system that was not paused before is restored by Play, even if it was stopped at that
-    /// time.
+    /// A system that was playing before is restored by Play; one that was stopped is left as it is.
     /// </summary>
     protected override void Revert()
     {
@@ -65,7 +70,7 @@ namespace EldeVia.CAT
         {
           systems[i].Pause();
         }
-        else
+        else if (wasPlaying[i])
         {
           systems[i].Play();
         }
@@ -76,6 +81,7 @@ namespace EldeVia.CAT
     {
       systems = null;
       originalValues = null;
+      wasPlaying = null;
     }
 
     public override List<ValidationResult> Validate()

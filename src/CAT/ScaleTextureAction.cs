@@ -21,7 +21,7 @@ namespace EldeVia.CAT
 		public override bool Stop()
 		{
 			if (!IsRunning) return false;
-			StopCoroutine(DoUpdate());
+			StopCoroutine(updateRoutine);
 			// Unlike the base Stop there is no null check on the list here, so it must still be
 			// set when this runs.
 			if (revertOnStop)

@@ -72,7 +72,7 @@ namespace EldeVia.CAT
 			} );
 
 			// handle instaneous scenario
-			if( cachedDuration <= 0.0f || cachedMode == LoopMode.None ) {
+			if( cachedDuration <= 0.0f ) {
 				foreach( var kvp in originalComponents ) {
 					SetColorToComponent( kvp.Key, gradient.Evaluate( 1.0f ) );
 				}
@@ -85,7 +85,7 @@ namespace EldeVia.CAT
 
 		void Update()
 		{
-			if( !IsRunning || cachedMode == LoopMode.None )
+			if( !IsRunning || cachedDuration <= 0.0f )
 				return;
 
 			elapsed += Time.deltaTime;
@@ -124,7 +124,9 @@ namespace EldeVia.CAT
 					break;
 				case LoopMode.None:
 				default:
-					Stop();
+					// With revert on, the end colour is held until the action is stopped.
+					if( !revertOnStop )
+						Stop();
 					break;
 			}
 		}

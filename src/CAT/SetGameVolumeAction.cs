@@ -35,11 +35,12 @@ namespace EldeVia.CAT
 		protected override IEnumerator DoAction(CATContext context)
 		{
 			originalVolume = AudioListener.volume;
-			// Reads the literal duration field, not GetValue, so a referenced duration decides
-			// nothing here.
-			if (duration.value <= 0f)
+			if (duration.GetValue(context) <= 0f)
 			{
 				AudioListener.volume = volume.GetValue(context);
+				// With revertOnStop the volume is held until the action is stopped.
+				while (revertOnStop && IsRunning)
+					yield return null;
 				yield break;
 			}
 
@@ -54,13 +55,13 @@ namespace EldeVia.CAT
 				currentTime = currentTime + Time.deltaTime;
 				// Clamped to 0..1 so the last frame lands exactly on the curve end; for example
 				// 1.5 s into a 1 s fade gives 1.
-				float currentProgress = durationCurve.Evaluate(Mathf.Clamp01(currentTime / duration.value));
-				// The target is the literal volume field, while the instant path above uses
-				// GetValue.
-				AudioListener.volume = Mathf.Lerp(originalVolume, this.volume.value, currentProgress);
-				if (currentTime >= duration.value)
+				float currentProgress = durationCurve.Evaluate(Mathf.Clamp01(currentTime / duration.GetValue(context)));
+				AudioListener.volume = Mathf.Lerp(originalVolume, this.volume.GetValue(context), currentProgress);
+				if (currentTime >= duration.GetValue(context))
 					keepGoing = false;
 			}
+			while (revertOnStop && IsRunning)
+				yield return null;
 		}
 
 		public override bool Stop()

@@ -40,15 +40,13 @@ namespace EldeVia.CAT
 			originalValues = new List<float>();
 			originalTargets = new List<AudioSource>();
 
-			// The original pitch is captured before the new pitch is written, so a fade starts
-			// from the saved value, not from the target value.
+			// The original pitch is captured, so a fade starts from the saved value.
 			target.WithTargets(context, (obj) => {
 				AudioSource source = obj.GetComponent<AudioSource>();
 				if (source != null)
 				{
 					originalValues.Add(source.pitch);
 					originalTargets.Add(source);
-					source.pitch = pitch.GetValue(context);
 				}
 			});
 
@@ -65,6 +63,11 @@ namespace EldeVia.CAT
 				for (int i = 0; i < originalTargets.Count; i++)
 				{
 					originalTargets[i].pitch = pitch.GetValue(context);
+				}
+				// With revertOnStop the pitch is held until the action is stopped.
+				while (revertOnStop && IsRunning)
+				{
+					yield return null;
 				}
 				yield break;
 			}
@@ -102,6 +105,10 @@ namespace EldeVia.CAT
 			for (int i = 0; i < originalTargets.Count; i++)
 			{
 				originalTargets[i].pitch = pitch.GetValue(context);
+			}
+			while (revertOnStop && IsRunning)
+			{
+				yield return null;
 			}
 		}
 

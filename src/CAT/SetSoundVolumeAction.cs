@@ -39,15 +39,13 @@ namespace EldeVia.CAT
 		{
 			originalValues = new List<float>();
 			originalTargets = new List<AudioSource>();
-			// Saves each source's volume before overwriting it, so a fade blends from the saved
-			// value.
+			// Saves each source's volume, so a fade blends from the saved value.
 			target.WithTargets(context, (obj) => {
 				AudioSource source = obj.GetComponent<AudioSource>();
 				if (source != null)
 				{
 					originalValues.Add(source.volume);
 					originalTargets.Add(source);
-					source.volume = volume.GetValue(context);
 				}
 			});
 
@@ -64,6 +62,11 @@ namespace EldeVia.CAT
 				for (int i = 0; i < originalTargets.Count; i++)
 				{
 					originalTargets[i].volume = volume.GetValue(context);
+				}
+				// With revertOnStop the volume is held until the action is stopped.
+				while (revertOnStop && IsRunning)
+				{
+					yield return null;
 				}
 				yield break;
 			}
@@ -99,6 +102,10 @@ namespace EldeVia.CAT
 			for (int i = 0; i < originalTargets.Count; i++)
 			{
 				originalTargets[i].volume = volume.GetValue(context);
+			}
+			while (revertOnStop && IsRunning)
+			{
+				yield return null;
 			}
 		}
 

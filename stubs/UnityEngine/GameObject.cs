@@ -144,6 +144,9 @@ namespace UnityEngine
 
 		internal Component FirstComponent(Type type)
 		{
+			// As Unity's GetComponent: only a Component or an interface can be asked for.
+			if (!typeof(Component).IsAssignableFrom(type) && !type.IsInterface)
+				throw new ArgumentException("GetComponent requires that the requested component '" + type.Name + "' derives from Component or is an interface.");
 			foreach (Component c in m_Components)
 				if (!c.m_Destroyed && type.IsInstanceOfType(c)) return c;
 			return null;

@@ -83,7 +83,7 @@ namespace UnityEngine
 				m_Particles.Add(new Particle { position = transform.position, startLifetime = startLifetime, remainingLifetime = startLifetime });
 		}
 
-		/// <summary>Restarts it, runs it for t seconds at once, and leaves it paused there.</summary>
+		/// <summary>Restarts it, runs it for t seconds in steps of a frame, and leaves it paused there.</summary>
 		public void Simulate(float t)
 		{
 			Clear();
@@ -91,7 +91,7 @@ namespace UnityEngine
 			m_Due = 0f;
 			m_Playing = true;
 			m_Paused = false;
-			Advance(t);
+			for (float left = t; left > 0f; left -= 1f / 60f) Advance(Math.Min(left, 1f / 60f));
 			m_Paused = true;
 		}
 

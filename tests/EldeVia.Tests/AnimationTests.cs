@@ -120,6 +120,34 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void TheParameterTriggersFireOnceWhenTheirComparisonComesTrueNotEveryFrame()
+		{
+			Scene.Start(typeof(NameService));
+			StateMachine fighter = ConditionTriggerTests.Machine("Fighter", "Fight");
+			Animator animator = Animated(fighter.gameObject, new[] { "Stand" }, ("Combo", AnimatorControllerParameterType.Int),
+				("Power", AnimatorControllerParameterType.Float));
+			IntegerAnimationParamTrigger combo = Rig.OnTrigger<IntegerAnimationParamTrigger>(fighter, "Fight", "combo");
+			combo.target = new CATarget(CATargetType.Named, "Fighter");
+			combo.parameterName.value = "Combo";
+			combo.comparison.value = 3;
+			combo.comparisonType = ComparisonType.Equal;
+			FloatAnimationParamTrigger power = Rig.OnTrigger<FloatAnimationParamTrigger>(fighter, "Fight", "power");
+			power.target = new CATarget(CATargetType.Named, "Fighter");
+			power.parameterName.value = "Power";
+			power.comparison.value = 1f;
+			power.comparisonType = ComparisonType.GreaterThan;
+			StandIn.RunFrames(3);
+
+			using (Recorder log = new Recorder())
+			{
+				animator.SetInteger("Combo", 3);
+				animator.SetFloat("Power", 2f);
+				StandIn.RunFrames(10);
+				Assert.Equal(new[] { "combo", "power" }, log.Lines);
+			}
+		}
+
+		[Fact]
 		public void ControllerAnimationWritesTheInputEventsValueIntoTheParameterAndRevertsIt()
 		{
 			Scene.Start(typeof(NameService));

@@ -2,6 +2,7 @@ using System.Linq;
 using UnityEngine;
 using EldeVia.Audio;
 using EldeVia.CAT;
+using EldeVia.CAT.Values;
 using EldeVia.Name;
 using Xunit;
 
@@ -102,6 +103,7 @@ namespace EldeVia.Tests
 			source.Play();
 
 			radio.ChangeState("Fade", Context(radio));
+			Assert.Equal((1f, 1f), (source.volume, source.pitch));
 			StandIn.RunSeconds(0.5f);
 			Assert.InRange(source.volume, 0.5f, 0.7f);
 			Assert.InRange(AudioListener.volume, 0.7f, 0.8f);
@@ -114,6 +116,38 @@ namespace EldeVia.Tests
 			radio.ChangeState("Off", Context(radio));
 			StandIn.Step();
 			Assert.False(source.isPlaying);
+		}
+
+		[Fact]
+		public void RevertingVolumePitchAndGameVolumeHoldTheirValueUntilTheStateIsLeft()
+		{
+			Scene.Start(typeof(NameService));
+			ValueHolder.Globals["duck_A23"] = new FloatValue(0.4f);
+			StateMachine radio = ConditionTriggerTests.Machine("Radio", "Idle", "Duck", "Off");
+			AudioSource source = radio.gameObject.AddComponent<AudioSource>();
+			GameObject duck = radio.transform.Find("Duck").gameObject;
+			SetSoundVolumeAction volume = Scene.Child<SetSoundVolumeAction>(duck, "Volume");
+			volume.target = new CATarget(CATargetType.Owner);
+			volume.volume.value = 0.2f;
+			volume.revertOnStop = true;
+			SetSoundPitchAction pitch = Scene.Child<SetSoundPitchAction>(duck, "Pitch");
+			pitch.target = new CATarget(CATargetType.Owner);
+			pitch.pitch.value = 2f;
+			pitch.duration.value = 1f;
+			pitch.revertOnStop = true;
+			SetGameVolumeAction game = Scene.Child<SetGameVolumeAction>(duck, "Game");
+			game.volume = ValueTests.Named<FloatValue>(CATargetType.Global, "duck_A23");
+			game.duration.value = 1f;
+			game.revertOnStop = true;
+			StandIn.RunFrames(3);
+
+			radio.ChangeState("Duck", Context(radio));
+			StandIn.RunSeconds(1.5f);
+			Assert.Equal((0.2f, 2f), (source.volume, source.pitch));
+			Assert.Equal(0.4f, AudioListener.volume, 3);
+
+			radio.ChangeState("Off", Context(radio));
+			Assert.Equal((1f, 1f, 1f), (source.volume, source.pitch, AudioListener.volume));
 		}
 
 		[Fact]

@@ -40,7 +40,7 @@ namespace EldeVia.Tests
 		public void PlayPauseStopTimeAndCollidersDriveTheSystemAndTheConditionsAnswer()
 		{
 			Scene.Start(typeof(NameService));
-			ParticleSystem sparks = Particles("Sparks");
+			ParticleSystem sparks = Particles("Sparks"), torch = Particles("Torch");
 			StateMachine fire = ConditionTriggerTests.Machine("Fire", "Idle", "Burn", "Hold", "Out");
 			GameObject burn = fire.transform.Find("Burn").gameObject;
 			On<PlayParticleSystemAction>(burn, "Play", "Sparks");
@@ -51,6 +51,10 @@ namespace EldeVia.Tests
 			PauseParticleSystemAction pause = On<PauseParticleSystemAction>(fire.transform.Find("Hold").gameObject, "Pause", "Sparks");
 			pause.pause.value = true;
 			pause.revertOnStop = true;
+			// The Torch, never lit, is paused and restored with the Sparks.
+			PauseParticleSystemAction pauseTorch = On<PauseParticleSystemAction>(pause.transform.parent.gameObject, "Pause torch", "Torch");
+			pauseTorch.pause.value = true;
+			pauseTorch.revertOnStop = true;
 			On<StopParticleSystemAction>(fire.transform.Find("Out").gameObject, "Douse", "Sparks");
 			StandIn.RunFrames(3);
 			Assert.False(Is<ParticleSystemAliveCondition>("Sparks"));
@@ -74,6 +78,7 @@ namespace EldeVia.Tests
 			ConditionTriggerTests.Press(fire, "Out", 1);
 			Assert.False(Is<ParticleSystemPausedCondition>("Sparks") || Is<ParticleSystemEmittingCondition>("Sparks"));
 			Assert.True(Is<ParticleSystemAliveCondition>("Sparks"));
+			Assert.False(torch.IsAlive());
 			StandIn.RunSeconds(6f);
 			Assert.False(Is<ParticleSystemAliveCondition>("Sparks"));
 		}
@@ -83,11 +88,12 @@ namespace EldeVia.Tests
 		{
 			Scene.Start(typeof(NameService));
 			ParticleSystem sparks = Particles("Sparks"), smoke = Particles("Smoke");
+			smoke.startLifetime = 1f;
 			StateMachine fx = ConditionTriggerTests.Machine("Fx", "Idle", "Burst", "Copy", "Wipe");
 			fx.gameObject.AddComponent<ValueHolder>();
 			GameObject burst = fx.transform.Find("Burst").gameObject;
 			On<EmitParticlesAction>(burst, "Emit", "Sparks").count.value = 7;
-			On<SimulateParticleSystemAction>(burst, "Simulate", "Smoke").time.value = 1f;
+			On<SimulateParticleSystemAction>(burst, "Simulate", "Smoke").time.value = 1.5f;
 			GameObject copy = fx.transform.Find("Copy").gameObject;
 			On<GetParticlesAction>(copy, "Get", "Sparks").storeIn = ValueActionTests.OwnerReference("kept");
 			On<SetParticlesAction>(copy, "Set", "Smoke").particles = ValueTests.Named<ParticleListValue>(CATargetType.Owner, "kept");
@@ -96,7 +102,8 @@ namespace EldeVia.Tests
 
 			ConditionTriggerTests.Press(fx, "Burst", 1);
 			Assert.Equal(7, sparks.particleCount);
-			Assert.Equal(10, smoke.particleCount);
+			// Those born in the first half second have died.
+			Assert.InRange(smoke.particleCount, 9, 11);
 			Assert.True(smoke.isPaused);
 
 			ConditionTriggerTests.Press(fx, "Copy", 1);

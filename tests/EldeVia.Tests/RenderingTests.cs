@@ -45,7 +45,7 @@ namespace EldeVia.Tests
 			Assert.Null(lamp.flare);
 		}
 
-		static void Fade<T>(GameObject state, string targetName, Gradient gradient) where T : CATAction
+		static T Fade<T>(GameObject state, string targetName, Gradient gradient) where T : CATAction
 		{
 			T fade = On<T>(state, targetName);
 			typeof(T).GetField("gradient").SetValue(fade, gradient);
@@ -53,6 +53,7 @@ namespace EldeVia.Tests
 			typeof(T).GetField("mode").SetValue(fade, LoopMode.Loop);
 			((CAT.Values.IntegerValue)typeof(T).GetField("loopCount").GetValue(fade)).value = 1;
 			typeof(T).GetField("revertOnStop").SetValue(fade, false);
+			return fade;
 		}
 
 		[Fact]
@@ -71,7 +72,8 @@ namespace EldeVia.Tests
 			StateMachine show = ConditionTriggerTests.Machine("Show", "Idle", "Fade");
 			GameObject fade = show.transform.Find("Fade").gameObject;
 			Fade<SetLightColorAction>(fade, "Lamp", toRed);
-			Fade<SetSpriteColorAction>(fade, "Sign", toRed);
+			// Left without looping, the sign fades once.
+			Fade<SetSpriteColorAction>(fade, "Sign", toRed).mode = LoopMode.None;
 			Fade<SetImageColorAction>(fade, "Badge", toRed);
 			Fade<SetTextColorAction>(fade, "Label", toRed);
 			Fade<SetMaterialColorAction>(fade, "Wall", toRed);
@@ -121,6 +123,30 @@ namespace EldeVia.Tests
 			ConditionTriggerTests.Press(show, "Back", 1);
 			Assert.Same(before, wall.material);
 			Assert.Equal(new Vector2(1f, 0f), floor.material.mainTextureOffset);
+		}
+
+		[Fact]
+		public void ALoopedTextureMoveAndScaleTakeTheirDurationEachLoop()
+		{
+			Scene.Start(typeof(NameService));
+			Renderer floor = new GameObject("Floor").AddComponent<Renderer>();
+			floor.sharedMaterial = new Material();
+			StateMachine show = ConditionTriggerTests.Machine("Show", "Idle", "Scroll");
+			GameObject scroll = show.transform.Find("Scroll").gameObject;
+			LoopingAction moves = Scene.Child<LoopingAction>(scroll, "Moves"), scales = Scene.Child<LoopingAction>(scroll, "Scales");
+			moves.loops.value = scales.loops.value = 3;
+			MoveTextureAction move = On<MoveTextureAction>(moves.gameObject, "Floor");
+			move.offset.value = new Vector2(1f, 0f);
+			move.durationOrSpeed.value = 1f;
+			ScaleTextureAction scale = On<ScaleTextureAction>(scales.gameObject, "Floor");
+			scale.offset.value = new Vector2(3f, 3f);
+			scale.durationOrSpeed.value = 1f;
+			StandIn.RunFrames(3);
+
+			ConditionTriggerTests.Press(show, "Scroll", 1);
+			StandIn.RunSeconds(2.5f);
+			Assert.InRange(floor.material.mainTextureOffset.x, 0.4f, 0.6f);
+			Assert.InRange(floor.material.mainTextureScale.x, 1.9f, 2.1f);
 		}
 
 		[Fact]
