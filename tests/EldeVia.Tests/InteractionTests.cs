@@ -19,15 +19,21 @@ namespace EldeVia.Tests
 			Conductor conductor = Scene.NewConductor();
 			Scene.AddService<NameService>(conductor);
 			Scene.AddService<EldeVia.Audio.AudioService>(conductor);
-			InteractionService service = Scene.AddService<InteractionService>(conductor);
+			InteractionType use = Use(Scene.AddService<InteractionService>(conductor));
+			UIConditionTriggerTests.Widget<Button>("UseButton", 100f, 100f);
+			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+			Assert.True(StandIn.RunUntil(() => conductor.Started, 10));
+			return use;
+		}
+
+		/// <summary>The service's "Use" type, added before the Conductor starts.</summary>
+		internal static InteractionType Use(InteractionService service)
+		{
 			InteractionType use = Scene.Child<InteractionType>(service.gameObject, "Use");
 			use.buttonName.value = "Interact";
 			use.uiButtonTarget = new CATarget(CATargetType.Named, "UseButton");
 			use.targetSelectionMethod = InteractionTargetSelectionMethod.ClosestWithinRadius3D;
 			use.radius.value = 3f;
-			UIConditionTriggerTests.Widget<Button>("UseButton", 100f, 100f);
-			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-			Assert.True(StandIn.RunUntil(() => conductor.Started, 10));
 			return use;
 		}
 
@@ -176,6 +182,13 @@ namespace EldeVia.Tests
 			EnableInteractionAction mute = InteractiveObjectTests.Do<EnableInteractionAction>("Bard", a => { a.interactionType.value = use; a.revertOnStop = true; }, director);
 			InteractiveObjectTests.Do<InteractAction>("Bard", a => a.interactionType.value = use, director);
 			Assert.Equal("chat", DialogueTests.Said());
+			Thing("Well", new Vector3(2.4f, 0, -2), use, "draw");
+			StateMachine canUse = QuestTests.Watcher<IsInteractableTrigger>(t => { t.target = new CATarget(CATargetType.Named, "Bard"); t.interactionType.value = use; });
+			StandIn.RunSeconds(0.6f);
+			Assert.Equal("Waiting", canUse.CurrentStateName);
+			Assert.False(QuestTests.Passes<IsInteractableCondition>(c => { c.target = new CATarget(CATargetType.Named, "Bard"); c.interactionType.value = use; }));
+			Press("Interact");
+			Assert.Equal("draw", DialogueTests.Said());
 			InteractiveObjectTests.Do<RemoveInteractionAction>("Bard", a => a.interactionType.value = talk, director);
 			Assert.False(has(talk));
 			Assert.False(interactable());

@@ -17,10 +17,10 @@ namespace EldeVia.Tests
 	public class InteractiveObjectTests
 	{
 		/// <summary>The Conductor with names, storage, inventories, audio and interactions, and a hero
-		/// (the player) at the origin whose inventory holds a brass key.</summary>
-		static InventoryManager StartWithHero()
+		/// (the player) at the origin whose inventory holds a brass key; before runs ahead of the start.</summary>
+		static InventoryManager StartWithHero(System.Action before = null)
 		{
-			InventoryTests.Start(() => new[] { InventoryTests.Item("Brass Key", InventoryItemType.Item), InventoryTests.Item("Gold coin", InventoryItemType.Item) }, typeof(EldeVia.Audio.AudioService), typeof(InteractionService));
+			InventoryTests.Start(() => { before?.Invoke(); return new[] { InventoryTests.Item("Brass Key", InventoryItemType.Item), InventoryTests.Item("Gold coin", InventoryItemType.Item) }; }, typeof(EldeVia.Audio.AudioService), typeof(InteractionService));
 			InventoryManager hero = InventoryTests.Character("Hero");
 			hero.tag = "Player";
 			hero.gameObject.AddComponent<StateMachine>();
@@ -127,6 +127,61 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void TheUseButtonAtALockedDoorsHandleOpensItWithThePlayersKeyAndMovesHimThrough()
+		{
+			InteractionType use = null;
+			InventoryManager hero = StartWithHero(() => use = InteractionTests.Use(Conductor.GetConductor().GetComponentInChildren<InteractionService>()));
+			DoorBehavior door = Behave<DoorBehavior>("Cellar door", Vector3.zero);
+			door.isLocked.value = true;
+			door.requiredKeyName.value = "Brass Key";
+			door.destinationDoor = new CATarget(CATargetType.Named, "Cellar stairs");
+			new GameObject("Cellar stairs").transform.position = new Vector3(0, -5, 0);
+			InteractionManager handle = new GameObject("Handle", typeof(BoxCollider)).AddComponent<InteractionManager>();
+			handle.transform.position = new Vector3(1, 0, 0);
+			InteractionTests.Offer<DoorInteraction>(handle, use, "turn").target = new CATarget(CATargetType.Named, "Cellar door");
+			StandIn.RunFrames(2);
+
+			InteractionTests.Press("Interact");
+			Assert.True(Passes<IsDoorOpenCondition>("Cellar door"));
+			Assert.Equal(new Vector3(0, -5, 0), hero.transform.position);
+		}
+
+		[Fact]
+		public void ADoorOpenedFromElsewhereFiresItsOwnEventsKeepsItsDefaultsAndRunsItsTrapsInItsOwnContext()
+		{
+			Scene.Start(typeof(EldeVia.Name.NameService));
+			DoorBehavior gate = Behave<DoorBehavior>("Garden gate", Vector3.zero);
+			gate.target = new CATarget(CATargetType.Owner);
+			GameObject gateObject = GameObject.Find("Garden gate");
+			TrapBehavior spikes = Scene.Child<TrapBehavior>(gate.gameObject, "Spikes");
+			DialogueTests.Say(spikes.gameObject, "ouch");
+			ProximityTrigger edge = Scene.Child<ProximityTrigger>(spikes.gameObject, "Edge");
+			edge.radius.value = 1f;
+			edge.collideTarget = new CATarget(CATargetType.Named, "Walker");
+			GameObject lever = new GameObject("Lever");
+			lever.transform.position = new Vector3(5, 0, 0);
+			GameObject walker = new GameObject("Walker", typeof(BoxCollider));
+			walker.transform.position = lever.transform.position;
+			StandIn.RunFrames(2);
+			StateMachine opened = Watch<DoorTrigger>("Garden gate", t => t.isOpen.value = true);
+			StandIn.RunFrames(2);
+
+			SetTrapArmedAction disarm = Do<SetTrapArmedAction>("Garden gate", a => { a.arm.value = false; a.revertOnStop = true; }, lever);
+			Do<OpenDoorAction>("Garden gate", a => a.doorAction = DoorActionType.Open, lever);
+			Assert.Equal("Seen", opened.CurrentStateName);
+			Assert.True(gateObject.activeSelf);
+			Assert.Equal(new Vector3(5, 0, 0), lever.transform.position);
+			Assert.Null(DialogueTests.Said());
+
+			disarm.Stop();
+			StandIn.RunFrames(2);
+			Assert.Null(DialogueTests.Said());
+			walker.transform.position = Vector3.zero;
+			StandIn.RunFrames(2);
+			Assert.Equal("ouch", DialogueTests.Said());
+		}
+
+		[Fact]
 		public void ADoorLeadsItsUserToTheDoorOfAnotherSceneOrArea()
 		{
 			Conductor conductor = Scene.Start(typeof(EldeVia.Name.NameService), typeof(EldeVia.Storage.LocalStorageService), typeof(EldeVia.Realms.RealmService), typeof(AreaService));
@@ -162,6 +217,15 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(10);
 			Assert.Equal("Forest", SceneManager.GetActiveScene().name);
 			Assert.Equal(new Vector3(2, 0, 0), hero.transform.position);
+
+			DoorBehavior stairs = Behave<DoorBehavior>("Stairs", Vector3.zero);
+			stairs.destinationScene.value = "Town";
+			stairs.destinationDoor = new CATarget(CATargetType.Named, "Town gate");
+			StandIn.RunFrames(2);
+			Do<OpenDoorAction>("Stairs", a => a.doorAction = DoorActionType.Open, hero);
+			StandIn.RunFrames(10);
+			Assert.Equal("Town", SceneManager.GetActiveScene().name);
+			Assert.Equal(Vector3.zero, hero.transform.position);
 		}
 
 		[Fact]
@@ -294,14 +358,15 @@ namespace EldeVia.Tests
 			disarm.Stop();
 			Assert.Equal("fell", step());
 
-			// The roll must not exceed the difficulty less the actor's stat.
-			pit.detectionDifficulty.value = 0.5f;
+			// The roll must exceed the difficulty less the actor's stat.
+			pit.detectionDifficulty.value = 1.6f;
 			pit.detectionStatName.value = "nimbleness";
 			System.Func<bool> spots = () => Passes<DetectTrapCondition>("Pit", c => c.detector = new CATarget(CATargetType.Named, "Thief"));
 			Assert.False(spots());
-			pit.detectionDifficulty.value = 1.6f;
+			pit.detectionDifficulty.value = 0.5f;
 			Assert.True(spots());
-			pit.disarmDifficulty.value = 1f;
+			pit.disarmDifficulty.value = 0.5f;
+			pit.disarmStatName.value = "nimbleness";
 			Do<DisarmTrapAction>("Pit", a => a.disarmer = new CATarget(CATargetType.Named, "Thief"), thief);
 			Assert.False(pit.armed.value);
 			Assert.Null(step());
@@ -405,11 +470,39 @@ namespace EldeVia.Tests
 			Assert.Equal(3, Goblins());
 			pause.Stop();
 			StandIn.RunSeconds(3f);
-			Assert.Equal(4, Goblins());
-			Assert.False(spawner.IsRunning);
+			Assert.Equal(3, Goblins());
 
 			Do<DestroySpawnCampSpawnedThingsAction>("Camp", a => { }, hero.gameObject);
+			Assert.Equal(1, Goblins());
+			StandIn.RunSeconds(3f);
 			Assert.Equal(2, Goblins());
+			Assert.False(spawner.IsRunning);
+		}
+
+		[Fact]
+		public void ASpawnCampWhosePausedIsAHeldBoolPausesWhenItIsSetTrue()
+		{
+			CombatTests.Start();
+			GameObject goblin = CombatTests.Fighter("Goblin", 5).gameObject;
+			StandIn.MakePrefab(goblin);
+			int none = Goblins();
+			SpawnCampBehavior camp = Behave<SpawnCampBehavior>("Camp", Vector3.zero);
+			GameObject machine = GameObject.Find("Camp");
+			Scene.Child<BoolValueComponent>(machine, "resting");
+			machine.AddComponent<ValueHolder>();
+			camp.paused = ValueTests.Named<BoolValue>(CATargetType.Owner, "resting");
+			SpawnerBehavior spawner = Scene.Child<SpawnerBehavior>(camp.gameObject, "Goblins");
+			spawner.entries.Add(new SpawnEntry { weight = new FloatValue(1f), items = new GameObjectListValue(new List<GameObject> { goblin }), position = new CATargetPosition() });
+			spawner.minInterval.value = spawner.maxInterval.value = 1f;
+			StandIn.Step();
+
+			SetBoolValueAction rest = new GameObject("Rest").AddComponent<SetBoolValueAction>();
+			rest.value = ValueTests.Named<BoolValue>(CATargetType.Owner, "resting");
+			rest.newValue = new BoolValue(true);
+			InventoryTests.Run(rest, machine);
+			StandIn.RunSeconds(3f);
+			Assert.Equal(none, Goblins());
+			Assert.True(camp.paused.GetValue(new CATContext(machine)));
 		}
 
 		[Fact]
@@ -471,6 +564,11 @@ namespace EldeVia.Tests
 			rider.transform.position = new Vector3(0, 1, 0);
 			MovingPlatformBehavior lift = Platform("Lift", 10, 0, 0, 2);
 			lift.loops.value = 1;
+			MovingPlatformBehavior raft = Platform("Raft", 20, 0, 4);
+			raft.pingPong.value = true;
+			raft.loops.value = 2;
+			raft.speed.value = 4f;
+			Platform("Barge", 30, 0, 4).paused.value = true;
 			StandIn.Step();
 
 			StandIn.RunSeconds(1f);
@@ -493,6 +591,8 @@ namespace EldeVia.Tests
 			StandIn.RunSeconds(6f);
 			Assert.False(lift.IsRunning);
 			Assert.Equal(2f, lift.GetComponentInParent<StateMachine>().transform.position.x, 3);
+			Assert.False(raft.IsRunning);
+			Assert.Equal(0f, GameObject.Find("Barge").transform.position.x);
 		}
 	}
 }

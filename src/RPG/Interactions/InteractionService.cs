@@ -58,9 +58,9 @@ namespace EldeVia.RPG.Interactions
                             }
 
                             var manager = res as InteractionManager;
-                            // Context built from the target's object with no targets set, so
-                            // Interact runs without a player in context.
-                            var context2 = new CATContext(manager.gameObject);
+                            // Context built from the target's object with the player as its
+                            // target, as a click hands on the one who clicked.
+                            var context2 = new CATContext(manager.gameObject, (trig as InteractionType).player.GetTargets(context));
 
                             // Passing the type makes Interact pick the matching interaction by
                             // name rather than showing the menu.

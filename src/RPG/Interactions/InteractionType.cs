@@ -168,15 +168,16 @@ namespace EldeVia.RPG.Interactions
                                 }
 
                                 // Ownership is checked first because GetInteractionByType would
-                                // return null and CanInteract would then throw.
-                                if (!mgr.HasInteractionType(this))
+                                // return null and CanInteract would then throw; a disabled
+                                // interaction is skipped.
+                                if (!mgr.HasInteractionType(this) || !mgr.GetInteractionByType(this).gameObject.activeInHierarchy)
                                 {
                                     continue;
                                 }
 
                                 // mgr is declared inside the foreach, so each callback captures
                                 // its own manager.
-                                dlist.Add(mgr.GetInteractionByType(this).CanInteract(context).AddCallback(delegate (object res, object[] p) {
+                                dlist.Add(mgr.GetInteractionByType(this).CanInteract(new CATContext(context, mgr.gameObject, new List<GameObject> { obj })).AddCallback(delegate (object res, object[] p) {
                                     if ((bool) res)
                                     {
                                         targets.Add(mgr);
@@ -236,12 +237,12 @@ namespace EldeVia.RPG.Interactions
                                     continue;
                                 }
 
-                                if (!mgr.HasInteractionType(this))
+                                if (!mgr.HasInteractionType(this) || !mgr.GetInteractionByType(this).gameObject.activeInHierarchy)
                                 {
                                     continue;
                                 }
 
-                                dlist.Add(mgr.GetInteractionByType(this).CanInteract(context).AddCallback(delegate (object res, object[] p) {
+                                dlist.Add(mgr.GetInteractionByType(this).CanInteract(new CATContext(context, mgr.gameObject, new List<GameObject> { obj })).AddCallback(delegate (object res, object[] p) {
                                     if ((bool)res)
                                     {
                                         targets.Add(mgr);

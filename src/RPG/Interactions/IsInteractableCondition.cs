@@ -53,10 +53,10 @@ namespace EldeVia.RPG.Interactions
                 }
                 else
                 {
-                    // A target that lacks an interaction of the requested type still adds to the
-                    // total but adds no result, so it counts as a failure.
+                    // A target that lacks an active interaction of the requested type still adds to
+                    // the total but adds no result, so it counts as a failure.
                     var i = im.GetInteractionByType(inter);
-                    if (i != null)
+                    if (i != null && i.gameObject.activeInHierarchy)
                     {
                         dlist.Add(i.CanInteract(context));
                     }

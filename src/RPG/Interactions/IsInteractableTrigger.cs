@@ -101,7 +101,7 @@ namespace EldeVia.RPG.Interactions
                     else
                     {
                         Interaction i = manager.GetInteractionByType(inter);
-                        if (i != null)
+                        if (i != null && i.gameObject.activeInHierarchy)
                         {
                             dlist.Add(i.CanInteract(context));
                         }

@@ -140,6 +140,7 @@ namespace EldeVia.RPG.InteractiveObjects
         {
             if (IsRunning) { return base.Run(context); }
             Deferred def = base.Run(context);
+            Traps.ForEach(trap => trap.Run(context));
 
             subs = new List<EventSubscription>();
 
@@ -170,6 +171,7 @@ namespace EldeVia.RPG.InteractiveObjects
                 subs[i].Unsubscribe();
             }
             subs = null;
+            Traps.ForEach(trap => trap.Stop());
 
             return base.Stop();
         }

@@ -85,7 +85,7 @@ namespace EldeVia.RPG.InteractiveObjects
 		public StringValue destinationRealmID;
 
 		[Tooltip("The Door to transport to when traversing.")]
-		public CATarget destinationDoor = new CATarget();
+		public CATarget destinationDoor = new CATarget(CATargetType.None);
 		
 		[Tooltip("The animation parameter to trigger when opening.")]
 		public StringValue openAnimationTrigger;
@@ -97,7 +97,7 @@ namespace EldeVia.RPG.InteractiveObjects
 		public CATarget animationTarget = new CATarget();
 
 		[Tooltip("A collider to enable when the Door is closed.")]
-		public CATarget closedColliderTarget = new CATarget();
+		public CATarget closedColliderTarget = new CATarget(CATargetType.None);
 		
 		[Tooltip("How many conditions must be true for the door to be opened.")]
 		public EvaluationRequirement conditionEvaluationRequirement = EvaluationRequirement.Any;
@@ -123,6 +123,9 @@ namespace EldeVia.RPG.InteractiveObjects
 		public AudioClipValue closeSound;
 
 		private List<EventSubscription> subs;
+
+		// The context from Run, whose owner Open and Close resolve the door's own targets with.
+		private CATContext runContext;
 
 
 
@@ -160,6 +163,8 @@ namespace EldeVia.RPG.InteractiveObjects
 			// subscriptions are never added twice.
 			if (IsRunning) { return base.Run(context); }
 			var defer = base.Run(context);
+			runContext = context;
+			Traps.ForEach(trap => trap.Run(context));
 
 			// One subscription is kept per event per event manager, so that Stop can release every
 			// one of them.
@@ -208,6 +213,7 @@ namespace EldeVia.RPG.InteractiveObjects
 			}
 			// Set to null so a later Run starts with a new list.
 			subs = null;
+			Traps.ForEach(trap => trap.Stop());
 			
 			return base.Stop();
 		}
@@ -285,6 +291,7 @@ namespace EldeVia.RPG.InteractiveObjects
 
 		public Deferred Open(CATContext context)
 		{
+			context = new CATContext(context, runContext.owner);
 			// Opening an already open door succeeds without running the actions, traps or sounds
 			// again.
 			if (isOpen.GetValue(context)) {
@@ -366,7 +373,8 @@ namespace EldeVia.RPG.InteractiveObjects
 			// then a plain move to destinationDoor. Only one of these branches runs.
 			if (!string.IsNullOrEmpty(dest_scene)) {
 				Deferred defer = new Deferred();
-				StartCoroutine(DoLoadScene(context, defer));
+				// Run on the Conductor, which a Single load does not destroy.
+				Conductor.GetConductor().StartCoroutine(DoLoadScene(context, defer));
 				dlist.Add(defer);
 			}
 			else if (!string.IsNullOrEmpty(dest_realm) && !string.IsNullOrEmpty(dest_area)) {
@@ -503,6 +511,7 @@ namespace EldeVia.RPG.InteractiveObjects
 
 		public Deferred Close(CATContext context)
 		{
+			context = new CATContext(context, runContext.owner);
 			// A closed door or an open-only door treats Close as an immediate success.
 			if (!isOpen.GetValue(context) || isOpenOnly.GetValue(context)) {
 				return Deferred.Succeed(true);

@@ -116,6 +116,7 @@ namespace EldeVia.RPG.InteractiveObjects
 					}));
 				}
 			});
+			if (paused.GetValue(context)) { Pause(context); }
 
 			// The pausing flag ignores changes that Pause and Unpause make to paused themselves,
 			// so they don't call back into this handler. Outside changes to paused still pause or

@@ -98,22 +98,23 @@ namespace EldeVia.RPG.InteractiveObjects
                     {
                         loopDirection = -loopDirection;
                         // Reverses onto the second-to-last waypoint, since the platform is already
-                        // at the last one. Ping-pong turns do not use up loopCount.
+                        // at the last one. The turn at the far end does not use up loopCount.
                         nextWaypoint = waypoints.Count - 2;
                     }
                     else
                     {
                         nextWaypoint = 0;
-                        // Only a wrap back to waypoint 0 uses up a loop.
+                        // A wrap back to waypoint 0 uses up a loop.
                         loopCount--;
                     }
                 }
                 // Reaching the front while reversing turns the platform forward again onto
-                // waypoint 1.
+                // waypoint 1, and uses up a loop.
                 if (nextWaypoint < 0)
                 {
                     loopDirection = -loopDirection;
                     nextWaypoint = 1;
+                    loopCount--;
                 }
                 // Every arrival, including a turnaround, starts a fresh pause.
                 isPaused = true;

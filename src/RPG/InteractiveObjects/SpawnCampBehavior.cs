@@ -84,6 +84,11 @@ namespace EldeVia.RPG.InteractiveObjects
         private CATContext cachedContext;
 
         /// <summary>
+        /// Set while Pause and Unpause write paused, so the paused handler ignores their writes.
+        /// </summary>
+        private bool pausing = false;
+
+        /// <summary>
         /// Run the actions on the spawner to start it going.
         /// </summary>
         /// <param name="context"></param>
@@ -117,11 +122,13 @@ namespace EldeVia.RPG.InteractiveObjects
             subs = new List<EventSubscription>();
             subs.Add(paused.Subscribe(context, (CATEvent evt) =>
             {
-                // The handler runs Unpause when the event data is true and Pause when it is false.
+                // The handler runs Pause when the event data is true and Unpause when it is false.
+                if (pausing)
+                    return;
                 if ((bool)evt.data)
-                    Unpause(context);
-                else
                     Pause(context);
+                else
+                    Unpause(context);
             }));
 
             return ret;
@@ -165,7 +172,9 @@ namespace EldeVia.RPG.InteractiveObjects
 
             // The flag is set before the spawners are told, so spawner loops read paused on their
             // next pass.
+            pausing = true;
             paused.SetValue(context, true);
+            pausing = false;
 
             for (int i = 0; i < spawners.Count; i++)
                 spawners[i].Pause(context);
@@ -185,7 +194,9 @@ namespace EldeVia.RPG.InteractiveObjects
         {
             List<SpawnerBehavior> spawners = Spawners;
 
+            pausing = true;
             paused.SetValue(context, false);
+            pausing = false;
 
             for (int i = 0; i < spawners.Count; i++)
                 spawners[i].Unpause(context);

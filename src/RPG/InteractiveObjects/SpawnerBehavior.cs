@@ -84,6 +84,8 @@ namespace EldeVia.RPG.InteractiveObjects
         /// </summary>
         protected override IEnumerator DoAction(CATContext context)
         {
+            spawns = new List<GameObject>();
+
             // Force triggers to start listening.
             List<CATrigger> trig = Triggers;
             for (int i = 0; i < trig.Count; i++)
@@ -104,8 +106,6 @@ namespace EldeVia.RPG.InteractiveObjects
             
             if (!paused.GetValue(context))
                 RunActions(Actions, context);
-
-            spawns = new List<GameObject>();
 
             int spc = 0;
 
@@ -154,7 +154,6 @@ namespace EldeVia.RPG.InteractiveObjects
 
                 // Spawn the stuff.
                 List<GameObject> newSpawns = Spawn(context);
-                spawns.AddRange(newSpawns);
 
                 // Counts objects, not spawn calls. An All entry with 3 items adds 3, so spawnCount
                 // can be exceeded within one call.
@@ -289,6 +288,7 @@ namespace EldeVia.RPG.InteractiveObjects
 
                 idx -= entries[i].weight.GetValue(context);
             }
+            spawns.AddRange(ret);
 
             // Do any spawn actions on spawn campbehavior.
             StateMachine camp = context.owner.GetComponent<StateMachine>();

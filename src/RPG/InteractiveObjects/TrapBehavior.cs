@@ -137,7 +137,7 @@ namespace EldeVia.RPG.InteractiveObjects
 			{
 				for (int i = 0; i < triggers.Count; i++)
 				{
-					triggers[i].StartListening(context, OnTriggered);
+					triggers[i].StartListening(cachedContext, OnTriggered);
 				}
 
 				PlaySound(context, armSound.GetValue(context));
@@ -314,10 +314,10 @@ namespace EldeVia.RPG.InteractiveObjects
 			}
 
 			var cheet = UnityEngine.Random.value;
-			// Succeeds when the roll is at most difficulty minus stat, so a higher difficulty
-			// makes it easier. For example, difficulty 0.5 and stat 0.2 succeed on rolls up to
-			// 0.3; with a stat of 0.5 or more, only a roll of exactly 0 passes.
-			if (cheet > disarmDifficulty.GetValue(context) - statValue) return false;
+			// Succeeds when the roll is above difficulty minus stat, so a higher stat makes it
+			// easier. For example, difficulty 0.5 and stat 0.2 succeed on rolls above 0.3; with a
+			// stat of 0.5 or more, every roll above 0 passes.
+			if (cheet <= disarmDifficulty.GetValue(context) - statValue) return false;
 
 			SetArmed(context, false);
 			return true;
@@ -335,9 +335,9 @@ namespace EldeVia.RPG.InteractiveObjects
 			}
 
 			var cheet = UnityEngine.Random.value;
-			// Same rule as disarming: the roll must not exceed detectionDifficulty minus the stat
+			// Same rule as disarming: the roll must exceed detectionDifficulty minus the stat
 			// value.
-			if (cheet > detectionDifficulty.GetValue(context) - statValue) return false;
+			if (cheet <= detectionDifficulty.GetValue(context) - statValue) return false;
 
 			return true;
 		}
