@@ -224,6 +224,22 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void NothingCanBeEquippedWhenTheInventoryIsFull()
+		{
+			InventoryItem[] items = Start(() => new[] { Item("Stone", InventoryItemType.Item) });
+			InventoryManager hero = Character("Hero");
+			Object.Instantiate(items[0]).name = "Loose stone";
+			StandIn.Step();
+			Run(Give("Stone"), hero.gameObject);
+			Run(Give("Stone"), hero.gameObject);
+
+			CanEquipItemCondition canEquip = new GameObject("Can equip").AddComponent<CanEquipItemCondition>();
+			canEquip.target = new CATarget(CATargetType.Owner);
+			canEquip.item = new CATarget(CATargetType.Named, "Loose stone");
+			Assert.False(Check(canEquip, hero.gameObject));
+		}
+
+		[Fact]
 		public void TheInventoryComesBackAfterARestartAndItsCountIsShown()
 		{
 			Start(SwordAndPotion);
@@ -370,6 +386,44 @@ namespace EldeVia.Tests
 			Assert.Equal("Sword", sword.ItemName);
 		}
 
+		/// <summary>A sword with a socket, and a ruby that the inventory service lists.</summary>
+		static InventoryItem[] SwordAndRuby()
+		{
+			Attachment ruby = StandIn.NewPrefab("Ruby").AddComponent<Attachment>();
+			Object.FindObjectsOfType<InventoryService>()[0].availableAttachments.Add(ruby);
+			return new[] { Item("Sword", InventoryItemType.Weapon) };
+		}
+
+		[Fact]
+		public void AnAttachmentAddedOrRemovedStaysSoAfterARestart()
+		{
+			Start(SwordAndRuby);
+			InventoryManager hero = Character("Hero");
+			StandIn.Step();
+			Run(Give("Sword"), hero.gameObject);
+			StandIn.RunSeconds(1f);
+			AddAttachmentAction add = new GameObject("Add").AddComponent<AddAttachmentAction>();
+			add.item = new CATarget(CATargetType.Named, "Sword");
+			add.attachment.value = StandIn.NewPrefab("Ruby").AddComponent<Attachment>().gameObject;
+			Run(add, hero.gameObject);
+			StandIn.RunSeconds(1f);
+
+			Restart(() => Start(SwordAndRuby));
+			hero = Character("Hero");
+			StandIn.RunFrames(3);
+			Assert.Single(hero.GetItemByName("Sword").Attachments);
+			RemoveAttachmentAction remove = new GameObject("Remove").AddComponent<RemoveAttachmentAction>();
+			remove.item = new CATarget(CATargetType.Named, "Sword");
+			remove.attachmentName.value = "Ruby";
+			Run(remove, hero.gameObject);
+			StandIn.RunSeconds(1f);
+
+			Restart(() => Start(SwordAndRuby));
+			hero = Character("Hero");
+			StandIn.RunFrames(3);
+			Assert.Empty(hero.GetItemByName("Sword").Attachments);
+		}
+
 		[Fact]
 		public void ADroppedItemLiesOnTheGroundUntilSomeonePicksItUp()
 		{
@@ -469,6 +523,31 @@ namespace EldeVia.Tests
 			Run(SwordAndChest<RemoveItemFromStorageAction>("Take"), player.gameObject);
 			Assert.True(player.HasItem("Sword"));
 			Assert.False(chest.HasItem("Sword"));
+		}
+
+		[Fact]
+		public void AStorageGivesAnItemOnlyToATakerWithRoom()
+		{
+			Start(() => new[] { Item("Spear", InventoryItemType.Weapon), Item("Gem", InventoryItemType.Item | InventoryItemType.Stackable), Item("Stone", InventoryItemType.Item) });
+			InventoryManager player = Character("Player");
+			InventoryManager porter = Character("Porter");
+			InventoryManager chest = Character("Chest");
+			chest.gameObject.AddComponent<InteractionManager>();
+			Scene.Child<StorageInteraction>(chest.gameObject, "Storage").target = new CATarget(CATargetType.Owner);
+			StandIn.Step();
+			foreach (string item in new[] { "Spear", "Gem", "Gem", "Stone" })
+				Run(Give(item), chest.gameObject);
+			Run(Give("Stone"), porter.gameObject);
+			Run(Give("Stone"), porter.gameObject);
+
+			RemoveItemFromStorageAction take = SwordAndChest<RemoveItemFromStorageAction>("Take");
+			take.item = new CATarget(CATargetType.Named, "Gem");
+			Run(take, porter.gameObject);
+			Assert.Equal(2, chest.GetItemCount("Gem"));
+			take.item = new CATarget(CATargetType.Named, "Spear");
+			Run(take, player.gameObject);
+			Assert.True(player.HasItem("Spear"));
+			Assert.False(chest.HasItem("Spear"));
 		}
 	}
 }

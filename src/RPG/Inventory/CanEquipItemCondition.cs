@@ -59,9 +59,10 @@ namespace EldeVia.RPG.Inventory
 						return;
 					}
 
-					// Equipping is tested against the slot the manager would choose for this item,
-					// which may be none.
-					dfrds.Add(itm.CanEquip(context, mgr.FindAvailableSlot(itm)));
+					// Equipping is tested against the slot the manager would choose for this item;
+					// with none free, the answer is no.
+					var slot = mgr.FindAvailableSlot(itm);
+					dfrds.Add(slot == null ? Deferred.Succeed(false) : itm.CanEquip(context, slot));
 				});
 			});
 

@@ -414,6 +414,10 @@ namespace EldeVia.RPG.Inventory
 				// Instantiate appends "(Clone)" to the name, so the name is copied back for
 				// RemoveAttachment to match.
 				newAttach.name = attachment.name;
+				if (Owner != null)
+				{
+					Owner.GetComponent<InventoryManager>().QueueSave();
+				}
 				return newAttach.Attach(context, this.gameObject);
 			});
 		}
@@ -429,6 +433,10 @@ namespace EldeVia.RPG.Inventory
 					attachments[i].Detach();
 					Destroy(attachments[i]);
 				}
+			}
+			if (Owner != null)
+			{
+				Owner.GetComponent<InventoryManager>().QueueSave();
 			}
  		}
 	}

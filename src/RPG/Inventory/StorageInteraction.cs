@@ -122,11 +122,13 @@ namespace EldeVia.RPG.Inventory {
             inv.GetItem(item.bundledItem).AddCallback((res, p) => {
                 var bi = res as InventoryItem;
                 if(bi == null) return res;
-                // The slot check is made on the seller's inventory for the original item, and the
-                // add precedes removal.
-                if(!siman.HasAvailableSlot(item)) return res;
-                biman.AddItem(bi, null, true, item.count);
-                siman.RemoveItem(item);
+                // The slot check is made on the buyer's inventory, and the item leaves the storage
+                // only once it was added.
+                if(!biman.HasAvailableSlot(bi)) return res;
+                biman.AddItem(bi, null, true, item.count).AddCallback((added, p2) => {
+                    if(!Equals(added, false)) siman.RemoveItem(item);
+                    return added;
+                });
                 return res;
             });
         }
