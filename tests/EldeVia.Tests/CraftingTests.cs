@@ -118,5 +118,43 @@ namespace EldeVia.Tests
 			Assert.Equal(1, hero.GetItemCount("Potion"));
 			Assert.Equal(0, hero.GetItemCount("Herb"));
 		}
+
+		[Fact]
+		public void HerbsThatDoNotStackAreAllUsedAndTheCraftGivesItsCount()
+		{
+			InventoryItem[] items = InventoryTests.Start(HerbsPotionsAndARecipe);
+			items[0].itemType = InventoryItemType.Item;
+			((CraftingRecipe)items[2]).craftCount.value = 4;
+			InventoryManager hero = Crafter();
+			Recipe<CraftItemAction>("Craft").Run(new CATContext(hero.gameObject));
+			StandIn.RunSeconds(1.2f);
+			Assert.Equal(1, hero.GetItemCount("Herb"));
+			Assert.Equal(4, hero.GetItemCount("Potion"));
+		}
+
+		[Fact]
+		public void ARecipeFoundInAGridWithAnEmptyCellStopsWaitingWhenItFails()
+		{
+			InventoryItem[] items = InventoryTests.Start(HerbsPotionsAndARecipe);
+			CraftingRecipe template = (CraftingRecipe)items[2];
+			template.allowFailure.value = true;
+			template.waitForComplete.value = true;
+			InventoryManager hero = Crafter();
+			CATContext onHero = new CATContext(hero.gameObject);
+			GetRecipeFromIngredientsAction find = new GameObject("Find").AddComponent<GetRecipeFromIngredientsAction>();
+			find.crafter = new CATarget(CATargetType.Owner);
+			find.ingredients.value = new List<GameObject> { new GameObject("Empty cell"), hero.GetItemByName("Herb").gameObject };
+			find.storeIn = new ValueReference(CATargetType.Owner) { referenceName = "recipe" };
+			find.Run(onHero);
+			CraftingRecipe recipe = (CraftingRecipe)hero.GetItemByName("Potion Recipe");
+			Assert.Same(recipe, hero.GetComponent<ValueHolder>()["recipe"].GetGenericValue(onHero));
+
+			Recipe<CraftItemAction>("Craft").Run(onHero);
+			StandIn.RunSeconds(1.5f);
+			Recipe<FailCraftAction>("Fail").Run(onHero);
+			StandIn.RunFrames(3);
+			Assert.Equal("OnEquip", recipe.CurrentState.name);
+			Assert.False(hero.HasItem("Potion"));
+		}
 	}
 }

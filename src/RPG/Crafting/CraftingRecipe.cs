@@ -132,8 +132,8 @@ namespace EldeVia.RPG.Crafting
 
         /// <summary>
         /// Counts every stack in the list with a matching name toward one ingredient; for example,
-        /// stacks of 2 and 3 cover an ingredient count of 4. An empty ingredient list always
-        /// passes.
+        /// stacks of 2 and 3 cover an ingredient count of 4. Empty entries are skipped. An empty
+        /// ingredient list always passes.
         /// </summary>
         public bool HasIngredients(List<InventoryItem> items)
         {
@@ -144,7 +144,7 @@ namespace EldeVia.RPG.Crafting
                 // Stops scanning once the need is met, so surplus stacks are never looked at.
                 for (int j = 0; j < items.Count; j++)
                 {
-                    if (items[j].name == ingredients[i].name)
+                    if (items[j] != null && items[j].name == ingredients[i].name)
                     {
                         stillNeeded -= items[j].count;
                     }
@@ -246,6 +246,15 @@ namespace EldeVia.RPG.Crafting
                 {
                     complete.Callback(c);
                 }, true);
+                // A failure ends the wait too.
+                failed.AddCallback(delegate (object res, object[] p)
+                {
+                    if (!complete.called)
+                    {
+                        complete.Callback(res);
+                    }
+                    return res;
+                });
                 yield return complete;
             }
 
@@ -274,6 +283,7 @@ namespace EldeVia.RPG.Crafting
                 newItem.bundledItem = cr.bundledItem;
                 // Later values, including craftCount, are read in a context bound to the new item.
                 context = new CATContext(context, newItem.gameObject);
+                newItem.count = craftCount.GetValue(context);
                 yield return manager.AddItem(newItem, null, false, craftCount.GetValue(context));
                 if (destroyAfterCraft.GetValue(context))
                 {

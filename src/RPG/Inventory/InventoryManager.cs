@@ -342,8 +342,19 @@ namespace EldeVia.RPG.Inventory
 
 		public Deferred RemoveItem(string itemName, int count)
 		{
-			// A missing name passes null through, which the count overload turns into false.
-			return RemoveItem(GetItemByName(itemName), count);
+			// The count is taken across the items of that name; more than they hold together
+			// removes nothing.
+			if (GetItemCount(itemName) < count)
+				return Deferred.Succeed(false);
+			List<InventoryItem> items = GetItemsByName(itemName);
+			List<Deferred> dfrs = new List<Deferred>();
+			for (int i = 0; i < items.Count && count > 0; ++i)
+			{
+				int taken = Math.Min(count, items[i].count);
+				dfrs.Add(RemoveItem(items[i], taken));
+				count -= taken;
+			}
+			return Deferred.GatherResults(dfrs);
 		}
 
 		public Deferred RemoveAllItems()
