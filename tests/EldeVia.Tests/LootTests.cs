@@ -96,6 +96,34 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void LootGrantedInOneFrameTakesASlotPerItemOrStacksOntoItsLike()
+		{
+			InventoryTests.Start(() => new[] { InventoryTests.Item("Fang", InventoryItemType.Item | InventoryItemType.Stackable), InventoryTests.Item("Amulet", InventoryItemType.Item) });
+			InventoryManager hero = InventoryTests.Character("Hero");
+			WeightedLootTable table = new GameObject("Table").AddComponent<WeightedLootTable>();
+			SubTableLootItem hoard = Entry<SubTableLootItem>(table.gameObject, "Hoard", 1f);
+			hoard.grantType = TableGrantType.AllItems;
+			GameObject hoardTable = Scene.Child<WeightedLootTable>(hoard.gameObject, "Hoard table").gameObject;
+			foreach (string name in new[] { "Fang", "Fang", "Amulet" })
+			{
+				InventoryItemLootItem item = Entry<InventoryItemLootItem>(hoardTable, name, 1f);
+				item.target = new CATarget(CATargetType.Targeted);
+				item.itemName.value = name;
+				item.count.value = 2;
+			}
+			StandIn.Step();
+
+			GrantLootAction grant = new GameObject("Grant").AddComponent<GrantLootAction>();
+			grant.target = new CATarget(CATargetType.Owner);
+			grant.lootTable.value = table;
+			grant.minimumRollCount.value = 1;
+			grant.Run(new CATContext(hero.gameObject));
+			StandIn.RunFrames(3);
+			Assert.Equal(4, hero.GetSlotByName("Bag0").Item.count);
+			Assert.Equal("Amulet", hero.GetSlotByName("Bag1").Item.name);
+		}
+
+		[Fact]
 		public void ADeadWolfIsLootedOnce()
 		{
 			Conductor conductor = Scene.Start(typeof(NameService), typeof(VirtualCurrencyService));

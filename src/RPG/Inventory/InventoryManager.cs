@@ -25,6 +25,9 @@ namespace EldeVia.RPG.Inventory
 
 		private DelayedCall queuedSaveCall;
 
+		// Items on their way into a slot: the slot is taken from the moment it is chosen.
+		private Dictionary<EquipSlot, InventoryItem> incoming = new Dictionary<EquipSlot, InventoryItem>();
+
 		protected override void Start()
 		{
 			base.Start();
@@ -66,7 +69,7 @@ namespace EldeVia.RPG.Inventory
 				List<EquipSlot> slots = Slots;
 				for (int s = 0; s < slots.Count; ++s)
 				{
-					InventoryItem sItem = slots[s].Item;
+					InventoryItem sItem = ItemIn(slots[s]);
 					if (sItem != null && sItem.name == item.name)
 						return true;
 				}
@@ -87,7 +90,7 @@ namespace EldeVia.RPG.Inventory
 				List<EquipSlot> slots = Slots;
 				for (int s = 0; s < slots.Count; ++s)
 				{
-					InventoryItem sItem = slots[s].Item;
+					InventoryItem sItem = ItemIn(slots[s]);
 					if (sItem != null && sItem.name == item.name)
 					{
 						slot = slots[s];
@@ -112,12 +115,12 @@ namespace EldeVia.RPG.Inventory
 				return Deferred.Succeed(false);
 			// A stackable item landing on an occupied slot with the same name merges counts; any
 			// other occupied slot falls through to Equip, which refuses it.
-			if (item.IsStackable && slot.Occupied)
+			if (item.IsStackable && ItemIn(slot) != null)
 			{
-				InventoryItem slotItem = slot.Item;
+				InventoryItem slotItem = ItemIn(slot);
 				if (slotItem.name == item.name)
 				{
-					slotItem.count += item.count;
+					slotItem.count += origInstantiate ? count : item.count;
 					if (!origInstantiate)
 						UnityEngine.Object.Destroy(item.gameObject);
 					FireEvent("OnInventoryChanged", item);
@@ -133,8 +136,9 @@ namespace EldeVia.RPG.Inventory
 		{
 			Deferred deferred = new Deferred();
 			// Equip never replaces; an occupied slot resolves immediately to false.
-			if (slot.Occupied)
+			if (ItemIn(slot) != null)
 				return Deferred.Succeed(false);
+			incoming[slot] = item;
 			StartCoroutine(DoEquip(item, slot, deferred));
 			return deferred;
 		}
@@ -153,6 +157,7 @@ namespace EldeVia.RPG.Inventory
 
 			if (!(bool)dfrd.result)
 			{
+				incoming.Remove(slot);
 				deferred.Callback(false);
 				yield break;
 			}
@@ -160,6 +165,7 @@ namespace EldeVia.RPG.Inventory
 			dfrd = slot.CanEquip(context, item);
 			if (!(bool)dfrd.result)
 			{
+				incoming.Remove(slot);
 				deferred.Callback(false);
 				yield break;
 			}
@@ -167,6 +173,7 @@ namespace EldeVia.RPG.Inventory
 			// The slot is equipped and awaited before the item itself is told, and events and the
 			// save follow only after both.
 			yield return slot.Equip(context, item);
+			incoming.Remove(slot);
 
 			item.Equip(context, slot);
 			FireEvent("OnInventoryChanged", item);
@@ -411,16 +418,17 @@ namespace EldeVia.RPG.Inventory
 		public EquipSlot FindAvailableSlot(InventoryItem item)
 		{
 			// Search order: first a free slot whose allowed type equals the item type exactly,
-			// then any free Bag slot, then a new bag if auto-expand is on.
+			// then any free Bag slot, then a new bag if auto-expand is on. A slot with an item on
+			// its way into it is not free.
 			List<EquipSlot> slots = FilterChildren<EquipSlot>(null, false);
 			for (int i = 0; i < slots.Count; ++i)
 			{
-				if (slots[i].allowedItemTypes == item.itemType && !slots[i].Occupied)
+				if (slots[i].allowedItemTypes == item.itemType && ItemIn(slots[i]) == null)
 					return slots[i];
 			}
 			for (int i = 0; i < slots.Count; ++i)
 			{
-				if (slots[i].slotType == EquipSlotType.Bag && !slots[i].Occupied)
+				if (slots[i].slotType == EquipSlotType.Bag && ItemIn(slots[i]) == null)
 					return slots[i];
 			}
 			if (autoExpandBag)
@@ -435,6 +443,13 @@ namespace EldeVia.RPG.Inventory
 				return slot;
 			}
 			return null;
+		}
+
+		// The item in the slot, or the one on its way into it.
+		private InventoryItem ItemIn(EquipSlot slot)
+		{
+			InventoryItem item;
+			return incoming.TryGetValue(slot, out item) ? item : slot.Item;
 		}
 
 		public List<InventoryItem> Items
