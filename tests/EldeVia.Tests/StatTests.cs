@@ -45,9 +45,13 @@ namespace EldeVia.Tests
 		[Fact]
 		public void ModifiersChangeAStatAndWhatFollowsItUntilTheyAreTakenOff()
 		{
-			Scene.Start();
+			Scene.Start(typeof(NameService));
 			ValueHolder hero = Hero();
-			StandIn.Step();
+			Text label = new GameObject("Strength text").AddComponent<Text>();
+			UIFloatTextDataBind text = label.gameObject.AddComponent<UIFloatTextDataBind>();
+			text.value = ValueTests.Named<FloatValue>(CATargetType.Named, "Strength");
+			text.value.referenceTarget.named = "Hero";
+			StandIn.RunFrames(2);
 			Assert.Equal(20f, Value(hero, "Damage"));
 
 			ApplyStatModifierAction blessing = new GameObject("Blessing").AddComponent<ApplyStatModifierAction>();
@@ -67,6 +71,7 @@ namespace EldeVia.Tests
 			dispel.Run(new CATContext(hero.gameObject));
 			StandIn.Step();
 			Assert.Equal(15f, Value(hero, "Strength"));
+			Assert.Equal("15", label.text);
 
 			blessing.Stop();
 			StandIn.Step();
@@ -103,6 +108,26 @@ namespace EldeVia.Tests
 			drain.Run(new CATContext(hero.gameObject));
 			Assert.Equal(100f, Value(hero, "Mana"));
 			Assert.Equal(1f, bar.fillAmount);
+		}
+
+		[Fact]
+		public void APriestRefillsAnotherCharactersFuelUpToThatCharactersMaximum()
+		{
+			Scene.Start(typeof(NameService));
+			GameObject paladin = new GameObject("Paladin");
+			Scene.Child<BaseStat>(paladin, "MaxFaith").value = new FloatValue(100f);
+			FuelStat faith = Scene.Child<FuelStat>(paladin, "Faith");
+			faith.value = 50f;
+			faith.maxValue = ValueTests.Named<FloatValue>(CATargetType.Owner, "MaxFaith");
+			ValueHolder holder = paladin.AddComponent<ValueHolder>();
+			GameObject priest = new GameObject("Priest");
+			ModifyFuelAction bless = priest.AddComponent<ModifyFuelAction>();
+			bless.target = new CATarget(CATargetType.Named, "Paladin");
+			bless.fuel.value = "Faith";
+			bless.amount.value = 20f;
+			StandIn.Step();
+			bless.Run(new CATContext(priest));
+			Assert.Equal(70f, Value(holder, "Faith"));
 		}
 	}
 }

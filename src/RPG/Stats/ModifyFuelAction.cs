@@ -56,8 +56,9 @@ namespace EldeVia.RPG.Stats
 					stat.value = 0f;
 				// The result is clamped to the range from 0 to max. For example, value 8, amount 5
 				// and max 10 give 10. The raw field is written directly, then the change is told to
-				// the fuel's listeners, as FuelStat.ModifyValue does.
-				var max = stat.maxValue.GetValue(context);
+				// the fuel's listeners, as FuelStat.ModifyValue does. The max is read in the
+				// context of the fuel's holder, as the fuel binds read it.
+				var max = stat.maxValue.GetValue(new CATContext(context) { owner = obj });
 				if (stat.value > max)
 					stat.value = max;
 				stat.MarkChanged(context);

@@ -47,8 +47,9 @@ namespace EldeVia.RPG.Stats
 			if (modifier == null)
 				return false;
 
-			// Unity delays Destroy until the end of the frame, so the modifier may still be
-			// applied by reads made in this frame.
+			// Unity delays Destroy until the end of the frame, so the modifier is taken from
+			// under the stat first and reads made in this frame no longer apply it.
+			obj.SetParent(null);
 			Destroy(obj.gameObject);
 			MarkChanged(context);
 			return true;
