@@ -3,6 +3,7 @@ using UnityEngine;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using EldeVia.Name;
+using EldeVia.Player;
 using EldeVia.Storage;
 using EldeVia.RPG.Progression;
 using Xunit;
@@ -44,6 +45,39 @@ namespace EldeVia.Tests
 			progression.storageLevel = StorageLevel.Character;
 			progression.storageKey = "progress";
 			return progression;
+		}
+
+		/// <summary>A table whose levels come every step of experience, with these titles.</summary>
+		static ExperienceTable Table(int step, params string[] titles)
+		{
+			ExperienceTable table = ScriptableObject.CreateInstance<ExperienceTable>();
+			for (int i = 0; i < titles.Length; i++)
+				table.levels.Add(new TableLevel { experienceRequired = step * i, title = new LocalizedValue(titles[i]) });
+			return table;
+		}
+
+		/// <summary>The services with the real PlayerService, character "Hero" selected, whose definition holds the player's table.</summary>
+		static Character Adventurer()
+		{
+			Conductor conductor = Scene.NewConductor();
+			Scene.AddService<LocalStorageService>(conductor);
+			Scene.AddService<ProgressionService>(conductor);
+			PlayerService players = Scene.AddService<PlayerService>(conductor);
+			players.account.username = "ann";
+			players.character.name = "Hero";
+			players.characterDefinition.properties.Add(Table(100, "Novice", "Apprentice", "Journeyman"));
+			Assert.True(StandIn.RunUntil(() => conductor.Started, 10));
+			return players.character;
+		}
+
+		/// <summary>An NPC with its own table, a level every 50 experience, saved globally.</summary>
+		static ProgressionManager Mentor()
+		{
+			ProgressionManager mentor = new GameObject("Mentor").AddComponent<ProgressionManager>();
+			mentor.table = Table(50, "Teacher", "Sage");
+			mentor.storageLevel = StorageLevel.Global;
+			mentor.storageKey = "mentor";
+			return mentor;
 		}
 
 		static CATContext On(ProgressionManager player, GameObject target = null)
@@ -195,6 +229,57 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void ThePlayersTitleFollowsItsLevelWhileAnNpcKeepsItsOwnTableAndProgress()
+		{
+			Character hero = Adventurer();
+			ProgressionManager mentor = Mentor();
+			GameObject spawned = new GameObject("Player");
+			spawned.tag = "Player";
+			ProgressionManager player = spawned.AddComponent<ProgressionManager>();
+			player.storageLevel = StorageLevel.Character;
+			StandIn.Step();
+			player.GrantExperience(On(player), 200);
+			Assert.Equal("Journeyman", hero.title);
+			mentor.GrantExperience(On(mentor), 50);
+			Assert.Equal(2, mentor.level);
+			Assert.Equal("Journeyman", hero.title);
+			player.RemoveLevels(On(player), 1);
+			Assert.Equal("Apprentice", hero.title);
+			StandIn.RunSeconds(1f);
+
+			InventoryTests.Restart(() => Adventurer());
+			mentor = Mentor();
+			StandIn.Step();
+			Assert.Equal(2, mentor.level);
+		}
+
+		[Fact]
+		public void TheSkillWindowBuysForThePlayerOnceTheSkillsConditionPasses()
+		{
+			Start();
+			ProgressionManager player = Player();
+			GameObject combat = new GameObject("Combat");
+			combat.AddComponent<SkillTree>();
+			SkillTreeItem bash = Scene.Child<SkillTreeItem>(combat, "Shield Bash");
+			bash.skillPointCost.value = 1;
+			LevelCondition atLeast3 = Scene.Child<LevelCondition>(bash.gameObject, "At least level 3");
+			atLeast3.level.value = 3;
+			atLeast3.comparison = ComparisonType.GreaterThanOrEqualTo;
+			PurchaseSkillTreeItemAction buy = Scene.Child<PurchaseSkillTreeItemAction>(new GameObject("Skill window"), "Buy");
+			buy.treeItem = new CATarget(CATargetType.Targeted);
+			StandIn.Step();
+			player.GrantSkillPoints(1);
+			CATContext clicked = new CATContext(buy.transform.parent.gameObject, new List<GameObject> { bash.gameObject });
+			buy.Run(clicked);
+			StandIn.Step();
+			Assert.False(player.HasSkillTreeItem("Combat", "Shield Bash"));
+			player.GrantLevels(On(player), 2);
+			buy.Run(clicked);
+			StandIn.Step();
+			Assert.True(player.HasSkillTreeItem("Combat", "Shield Bash"));
+		}
+
+		[Fact]
 		public void ALeveledStatReadsItsTableAtTheCurrentLevel()
 		{
 			Start();
@@ -208,6 +293,8 @@ namespace EldeVia.Tests
 			StandIn.Step();
 			Assert.Equal(10f, stat.GetValue(On(player)));
 			player.GrantLevels(On(player), 1);
+			Assert.Equal(25f, stat.GetValue(On(player)));
+			player.GrantLevels(On(player), 1); // past the table's end, its last entry holds
 			Assert.Equal(25f, stat.GetValue(On(player)));
 		}
 	}

@@ -152,9 +152,9 @@ namespace EldeVia.RPG.Progression
 			//Get the table
 			StatLevelTable table = ieService.GetLoadedTable(tname);
 
-			//Return the level's base value
+			//Return the level's base value (past the last entry, the last entry holds)
 			//Also make sure to apply any modifiers
-			return ApplyModifiers(context, table.levels[level-1].GetValue(context));
+			return ApplyModifiers(context, table.levels[System.Math.Min(level, table.levels.Count)-1].GetValue(context));
 		}
 
 		//Overrridden SetValue to do nothing as we don't support set values

@@ -46,6 +46,14 @@ namespace EldeVia.RPG.Progression {
 			});
 		}
 
+		protected override void Start() {
+			base.Start();
+			// Progress is also loaded when the manager starts, for a character selected before it
+			// came.
+			Conductor conductor = Conductor.GetConductor();
+			if(conductor != null) conductor.CallOnInitialized((Conductor c) => { LoadData(); });
+		}
+
 		/**
 		 * <summary>Loads the progression manager's data from storage.</summary>
 		 * <returns>A Deferred to load the data.</returns>
@@ -81,10 +89,10 @@ namespace EldeVia.RPG.Progression {
 
 			Deferred d = service.Load<ProgressionManager>(keys, gameObject);
 			d.AddCallback((object res, object[] p) => {
-				// The table is read again after loading, because the selected character may have
-				// changed since the request was made.
+				// The player's table is read again after loading, because the selected character may
+				// have changed since the request was made.
 				IPlayerService pService = conductor.GetLocalServiceByInterface<IPlayerService>();
-				if(pService != null) {
+				if(pService != null && (this.name.ToLower() == "player" || this.tag == "Player")) {
 					Character character = pService.GetCharacter();
 					if(character != null) {
 						this.table = character.GetProperty<ExperienceTable>();
@@ -125,7 +133,7 @@ namespace EldeVia.RPG.Progression {
 			if(conductor == null) return Deferred.Fail(new Exception("No conductor."));
 			IPlayerService playerService = conductor.GetLocalServiceByInterface<IPlayerService>();
 			if(playerService == null) return Deferred.Fail(new Exception("No player service."));
-			Character character = playerService.GetCharacter();
+			Character character = (this.name.ToLower() == "player" || this.gameObject.tag == "Player") ? playerService.GetCharacter() : null;
 
 			List<Deferred> innerDs = new List<Deferred>();
 			this.experience += amount;
@@ -172,7 +180,7 @@ namespace EldeVia.RPG.Progression {
 			if(conductor == null) return Deferred.Fail(new Exception("No conductor."));
 			IPlayerService playerService = conductor.GetLocalServiceByInterface<IPlayerService>();
 			if(playerService == null) return Deferred.Fail(new Exception("No player service."));
-			Character character = playerService.GetCharacter();
+			Character character = (this.name.ToLower() == "player" || this.gameObject.tag == "Player") ? playerService.GetCharacter() : null;
 
 			List<Deferred> innerDs = new List<Deferred>();
 			this.experience -= amount;
@@ -216,7 +224,7 @@ namespace EldeVia.RPG.Progression {
 			if(conductor == null) return Deferred.Fail(new Exception("No conductor."));
 			IPlayerService playerService = conductor.GetLocalServiceByInterface<IPlayerService>();
 			if(playerService == null) return Deferred.Fail(new Exception("No player service."));
-			Character character = playerService.GetCharacter();
+			Character character = (this.name.ToLower() == "player" || this.gameObject.tag == "Player") ? playerService.GetCharacter() : null;
 			List<Deferred> innerDs = new List<Deferred>();
 
 			if(table != null) {
@@ -252,7 +260,7 @@ namespace EldeVia.RPG.Progression {
 			if(conductor == null) return Deferred.Fail(new Exception("No conductor."));
 			IPlayerService playerService = conductor.GetLocalServiceByInterface<IPlayerService>();
 			if(playerService == null) return Deferred.Fail(new Exception("No player service."));
-			Character character = playerService.GetCharacter();
+			Character character = (this.name.ToLower() == "player" || this.gameObject.tag == "Player") ? playerService.GetCharacter() : null;
 			List<Deferred> innerDs = new List<Deferred>();
 
 			if(table != null) {
@@ -290,7 +298,7 @@ namespace EldeVia.RPG.Progression {
 			// An item already in treeItems cannot be bought twice. Items are matched by GameObject
 			// name and tree name.
 			if(HasSkillTreeItem(item.Tree.name, item.name)) return Deferred.Succeed(false);
-			return item.CanGrant(context);
+			return item.CanGrant(context, this);
 		}
 
 		/**
@@ -392,7 +400,7 @@ namespace EldeVia.RPG.Progression {
 		 * <returns>A list of keys that uniquely identify the object.</returns>
 		 */
 		public virtual List<string> GetStorageKeys(IStorageService service) {
-			List<string> result = StorageUtilities.GetGenericStorageKeys(StorageLevel.Character);
+			List<string> result = StorageUtilities.GetGenericStorageKeys(storageLevel);
 			// The literal "storageKey" names the state field that carries the key, not the key
 			// value.
 			result.Add("storageKey");
@@ -406,7 +414,7 @@ namespace EldeVia.RPG.Progression {
 		 */
 		public virtual Dictionary<string, System.Object> GetState(IStorageService service) {
 			Dictionary<string, System.Object> result = new Dictionary<string, System.Object>();
-			StorageUtilities.AddGenericStorageKeys(StorageLevel.Character, result);
+			StorageUtilities.AddGenericStorageKeys(storageLevel, result);
 			// A missing key gets a new GUID on the first save, and this change to the field is
 			// kept, so later saves reuse the same key.
 			if(String.IsNullOrEmpty(storageKey)) storageKey = Guid.NewGuid().ToString();

@@ -26,7 +26,7 @@ namespace EldeVia.RPG.Progression {
 		public SpriteValue icon;
 		[Tooltip("How many conditions must pass to be allowed to buy this item.")]
 		/** <summary>How many conditions must pass to buy this item.</summary> */
-		public EvaluationRequirement conditionEvaluationRequirement;
+		public EvaluationRequirement conditionEvaluationRequirement = EvaluationRequirement.Any;
 
 		/**
 		 * <summary>Gets the list of conditions for this skill tree item.</summary>
@@ -76,11 +76,10 @@ namespace EldeVia.RPG.Progression {
 		/**
 		 * <summary>Determines whether or not a given buy can be purchased.</summary>
 		 * <param name="context">The context to run with.</param>
+		 * <param name="pm">The progression manager that buys the item.</param>
 		 * <returns>A Deferred to check if a item can be bought.</returns>
 		 */
-		public Deferred CanGrant(CATContext context) {
-			// The context's owner must carry a ProgressionManager; no check is made for one.
-			ProgressionManager pm = context.owner.GetComponent<ProgressionManager>();
+		public Deferred CanGrant(CATContext context, ProgressionManager pm) {
 			if(pm.skillPoints < skillPointCost.GetValue(context)) return Deferred.Succeed(false);
 
 			//Check prerequisites.

@@ -29,9 +29,10 @@ namespace EldeVia.RPG.Progression {
 		 * <returns>A Deferred to grant the level.</returns>
 		 */
 		public Deferred Grant(CATContext context, Character character) {
-			// A blank or missing localized title leaves the character's current title in place.
+			// A blank or missing localized title leaves the character's current title in place, and
+			// a manager other than the player's has no character to title.
 			String localTitle = title.GetValue(context);
-			if(!String.IsNullOrEmpty(localTitle)) character.title = localTitle;
+			if(!String.IsNullOrEmpty(localTitle) && character != null) character.title = localTitle;
 			// The actions run in a child context so that the "Character" entry is visible to them
 			// without being added to the caller's scope.
 			CATContext newContext = new CATContext(context);
@@ -59,8 +60,9 @@ namespace EldeVia.RPG.Progression {
 		 */
 		public Deferred Remove(CATContext context, Character character) {
 			String localTitle = title.GetValue(context);
-			// The title handling only runs when this level defines a title.
-			if(!String.IsNullOrEmpty(localTitle)) {
+			// The title handling only runs when this level defines a title and the player's
+			// manager removes it.
+			if(!String.IsNullOrEmpty(localTitle) && character != null) {
 				ExperienceTable table = character.GetProperty<ExperienceTable>();
 				if(table != null) {
 					Conductor cond = Conductor.GetConductor();
@@ -71,16 +73,15 @@ namespace EldeVia.RPG.Progression {
 						if(player != null && player.GetCharacter() == character) {
 							ProgressionManager manager = context.owner.GetComponent<ProgressionManager>();
 							if(manager != null) {
-								// The index is the manager's current level, which callers have
-								// already lowered by the time this runs.
-								character.title = table.levels[manager.level].title.GetValue(context);
+								// The entry is the manager's current level, which callers have
+								// already lowered by the time this runs: the level that remains.
+								character.title = table.levels[manager.level-1].title.GetValue(context);
 							}
 						} else {
 							throw new NotImplementedException("Not currently supported.");
 						}
 					}
 				}
-				character.title = localTitle;
 			}
 			// The remove actions get the same child-context treatment as the grant actions.
 			CATContext newContext = new CATContext(context);
