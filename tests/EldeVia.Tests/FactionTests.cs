@@ -45,6 +45,14 @@ namespace EldeVia.Tests
 			return member;
 		}
 
+		/// <summary>A peasant whose designer set it neutral towards the knights.</summary>
+		static FactionManager Peasant()
+		{
+			FactionManager peasant = Member("Peasant", "Peasants");
+			peasant.factionDispositions.Add(new FactionDisposition { name = "Knights", disposition = 0 });
+			return peasant;
+		}
+
 		[Fact]
 		public void DispositionsAnswerAndActionsChangeThemUntilReverted()
 		{
@@ -99,7 +107,7 @@ namespace EldeVia.Tests
 			liked.disposition.value = 30;
 			liked.comparison = ComparisonType.Equal;
 			Assert.True(InventoryTests.Check(liked, knight.gameObject));
-			Assert.True(InventoryTests.Check(enemy, knight.gameObject)); // the condition asks the bandit, whose view has not changed
+			Assert.False(InventoryTests.Check(enemy, knight.gameObject)); // as the trigger, the condition asks the knight's view
 			truce.Stop();
 			Assert.Equal(-50, knight.GetDisposition("Bandits"));
 
@@ -126,7 +134,7 @@ namespace EldeVia.Tests
 			health.value = 10f;
 			health.maxValue = new FloatValue(10f);
 			knight.gameObject.AddComponent<ValueHolder>();
-			FactionManager peasant = Member("Peasant", "Peasants");
+			FactionManager peasant = Peasant();
 			StandIn.Step();
 
 			combat.ApplyDamage(new CATContext(knight.gameObject), peasant.gameObject, 3f, "Blunt", false, false, false, false, 0);
@@ -139,7 +147,7 @@ namespace EldeVia.Tests
 			StandIn.RunSeconds(1f);
 
 			InventoryTests.Restart(Start);
-			peasant = Member("Peasant", "Peasants");
+			peasant = Peasant();
 			StandIn.Step();
 			Assert.Equal(-40, peasant.GetDisposition("Knights"));
 		}

@@ -110,8 +110,7 @@ namespace EldeVia.RPG.Factions
                             }
                         }
                     }
-                    // Load adds saved entries to the existing list rather than replacing it, so
-                    // duplicates are possible; lookups use the first match.
+                    // Load puts each saved entry in place of the entry of the same name.
                     Load();
                 });
             }
@@ -313,8 +312,8 @@ namespace EldeVia.RPG.Factions
         }
 
         /// <summary>
-        /// Appends without clearing; throws if the state lacks the keys or the list is not an
-        /// array, as the storage service reads it back.
+        /// A loaded entry replaces the entry of the same name; throws if the state lacks the keys
+        /// or the list is not an array, as the storage service reads it back.
         /// </summary>
         public void SetState(IStorageService service, Dictionary<string, object> state)
         {
@@ -324,6 +323,7 @@ namespace EldeVia.RPG.Factions
             {
                 FactionDisposition disp = new FactionDisposition();
                 disp.SetState(service, facs[i] as Dictionary<string, object>);
+                this.factionDispositions.RemoveAll(d => d.name == disp.name);
                 this.factionDispositions.Add(disp);
             }
         }

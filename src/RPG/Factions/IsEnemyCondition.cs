@@ -69,9 +69,9 @@ namespace EldeVia.RPG.Factions
 
                     total++;
 
-                    // Argument order asks how the candidate feels toward the target, which is the
-                    // reverse of IsFriendCondition.
-                    int dispo = fsvc.GetDisposition(mgr2, mgr);
+                    // Argument order asks how the target feels toward the candidate, as
+                    // IsFriendCondition and IsEnemyTrigger do.
+                    int dispo = fsvc.GetDisposition(mgr, mgr2);
 
                     // Strictly below: a disposition equal to the threshold is not an enemy.
                     if (dispo < this.threshhold.GetValue(context))
