@@ -121,12 +121,15 @@ namespace EldeVia.Tests
 			Assert.False((bool)bolt.CanCast(new CATContext(hero.gameObject, new List<GameObject> { wolf.gameObject })).result);
 			StandIn.RunSeconds(1.2f);
 			Assert.Equal(new[] { "OnCast", "GlobalCooldownStarted" }, log);
+			// A cast under the global cooldown is refused and reported.
+			Run(Cast(hero, "Frostbolt", "Wolf"), hero, "Frostbolt");
+			Assert.Equal(CastFailureType.AlreadyCasting, hero.GetAbility("Frostbolt").LastFailure);
 			CATContext atWolf = new CATContext(hero.gameObject, new List<GameObject> { wolf.gameObject });
 			Assert.False((bool)hero.GetAbility("Frostbolt").CanCast(atWolf).result);
 			StandIn.RunSeconds(1f);
 			Assert.True(casting.called);
 			Assert.True((bool)hero.GetAbility("Frostbolt").CanCast(atWolf).result);
-			Assert.Equal(new[] { "OnCast", "GlobalCooldownStarted", "GlobalCooldownFinished" }, log);
+			Assert.Equal(new[] { "OnCast", "GlobalCooldownStarted", "OnCastFailed", "GlobalCooldownFinished" }, log);
 
 			// Out of range: no targets.
 			Run(Cast(hero, "Firebolt", "Far wolf"), hero, "Firebolt");
@@ -182,8 +185,13 @@ namespace EldeVia.Tests
 			button.target = new CATarget(CATargetType.Named, "Wolf");
 			StandIn.Step();
 			button.SetContext(new CATContext(hero.gameObject));
-			StandIn.RunSeconds(0.5f);
-			Assert.True(buttonGo.GetComponent<UnityEngine.UI.Button>().interactable);
+			StandIn.RunSeconds(0.2f);
+			// Bound again, only the new bind polls: the button stays usable.
+			for (int frame = 0; frame < 20; frame++)
+			{
+				StandIn.Step(0.05f);
+				Assert.True(buttonGo.GetComponent<UnityEngine.UI.Button>().interactable);
+			}
 			buttonGo.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 			StandIn.RunSeconds(0.3f);
 			Assert.Equal(14f, CombatTests.Health(wolf));
@@ -214,6 +222,22 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(3);
 			Assert.Null(hero.GetAbility("Icebolt"));
 			Assert.NotNull(hero.GetAbility("Firebolt"));
+		}
+
+		[Fact]
+		public void APassiveAbilityIsCastWhenGranted()
+		{
+			AbilityService service = Start();
+			Ability thorns = Bolt(service, "Thorns", 5, 0, 0, 0);
+			thorns.abilityType = AbilityType.Passive;
+			Scene.Child<SetAbilityTargetsCondition>(thorns.transform.Find("ReleaseStage/Effect").gameObject, "Wolf").target = new CATarget(CATargetType.Named, "Wolf");
+			AbilityManager hero = Caster("Hero", 10);
+			CombatManager wolf = CombatTests.Fighter("Wolf", 20);
+			wolf.transform.position = new Vector3(3, 0, 0);
+			StandIn.RunFrames(3);
+			Do<GrantAbilityAction>(hero, "Thorns");
+			StandIn.RunSeconds(1.5f);
+			Assert.Equal(15f, CombatTests.Health(wolf));
 		}
 
 		[Fact]

@@ -61,6 +61,11 @@ namespace EldeVia.Tests
 			Assert.Single(merchant.GetItemsByName("Sword"));
 			Assert.Equal(10, gold.GetAmount("gold"));
 
+			// A seller-only merchant does not buy.
+			shop.sellerOnly.value = true;
+			Trade<SellItemToMerchantAction>(hero, hero);
+			Assert.Single(hero.GetItemsByName("Sword"));
+			shop.sellerOnly.value = false;
 			Trade<SellItemToMerchantAction>(hero, hero);
 			Assert.Empty(hero.GetItemsByName("Sword"));
 			Assert.Equal(2, merchant.GetItemsByName("Sword").Count);

@@ -54,11 +54,13 @@ namespace EldeVia.Tests
 			// The guard turns on its biggest threat and lists its threats, highest first.
 			TargetBiggestThreatAction turn = Scene.Child<TargetBiggestThreatAction>(guard.gameObject, "Turn on it");
 			turn.target = new CATarget(CATargetType.Owner);
+			turn.storeIn = new ValueReference(CATargetType.Global) { referenceName = "turned" };
 			SetCombatTargetAction aim = Scene.Child<SetCombatTargetAction>(turn.gameObject, "Aim");
 			aim.target = new CATarget(CATargetType.Owner);
 			aim.combatTarget = new CATarget(CATargetType.Targeted);
 			CombatTests.Run(turn, guard);
 			Assert.Equal("Bear", ((GameObject)guardFighter.target.GetValue(new CATContext(guard.gameObject))).name);
+			Assert.Equal("Bear", ((GameObject)ValueHolder.Globals["turned"].GetGenericValue(new CATContext(guard.gameObject))).name);
 			GetThreatListAction list = Scene.Child<GetThreatListAction>(guard.gameObject, "List");
 			list.target = new CATarget(CATargetType.Owner);
 			list.storeIn = new ValueReference(CATargetType.Global) { referenceName = "threats" };
@@ -74,6 +76,8 @@ namespace EldeVia.Tests
 			Assert.Equal(15f, guard.GetThreat(wolf.gameObject));
 			On<RemoveThreatAction>(guard, "Wolf", 5).revertOnStop = false;
 			Assert.Equal(10f, guard.GetThreat(wolf.gameObject));
+			// Removing threat from one who is not on the list changes nothing.
+			On<RemoveThreatAction>(guard, "Hero", 5).revertOnStop = false;
 
 			CombatTests.Run(CombatTests.Attack(hero, "Wolf", 100), hero);
 			Assert.Empty(guard.Threats);

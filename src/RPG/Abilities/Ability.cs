@@ -68,9 +68,9 @@ namespace EldeVia.RPG.Abilities
 
 		/// <summary>
 		/// Needs the three stage children that OnValidate creates. A missing child makes this
-		/// throw.
+		/// throw. Found on Awake, so that a manager can cast it straight after Instantiate.
 		/// </summary>
-		private void Start()
+		private void Awake()
 		{
 			warmup = transform.Find("WarmupStage").GetComponent<WarmupStage>();
 			release = transform.Find("ReleaseStage").GetComponent<ReleaseStage>();
@@ -79,12 +79,12 @@ namespace EldeVia.RPG.Abilities
 
 		/// <summary>
 		/// While a cast is running, a second call returns the same Deferred and does not start
-		/// another cast. The context is still overwritten first.
+		/// another cast, nor change its context.
 		/// </summary>
 		public Deferred Cast(CATContext context_)
 		{
-			context = context_;
 			if (IsCasting) return castDeferred;
+			context = context_;
 			Deferred returnDfrd = new Deferred();
 			castDeferred = returnDfrd;
 

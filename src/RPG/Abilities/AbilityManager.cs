@@ -73,6 +73,14 @@ namespace EldeVia.RPG.Abilities
 		public Deferred Cast(CATContext context, Ability ability, List<GameObject> targets)
 		{
 			CATContext newContext = new CATContext(context, this.gameObject, targets);
+			// Refused, as CanCast refuses it, while this or another of its abilities is casting or
+			// cooling down.
+			if (Casting || ability.IsCasting)
+			{
+				ability.LastFailure = CastFailureType.AlreadyCasting;
+				FireEvent("OnCastFailed", ability);
+				return Deferred.Succeed(false);
+			}
 			// Indicate we've started casting.
 			Casting = true;
 			FireEvent("OnCast", ability);

@@ -68,9 +68,12 @@ namespace EldeVia.RPG.Abilities
                 }
             }
 
-            // Each call starts another poll loop and none is stopped here, so binding more than
-            // once leaves several loops writing to the button.
-            StartCoroutine(PollLoop(context));
+            // A new bind stops the poll loop of the last one.
+            if (pollCoroutine != null)
+            {
+                StopCoroutine(pollCoroutine);
+            }
+            pollCoroutine = StartCoroutine(PollLoop(context));
         }
 
         private void OnButtonClicked(CATEvent evt)

@@ -112,6 +112,7 @@ namespace EldeVia.RPG.NPCs {
         ///<param name="seller">The GameObject that's selling the item.</param> 
         ///<param name="merchant">The GameObject that's buying the item.</param> 
         public EldeVia.Deferred SellToMerchant(CATContext context, InventoryItem item, GameObject seller, GameObject merchant) {
+            if(sellerOnly.GetValue(context)) { return EldeVia.Deferred.Fail(new Exception("This merchant only sells.")); }
             var si = sellBoughtItems.GetValue(context);
             var iman = seller.GetComponent<InventoryManager>();
             if(iman == null) { return EldeVia.Deferred.Fail(new Exception("No Inventory Manager available on seller.")); }

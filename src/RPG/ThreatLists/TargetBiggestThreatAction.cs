@@ -33,6 +33,9 @@ namespace EldeVia.RPG.ThreatLists {
                         newContext.targets.Add(mgr.TopThreat);
                     }
                 });
+                if (newContext.targets.Count > 0) {
+                    storeIn.SetValue(context, newContext.targets[0]);
+                }
                 return base.Run(newContext);
             }
 

@@ -177,13 +177,8 @@ namespace EldeVia.RPG.ThreatLists {
 				}
 			}
 			
-			// An unknown target is added with the amount that was to be removed, as a positive
-			// threat.
-			this.threatList.Add(new ThreatListEntry() { target = target, threat = threat });
-						
-			this.threatList.Sort(new ThreatListComparer());
-			this.FireEvent("OnThreatChanged",target);
-			return threat;
+			// An unknown target has no threat to remove: nothing changes.
+			return 0;
 		}
 		
 		/// <summary>
