@@ -84,15 +84,21 @@ namespace EldeVia.Tests
 			Entry<LootTableItem>(table.gameObject, "Nothing", 0f);
 			StandIn.Step();
 
+			Grant(table, hero);
+			Assert.Equal("Sword", hero.GetSlotByName("Hand").Item.name);
+			Assert.Equal(10, Conductor.GetConductor().GetLocalServiceByInterface<IVirtualCurrencyService>().GetAmount("gold"));
+			Assert.Equal(150, progression.experience);
+		}
+
+		/// <summary>A GrantLootAction of one roll of the table to the hero, and the frames it takes.</summary>
+		static void Grant(WeightedLootTable table, InventoryManager hero)
+		{
 			GrantLootAction grant = new GameObject("Grant").AddComponent<GrantLootAction>();
 			grant.target = new CATarget(CATargetType.Owner);
 			grant.lootTable.value = table;
 			grant.minimumRollCount.value = 1;
 			grant.Run(new CATContext(hero.gameObject));
 			StandIn.RunFrames(3);
-			Assert.Equal("Sword", hero.GetSlotByName("Hand").Item.name);
-			Assert.Equal(10, Conductor.GetConductor().GetLocalServiceByInterface<IVirtualCurrencyService>().GetAmount("gold"));
-			Assert.Equal(150, progression.experience);
 		}
 
 		[Fact]
@@ -113,12 +119,7 @@ namespace EldeVia.Tests
 			}
 			StandIn.Step();
 
-			GrantLootAction grant = new GameObject("Grant").AddComponent<GrantLootAction>();
-			grant.target = new CATarget(CATargetType.Owner);
-			grant.lootTable.value = table;
-			grant.minimumRollCount.value = 1;
-			grant.Run(new CATContext(hero.gameObject));
-			StandIn.RunFrames(3);
+			Grant(table, hero);
 			Assert.Equal(4, hero.GetSlotByName("Bag0").Item.count);
 			Assert.Equal("Amulet", hero.GetSlotByName("Bag1").Item.name);
 		}
