@@ -160,6 +160,26 @@ namespace EldeVia.Tests
 			Assert.Equal(new[] { "shown Greeting", "window open", "window closed", "hidden Greeting" }, events.Distinct());
 		}
 
+		[Fact]
+		public void ASequentialDialogueOfTimedLinesShowsEachInTurnAndHidesAfterTheLast()
+		{
+			StartDialogues();
+			DialogueManager crier = Npc("Crier");
+			Dialogue news = Talk(crier, "News");
+			news.playbackType = DialogPlaybackType.Sequential;
+			Line(news, "One", "Hear ye!", 0.5f);
+			Line(news, "Two", "The bridge fell.", 0.5f);
+			Line(news, "Three", "Go around.", 0.5f);
+			StandIn.RunFrames(2);
+
+			crier.ShowDialogue(new CATContext(crier.gameObject));
+			StandIn.RunFrames(2);
+			List<string> shown = new List<string>();
+			for (int i = 0; i < 4; i++, StandIn.RunSeconds(0.6f))
+				shown.Add(Shown("Line"));
+			Assert.Equal(new[] { "Hear ye!", "The bridge fell.", "Go around.", null }, shown);
+		}
+
 		static T Act<T>(GameObject npc, System.Action<T> set = null) where T : CATAction
 		{
 			T action = Scene.Child<T>(new GameObject(typeof(T).Name), "Do");

@@ -233,10 +233,12 @@ namespace EldeVia.RPG.Dialogues {
 			}
 			Dialogue dlg = context.scope["Dialogue"].GetGenericValue(context) as Dialogue;
 			string nxt = nextLineName.GetValue(context);
-			// When nextLineName is empty the timer ends the whole dialogue instead of moving to
-			// the next line in order.
+			// When nextLineName is empty a Sequential dialogue moves to the next line in order (the
+			// last line hides it); any other dialogue ends.
 			if(!string.IsNullOrEmpty(nxt)) {
 				dlg.SkipToLine(context, nxt);
+			} else if(dlg.playbackType == DialogPlaybackType.Sequential) {
+				dlg.MoveNext(context);
 			} else {
 				dlg.Hide(context);
 			}
