@@ -228,7 +228,7 @@ namespace EldeVia.Tests
 			Assert.Contains("Third", service.GetDialogueState("Usual").LinesViewedState);
 
 			Act<ResetDialogueAction>(guard.gameObject);
-			Assert.Null(service.GetDialogueState("Usual"));
+			Assert.Empty(service.GetDialogueState("Usual").LinesViewedState);
 		}
 
 		[Fact]
@@ -353,6 +353,31 @@ namespace EldeVia.Tests
 			Hermit();
 			StandIn.RunFrames(3);
 			Assert.Equal(new[] { true, true, true, true, true, true }, Answers());
+		}
+
+		[Fact]
+		public void AfterAResetTheDialoguesRecordAgainAndWhatWasClearedStaysClearedAfterARestart()
+		{
+			StartDialogues();
+			DialogueManager hermit = Hermit();
+			StandIn.RunFrames(2);
+			hermit.ShowDialogue(new CATContext(hermit.gameObject));
+			StandIn.RunFrames(2);
+			hermit.transform.Find("Riddle/Ask/Water").GetComponent<DialogueResponse>().Select();
+			StandIn.RunSeconds(1f);
+
+			Act<ResetDialogueAction>(hermit.gameObject);
+			hermit.ShowDialogue(new CATContext(hermit.gameObject));
+			StandIn.RunFrames(2);
+			hermit.transform.Find("Riddle/Ask/Fire").GetComponent<DialogueResponse>().Select();
+			StandIn.RunSeconds(1f);
+			Assert.Equal(new[] { true, true, true, false, true, true }, Answers());
+
+			Act<ResetDialogueAction>(hermit.gameObject);
+			StartDialogues(keepData: true);
+			Hermit();
+			StandIn.RunFrames(3);
+			Assert.All(Answers(), Assert.False);
 		}
 
 		[Fact]

@@ -137,8 +137,20 @@ namespace EldeVia.RPG.Dialogues
 
         public void ResetDialogueState()
         {
+            // The saved states are deleted too, and the dialogues take new states as after a load.
+            var storageService = Conductor.instance.GetLocalServiceByInterface<Storage.IStorageService>();
+            foreach (var levelStates in dialogueStates.Values)
+            {
+                levelStates.ForEach(state => storageService?.DeleteListItem(state));
+            }
+            foreach (var levelStates in npcDialogueStates.Values)
+            {
+                levelStates.ForEach(state => storageService?.DeleteListItem(state));
+            }
+            var levels = new List<StorageLevel>(dialogueStates.Keys);
             dialogueStates = new Dictionary<StorageLevel, List<DialogueState>>();
             npcDialogueStates = new Dictionary<StorageLevel, List<NPCDialogueState>>();
+            levels.ForEach(level => FireGlobalEvent(gameObject, "LoadedDialogueState", level));
         }
      
         Deferred LoadLevel(StorageLevel storageLevel)
