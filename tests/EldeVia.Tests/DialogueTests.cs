@@ -381,6 +381,26 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void LineAndResponseTriggersDoNotFireForTheSameNamesInAnotherDialogue()
+		{
+			StartDialogues();
+			StateMachine[] watchers =
+			{
+				QuestTests.Watcher<DialogueLineTrigger>(t => { t.dialogueID.value = "Prophecy"; t.lineName.value = "Foretell"; }),
+				QuestTests.Watcher<DialgoueResponseTrigger>(t => { t.dialogueID.value = "Prophecy"; t.responseID.value = "Believe"; }),
+			};
+			DialogueManager charlatan = Npc("Charlatan");
+			Response(Line(Talk(charlatan, "Scam"), "Foretell", "Riches await you!"), "Believe", exits: true);
+			StandIn.RunFrames(2);
+
+			charlatan.ShowDialogue(new CATContext(charlatan.gameObject));
+			StandIn.RunFrames(2);
+			charlatan.transform.Find("Scam/Foretell/Believe").GetComponent<DialogueResponse>().Select();
+			StandIn.RunSeconds(1f);
+			Assert.All(watchers, w => Assert.Equal("Waiting", w.CurrentStateName));
+		}
+
+		[Fact]
 		public void HasDialogueAnswersForTheOverrideDialogueSetOnTheTarget()
 		{
 			StartDialogues();

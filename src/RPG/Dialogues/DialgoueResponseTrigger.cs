@@ -91,10 +91,10 @@ namespace EldeVia.RPG.Dialogues
             if(evt != null)
             {
                 Dialogue dialogue = evt.data as Dialogue;
-                if(dialogue != null)
+                if(dialogue != null && dialogue.dialogueID == dialogueID.GetValue(cachedContext))
                 {
-                    // Subscribes to each shown dialogue, even ones whose ID differs from
-                    // dialogueID, because the response check compares only the response name.
+                    // Subscribes only to a shown dialogue whose ID is dialogueID, so the response
+                    // check needs to compare only the response name.
                     subs.Add(dialogue.Subscribe("OnDialogueResponse", CheckResponse));
                 }
             }
@@ -121,8 +121,8 @@ namespace EldeVia.RPG.Dialogues
         }
 
         /// <summary>
-        /// Compares by response name only; any dialogue's response with that name fires the
-        /// trigger.
+        /// Compares by response name only, since only the dialogue named by dialogueID is
+        /// listened to.
         /// </summary>
         private void CheckResponse(CATEvent evt)
         {

@@ -95,9 +95,9 @@ namespace EldeVia.RPG.Dialogues
             if(evt != null)
             {
                 Dialogue dialogue = evt.data as Dialogue;
-                // Only the line name is compared here, not dialogueID, so a matching line name in
-                // any shown dialogue fires.
-                if(dialogue != null && dialogue.currentLine != null
+                // Both the dialogue and the line name are compared, so the same line name in
+                // another dialogue does not fire.
+                if(dialogue != null && dialogue.currentLine != null && dialogue.dialogueID == dialogueID.GetValue(cachedContext)
                         && dialogue.currentLine.name == lineName.GetValue(cachedContext))
                 {
                     if(!triggered)
@@ -142,8 +142,8 @@ namespace EldeVia.RPG.Dialogues
         }
 
         /// <summary>
-        /// Fires when the watched manager shows a line whose name matches; the subs null check
-        /// covers an event arriving after StopListening.
+        /// Fires when the watched manager shows a line of the dialogue named by dialogueID whose
+        /// name matches; the subs null check covers an event arriving after StopListening.
         /// </summary>
         private void CheckLine(CATEvent evt)
         {
@@ -152,7 +152,7 @@ namespace EldeVia.RPG.Dialogues
             {
                 return;
             }
-            if(line.name == lineName.GetValue(cachedContext))
+            if(line.name == lineName.GetValue(cachedContext) && line.GetComponentInParent<Dialogue>().dialogueID == dialogueID.GetValue(cachedContext))
             {
                 if(!triggered)
                 {
