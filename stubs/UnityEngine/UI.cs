@@ -267,34 +267,65 @@ namespace UnityEngine.UI
 		public void DeactivateInputField() { m_Focused = false; }
 	}
 
-	/// <summary>Lays out its children; nothing is drawn, so the preferred size is what the host sets.</summary>
+	/// <summary>Lays out its children at the end of each frame; nothing is drawn, so the preferred size is what the host sets.</summary>
 	public abstract class LayoutGroup : Behaviour
 	{
+		public RectOffset padding = new RectOffset();
 		public float preferredWidth { get; set; }
 		public float preferredHeight { get; set; }
+
+		void LateUpdate() { SetLayout(); }
+
+		internal virtual void SetLayout() { }
 	}
 
 	public class GridLayoutGroup : LayoutGroup
 	{
 	}
 
+	/// <summary>Places its active children one after another from its upper left corner, inside its
+	/// padding and with spacing between them; the children keep their sizes.</summary>
 	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
 	{
+		public float spacing;
+
+		internal void SetChildrenAlongAxis(bool vertical)
+		{
+			RectTransform rect = (RectTransform)transform;
+			float x = padding.left - rect.pivot.x * rect.sizeDelta.x, y = (1f - rect.pivot.y) * rect.sizeDelta.y - padding.top;
+			foreach (Transform t in transform)
+			{
+				RectTransform child = t as RectTransform;
+				if (child == null || !child.gameObject.activeSelf)
+					continue;
+				Vector2 size = child.sizeDelta;
+				child.localPosition = new Vector3(x + child.pivot.x * size.x, y - (1f - child.pivot.y) * size.y, child.localPosition.z);
+				if (vertical)
+					y -= size.y + spacing;
+				else
+					x += size.x + spacing;
+			}
+		}
 	}
 
 	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
 	{
+		internal override void SetLayout() { SetChildrenAlongAxis(false); }
 	}
 
 	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
 	{
+		internal override void SetLayout() { SetChildrenAlongAxis(true); }
 	}
 
-	/// <summary>Lays out a layout group at once; with nothing drawn there is nothing to do.</summary>
+	/// <summary>Lays out a layout group at once.</summary>
 	public static class LayoutRebuilder
 	{
 		public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
 		{
+			LayoutGroup group = layoutRoot == null ? null : layoutRoot.GetComponent<LayoutGroup>();
+			if (group != null)
+				group.SetLayout();
 		}
 	}
 
@@ -338,6 +369,13 @@ namespace UnityEngine
 	{
 		public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
 		public int sortingOrder;
+	}
+
+	/// <summary>The space kept inside a layout group's edges, in pixels.</summary>
+	[Serializable]
+	public class RectOffset
+	{
+		public int left, right, top, bottom;
 	}
 
 	/// <summary>Text shown in the 3D world: only its text is kept.</summary>

@@ -262,8 +262,10 @@ namespace EldeVia.Tests
 		public void AClickOnTheNpcOpensItsDialogueAndAClickOnAResponseButtonChoosesIt()
 		{
 			StartDialogues();
-			GameObject smithy = new GameObject("Smith", typeof(StateMachine), typeof(BoxCollider));
+			GameObject smithy = new GameObject("Smith");
 			DialogueManager smith = smithy.AddComponent<DialogueManager>();
+			smithy.AddComponent<StateMachine>();
+			smithy.AddComponent<BoxCollider>();
 			DialogueLine offer = Line(Talk(smith, "Trade"), "Offer", "Need a sword?");
 			Say(Response(offer, "Buy", exits: true).gameObject, "bought");
 			StateMachine player = ValueTests.Machine("Player", "Play");
@@ -418,7 +420,7 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
-		public void TheWindowShowsTheLineNamesAndPlayerSpriteAndListsTheOfferedResponses()
+		public void TheWindowShowsTheLineNamesAndPlayerSpriteAndListsTheOfferedResponsesOneBelowTheOther()
 		{
 			DialogueService service = StartDialogues();
 			Sprite ada = new Sprite();
@@ -430,8 +432,14 @@ namespace EldeVia.Tests
 			GameObject row = StandIn.NewPrefab("Row");
 			row.AddComponent<Text>();
 			row.AddComponent<UIDialogueResponseLineDataBind>();
+			((RectTransform)row.transform).sizeDelta = new Vector2(100f, 40f);
+			row.AddComponent<Button>();
+			Scene.Child<DialogueResponseBehavior>(Scene.Child<State>(row, "Shown").gameObject, "Choose").target = new CATarget(CATargetType.Owner);
+			row.AddComponent<StateMachine>().InitialState.value = "Shown";
 			GameObject list = new GameObject("Responses", typeof(RectTransform), typeof(VerticalLayoutGroup));
 			list.transform.SetParent(window.transform, false);
+			list.transform.localPosition = new Vector3(100f, 100f, 0f);
+			list.GetComponent<VerticalLayoutGroup>().spacing = 10f;
 			list.AddComponent<UIDialogueResponsesLayoutGroupDataBind>().listPrefab = row;
 			Scene.Child<BoolValueCondition>(list, "Offered").targetValue = ValueTests.Named<BoolValue>(CATargetType.Owner, "offered");
 			DialogueManager innkeeper = Npc("Innkeeper");
@@ -440,6 +448,7 @@ namespace EldeVia.Tests
 			{
 				DialogueResponse response = Response(order, drink);
 				Scene.Child<BoolValueComponent>(response.gameObject, "offered").value = drink != "Wine";
+				Say(response.gameObject, drink);
 				response.gameObject.AddComponent<ValueHolder>();
 			}
 			StandIn.RunFrames(2);
@@ -453,6 +462,10 @@ namespace EldeVia.Tests
 			Assert.Same(ada, GameObject.Find("DialogueWindow(Clone)/Face").GetComponent<Image>().sprite);
 			Text[] rows = GameObject.Find("DialogueWindow(Clone)/Responses").GetComponentsInChildren<Text>();
 			Assert.Equal(new[] { "Ale", "Mead" }, rows.Select(t => t.text));
+
+			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+			UIConditionTriggerTests.Click(100f, 65f);
+			Assert.Equal("Mead", Said());
 		}
 	}
 }

@@ -4,12 +4,12 @@ using EldeVia.CAT;
 namespace EldeVia.RPG.Dialogues
 {
     /// <summary>
-    /// Handles input for a dialogue. Depends on a CATEventManager.
+    /// Handles input for a dialogue. Depends on a StateMachine, which sends the mouse events.
     /// </summary>
     public class DialogueInteractionBehavior : CATAction
     {
         /// <summary>
-        /// The object must carry a CATEventManager; a DialogueManager is added when missing.
+        /// The object must carry a StateMachine; a DialogueManager is added when missing.
         /// </summary>
         public CATarget target;
 
@@ -31,7 +31,7 @@ namespace EldeVia.RPG.Dialogues
 
             target.WithTargets(context, delegate (GameObject obj)
             {
-                CATEventManager mgr = obj.GetComponent<CATEventManager>();
+                StateMachine mgr = obj.GetComponent<StateMachine>();
                 if (mgr == null)
                 {
                     return;
