@@ -160,6 +160,26 @@ namespace EldeVia.Tests
 			Assert.Equal(new[] { "shown Greeting", "window open", "window closed", "hidden Greeting" }, events.Distinct());
 		}
 
+		[Fact]
+		public void ASequentialDialogueOfTimedLinesShowsEachInTurnAndHidesAfterTheLast()
+		{
+			StartDialogues();
+			DialogueManager crier = Npc("Crier");
+			Dialogue news = Talk(crier, "News");
+			news.playbackType = DialogPlaybackType.Sequential;
+			Line(news, "One", "Hear ye!", 0.5f);
+			Line(news, "Two", "The bridge fell.", 0.5f);
+			Line(news, "Three", "Go around.", 0.5f);
+			StandIn.RunFrames(2);
+
+			crier.ShowDialogue(new CATContext(crier.gameObject));
+			StandIn.RunFrames(2);
+			List<string> shown = new List<string>();
+			for (int i = 0; i < 4; i++, StandIn.RunSeconds(0.6f))
+				shown.Add(Shown("Line"));
+			Assert.Equal(new[] { "Hear ye!", "The bridge fell.", "Go around.", null }, shown);
+		}
+
 		static T Act<T>(GameObject npc, System.Action<T> set = null) where T : CATAction
 		{
 			T action = Scene.Child<T>(new GameObject(typeof(T).Name), "Do");
@@ -208,7 +228,7 @@ namespace EldeVia.Tests
 			Assert.Contains("Third", service.GetDialogueState("Usual").LinesViewedState);
 
 			Act<ResetDialogueAction>(guard.gameObject);
-			Assert.Null(service.GetDialogueState("Usual"));
+			Assert.Empty(service.GetDialogueState("Usual").LinesViewedState);
 		}
 
 		[Fact]
@@ -242,8 +262,10 @@ namespace EldeVia.Tests
 		public void AClickOnTheNpcOpensItsDialogueAndAClickOnAResponseButtonChoosesIt()
 		{
 			StartDialogues();
-			GameObject smithy = new GameObject("Smith", typeof(StateMachine), typeof(BoxCollider));
+			GameObject smithy = new GameObject("Smith");
 			DialogueManager smith = smithy.AddComponent<DialogueManager>();
+			smithy.AddComponent<StateMachine>();
+			smithy.AddComponent<BoxCollider>();
 			DialogueLine offer = Line(Talk(smith, "Trade"), "Offer", "Need a sword?");
 			Say(Response(offer, "Buy", exits: true).gameObject, "bought");
 			StateMachine player = ValueTests.Machine("Player", "Play");
@@ -336,6 +358,51 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void AfterAResetTheDialoguesRecordAgainAndWhatWasClearedStaysClearedAfterARestart()
+		{
+			StartDialogues();
+			DialogueManager hermit = Hermit();
+			StandIn.RunFrames(2);
+			hermit.ShowDialogue(new CATContext(hermit.gameObject));
+			StandIn.RunFrames(2);
+			hermit.transform.Find("Riddle/Ask/Water").GetComponent<DialogueResponse>().Select();
+			StandIn.RunSeconds(1f);
+
+			Act<ResetDialogueAction>(hermit.gameObject);
+			hermit.ShowDialogue(new CATContext(hermit.gameObject));
+			StandIn.RunFrames(2);
+			hermit.transform.Find("Riddle/Ask/Fire").GetComponent<DialogueResponse>().Select();
+			StandIn.RunSeconds(1f);
+			Assert.Equal(new[] { true, true, true, false, true, true }, Answers());
+
+			Act<ResetDialogueAction>(hermit.gameObject);
+			StartDialogues(keepData: true);
+			Hermit();
+			StandIn.RunFrames(3);
+			Assert.All(Answers(), Assert.False);
+		}
+
+		[Fact]
+		public void LineAndResponseTriggersDoNotFireForTheSameNamesInAnotherDialogue()
+		{
+			StartDialogues();
+			StateMachine[] watchers =
+			{
+				QuestTests.Watcher<DialogueLineTrigger>(t => { t.dialogueID.value = "Prophecy"; t.lineName.value = "Foretell"; }),
+				QuestTests.Watcher<DialgoueResponseTrigger>(t => { t.dialogueID.value = "Prophecy"; t.responseID.value = "Believe"; }),
+			};
+			DialogueManager charlatan = Npc("Charlatan");
+			Response(Line(Talk(charlatan, "Scam"), "Foretell", "Riches await you!"), "Believe", exits: true);
+			StandIn.RunFrames(2);
+
+			charlatan.ShowDialogue(new CATContext(charlatan.gameObject));
+			StandIn.RunFrames(2);
+			charlatan.transform.Find("Scam/Foretell/Believe").GetComponent<DialogueResponse>().Select();
+			StandIn.RunSeconds(1f);
+			Assert.All(watchers, w => Assert.Equal("Waiting", w.CurrentStateName));
+		}
+
+		[Fact]
 		public void HasDialogueAnswersForTheOverrideDialogueSetOnTheTarget()
 		{
 			StartDialogues();
@@ -353,7 +420,7 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
-		public void TheWindowShowsTheLineNamesAndPlayerSpriteAndListsTheOfferedResponses()
+		public void TheWindowShowsTheLineNamesAndPlayerSpriteAndListsTheOfferedResponsesOneBelowTheOther()
 		{
 			DialogueService service = StartDialogues();
 			Sprite ada = new Sprite();
@@ -365,8 +432,14 @@ namespace EldeVia.Tests
 			GameObject row = StandIn.NewPrefab("Row");
 			row.AddComponent<Text>();
 			row.AddComponent<UIDialogueResponseLineDataBind>();
+			((RectTransform)row.transform).sizeDelta = new Vector2(100f, 40f);
+			row.AddComponent<Button>();
+			Scene.Child<DialogueResponseBehavior>(Scene.Child<State>(row, "Shown").gameObject, "Choose").target = new CATarget(CATargetType.Owner);
+			row.AddComponent<StateMachine>().InitialState.value = "Shown";
 			GameObject list = new GameObject("Responses", typeof(RectTransform), typeof(VerticalLayoutGroup));
 			list.transform.SetParent(window.transform, false);
+			list.transform.localPosition = new Vector3(100f, 100f, 0f);
+			list.GetComponent<VerticalLayoutGroup>().spacing = 10f;
 			list.AddComponent<UIDialogueResponsesLayoutGroupDataBind>().listPrefab = row;
 			Scene.Child<BoolValueCondition>(list, "Offered").targetValue = ValueTests.Named<BoolValue>(CATargetType.Owner, "offered");
 			DialogueManager innkeeper = Npc("Innkeeper");
@@ -375,6 +448,7 @@ namespace EldeVia.Tests
 			{
 				DialogueResponse response = Response(order, drink);
 				Scene.Child<BoolValueComponent>(response.gameObject, "offered").value = drink != "Wine";
+				Say(response.gameObject, drink);
 				response.gameObject.AddComponent<ValueHolder>();
 			}
 			StandIn.RunFrames(2);
@@ -388,6 +462,10 @@ namespace EldeVia.Tests
 			Assert.Same(ada, GameObject.Find("DialogueWindow(Clone)/Face").GetComponent<Image>().sprite);
 			Text[] rows = GameObject.Find("DialogueWindow(Clone)/Responses").GetComponentsInChildren<Text>();
 			Assert.Equal(new[] { "Ale", "Mead" }, rows.Select(t => t.text));
+
+			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+			UIConditionTriggerTests.Click(100f, 65f);
+			Assert.Equal("Mead", Said());
 		}
 	}
 }
