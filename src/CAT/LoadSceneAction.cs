@@ -36,12 +36,11 @@ namespace EldeVia.CAT
 			// -1 marks that no keyword matched, so the name is tried as a number next.
 			int sceneIndex = -1;
 			string sceneName = sceneNameOrIndex.GetValue(context);
-			// Contains, not equality, so any name holding these words is treated as a keyword.
-			if (sceneName.Contains("current"))
+			if (sceneName == "current")
 				sceneIndex = SceneManager.GetActiveScene().buildIndex;
-			else if (sceneName.Contains("next"))
+			else if (sceneName == "next")
 				sceneIndex = SceneManager.GetActiveScene().buildIndex + 1;
-			else if (sceneName.Contains("previous"))
+			else if (sceneName == "previous")
 				sceneIndex = SceneManager.GetActiveScene().buildIndex - 1;
 
 			// A keyword result skips parsing; otherwise a numeric string loads by index and

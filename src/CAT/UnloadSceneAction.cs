@@ -29,8 +29,7 @@ namespace EldeVia.CAT
 		{
 			AsyncOperation sync = null;
 			string sceneName = sceneNameOrIndex.GetValue(context);
-			// Contains, not equality, so any name holding current unloads the active scene.
-			if (sceneName.Contains("current"))
+			if (sceneName == "current")
 				sceneName = SceneManager.GetActiveScene().name;
 
 			// A numeric string unloads by build index, anything else by name.

@@ -34,8 +34,8 @@ namespace UnityEngine.SceneManagement
 
 	/// <summary>
 	/// Scenes of the build list named by StandIn.SetBuildScenes, and by name or path the scenes of the
-	/// loaded asset bundles (build index -1). A load (by name, path or build index)
-	/// makes the new scene the active one; a single load first unloads the other scenes, destroying
+	/// loaded asset bundles (build index -1). A single load (by name, path or build index)
+	/// makes the new scene the active one, an additive load leaves it; a single load first unloads the other scenes, destroying
 	/// their root objects (those moved by DontDestroyOnLoad stay). LoadScene takes effect at the start
 	/// of the next frame; LoadSceneAsync progresses over the next frames (0.45, then 0.9 and, when
 	/// allowSceneActivation is true, done), one operation at a time, in order. No content is loaded:
@@ -418,7 +418,7 @@ namespace UnityEngine
 			BuildEntry e = o.entry;
 			SceneData scene = NewScene(e.name, e.path, o.buildIndex);
 			s_Loaded.Add(scene);
-			s_Active = scene;
+			if (o.mode == LoadSceneMode.Single) s_Active = scene;
 			SceneManager.RaiseLoaded(new Scene(scene.handle), o.mode);
 			o.op.Complete();
 		}

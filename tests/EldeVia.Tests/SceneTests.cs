@@ -52,6 +52,26 @@ namespace EldeVia.Tests
 			Assert.InRange(loader.GetComponentInChildren<FloatValueComponent>().value, 0.4f, 0.9f);
 		}
 
+		[Fact]
+		public void OnlyTheKeywordItselfIsAKeywordAndAnAdditiveLoadLeavesTheActiveScene()
+		{
+			Scene.Start();
+			StandIn.SetBuildScenes("Day", "Night", "Undercurrent");
+			List<string> loaded = new List<string>();
+			SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
+			ActionList serial;
+			StateMachine loader = Loader("Loader", out serial);
+			Load(serial, "Undercurrent", LoadSceneMode.Additive);
+			Load(serial, "next", LoadSceneMode.Additive);
+			Scene.Child<UnloadSceneAction>(serial.gameObject, "Unload").sceneNameOrIndex.value = "Undercurrent";
+
+			StandIn.RunFrames(20);
+
+			Assert.Equal(new[] { "Undercurrent", "Night" }, loaded);
+			Assert.Equal(new[] { "Day", "Night" }, new[] { SceneManager.GetSceneAt(0).name, SceneManager.GetSceneAt(1).name });
+			Assert.Equal("Day", SceneManager.GetActiveScene().name);
+		}
+
 		/// <summary>Under parent: if the condition holds, the owner goes to yes, else to no.</summary>
 		internal static T If<T>(GameObject parent, string yes, string no) where T : CATCondition
 		{
