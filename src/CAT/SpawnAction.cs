@@ -96,14 +96,14 @@ namespace EldeVia.CAT
         GameObject parentObject = parent.First(context);
         GameObject instance = null;
 
-        // With a parent, position and rotation are applied as local values, so a position of (1,
-        // 0, 0) lands one unit along the parent's own X axis.
+        // With a parent, the rotation is applied as a local value; the position stays the
+        // target's own, whatever the parent.
         if (parentObject != null)
         {
           instance = Instantiate(prefab.GetValue(context), parentObject.transform, false);
           if (cachedSetTransforms)
           {
-            instance.transform.localPosition = position;
+            instance.transform.position = position;
             instance.transform.localRotation = Quaternion.Euler(rotation.GetValue(context));
           }
         }

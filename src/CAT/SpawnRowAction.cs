@@ -109,13 +109,13 @@ namespace EldeVia.CAT
           GameObject instance = Instantiate(prefab.GetValue(context), position, Quaternion.Euler(rotation.GetValue(context)));
           spawn.Add(instance);
 
-          // Each instance is reparented after being spawned in world space, and position is reused
-          // as a local offset under the first parent.
+          // Each instance is reparented after being spawned in world space, and keeps its
+          // position under the first parent.
           var parents = parent.GetTargets(context);
           if (parents.Count > 0)
           {
             instance.transform.parent = parents[0].transform;
-            instance.transform.localPosition = position;
+            instance.transform.position = position;
             instance.transform.localRotation = Quaternion.Euler(rotation.GetValue(context));
           }
 
@@ -128,7 +128,7 @@ namespace EldeVia.CAT
             }
           }
 
-          // Advances along the row. Under a parent this offset is in the parent's local space.
+          // Advances along the row.
           position += delta;
         }
       });

@@ -175,12 +175,13 @@ namespace EldeVia.CAT
 					int randomCount = count.GetValue(context);
 					for (int i = 0; i < randomCount; i++)
 					{
-						// The raw start and end values are used here, not the adjusted ones.
-						int randomIndex = Random.Range(start.GetValue(context), end.GetValue(context));
+						// Drawn within the adjusted range, which loses its last index with each removal.
+						int randomIndex = Random.Range(startValue, endValue);
 						randomTargets.Add(subContext.targets[randomIndex]);
 						if (remove.GetValue(context))
 						{
 							subContext.targets.RemoveAt(randomIndex);
+							endValue--;
 						}
 					}
 					subContext.targets = randomTargets;

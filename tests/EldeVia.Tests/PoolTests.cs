@@ -55,7 +55,7 @@ namespace EldeVia.Tests
 			ChangeStateAction toDrawn = Scene.Child<ChangeStateAction>(whenDrawn.gameObject, "To drawn");
 			toDrawn.target = new CATarget(CATargetType.Owner);
 			toDrawn.stateName.value = "Drawn";
-			Acquire(full, true);
+			Acquire(full, true).count.value = 2;
 			Acquire(drawn, false);
 			ReturnObjectToPoolAction give = Named<ReturnObjectToPoolAction>(putBack, "Arrows");
 			give.target = new CATarget(CATargetType.Owner);
@@ -72,7 +72,7 @@ namespace EldeVia.Tests
 
 			ConditionTriggerTests.Press(armory, "Fill");
 			Assert.Equal("Drawn", armory.CurrentStateName);
-			// Leaving "Full" returned its arrow (six idle again); "Drawn" took one of them.
+			// Leaving "Full" returned both its arrows (six idle again); "Drawn" took one of them.
 			GameObject arrow = held.value;
 			Assert.True(arrow.activeSelf);
 			Assert.Same(armory.transform, arrow.transform.parent);

@@ -49,7 +49,7 @@ namespace EldeVia.Tests
 			spawn.revertOnStop = true;
 			spawn.storeIn = ValueActionTests.OwnerReference("spawned");
 			SpawnRowAction row = Scene.Child<SpawnRowAction>(spawnState, "Fence");
-			row.parent = new CATarget(CATargetType.None);
+			row.parent = new CATarget(CATargetType.Owner);
 			row.prefab.value = StandIn.NewPrefab("Post");
 			row.count.value = 3;
 			row.spacing.value = 2f;
@@ -64,7 +64,7 @@ namespace EldeVia.Tests
 			Assert.All(sentries, s => Assert.Same(camp.transform, s.transform.parent));
 			Assert.All(sentries, s => Assert.Equal("Sentry", s.name));
 			Assert.All(sentries, s => Assert.Equal("Patrol", s.GetComponent<StateMachine>().CurrentStateName));
-			Assert.Equal(new Vector3(5, 0, 0), sentries[1].transform.localPosition);
+			Assert.Equal(new Vector3(5, 0, 0), sentries[1].transform.position);
 			List<GameObject> fence = (List<GameObject>)ValueActionTests.Held(camp, "fence");
 			Assert.Equal(new[] { 0f, 2f, 4f }, fence.ConvertAll(p => p.transform.position.x));
 			Assert.All(fence, p => Assert.Equal(10f, p.transform.position.z));
@@ -119,6 +119,16 @@ namespace EldeVia.Tests
 			Assert.Equal(new List<GameObject> { soldiers[0].gameObject, soldiers[1].gameObject, soldiers[2].gameObject }, ValueActionTests.Held(captain, "squad"));
 			Assert.Equal(new[] { "Idle", "March", "March" }, System.Array.ConvertAll(soldiers, s => s.CurrentStateName));
 			Assert.Same(banner, ValueActionTests.Held(captain, "banner"));
+
+			// Two of the three drawn at random and taken off the squad: one is left.
+			GetTargetsFromListAction draft = Scene.Child<GetTargetsFromListAction>(Scene.Child<State>(captain.gameObject, "Draft").gameObject, "Two at random");
+			draft.list = ValueTests.Named<GameObjectListValue>(CATargetType.Owner, "squad");
+			draft.end.value = 3;
+			draft.random.value = draft.remove.value = true;
+			draft.count.value = 2;
+			Random.InitState(3);
+			captain.ChangeState("Draft", new CATContext(captain.gameObject));
+			Assert.Single((List<GameObject>)ValueActionTests.Held(captain, "squad"));
 		}
 	}
 }

@@ -46,7 +46,7 @@ namespace EldeVia.CAT.ObjectPooling
         [Tooltip("The value to store the new object(s) in.")]
         public ValueReference storeIn;
 
-        private GameObject item;
+        private List<GameObject> items = new List<GameObject>();
         private CATContext cachedContext;
 
         protected override void DoAction(CATContext context)
@@ -79,9 +79,10 @@ namespace EldeVia.CAT.ObjectPooling
             for (int i = 0; i < numToCreate; i++)
             {
                 // The binding target is resolved on every pass and wrapped in a child context, so
-                // each object is bound through that child context. The item field is overwritten
-                // on each pass.
-                item = service.Acquire(poolName.GetValue(context), parentTransform, new CATContext(context, bindingTarget.First(context)));
+                // each object is bound through that child context. Every object acquired is kept
+                // so that Revert gives them all back.
+                GameObject item = service.Acquire(poolName.GetValue(context), parentTransform, new CATContext(context, bindingTarget.First(context)));
+                items.Add(item);
 
                 // handle lists and regular references - if the reference is a list the new object is appended to it.
                 if (storeIn.GetValue(context) is ICATValue<List<GameObject>>)
@@ -109,7 +110,7 @@ namespace EldeVia.CAT.ObjectPooling
         protected override void Cleanup()
         {
             base.Cleanup();
-            item = null;
+            items.Clear();
             cachedContext = null;
         }
 
@@ -125,8 +126,11 @@ namespace EldeVia.CAT.ObjectPooling
             
             IObjectPoolService service = conductor.GetLocalServiceByInterface<IObjectPoolService>();
             // This relies on the context cached in DoAction. Cleanup clears that context, along
-            // with the item.
-            service.Return(poolName.GetValue(cachedContext), item);
+            // with the items.
+            foreach (GameObject item in items)
+            {
+                service.Return(poolName.GetValue(cachedContext), item);
+            }
         }
 
         public override List<ValidationResult> Validate()
