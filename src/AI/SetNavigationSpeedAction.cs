@@ -68,6 +68,9 @@ namespace EldeVia.AI
                 }
                 pathingMgr.Speed = speedVal;
             });
+            if (!revertOnStop) {
+                Stop ();
+            }
             return ret;
         }
 

@@ -58,12 +58,12 @@ namespace EldeVia.AI
             CATContext context = (CATContext)args [0];
 
             target.WithTargets (context, delegate(GameObject obj) {
-                // Each target gets a WaypointPathingManager if it lacks one, and all of them
-                // receive the same path stack object.
+                // Each target gets a WaypointPathingManager if it lacks one, and its own copy of
+                // the path (a stack copied twice keeps its order).
                 WaypointPathingManager pather = obj.GetOrAddComponent<WaypointPathingManager>();
-                pather.SetPath (path);
+                pather.SetPath (new Stack<Vector3> (new Stack<Vector3> (path)));
             });
-
+            Stop ();
 
             return result;
         }

@@ -70,10 +70,10 @@ namespace EldeVia.AI
             }
 
             target.WithTargets (context, delegate(GameObject obj) {
-                // Every target receives the same path stack object.
+                // Every target receives its own copy of the path (a stack copied twice keeps its order).
                 WaypointPathingManager pather = obj.GetOrAddComponent<WaypointPathingManager>();
                 agents.Add(pather);
-                pather.SetPath (path);
+                pather.SetPath (new Stack<Vector3> (new Stack<Vector3> (path)));
                 // Both events lead to StoppedAgent, so either one drops that agent from the
                 // running set.
                 subscriptions.Add(pather.Subscribe ("StartedPathing", StoppedAgent, false));

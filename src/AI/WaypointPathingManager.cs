@@ -148,7 +148,10 @@ namespace EldeVia.AI {
 				if (animator != null) {
 					animator.SetBool(walkAnimationParameter, false);
 				}
-				
+				// an empty path stops, as the end of a path does
+				if (currentPath != null) {
+					Stop();
+				}
 			} else {
 				// Move towards next waypoint
 				if (moveTimeCurrent < moveTimeTotal) {

@@ -160,6 +160,45 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void TwoBoatsKeepTheirOwnPathsAndASerialListGoesOnPastSpeedWaypointsAndAnUnreachablePoint()
+		{
+			Square();
+			Put("Island", 20, 20).AddComponent<Waypoint>();
+			GameObject[] boats = { Put("Dinghy", -1, 0), Put("Barge", -1, 0) };
+			foreach (GameObject boat in boats)
+			{
+				boat.tag = "Boat";
+				boat.AddComponent<WaypointPathingManager>();
+			}
+			StateMachine harbor = ConditionTriggerTests.Machine("Harbor", "Sail", "Home");
+			ActionList serial = In<ActionList>(harbor, "Sail");
+			serial.runType = RunType.serial;
+			SetNavigationSpeedAction fast = Scene.Child<SetNavigationSpeedAction>(serial.gameObject, "Fast");
+			fast.target = new CATarget(CATargetType.Named, "Dinghy");
+			fast.speed.value = 20f;
+			WaypointPathToAction sail = Scene.Child<WaypointPathToAction>(serial.gameObject, "Out");
+			sail.target = new CATarget(CATargetType.Tagged, "Boat");
+			sail.start = At("Start");
+			sail.end = At("End");
+			sail.group.value = "default";
+			NavigateAction strand = Scene.Child<NavigateAction>(serial.gameObject, "To the island");
+			strand.target = new CATarget(CATargetType.Tagged, "Boat");
+			strand.destination = At("Island");
+			strand.group.value = "default";
+			SetWaypointDestinationAction back = Scene.Child<SetWaypointDestinationAction>(serial.gameObject, "Back");
+			back.target = new CATarget(CATargetType.Tagged, "Boat");
+			back.start = At("End");
+			back.end = At("Start");
+			Scene.Child<ChangeStateAction>(serial.gameObject, "Home").stateName.value = "Home";
+
+			// Out at their own speeds, each all the way; no route to the island; then back.
+			Assert.True(StandIn.RunUntil(() => strand.IsRunning, 300));
+			Assert.All(boats, b => Assert.Equal(new Vector3(5, 4, 0), b.transform.position));
+			Assert.True(StandIn.RunUntil(() => harbor.CurrentStateName == "Home", 60));
+			Assert.True(StandIn.RunUntil(() => System.Array.TrueForAll(boats, b => b.transform.position == new Vector3(-1, 0, 0)), 300));
+		}
+
+		[Fact]
 		public void NavigationMovesThroughThePathingManagerAndFeedsTheWalkParameter()
 		{
 			PathingService pathing = Square();
