@@ -67,14 +67,16 @@ namespace EldeVia.Areas
 			// Stores the fallback, so an empty areaID is saved as the asset name.
 			state["areaID"] = AreaID;
 			state["realmID"] = realmID;
+			state["sceneName"] = sceneName;
 			return state;
 		}
 		public virtual void SetState(IStorageService service, Dictionary<string,object> state)
 		{
-			// All three keys must be present and hold strings, or this throws.
+			// All four keys must be present and hold strings, or this throws.
 			name = (string)state["name"];
 			areaID = (string)state["areaID"];
 			realmID = (string)state["realmID"];
+			sceneName = (string)state["sceneName"];
 		}
 
 		#endregion

@@ -66,12 +66,11 @@ namespace EldeVia.AssetBundles
 			Deferred def = bundleDownloader.AcquireBundle(filename, crc);
 			downloadingBundles[filename] = def;
 
-			// Whatever the downloader returns is stored under the file name, so a result that is
-			// not a bundle is cached as null. The download then leaves the in-flight and progress
-			// totals.
-			def.AddCallback((res, p) => {
+			// Only a bundle is stored under the file name. Loaded or failed, the download then
+			// leaves the in-flight and progress totals, so a failed one can be asked again.
+			def.AddBoth((res, p) => {
 				AssetBundle bundle = res as AssetBundle;
-				bundles[filename] = bundle;
+				if (bundle != null) { bundles[filename] = bundle; }
 				downloadingBundles.Remove(filename);
 				downloadProgress.Remove(filename);
 				return res;

@@ -44,9 +44,12 @@ namespace EldeVia.AssetBundles
 				return Deferred.Fail(new Exception("An AssetBundleService is required!"));
 			}
 
-			// The callback loads the named asset from the bundle the download resolves with, so
-			// the Deferred's result becomes the asset.
-			return svc.DownloadBundle(assetBundleName, crc).AddCallback((res, p) => {
+			// The download's Deferred is shared by every request for the bundle, so this request
+			// gets its own, handed the download's result; its callback loads the named asset from
+			// the bundle, so its result becomes the asset.
+			Deferred asset = new Deferred();
+			svc.DownloadBundle(assetBundleName, crc).AddBoth((res, p) => { asset.Callback(res); return res; });
+			return asset.AddCallback((res, p) => {
 
 				AssetBundle bundle = res as AssetBundle;
 				

@@ -68,8 +68,10 @@ namespace EldeVia.Tests
 			realms.realms.AddRange(new[] { overworld, underworld });
 			AreaService areas = conductor.GetComponentInChildren<AreaService>();
 			areas.localAreas.AddRange(new[] { NewArea("Overworld", "town", "Town"), NewArea("Overworld", "forest", "Forest") });
-			// The crypt is known only to storage.
-			Assert.True((bool)NewArea("Underworld", "crypt", "Crypt").Save().result);
+			// The crypt is known only to storage, its asset named apart from its scene.
+			Area crypt = NewArea("Underworld", "crypt", "Crypt");
+			crypt.name = "CryptArea";
+			Assert.True((bool)crypt.Save().result);
 
 			GameObject player = new GameObject("Player");
 			player.tag = "Player";

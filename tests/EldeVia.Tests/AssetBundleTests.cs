@@ -106,6 +106,7 @@ namespace EldeVia.Tests
 			loader.ChangeState("Missing", new CATContext(loader.gameObject));
 			StandIn.RunFrames(2);
 			Assert.False(missing.IsRunning);
+			Assert.False(bundles.HaveBundle("missing.bundle"));
 			Assert.Contains(errors, e => e.Contains("missing.bundle"));
 		}
 
@@ -177,29 +178,34 @@ namespace EldeVia.Tests
 			StandIn.Step();
 			Assert.Equal("Loading 1", text.text);
 
+			BundledItemReference sword = new BundledItemReference { assetBundleName = "items.bundle", assetName = "Sword" };
 			using (BundleServer server = new BundleServer(folder))
 			{
 				web.baseURL = server.url;
 				loader.ChangeState("Load", new CATContext(loader.gameObject));
 				StandIn.Step();
 				Assert.Equal(1, bundles.TotalDownloadingBundles);
+				// Two asked from the bundle in flight: each gets the asset.
+				Deferred[] asked = { sword.DownloadAndLoad<GameObject>(), sword.DownloadAndLoad<GameObject>() };
 				Assert.True(bundles.TotalProgress < 1f);
 				Assert.Equal(bundles.TotalProgress, bar.fillAmount);
 				Assert.Equal("Loading " + bundles.TotalProgress, text.text);
 				Assert.True(Wait(() => !first.IsRunning && !second.IsRunning));
+				Assert.All(asked, d => Assert.Same(sword.Load<GameObject>(), d.result));
 			}
 			Assert.Empty(errors);
 			Assert.NotEmpty(progress);
 			Assert.Equal(1f, bundles.TotalProgress);
 			Assert.Equal(1f, bar.fillAmount);
 			Assert.Equal("Loading 1", text.text);
-			Assert.Equal("Sword", new BundledItemReference { assetBundleName = "items.bundle", assetName = "Sword" }.Load<GameObject>().name);
+			Assert.Equal("Sword", sword.Load<GameObject>().name);
 
 			// The server is gone: the load ends instead of waiting.
 			LoadAssetBundleAction gone = Load(loader, "Idle", "other.bundle");
 			loader.ChangeState("Idle", new CATContext(loader.gameObject));
 			Assert.True(Wait(() => !gone.IsRunning));
 			Assert.False(bundles.HaveBundle("other.bundle"));
+			Assert.Equal(0, bundles.TotalDownloadingBundles);
 		}
 	}
 }
