@@ -79,7 +79,8 @@ namespace EldeVia.CAT
 				originalValues.Add(new RendererMaterial(rend));
 			});
 
-			StartCoroutine(updateRoutine = DoUpdate());
+			updateRoutine = DoUpdate();
+			StartCoroutine(updateRoutine);
 			return def;
 		}
 

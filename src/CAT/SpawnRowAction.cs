@@ -115,7 +115,6 @@ namespace EldeVia.CAT
           if (parents.Count > 0)
           {
             instance.transform.parent = parents[0].transform;
-            instance.transform.position = position;
             instance.transform.localRotation = Quaternion.Euler(rotation.GetValue(context));
           }
 

@@ -58,7 +58,7 @@ namespace EldeVia.RPG.Stats
 				// and max 10 give 10. The raw field is written directly, then the change is told to
 				// the fuel's listeners, as FuelStat.ModifyValue does. The max is read in the
 				// context of the fuel's holder, as the fuel binds read it.
-				var max = stat.maxValue.GetValue(new CATContext(context) { owner = obj });
+				var max = stat.maxValue.GetValue(new CATContext(context, obj));
 				if (stat.value > max)
 					stat.value = max;
 				stat.MarkChanged(context);
