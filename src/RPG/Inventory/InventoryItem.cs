@@ -414,10 +414,7 @@ namespace EldeVia.RPG.Inventory
 				// Instantiate appends "(Clone)" to the name, so the name is copied back for
 				// RemoveAttachment to match.
 				newAttach.name = attachment.name;
-				if (Owner != null)
-				{
-					Owner.GetComponent<InventoryManager>().QueueSave();
-				}
+				QueueOwnerSave();
 				return newAttach.Attach(context, this.gameObject);
 			});
 		}
@@ -434,10 +431,18 @@ namespace EldeVia.RPG.Inventory
 					Destroy(attachments[i]);
 				}
 			}
-			if (Owner != null)
-			{
-				Owner.GetComponent<InventoryManager>().QueueSave();
-			}
+			QueueOwnerSave();
  		}
+
+		// Attachment changes are kept by the owning inventory's save.
+		void QueueOwnerSave()
+		{
+			InventoryManager inventory = GetComponentInParent<InventoryManager>();
+
+			if (inventory != null)
+			{
+				inventory.QueueSave();
+			}
+		}
 	}
 }

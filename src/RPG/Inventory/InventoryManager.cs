@@ -361,7 +361,10 @@ namespace EldeVia.RPG.Inventory
 				dfrs.Add(RemoveItem(items[i], taken));
 				count -= taken;
 			}
-			return Deferred.GatherResults(dfrs);
+			return Deferred.GatherResults(dfrs).AddCallback((res, p) =>
+			{
+				return true;
+			});
 		}
 
 		public Deferred RemoveAllItems()
