@@ -126,7 +126,8 @@ namespace EldeVia.RPG.Inventory {
                 // only once it was added.
                 if(!biman.HasAvailableSlot(bi)) return res;
                 biman.AddItem(bi, null, true, item.count).AddCallback((added, p2) => {
-                    if(!(added is bool) || (bool)added) siman.RemoveItem(item);
+                    if(added is bool && !(bool)added) return added;
+                    siman.RemoveItem(item);
                     return added;
                 });
                 return res;
