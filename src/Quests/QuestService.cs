@@ -20,6 +20,11 @@ namespace EldeVia.Quests
         /// </summary>
         List<CompletedQuest> completedQuests;
         bool hasLoaded;
+        /// <summary>
+        /// The storage keys of the character whose quests were last loaded; null before the
+        /// start-time load.
+        /// </summary>
+        string loadedKeys;
         EventSubscription selectSubscription;
 
         public QuestService() { }
@@ -237,10 +242,12 @@ namespace EldeVia.Quests
 
         public void Initialize(Conductor conductor)
         {
+            System.Func<string> characterKeys = () => string.Join("/", StorageUtilities.GenerateGenericStorageKeys(StorageLevel.Character).ToArray());
             // Deferred until the conductor has finished initializing so the storage service can be
             // looked up.
             System.Action<Conductor> load = (Conductor obj) =>
             {
+                loadedKeys = characterKeys();
                 IStorageService ssvc = conductor.GetLocalServiceByInterface<IStorageService>();
                 
                 if (ssvc != null)
@@ -301,10 +308,12 @@ namespace EldeVia.Quests
             };
             conductor.CallOnInitialized(load);
             // A character selected later (in a lobby) gets its own quests: the loaded ones go back
-            // to inactive and the selected character's are loaded, as at the start.
+            // to inactive and the selected character's are loaded, as at the start. A selection
+            // before the start-time load is left to it, and the character whose quests are loaded,
+            // selected again, changes nothing.
             selectSubscription = SubscribeGlobal("OnSelectCharacter", (CATEvent evt) =>
             {
-                if (!hasLoaded)
+                if (loadedKeys == null || characterKeys() == loadedKeys)
                     return;
                 List<Quest> quests = this.LoadedQuests;
                 for (int i = 0; i < quests.Count; i++)

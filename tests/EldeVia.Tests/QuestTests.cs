@@ -15,23 +15,29 @@ namespace EldeVia.Tests
 		/// <summary>
 		/// The first scene with storage, a player signed in as ann playing Hero, and a quest service
 		/// that holds the quest Rats (stage Cellar: steps Kill and the optional Loot; stage Report:
-		/// step Talk) and the quest Wolves, which asks that Rats be completed first.
+		/// step Talk) and the quest Wolves, which asks that Rats be completed first. Not signedIn, no
+		/// account is set and no quests load; questsFirst puts the quest service before the player service.
 		/// </summary>
-		static QuestService Start(bool again = false)
+		static QuestService Start(bool again = false, bool signedIn = true, bool questsFirst = false)
 		{
 			Conductor conductor = Scene.NewConductor(again);
 			Scene.AddService<LocalStorageService>(conductor);
 			PlayerService player = Scene.AddService<PlayerService>(conductor);
-			player.account.username = "ann";
-			player.character.name = "Hero";
+			if (signedIn)
+			{
+				player.account.username = "ann";
+				player.character.name = "Hero";
+			}
 			QuestService quests = Scene.AddService<QuestService>(conductor);
+			if (questsFirst)
+				quests.transform.SetSiblingIndex(1);
 			Quest rats = Quest(quests, "Rats", "Cellar");
 			Stage(rats, "Cellar", "Kill", "Loot").Steps[1].isOptional.value = true;
 			Stage(rats, "Report", "Talk");
 			Quest wolves = Quest(quests, "Wolves", "Hunt");
 			Stage(wolves, "Hunt", "Howl");
 			Scene.Child<IsQuestCompletedCondition>(wolves.gameObject, "After Rats").questName.value = "Rats";
-			Assert.True(StandIn.RunUntil(() => conductor.Started && quests.HasLoaded, 10));
+			Assert.True(StandIn.RunUntil(() => conductor.Started && quests.HasLoaded == signedIn, 10));
 			return quests;
 		}
 
@@ -288,6 +294,26 @@ namespace EldeVia.Tests
 
 			player.SelectCharacter(new Character { name = "Aria" });
 			Assert.True(Passes<IsQuestCompletedCondition>(c => c.questName.value = "Rats"));
+		}
+
+		[Fact]
+		public void TheCharacterSelectedOnceTheAccountIsSetGetsItsQuestsAndTheSameOneSelectedAgainChangesNothing()
+		{
+			// A log-in screen sets the account after the start, then a lobby selects Hero.
+			QuestService quests = Start(signedIn: false, questsFirst: true);
+			PlayerService player = Conductor.GetConductor().GetLocalServiceByInterface<PlayerService>();
+			player.account.username = "ann";
+			player.SelectCharacter(new Character { name = "Hero" });
+			Grant("Rats");
+			Ring("Kill");
+			Assert.Equal("Active:Report", Status(quests, "Rats"));
+			StandIn.RunSeconds(1);
+
+			// Started again as Hero, the player service's own selection of Hero after the quests loaded
+			// reloads nothing.
+			quests = Start(again: true, questsFirst: true);
+			Ring("Talk");
+			Assert.Equal(new[] { "Rats" }, quests.CompletedQuests.ConvertAll(c => c.name));
 		}
 	}
 }
