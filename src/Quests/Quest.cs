@@ -105,7 +105,9 @@ namespace EldeVia.Quests
 					CurrentStage = null;
 				}
 
-				if( status == QuestStatus.Complete ) {
+				// Only for this assignment, not again after a stage done as the quest started has
+				// completed it.
+				if( value == QuestStatus.Complete ) {
 					List<CATAction> completeActions = CompleteActions;
 					for( int i = 0; i < completeActions.Count; ++i ) {
 						completeActions[i].Run( new CATContext( transform.parent.gameObject ) );

@@ -373,9 +373,9 @@ namespace EldeVia.Quests
                 if (q == null)
                     return false;
 
-                q.Status = QuestStatus.Active;
                 // The subscription is added on every grant, so a quest removed and granted again
-                // receives one more handler each time.
+                // receives one more handler each time. It comes before the quest is set active, so a
+                // quest done as it starts is recorded.
                 q.Subscribe("Status", (CATEvent evt) =>
                 {
                     QuestStatus status = (QuestStatus)evt.data;
@@ -392,6 +392,7 @@ namespace EldeVia.Quests
                         }
                     }
                 });
+                q.Status = QuestStatus.Active;
                 // Growing the active set can change which quest is top, so listeners are told
                 // whenever the granted quest ends up first.
                 if (this.TopQuest == q)

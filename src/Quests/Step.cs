@@ -113,8 +113,9 @@ namespace EldeVia.Quests
 				}
 
 				// Complete actions and service events run only on the transition into Complete,
-				// after the stop sequence above.
-				if (status == QuestStatus.Complete)
+				// after the stop sequence above; only for this assignment, not again after a trigger
+				// that fired as the step started has completed it.
+				if (value == QuestStatus.Complete)
 				{
 					List<CATAction> actionList = CompleteActions;
 					for (int i = 0; i < actionList.Count; i++)

@@ -315,5 +315,24 @@ namespace EldeVia.Tests
 			Ring("Talk");
 			Assert.Equal(new[] { "Rats" }, quests.CompletedQuests.ConvertAll(c => c.name));
 		}
+
+		[Fact]
+		public void AQuestWhoseStepIsDoneAsItIsGrantedCompletesOnceAndIsRecordedAsCompleted()
+		{
+			QuestService quests = Start();
+			// Trophy's only step, Tails, is done as it starts (2 is 2).
+			Quest trophy = Quest(quests, "Trophy", "Case");
+			IntegerValueTrigger tails = Scene.Child<IntegerValueTrigger>(Scene.Child<Step>(Scene.Child<Stage>(trophy.gameObject, "Case").gameObject, "Tails").gameObject, "Shown");
+			tails.target = new IntegerValue(2);
+			tails.comparison = new IntegerValue(2);
+			int stepsDone = 0, questsDone = 0;
+			quests.Subscribe("QuestStepCompleted", e => stepsDone++);
+			quests.Subscribe("QuestCompleted", e => questsDone++);
+			Grant("Trophy");
+			Grant("Trophy");
+			Assert.Equal("Complete:-", Status(quests, "Trophy"));
+			Assert.Equal(new[] { 1, 1 }, new[] { stepsDone, questsDone });
+			Assert.True(Passes<IsQuestCompletedCondition>(c => c.questName.value = "Trophy"));
+		}
 	}
 }
