@@ -57,6 +57,14 @@ namespace EldeVia.Tests
 			return stage;
 		}
 
+		/// <summary>A step that is done as it starts (3 is 3).</summary>
+		static void DoneAtOnce(Stage stage, string step)
+		{
+			IntegerValueTrigger shown = Scene.Child<IntegerValueTrigger>(Scene.Child<Step>(stage.gameObject, step).gameObject, "Shown");
+			shown.target = new IntegerValue(3);
+			shown.comparison = new IntegerValue(3);
+		}
+
 		static void Ring(string step)
 		{
 			CATEventManager.FireGlobalEvent(null, "Quest." + step, null);
@@ -260,9 +268,7 @@ namespace EldeVia.Tests
 			QuestService quests = Start();
 			// Bounty's Proof is done at once (3 is 3); its Hunt asks for two heads.
 			Quest bounty = Quest(quests, "Bounty", "Proof");
-			IntegerValueTrigger tails = Scene.Child<IntegerValueTrigger>(Scene.Child<Step>(Scene.Child<Stage>(bounty.gameObject, "Proof").gameObject, "Tails").gameObject, "Shown");
-			tails.target = new IntegerValue(3);
-			tails.comparison = new IntegerValue(3);
+			DoneAtOnce(Stage(bounty, "Proof"), "Tails");
 			Stage(bounty, "Hunt", "Heads").Steps[0].count.value = 2;
 			int stagesDone = 0;
 			quests.Subscribe("QuestStageCompleted", e => stagesDone++);
@@ -320,11 +326,8 @@ namespace EldeVia.Tests
 		public void AQuestWhoseStepIsDoneAsItIsGrantedCompletesOnceAndIsRecordedAsCompleted()
 		{
 			QuestService quests = Start();
-			// Trophy's only step, Tails, is done as it starts (2 is 2).
-			Quest trophy = Quest(quests, "Trophy", "Case");
-			IntegerValueTrigger tails = Scene.Child<IntegerValueTrigger>(Scene.Child<Step>(Scene.Child<Stage>(trophy.gameObject, "Case").gameObject, "Tails").gameObject, "Shown");
-			tails.target = new IntegerValue(2);
-			tails.comparison = new IntegerValue(2);
+			// Trophy's only step, Tails, is done as it starts.
+			DoneAtOnce(Stage(Quest(quests, "Trophy", "Case"), "Case"), "Tails");
 			int stepsDone = 0, questsDone = 0;
 			quests.Subscribe("QuestStepCompleted", e => stepsDone++);
 			quests.Subscribe("QuestCompleted", e => questsDone++);
