@@ -15,23 +15,29 @@ namespace EldeVia.Tests
 		/// <summary>
 		/// The first scene with storage, a player signed in as ann playing Hero, and a quest service
 		/// that holds the quest Rats (stage Cellar: steps Kill and the optional Loot; stage Report:
-		/// step Talk) and the quest Wolves, which asks that Rats be completed first.
+		/// step Talk) and the quest Wolves, which asks that Rats be completed first. Not signedIn, no
+		/// account is set and no quests load; questsFirst puts the quest service before the player service.
 		/// </summary>
-		static QuestService Start(bool again = false)
+		static QuestService Start(bool again = false, bool signedIn = true, bool questsFirst = false)
 		{
 			Conductor conductor = Scene.NewConductor(again);
 			Scene.AddService<LocalStorageService>(conductor);
 			PlayerService player = Scene.AddService<PlayerService>(conductor);
-			player.account.username = "ann";
-			player.character.name = "Hero";
+			if (signedIn)
+			{
+				player.account.username = "ann";
+				player.character.name = "Hero";
+			}
 			QuestService quests = Scene.AddService<QuestService>(conductor);
+			if (questsFirst)
+				quests.transform.SetSiblingIndex(1);
 			Quest rats = Quest(quests, "Rats", "Cellar");
 			Stage(rats, "Cellar", "Kill", "Loot").Steps[1].isOptional.value = true;
 			Stage(rats, "Report", "Talk");
 			Quest wolves = Quest(quests, "Wolves", "Hunt");
 			Stage(wolves, "Hunt", "Howl");
 			Scene.Child<IsQuestCompletedCondition>(wolves.gameObject, "After Rats").questName.value = "Rats";
-			Assert.True(StandIn.RunUntil(() => conductor.Started && quests.HasLoaded, 10));
+			Assert.True(StandIn.RunUntil(() => conductor.Started && quests.HasLoaded == signedIn, 10));
 			return quests;
 		}
 
@@ -49,6 +55,14 @@ namespace EldeVia.Tests
 			foreach (string step in steps)
 				Scene.Child<ConditionTriggerTests.BellTrigger>(Scene.Child<Step>(stage.gameObject, step).gameObject, "Done").ring = "Quest." + step;
 			return stage;
+		}
+
+		/// <summary>A step that is done as it starts (3 is 3).</summary>
+		static void DoneAtOnce(Stage stage, string step)
+		{
+			IntegerValueTrigger shown = Scene.Child<IntegerValueTrigger>(Scene.Child<Step>(stage.gameObject, step).gameObject, "Shown");
+			shown.target = new IntegerValue(3);
+			shown.comparison = new IntegerValue(3);
 		}
 
 		static void Ring(string step)
@@ -254,9 +268,7 @@ namespace EldeVia.Tests
 			QuestService quests = Start();
 			// Bounty's Proof is done at once (3 is 3); its Hunt asks for two heads.
 			Quest bounty = Quest(quests, "Bounty", "Proof");
-			IntegerValueTrigger tails = Scene.Child<IntegerValueTrigger>(Scene.Child<Step>(Scene.Child<Stage>(bounty.gameObject, "Proof").gameObject, "Tails").gameObject, "Shown");
-			tails.target = new IntegerValue(3);
-			tails.comparison = new IntegerValue(3);
+			DoneAtOnce(Stage(bounty, "Proof"), "Tails");
 			Stage(bounty, "Hunt", "Heads").Steps[0].count.value = 2;
 			int stagesDone = 0;
 			quests.Subscribe("QuestStageCompleted", e => stagesDone++);
@@ -288,6 +300,42 @@ namespace EldeVia.Tests
 
 			player.SelectCharacter(new Character { name = "Aria" });
 			Assert.True(Passes<IsQuestCompletedCondition>(c => c.questName.value = "Rats"));
+		}
+
+		[Fact]
+		public void TheCharacterSelectedOnceTheAccountIsSetGetsItsQuestsAndTheSameOneSelectedAgainChangesNothing()
+		{
+			// A log-in screen sets the account after the start, then a lobby selects Hero.
+			QuestService quests = Start(signedIn: false, questsFirst: true);
+			PlayerService player = Conductor.GetConductor().GetLocalServiceByInterface<PlayerService>();
+			player.account.username = "ann";
+			player.SelectCharacter(new Character { name = "Hero" });
+			Grant("Rats");
+			Ring("Kill");
+			Assert.Equal("Active:Report", Status(quests, "Rats"));
+			StandIn.RunSeconds(1);
+
+			// Started again as Hero, the player service's own selection of Hero after the quests loaded
+			// reloads nothing.
+			quests = Start(again: true, questsFirst: true);
+			Ring("Talk");
+			Assert.Equal(new[] { "Rats" }, quests.CompletedQuests.ConvertAll(c => c.name));
+		}
+
+		[Fact]
+		public void AQuestWhoseStepIsDoneAsItIsGrantedCompletesOnceAndIsRecordedAsCompleted()
+		{
+			QuestService quests = Start();
+			// Trophy's only step, Tails, is done as it starts.
+			DoneAtOnce(Stage(Quest(quests, "Trophy", "Case"), "Case"), "Tails");
+			int stepsDone = 0, questsDone = 0;
+			quests.Subscribe("QuestStepCompleted", e => stepsDone++);
+			quests.Subscribe("QuestCompleted", e => questsDone++);
+			Grant("Trophy");
+			Grant("Trophy");
+			Assert.Equal("Complete:-", Status(quests, "Trophy"));
+			Assert.Equal(new[] { 1, 1 }, new[] { stepsDone, questsDone });
+			Assert.True(Passes<IsQuestCompletedCondition>(c => c.questName.value = "Trophy"));
 		}
 	}
 }
