@@ -190,8 +190,8 @@ namespace EldeVia.CAT
 				{
 					if (remove.GetValue(context))
 					{
-						// The raw start and end values are used here, not the clamped range.
-						subContext.targets.RemoveRange(start.GetValue(context), end.GetValue(context) - start.GetValue(context));
+						// Removes the adjusted range that was taken above.
+						subContext.targets.RemoveRange(startValue, targets.Count);
 					}
 					subContext.targets = targets;
 				}

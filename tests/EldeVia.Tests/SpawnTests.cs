@@ -130,5 +130,33 @@ namespace EldeVia.Tests
 			captain.ChangeState("Draft", new CATContext(captain.gameObject));
 			Assert.Single((List<GameObject>)ValueActionTests.Held(captain, "squad"));
 		}
+
+		[Fact]
+		public void GetTargetsFromListRemovesTheRangeItTookFromTheList()
+		{
+			Scene.Start();
+			List<GameObject> squad = new List<GameObject>();
+			for (int i = 0; i < 3; i++)
+			{
+				StateMachine soldier = ValueTests.Machine("Soldier" + i, "Idle");
+				Scene.Child<State>(soldier.gameObject, "Idle");
+				Scene.Child<State>(soldier.gameObject, "March");
+				squad.Add(soldier.gameObject);
+			}
+			StateMachine captain = ValueTests.Machine("Captain", "Command");
+			// All but the last: a negative end counts from the end of the list.
+			GetTargetsFromListAction pick = Scene.Child<GetTargetsFromListAction>(Scene.Child<State>(captain.gameObject, "Command").gameObject, "All but the last");
+			pick.list.value = new List<GameObject>(squad);
+			pick.end.value = -1;
+			pick.remove.value = true;
+			ChangeStateAction march = Scene.Child<ChangeStateAction>(pick.gameObject, "March");
+			march.target = new CATarget(CATargetType.Targeted);
+			march.stateName.value = "March";
+
+			StandIn.RunFrames(2);
+
+			Assert.Equal(new[] { "March", "March", "Idle" }, squad.ConvertAll(s => s.GetComponent<StateMachine>().CurrentStateName));
+			Assert.Equal(new List<GameObject> { squad[2] }, pick.list.value);
+		}
 	}
 }
