@@ -254,6 +254,23 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void ExperienceRevokedByAnotherObjectTitlesThePlayerAfterTheLevelThatRemains()
+		{
+			Character hero = Adventurer();
+			GameObject spawned = new GameObject("Player");
+			spawned.tag = "Player";
+			ProgressionManager player = spawned.AddComponent<ProgressionManager>();
+			player.storageLevel = StorageLevel.Character;
+			StandIn.Step();
+			player.GrantExperience(On(player), 200);
+			RevokeExperienceAction revoke = Scene.Child<RevokeExperienceAction>(new GameObject("Quest giver"), "Revoke");
+			revoke.amount.value = 100;
+			revoke.Run(new CATContext(revoke.transform.parent.gameObject));
+			Assert.Equal(2, player.level);
+			Assert.Equal("Apprentice", hero.title);
+		}
+
+		[Fact]
 		public void TheSkillWindowBuysForThePlayerOnceTheSkillsConditionPasses()
 		{
 			Start();

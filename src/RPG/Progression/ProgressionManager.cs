@@ -197,7 +197,7 @@ namespace EldeVia.RPG.Progression {
 					level--;
 					// After the decrement, levels[level] is the entry being lost. Going from 3 to
 					// 2 removes entry 2.
-					innerDs.Add(table.levels[level].Remove(context, character));
+					innerDs.Add(table.levels[level].Remove(context, character, this));
 					FireEvent("LevelChanged", level);
 					if(this.name.ToLower() == "player" || this.gameObject.tag == "Player") {
 						FireGlobalEvent(this.gameObject, "LevelChanged", level);
@@ -269,7 +269,7 @@ namespace EldeVia.RPG.Progression {
 				while(levels > 0 && level > 1) {
 					level--;
 					levels--;
-					innerDs.Add(table.levels[level].Remove(context, character));
+					innerDs.Add(table.levels[level].Remove(context, character, this));
 					FireEvent("LevelChanged", level);
 					if(this.name.ToLower() == "player" || this.gameObject.tag == "Player") {
 						FireGlobalEvent(this.gameObject, "LevelChanged", level);

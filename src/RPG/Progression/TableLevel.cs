@@ -56,9 +56,10 @@ namespace EldeVia.RPG.Progression {
 		 * <summary>Removes a level of this table.</summary>
 		 * <param name="context">The context to run with.</param>
 		 * <param name="character">The character to remove from.</param>
+		 * <param name="manager">The progression manager that removed the level.</param>
 		 * <returns>A Deferred to remove the level.</returns>
 		 */
-		public Deferred Remove(CATContext context, Character character) {
+		public Deferred Remove(CATContext context, Character character, ProgressionManager manager) {
 			String localTitle = title.GetValue(context);
 			// The title handling only runs when this level defines a title and the player's
 			// manager removes it.
@@ -71,7 +72,6 @@ namespace EldeVia.RPG.Progression {
 						// A table lookup is only done for the local player's own character; any
 						// other character with a table reaches the throw below.
 						if(player != null && player.GetCharacter() == character) {
-							ProgressionManager manager = context.owner.GetComponent<ProgressionManager>();
 							if(manager != null) {
 								// The entry is the manager's current level, which callers have
 								// already lowered by the time this runs: the level that remains.
