@@ -58,7 +58,7 @@ namespace EldeVia.CAT
 
 			// A duration of zero or less sets the pitch at once, which also avoids dividing by
 			// zero below.
-			if(duration.value <= 0)
+			if(duration.GetValue(context) <= 0)
 			{
 				for (int i = 0; i < originalTargets.Count; i++)
 				{
@@ -91,16 +91,21 @@ namespace EldeVia.CAT
 				{
 					// Example: with duration 2 and currentTime 0.5, the curve is evaluated at
 					// 0.25, which gives 0.25 on the default linear curve.
-					float blend = durationCurve.Evaluate(Mathf.Clamp01(currentTime / duration.value));
+					float blend = durationCurve.Evaluate(Mathf.Clamp01(currentTime / duration.GetValue(context)));
 					originalTargets[i].pitch = Mathf.Lerp(originalValues[i], pitch.GetValue(context), blend);
 				}
 
-				if (currentTime >= duration.value)
+				if (currentTime >= duration.GetValue(context))
 				{
 					keepGoing = false;
 				}
 			}
 
+			// A stop that reverted keeps the reverted pitch.
+			if (revertOnStop && !IsRunning)
+			{
+				yield break;
+			}
 			// Snaps to the exact target, because the last curve sample may not land on 1.
 			for (int i = 0; i < originalTargets.Count; i++)
 			{

@@ -57,7 +57,7 @@ namespace EldeVia.CAT
 
 			// A duration of zero or less applies the volume at once and avoids dividing by zero in
 			// the fade.
-			if (duration.value <= 0)
+			if (duration.GetValue(context) <= 0)
 			{
 				for (int i = 0; i < originalTargets.Count; i++)
 				{
@@ -88,17 +88,22 @@ namespace EldeVia.CAT
 				{
 					// Example: with duration 4 and currentTime 1, the curve is sampled at 0.25,
 					// halfway between 0 and 0.5.
-					float blend = durationCurve.Evaluate(Mathf.Clamp01(currentTime / duration.value));
+					float blend = durationCurve.Evaluate(Mathf.Clamp01(currentTime / duration.GetValue(context)));
 					originalTargets[i].volume = Mathf.Lerp(originalValues[i], volume.GetValue(context), blend);
 				}
 
-				if (currentTime >= duration.value)
+				if (currentTime >= duration.GetValue(context))
 				{
 					keepGoing = false;
 				}
 			}
 
-			// Writes the exact target volume, whether the loop ended by time or by being stopped.
+			// A stop that reverted keeps the reverted volume.
+			if (revertOnStop && !IsRunning)
+			{
+				yield break;
+			}
+			// Writes the exact target volume when the loop ended by time or by a stop without revert.
 			for (int i = 0; i < originalTargets.Count; i++)
 			{
 				originalTargets[i].volume = volume.GetValue(context);

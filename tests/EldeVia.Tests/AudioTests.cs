@@ -151,6 +151,36 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void VolumeAndPitchFadeOverAReferencedDurationAndStayRevertedWhenStoppedMidway()
+		{
+			Scene.Start(typeof(NameService));
+			ValueHolder.Globals["fade_I34"] = new FloatValue(2f);
+			StateMachine radio = ConditionTriggerTests.Machine("Radio", "Idle", "Fade", "Off");
+			AudioSource source = radio.gameObject.AddComponent<AudioSource>();
+			GameObject fade = radio.transform.Find("Fade").gameObject;
+			SetSoundVolumeAction volume = Scene.Child<SetSoundVolumeAction>(fade, "Volume");
+			volume.target = new CATarget(CATargetType.Owner);
+			volume.volume.value = 0.2f;
+			volume.duration = ValueTests.Named<FloatValue>(CATargetType.Global, "fade_I34");
+			volume.revertOnStop = true;
+			SetSoundPitchAction pitch = Scene.Child<SetSoundPitchAction>(fade, "Pitch");
+			pitch.target = new CATarget(CATargetType.Owner);
+			pitch.pitch.value = 2f;
+			pitch.duration = ValueTests.Named<FloatValue>(CATargetType.Global, "fade_I34");
+			pitch.revertOnStop = true;
+			StandIn.RunFrames(3);
+
+			radio.ChangeState("Fade", Context(radio));
+			StandIn.RunSeconds(1f);
+			Assert.InRange(source.volume, 0.5f, 0.7f);
+			Assert.InRange(source.pitch, 1.4f, 1.6f);
+
+			radio.ChangeState("Off", Context(radio));
+			StandIn.RunFrames(3);
+			Assert.Equal((1f, 1f), (source.volume, source.pitch));
+		}
+
+		[Fact]
 		public void ThePoolHandsOutFreeSourcesGrowsWhenAllPlayAndLoopsWhenTheOptionsSaySo()
 		{
 			Conductor conductor = Scene.NewConductor();
