@@ -49,7 +49,8 @@ namespace EldeVia.AssetBundles
 
             if (req.isNetworkError)
             {
-                dfrd.Errback(req.error);
+                // An Exception, so the failure stays one through callbacks that hand the result on.
+                dfrd.Errback(new System.Exception(req.error));
                 yield break;
             }
 

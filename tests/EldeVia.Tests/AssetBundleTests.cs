@@ -207,5 +207,23 @@ namespace EldeVia.Tests
 			Assert.False(bundles.HaveBundle("other.bundle"));
 			Assert.Equal(0, bundles.TotalDownloadingBundles);
 		}
+
+		[Fact]
+		public void AFailedWebDownloadReachesTheErrbacksOfTheBundleAndTheAssetAndLeavesNothingInFlight()
+		{
+			string folder = Path.Combine(StandIn.DataPath, "site");
+			WebAssetBundleDownloader web = ScriptableObject.CreateInstance<WebAssetBundleDownloader>();
+			AssetBundleService bundles = Bundles(web, folder);
+			using (BundleServer gone = new BundleServer(folder)) { web.baseURL = gone.url; }
+			List<object> failures = new List<object>();
+			Deferred bundle = bundles.DownloadBundle("items.bundle", 0).AddErrback((err, p) => { failures.Add(err); return err; });
+			Deferred sword = new BundledItemReference { assetBundleName = "items.bundle", assetName = "Sword" }.DownloadAndLoad<GameObject>()
+				.AddErrback((err, p) => { failures.Add(err); return err; });
+
+			Assert.True(Wait(() => bundle.called && sword.called));
+			Assert.Equal(2, failures.Count);
+			Assert.All(failures, f => Assert.Contains("Cannot connect to destination host", f.ToString()));
+			Assert.Equal(0, bundles.TotalDownloadingBundles);
+		}
 	}
 }
