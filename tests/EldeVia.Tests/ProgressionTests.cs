@@ -80,6 +80,16 @@ namespace EldeVia.Tests
 			return mentor;
 		}
 
+		/// <summary>The player's manager, on an object spawned with the Player tag, saved per character.</summary>
+		static ProgressionManager Spawned()
+		{
+			GameObject spawned = new GameObject("Player");
+			spawned.tag = "Player";
+			ProgressionManager player = spawned.AddComponent<ProgressionManager>();
+			player.storageLevel = StorageLevel.Character;
+			return player;
+		}
+
 		static CATContext On(ProgressionManager player, GameObject target = null)
 		{
 			return new CATContext(player.gameObject, target == null ? new List<GameObject>() : new List<GameObject> { target });
@@ -233,10 +243,7 @@ namespace EldeVia.Tests
 		{
 			Character hero = Adventurer();
 			ProgressionManager mentor = Mentor();
-			GameObject spawned = new GameObject("Player");
-			spawned.tag = "Player";
-			ProgressionManager player = spawned.AddComponent<ProgressionManager>();
-			player.storageLevel = StorageLevel.Character;
+			ProgressionManager player = Spawned();
 			StandIn.Step();
 			player.GrantExperience(On(player), 200);
 			Assert.Equal("Journeyman", hero.title);
@@ -257,10 +264,7 @@ namespace EldeVia.Tests
 		public void ExperienceRevokedByAnotherObjectTitlesThePlayerAfterTheLevelThatRemains()
 		{
 			Character hero = Adventurer();
-			GameObject spawned = new GameObject("Player");
-			spawned.tag = "Player";
-			ProgressionManager player = spawned.AddComponent<ProgressionManager>();
-			player.storageLevel = StorageLevel.Character;
+			ProgressionManager player = Spawned();
 			StandIn.Step();
 			player.GrantExperience(On(player), 200);
 			RevokeExperienceAction revoke = Scene.Child<RevokeExperienceAction>(new GameObject("Quest giver"), "Revoke");
