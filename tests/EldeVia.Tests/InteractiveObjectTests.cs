@@ -154,6 +154,8 @@ namespace EldeVia.Tests
 			gate.target = new CATarget(CATargetType.Owner);
 			GameObject gateObject = GameObject.Find("Garden gate");
 			TrapBehavior spikes = Scene.Child<TrapBehavior>(gate.gameObject, "Spikes");
+			spikes.disarmAnimationTrigger.value = "Lower";
+			Animator animator = AnimationTests.Animated(gateObject, new string[0], ("Lower", AnimatorControllerParameterType.Trigger));
 			DialogueTests.Say(spikes.gameObject, "ouch");
 			ProximityTrigger edge = Scene.Child<ProximityTrigger>(spikes.gameObject, "Edge");
 			edge.radius.value = 1f;
@@ -167,6 +169,7 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(2);
 
 			SetTrapArmedAction disarm = Do<SetTrapArmedAction>("Garden gate", a => { a.arm.value = false; a.revertOnStop = true; }, lever);
+			Assert.True(animator.GetBool("Lower"));
 			Do<OpenDoorAction>("Garden gate", a => a.doorAction = DoorActionType.Open, lever);
 			Assert.Equal("Seen", opened.CurrentStateName);
 			Assert.True(gateObject.activeSelf);
@@ -179,13 +182,19 @@ namespace EldeVia.Tests
 			walker.transform.position = Vector3.zero;
 			StandIn.RunFrames(2);
 			Assert.Equal("ouch", DialogueTests.Said());
+
+			// The gate's lock is a value held on the gate, and the lever is asked without a key.
+			Scene.Child<BoolValueComponent>(gateObject, "barred").value = true;
+			gateObject.AddComponent<ValueHolder>();
+			gate.isLocked = ValueTests.Named<BoolValue>(CATargetType.Owner, "barred");
+			Assert.False(Passes<CanOpenDoorCondition>("Garden gate", c => c.opener = new CATarget(CATargetType.Named, "Lever")));
 		}
 
 		[Fact]
 		public void ADoorLeadsItsUserToTheDoorOfAnotherSceneOrArea()
 		{
 			Conductor conductor = Scene.Start(typeof(EldeVia.Name.NameService), typeof(EldeVia.Storage.LocalStorageService), typeof(EldeVia.Realms.RealmService), typeof(AreaService));
-			StandIn.SetBuildScenes("Town", "Cellar", "Forest");
+			StandIn.SetBuildScenes("Town", "Cellar", "Forest", "Undercurrent");
 			SceneManager.sceneLoaded += (scene, mode) => new GameObject(scene.name + " gate").transform.position = new Vector3(scene.buildIndex, 0, 0);
 			Realm overworld = ScriptableObject.CreateInstance<Realm>();
 			overworld.name = "Overworld";
@@ -219,13 +228,29 @@ namespace EldeVia.Tests
 			Assert.Equal(new Vector3(2, 0, 0), hero.transform.position);
 
 			DoorBehavior stairs = Behave<DoorBehavior>("Stairs", Vector3.zero);
-			stairs.destinationScene.value = "Town";
-			stairs.destinationDoor = new CATarget(CATargetType.Named, "Town gate");
+			stairs.destinationScene.value = "Undercurrent";
+			stairs.destinationDoor = new CATarget(CATargetType.Named, "Undercurrent gate");
 			StandIn.RunFrames(2);
 			Do<OpenDoorAction>("Stairs", a => a.doorAction = DoorActionType.Open, hero);
 			StandIn.RunFrames(10);
-			Assert.Equal("Town", SceneManager.GetActiveScene().name);
-			Assert.Equal(Vector3.zero, hero.transform.position);
+			Assert.Equal("Undercurrent", SceneManager.GetActiveScene().name);
+			Assert.Equal(new Vector3(3, 0, 0), hero.transform.position);
+		}
+
+		/// <summary>A loot interaction on the chest's object that gives whoever opens it one gold coin.</summary>
+		static void Coins(GameObject box)
+		{
+			LootInteraction loot = Scene.Child<LootInteraction>(box, "Loot");
+			WeightedLootTable table = Scene.Child<WeightedLootTable>(loot.gameObject, "Table");
+			InventoryItemLootItem coin = Scene.Child<InventoryItemLootItem>(table.gameObject, "Coin");
+			coin.weight.value = 1f;
+			coin.target = new CATarget(CATargetType.Targeted);
+			coin.itemName.value = "Gold coin";
+			loot.lootTable.value = table;
+			loot.minimumRollCount.value = 1;
+			loot.maximumRollCount.value = 1;
+			loot.waitForOpen.value = true;
+			loot.target = new CATarget(CATargetType.Owner);
 		}
 
 		[Fact]
@@ -242,17 +267,7 @@ namespace EldeVia.Tests
 			ChestInteraction lift = Scene.Child<ChestInteraction>(box, "Lift");
 			lift.target = new CATarget(CATargetType.Owner);
 			lift.opener = new CATarget(CATargetType.Player);
-			LootInteraction loot = Scene.Child<LootInteraction>(box, "Loot");
-			WeightedLootTable table = Scene.Child<WeightedLootTable>(loot.gameObject, "Table");
-			InventoryItemLootItem coin = Scene.Child<InventoryItemLootItem>(table.gameObject, "Coin");
-			coin.weight.value = 1f;
-			coin.target = new CATarget(CATargetType.Targeted);
-			coin.itemName.value = "Gold coin";
-			loot.lootTable.value = table;
-			loot.minimumRollCount.value = 1;
-			loot.maximumRollCount.value = 1;
-			loot.waitForOpen.value = true;
-			loot.target = new CATarget(CATargetType.Owner);
+			Coins(box);
 			GameObject stranger = new GameObject("Stranger");
 			StandIn.RunFrames(2);
 			StateMachine opened = Watch<ChestTrigger>("Strongbox", t => t.isOpen.value = true);
@@ -283,6 +298,23 @@ namespace EldeVia.Tests
 			Assert.False(Passes<IsChestTrappedCondition>("Strongbox"));
 			Do<LockChestAction>("Strongbox", a => a.locked.value = false, hero.gameObject);
 			Assert.False(Passes<IsChestLockedCondition>("Strongbox"));
+		}
+
+		[Fact]
+		public void AChestOpenedByTheHerosActionFiresItsOwnEventsAndGivesHimItsLoot()
+		{
+			InventoryManager hero = StartWithHero();
+			Behave<ChestBehavior>("Coin chest", Vector3.zero).target = new CATarget(CATargetType.Owner);
+			GameObject box = GameObject.Find("Coin chest");
+			box.AddComponent<InteractionManager>();
+			Coins(box);
+			StandIn.RunFrames(2);
+			StateMachine opened = Watch<ChestTrigger>("Coin chest", t => t.isOpen.value = true);
+			StandIn.RunFrames(2);
+
+			Do<OpenChestAction>("Coin chest", a => a.chestAction = ChestActionType.Open, hero.gameObject);
+			Assert.Equal("Seen", opened.CurrentStateName);
+			Assert.Equal(1, hero.GetItemCount("Gold coin"));
 		}
 
 		[Fact]

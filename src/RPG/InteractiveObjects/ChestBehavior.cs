@@ -88,6 +88,9 @@ namespace EldeVia.RPG.InteractiveObjects
 
         List<EventSubscription> subs = null;
 
+        // The context from Run, whose owner Open and Close resolve the chest's own targets with.
+        CATContext runContext;
+
         public override bool IsContinuous
         {
             get
@@ -140,6 +143,7 @@ namespace EldeVia.RPG.InteractiveObjects
         {
             if (IsRunning) { return base.Run(context); }
             Deferred def = base.Run(context);
+            runContext = context;
             Traps.ForEach(trap => trap.Run(context));
 
             subs = new List<EventSubscription>();
@@ -246,6 +250,7 @@ namespace EldeVia.RPG.InteractiveObjects
 
         public Deferred Open(CATContext context)
         {
+            context = new CATContext(context, runContext.owner);
             // Already open counts as success so repeated Open or switch events do not rerun
             // actions, traps or loot.
             if (isOpen.GetValue(context)) { return Deferred.Succeed(true); }
@@ -367,6 +372,7 @@ namespace EldeVia.RPG.InteractiveObjects
 
         public Deferred Close(CATContext context)
         {
+            context = new CATContext(context, runContext.owner);
             // Open-only chests report a successful close without changing state.
             if (isOpenOnly.GetValue(context)) { return Deferred.Succeed(true); }
             if (!isOpen.GetValue(context)) { return Deferred.Succeed(true); }

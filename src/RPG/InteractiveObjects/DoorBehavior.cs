@@ -223,6 +223,7 @@ namespace EldeVia.RPG.InteractiveObjects
 		// Unlike Open, an empty key name is passed to HasItem here rather than rejected outright.
 		public Deferred CanOpen(CATContext context)
 		{
+			context = new CATContext(context, runContext.owner);
 			if (isLocked.GetValue(context)) {
 
 				string key = requiredKeyName.GetValue(context);
@@ -450,18 +451,18 @@ namespace EldeVia.RPG.InteractiveObjects
 		{
 			AsyncOperation sync = null;
 
-			// A -1 index means no keyword was matched. The keywords are found by substring match,
-			// so any name containing "current", "next" or "previous" is treated as relative. For
-			// example, with active build index 3, "next" loads 4 and "previous" loads 2.
+			// A -1 index means no keyword was matched. Only the names "current", "next" and
+			// "previous" themselves are relative. For example, with active build index 3, "next"
+			// loads 4 and "previous" loads 2.
 			int sceneIndex = -1;
 			string sceneName = destinationScene.GetValue(context);
-			if (sceneName.Contains("current")) {
+			if (sceneName == "current") {
 				sceneIndex = UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex;
 			}
-			else if (sceneName.Contains("next")) {
+			else if (sceneName == "next") {
 				sceneIndex = UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex + 1;
 			}
-			else if (sceneName.Contains("previous")) {
+			else if (sceneName == "previous") {
 				sceneIndex = UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex - 1;
 			}
 

@@ -129,6 +129,7 @@ namespace EldeVia.RPG.InteractiveObjects
 
 		public void SetArmed (CATContext context, bool isArmed)
 		{
+			context = new CATContext(context, cachedContext.owner);
 			armed.SetValue(context, isArmed);
 
 			var triggers = Triggers;
