@@ -383,6 +383,24 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void AResetInAResponsesOwnActionsIsNotWrittenBackByTheDelayedSaves()
+		{
+			StartDialogues();
+			DialogueManager hermit = Hermit();
+			Scene.Child<ResetDialogueAction>(hermit.transform.Find("Riddle/Ask/Water").gameObject, "Forget");
+			StandIn.RunFrames(2);
+			hermit.ShowDialogue(new CATContext(hermit.gameObject));
+			StandIn.RunFrames(2);
+			hermit.transform.Find("Riddle/Ask/Water").GetComponent<DialogueResponse>().Select();
+			StandIn.RunSeconds(1f);
+
+			StartDialogues(keepData: true);
+			Hermit();
+			StandIn.RunFrames(3);
+			Assert.All(Answers(), Assert.False);
+		}
+
+		[Fact]
 		public void LineAndResponseTriggersDoNotFireForTheSameNamesInAnotherDialogue()
 		{
 			StartDialogues();

@@ -137,20 +137,44 @@ namespace EldeVia.RPG.Dialogues
 
         public void ResetDialogueState()
         {
-            // The saved states are deleted too, and the dialogues take new states as after a load.
-            var storageService = Conductor.instance.GetLocalServiceByInterface<Storage.IStorageService>();
+            // The saved states are deleted too, their delayed saves dropped with them, and the
+            // dialogues take new states as after a load.
+            Conductor conductor = Conductor.GetConductor();
+            if (conductor == null)
+            {
+                Debug.LogWarning("No conductor.", gameObject);
+                return;
+            }
+            var storageService = conductor.GetLocalServiceByInterface<Storage.IStorageService>();
             foreach (var levelStates in dialogueStates.Values)
             {
-                levelStates.ForEach(state => storageService?.DeleteListItem(state));
+                for (int i = 0; i < levelStates.Count; ++i)
+                {
+                    levelStates[i].CancelQueuedSave();
+                    if (storageService != null)
+                    {
+                        storageService.DeleteListItem(levelStates[i]);
+                    }
+                }
             }
             foreach (var levelStates in npcDialogueStates.Values)
             {
-                levelStates.ForEach(state => storageService?.DeleteListItem(state));
+                for (int i = 0; i < levelStates.Count; ++i)
+                {
+                    levelStates[i].CancelQueuedSave();
+                    if (storageService != null)
+                    {
+                        storageService.DeleteListItem(levelStates[i]);
+                    }
+                }
             }
             var levels = new List<StorageLevel>(dialogueStates.Keys);
             dialogueStates = new Dictionary<StorageLevel, List<DialogueState>>();
             npcDialogueStates = new Dictionary<StorageLevel, List<NPCDialogueState>>();
-            levels.ForEach(level => FireGlobalEvent(gameObject, "LoadedDialogueState", level));
+            for (int i = 0; i < levels.Count; ++i)
+            {
+                FireGlobalEvent(gameObject, "LoadedDialogueState", levels[i]);
+            }
         }
      
         Deferred LoadLevel(StorageLevel storageLevel)

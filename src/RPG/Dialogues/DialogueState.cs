@@ -172,6 +172,18 @@ namespace EldeVia.RPG.Dialogues
             }
         }
 
+        /// <summary>
+        /// Drops a delayed save still waiting, so a state that was reset is not written back.
+        /// </summary>
+        public void CancelQueuedSave()
+        {
+            if (queuedSaveCall != null)
+            {
+                queuedSaveCall.Cancel();
+                queuedSaveCall = null;
+            }
+        }
+
         public Deferred Save()
         {
             if (storageLevel == StorageLevel.None)

@@ -105,6 +105,18 @@ namespace EldeVia.RPG.Dialogues
         }
 
         /// <summary>
+        /// Drops a delayed save still waiting, so a state that was reset is not written back.
+        /// </summary>
+        public void CancelQueuedSave()
+        {
+            if(queuedSaveCall != null)
+            {
+                queuedSaveCall.Cancel();
+                queuedSaveCall = null;
+            }
+        }
+
+        /// <summary>
         /// Saves immediately and cancels any pending delayed save so the same state is not written
         /// twice. With StorageLevel.None it succeeds without touching storage.
         /// </summary>
