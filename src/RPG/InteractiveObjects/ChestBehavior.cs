@@ -144,7 +144,11 @@ namespace EldeVia.RPG.InteractiveObjects
             if (IsRunning) { return base.Run(context); }
             Deferred def = base.Run(context);
             runContext = context;
-            Traps.ForEach(trap => trap.Run(context));
+            List<TrapBehavior> traparray = Traps;
+            for (int i = 0; i < traparray.Count; i++)
+            {
+                traparray[i].Run(context);
+            }
 
             subs = new List<EventSubscription>();
 
@@ -175,7 +179,11 @@ namespace EldeVia.RPG.InteractiveObjects
                 subs[i].Unsubscribe();
             }
             subs = null;
-            Traps.ForEach(trap => trap.Stop());
+            List<TrapBehavior> traparray = Traps;
+            for (int i = 0; i < traparray.Count; i++)
+            {
+                traparray[i].Stop();
+            }
 
             return base.Stop();
         }

@@ -164,7 +164,10 @@ namespace EldeVia.RPG.InteractiveObjects
 			if (IsRunning) { return base.Run(context); }
 			var defer = base.Run(context);
 			runContext = context;
-			Traps.ForEach(trap => trap.Run(context));
+			var traplist = Traps;
+			for (int i = 0; i < traplist.Count; i++) {
+				traplist[i].Run(context);
+			}
 
 			// One subscription is kept per event per event manager, so that Stop can release every
 			// one of them.
@@ -213,7 +216,10 @@ namespace EldeVia.RPG.InteractiveObjects
 			}
 			// Set to null so a later Run starts with a new list.
 			subs = null;
-			Traps.ForEach(trap => trap.Stop());
+			var traplist = Traps;
+			for (int i = 0; i < traplist.Count; i++) {
+				traplist[i].Stop();
+			}
 			
 			return base.Stop();
 		}
