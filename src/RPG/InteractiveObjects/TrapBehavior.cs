@@ -161,8 +161,7 @@ namespace EldeVia.RPG.InteractiveObjects
 					triggers[i].StopListening();
 				}
 
-				// Uses cachedContext rather than the given context, so if Run has not yet happened
-				// this receives null.
+				// Uses cachedContext, the context from Run, rather than the given context.
 				RunActions(DisarmActions, cachedContext);
 
 				PlaySound(context, disarmSound.GetValue(context));
