@@ -88,6 +88,9 @@ namespace EldeVia.RPG.InteractiveObjects
 
         List<EventSubscription> subs = null;
 
+        // The context from Run, whose owner Open and Close resolve the chest's own targets with.
+        CATContext runContext;
+
         public override bool IsContinuous
         {
             get
@@ -140,7 +143,12 @@ namespace EldeVia.RPG.InteractiveObjects
         {
             if (IsRunning) { return base.Run(context); }
             Deferred def = base.Run(context);
-            Traps.ForEach(trap => trap.Run(context));
+            runContext = context;
+            List<TrapBehavior> traparray = Traps;
+            for (int i = 0; i < traparray.Count; i++)
+            {
+                traparray[i].Run(context);
+            }
 
             subs = new List<EventSubscription>();
 
@@ -171,7 +179,11 @@ namespace EldeVia.RPG.InteractiveObjects
                 subs[i].Unsubscribe();
             }
             subs = null;
-            Traps.ForEach(trap => trap.Stop());
+            List<TrapBehavior> traparray = Traps;
+            for (int i = 0; i < traparray.Count; i++)
+            {
+                traparray[i].Stop();
+            }
 
             return base.Stop();
         }
@@ -246,6 +258,7 @@ namespace EldeVia.RPG.InteractiveObjects
 
         public Deferred Open(CATContext context)
         {
+            context = new CATContext(context, runContext.owner);
             // Already open counts as success so repeated Open or switch events do not rerun
             // actions, traps or loot.
             if (isOpen.GetValue(context)) { return Deferred.Succeed(true); }
@@ -367,6 +380,7 @@ namespace EldeVia.RPG.InteractiveObjects
 
         public Deferred Close(CATContext context)
         {
+            context = new CATContext(context, runContext.owner);
             // Open-only chests report a successful close without changing state.
             if (isOpenOnly.GetValue(context)) { return Deferred.Succeed(true); }
             if (!isOpen.GetValue(context)) { return Deferred.Succeed(true); }

@@ -129,6 +129,7 @@ namespace EldeVia.RPG.InteractiveObjects
 
 		public void SetArmed (CATContext context, bool isArmed)
 		{
+			context = new CATContext(context, cachedContext.owner);
 			armed.SetValue(context, isArmed);
 
 			var triggers = Triggers;
@@ -160,8 +161,7 @@ namespace EldeVia.RPG.InteractiveObjects
 					triggers[i].StopListening();
 				}
 
-				// Uses cachedContext rather than the given context, so if Run has not yet happened
-				// this receives null.
+				// Uses cachedContext, the context from Run, rather than the given context.
 				RunActions(DisarmActions, cachedContext);
 
 				PlaySound(context, disarmSound.GetValue(context));
