@@ -193,11 +193,7 @@ namespace EldeVia.RPG.Dialogues
             }
 
             // Cancel any pending queued calls
-            if (queuedSaveCall != null)
-            {
-                queuedSaveCall.Cancel();
-                queuedSaveCall = null;
-            }
+            CancelQueuedSave();
 
             var conductor = Conductor.GetConductor();
             if (conductor == null)

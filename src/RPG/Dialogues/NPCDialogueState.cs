@@ -126,11 +126,7 @@ namespace EldeVia.RPG.Dialogues
             {
                 return Deferred.Succeed(true);
             }
-            if(queuedSaveCall != null)
-            {
-                queuedSaveCall.Cancel();
-                queuedSaveCall = null;
-            }
+            CancelQueuedSave();
             Conductor cond = Conductor.GetConductor();
             if (cond == null)
             {
