@@ -318,6 +318,22 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void AChestAskedFromElsewhereReadsItsKeyNameOnItself()
+		{
+			StartWithHero();
+			ChestBehavior reliquary = Behave<ChestBehavior>("Reliquary", Vector3.zero);
+			reliquary.target = new CATarget(CATargetType.Owner);
+			reliquary.isLocked.value = true;
+			GameObject box = GameObject.Find("Reliquary");
+			Scene.Child<StringValueComponent>(box, "reliquaryKey").value = "Brass Key";
+			box.AddComponent<ValueHolder>();
+			reliquary.requiredKeyName = ValueTests.Named<StringValue>(CATargetType.Owner, "reliquaryKey");
+			StandIn.RunFrames(2);
+
+			Assert.True(Passes<CanOpenChestCondition>("Reliquary", c => c.opener = new CATarget(CATargetType.Player)));
+		}
+
+		[Fact]
 		public void ASwitchTurnsOnAndOffNotifiesItsDoorAndAMomentaryOneSpringsBack()
 		{
 			Scene.Start(typeof(EldeVia.Name.NameService), typeof(InteractionService));

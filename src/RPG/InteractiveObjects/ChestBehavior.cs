@@ -193,6 +193,7 @@ namespace EldeVia.RPG.InteractiveObjects
         // rejected up front here, it depends on what HasItem returns for that name.
         public Deferred CanOpen(CATContext context)
         {
+            context = new CATContext(context, runContext.owner);
             if (isLocked.GetValue(context))
             {
                 string item = requiredKeyName.GetValue(context);
