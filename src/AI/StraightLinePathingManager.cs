@@ -73,6 +73,7 @@ namespace EldeVia.AI {
 			}
 
 			if (transform.position == destination) {
+				Velocity = Vector3.zero;
 				return;
 			}
 
