@@ -133,6 +133,10 @@ namespace EldeVia.Areas
 				Debug.LogError("Loading area " + name + ": " + e.Message);
 				return Deferred.Fail(this);
 			}
+			if (op == null) {
+				Debug.LogError("Loading area " + name + ": scene " + SceneName + " could not be loaded.");
+				return Deferred.Fail(this);
+			}
 			Stopwatch stopwatch = new Stopwatch();
 			stopwatch.Start();
 			Action<AsyncOperation> succeed = (AsyncOperation obj) => {
