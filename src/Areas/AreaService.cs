@@ -69,6 +69,7 @@ namespace EldeVia.Areas
 			if (realms != null && newArea.realmID != realms.GetRealmID()) {
 				return realms.EnterRealm(newArea.realmID).AddCallback( (object res, object[] parms) => {
 					area = newArea;
+					lastDoorName = door;
 					return area.LoadScene().AddCallback( (object result, object[] args) => {
 						if (enableDebugMessages)
 							Debug.Log("Loaded scene: " + area.sceneName);
