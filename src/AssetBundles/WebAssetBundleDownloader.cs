@@ -47,7 +47,7 @@ namespace EldeVia.AssetBundles
                 svc.UpdateProgress(file, req.downloadProgress);
             }
 
-            if (req.isNetworkError)
+            if (req.isNetworkError || req.isHttpError)
             {
                 // An Exception, so the failure stays one through callbacks that hand the result on.
                 dfrd.Errback(new System.Exception(req.error));

@@ -43,6 +43,7 @@ namespace UnityEngine.Networking
 		bool m_Disposed;
 		string m_Error;
 		bool m_NetworkError;
+		bool m_HttpError;
 
 		sealed class Fetched
 		{
@@ -81,6 +82,9 @@ namespace UnityEngine.Networking
 		public string error { get { return m_Error; } }
 
 		public bool isNetworkError { get { return m_NetworkError; } }
+
+		/// <summary>True when the server answered with an error status (400 and up).</summary>
+		public bool isHttpError { get { return m_HttpError; } }
 
 		/// <summary>Starts the download; the operation completes when the result is handed over.</summary>
 		public UnityWebRequestAsyncOperation SendWebRequest()
@@ -159,7 +163,10 @@ namespace UnityEngine.Networking
 			{
 				Fetched f = m_Task.Result;
 				if (f.status >= 400)
+				{
+					m_HttpError = true;
 					m_Error = "HTTP/1.1 " + f.status + " " + (f.reason ?? "");
+				}
 				else if (downloadHandler != null)
 				{
 					string failure = downloadHandler.Receive(f.data, this);
