@@ -131,7 +131,11 @@ namespace EldeVia.CAT {
 				}
 			}
 			else if(runType == RunType.singleRandom){
-				// With no active children, instantActions is empty and indexing it fails.
+				// With no active children there is nothing to pick, so the list finishes at once.
+				if(instantActions.Count == 0) {
+					FinishedActions();
+					return;
+				}
 				int rand = Random.Range(0, instantActions.Count);
 				currentAction = instantActions[rand];
 				currentAction.Run(context).AddBoth(new CallbackFunction(delegate(object result, object[] args) {
