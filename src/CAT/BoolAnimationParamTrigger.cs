@@ -97,6 +97,9 @@ namespace EldeVia.CAT
 					List<GameObject> param = new List<GameObject> ();
 					param.Add (animator.gameObject);
 					Fire (newVal == comparison.GetValue(this.context), param);
+					if (!this.IsListening) {
+						return;
+					}
 				}
 			}
 		}
