@@ -440,6 +440,7 @@ namespace EldeVia.CAT
                     // is Mover and reads the member target.
                     string typeString = referenceName.Split('.')[0];
                     string fullTypeName = string.Empty;
+                    string memberPath = referenceName;
                     if ( typeString.StartsWith("<") && typeString.EndsWith(">") )
                     {
                         //This is a type designation
@@ -448,9 +449,9 @@ namespace EldeVia.CAT
 
                         List<string> splitNames = referenceName.Split('.').ToList();
                         splitNames = splitNames.GetRange(1, splitNames.Count - 1 );
-                        // This rewrites the field itself, so the "<Type>." prefix is gone on later
-                        // calls and the type filter no longer applies.
-                        referenceName = string.Join(".", splitNames.ToArray());
+                        // The member path without the "<Type>." prefix is kept in a local, so the
+                        // field and its type filter stay the same on later calls.
+                        memberPath = string.Join(".", splitNames.ToArray());
                     }
                     Component[] comps = go.GetComponents<Component>();
 
@@ -490,7 +491,7 @@ namespace EldeVia.CAT
                                 DataBindingEvents bindEvents = go.GetOrAddComponent<DataBindingEvents>();
                                 if (!dataBindings.Contains(bindEvents))
                                 {
-                                    bindEvents.BindData( comps[k], referenceName, bindingCheckFrequency);
+                                    bindEvents.BindData( comps[k], memberPath, bindingCheckFrequency);
                                     dataBindings.Add(bindEvents);
                                 }
                             }
@@ -500,7 +501,7 @@ namespace EldeVia.CAT
                                 DataBindingEvents bindEvents = go.GetOrAddComponent<DataBindingEvents>();
                                 if (!dataBindings.Contains(bindEvents))
                                 {
-                                    bindEvents.BindData(comps[k], referenceName, bindingCheckFrequency);
+                                    bindEvents.BindData(comps[k], memberPath, bindingCheckFrequency);
                                     dataBindings.Add(bindEvents);
                                 }
                             }
@@ -511,7 +512,7 @@ namespace EldeVia.CAT
                                 DataBindingEvents bindEvents = go.GetOrAddComponent<DataBindingEvents>();
                                 if (!dataBindings.Contains(bindEvents))
                                 {
-                                    bindEvents.BindData(comps[k], referenceName, bindingCheckFrequency);
+                                    bindEvents.BindData(comps[k], memberPath, bindingCheckFrequency);
                                     dataBindings.Add(bindEvents);
                                 }
                             }
@@ -520,7 +521,7 @@ namespace EldeVia.CAT
                                 DataBindingEvents bindEvents = go.GetOrAddComponent<DataBindingEvents>();
                                 if (!dataBindings.Contains(bindEvents))
                                 {
-                                    bindEvents.BindData(comps[k], referenceName, bindingCheckFrequency);
+                                    bindEvents.BindData(comps[k], memberPath, bindingCheckFrequency);
                                     dataBindings.Add(bindEvents);
                                 }
                             }
@@ -588,7 +589,7 @@ namespace EldeVia.CAT
             {
                 for (int i = 0; i < dataBindings.Count; i++)
                 {
-                    subscriptions.Add(dataBindings[i].Subscribe(referenceName, callback, false));
+                    subscriptions.Add(dataBindings[i].Subscribe(StripTypePrefix(referenceName), callback, false));
                 }
             }
             if (valueHolders != null)
@@ -599,6 +600,14 @@ namespace EldeVia.CAT
                 }
             }
                 return subscriptions;
+        }
+
+        public static string StripTypePrefix(string name)
+        {
+            string[] parts = name.Split('.');
+            if (parts.Length > 1 && parts[0].StartsWith("<") && parts[0].EndsWith(">"))
+                return string.Join(".", parts, 1, parts.Length - 1);
+            return name;
         }
     }
 }

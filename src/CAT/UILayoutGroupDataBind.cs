@@ -106,7 +106,7 @@ namespace EldeVia.CAT {
                     // When the bound reference changes, the owner becomes the new GameObject, the
                     // first element of a non-empty list, or a component's GameObject. The list is
                     // then rebuilt.
-                    bindSubs.Add(bindTo.DataBindings[i].Subscribe(bindTo.referenceName, (obj) => {
+                    bindSubs.Add(bindTo.DataBindings[i].Subscribe(CATarget.StripTypePrefix(bindTo.referenceName), (obj) => {
                         if(obj.data is GameObject) {
                             context.owner = obj.data as GameObject;
                         } else if(obj.data is List<GameObject> && (obj.data as List<GameObject>).Count > 0) {

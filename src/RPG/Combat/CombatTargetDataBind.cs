@@ -52,7 +52,7 @@ namespace EldeVia.RPG.Combat
                 {
                     for (int i = 0; i < this.bindTo.DataBindings.Count; i++)
                     {
-                        this.bindSubs.Add(this.bindTo.DataBindings[i].Subscribe(this.bindTo.referenceName, delegate (CATEvent obj)
+                        this.bindSubs.Add(this.bindTo.DataBindings[i].Subscribe(CATarget.StripTypePrefix(this.bindTo.referenceName), delegate (CATEvent obj)
                         {
                             if (obj.data is GameObject)
                             {

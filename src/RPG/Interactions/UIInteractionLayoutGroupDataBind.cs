@@ -196,7 +196,7 @@ namespace EldeVia.RPG.Interactions
             {
                 for (int i = 0; i < bindTo.DataBindings.Count; i++)
                 {
-                    bindSubs.Add(bindTo.DataBindings[i].Subscribe(bindTo.referenceName, (CATEvent obj) =>
+                    bindSubs.Add(bindTo.DataBindings[i].Subscribe(CATarget.StripTypePrefix(bindTo.referenceName), (CATEvent obj) =>
                     {
                         // The owner is taken from whichever form the event data has: a GameObject,
                         // the first element of a non-empty list, or a component's GameObject.

@@ -169,7 +169,7 @@ namespace EldeVia.CAT.RPG.Dialogues
                 for (int i = 0; i < bindTo.DataBindings.Count; i++)
                 {
                     bindSubs.Add(bindTo.DataBindings[i]
-                        .Subscribe(bindTo.referenceName, delegate (CATEvent obj)
+                        .Subscribe(CATarget.StripTypePrefix(bindTo.referenceName), delegate (CATEvent obj)
                         {
                             // A bound change can deliver a GameObject, a list of them with the
                             // first used, or a Component. The owner is updated, then the list is
