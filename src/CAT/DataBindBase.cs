@@ -57,6 +57,7 @@ namespace EldeVia.CAT {
 		protected CATContext setNewContext;
 
 		private bool pointerOver;
+		private Coroutine bindWait;
 		// The tooltip GameObject for display.
 		private GameObject tooltip;
 
@@ -177,8 +178,12 @@ namespace EldeVia.CAT {
 		protected virtual void BindData () {
 
 			ClearSubs();
+			if( bindWait != null ) {
+				StopCoroutine( bindWait );
+				bindWait = null;
+			}
 			if( tooltipPrefab.GetValue(context) != null ) {
-				StartCoroutine( WaitForBind() );
+				bindWait = StartCoroutine( WaitForBind() );
 			}
 		}
 
@@ -187,8 +192,8 @@ namespace EldeVia.CAT {
 			yield return new WaitForEndOfFrame();
 			CATEventManager events = GetComponentInParent<IDataBindingEvents>() as CATEventManager;
 			if( events != null ) {
-				events.Subscribe("OnPointerEnter", OnPointerEnter);
-				events.Subscribe("OnPointerExit", OnPointerExit);
+				valueSubs.Add( events.Subscribe("OnPointerEnter", OnPointerEnter) );
+				valueSubs.Add( events.Subscribe("OnPointerExit", OnPointerExit) );
 			} else {
 				Debug.LogWarning("Unable to find databinding for tooltip.", gameObject);
 			}
