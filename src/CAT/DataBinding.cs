@@ -221,7 +221,8 @@ namespace EldeVia.CAT {
 				return;
 			}
 			// If we've found a new value, or if a property below has changed.
-			if( newval != null && !newval.CheckEquals( propertyValues[propertyValues.Count - 1] ) ) {
+			if( ( newval != null && !newval.CheckEquals( propertyValues[propertyValues.Count - 1] ) )
+				|| ( newval == null && propertyValues.Count > 0 && propertyValues[propertyValues.Count - 1] != null ) ) {
 				propertyValues[propertyValues.Count - 1] = newval;
 				eventManager.FireEvent(propertyName, propertyValues[propertyValues.Count - 1]);
 			}
