@@ -35,6 +35,8 @@ namespace EldeVia.CAT
 				{
 					for (int i = 0; i < singletons.Count; i++)
 					{
+						if (singletons[i] == obj)
+							return;
 						// The match is by GameObject name only, not by type or content.
 						if (singletons[i] != null && singletons[i].name == obj.name)
 						{
