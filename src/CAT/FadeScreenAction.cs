@@ -112,7 +112,8 @@ namespace EldeVia.CAT
                 if (fadeCanvas == null)
                 {
                     Debug.LogWarning("Could not find window to fade.");
-                    // With no window found, the action stays running but no coroutine is started.
+                    // With no window found, the action stops without starting a coroutine.
+                    Stop();
                     return deferred;
                 }
             }
