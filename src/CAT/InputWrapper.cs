@@ -43,15 +43,16 @@ namespace EldeVia.CAT
 
 		public static void SetButton(string name, bool value)
 		{
+			bool wasPressed = GetButton(name);
 			buttonValues[name] = value;
 			// A button override also sets the same-named axis to 1 or 0, so GetAxis matches the
 			// faked button.
 			axisValues[name] = value ? 1f : 0f;
-			// A press or release is recorded only when it differs from the real button state, so a
+			// A press or release is recorded only when it differs from the current button state, so a
 			// fake press over a held button adds no down edge.
-			if (value && !Input.GetButton(name)) {
+			if (value && !wasPressed) {
 				buttonDown[name] = Time.frameCount;
-			} else if (!value && Input.GetButton(name)) {
+			} else if (!value && wasPressed) {
 				buttonUp[name] = Time.frameCount;
 			}
 		}
