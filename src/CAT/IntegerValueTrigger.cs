@@ -63,14 +63,15 @@ namespace EldeVia.CAT
                 Fire(false, newTargets);
         }
 
-        // Adds to the fire targets as a side effect, and the list is never cleared here, so
-        // targets from earlier passing checks pile up.
+        // Refills the fire targets as a side effect on each passing check, so a later false fire
+        // still passes the targets of the last passing check.
         bool Check(CATContext context)
         {
             int val = target.GetValue(context);
             int comp = comparison.GetValue(context);
             if (ComparisonUtilities.Compare(comparisonType, val, comp, range.GetValue(context)))
             {
+                newTargets.Clear();
                 if (target.referenceTarget.type != CATargetType.Owner)
                     newTargets.AddRange(target.referenceTarget.GetTargets(context));
                 return true;
