@@ -101,17 +101,17 @@ namespace EldeVia.CAT
                 case ColorOperator.Transparent:
                     Color nanext = new Color(original.r, original.g, original.b, original.a);
                     float aperca = modificationPercentage.GetValue(context);
-                    // Adds the percentage to alpha without clamping. For example, alpha 0.5 plus
-                    // 30 gives 0.8.
-                    nanext.a = aperca/100f + nanext.a;
+                    // Subtracts the percentage from alpha without clamping. For example, alpha 0.5
+                    // minus 30 gives 0.2.
+                    nanext.a = nanext.a - aperca/100f;
                     original = nanext;
                 break;
                 case ColorOperator.Opaque:
                     nanext = new Color(original.r, original.g, original.b, original.a);
                     aperca = modificationPercentage.GetValue(context);
-                    // This adds 100 divided by the percentage. For example, 50 adds 2, and 0 gives
-                    // infinity.
-                    nanext.a = (100f/aperca) + nanext.a;
+                    // Adds the percentage to alpha without clamping. For example, alpha 0.3 plus
+                    // 50 gives 0.8.
+                    nanext.a = (aperca/100f) + nanext.a;
                     original = nanext;
                 break;
             }
