@@ -81,7 +81,7 @@ namespace EldeVia.CAT
                     modifyAmount = source % modifyAmount;
                     break;
                 case Values.Operator.Exponent: 
-                    modifyAmount = (int)Math.Pow(source, modifyAmount); 
+                    modifyAmount = (float)Math.Pow(source, modifyAmount); 
                     break;
                 // This rounds toward negative infinity. For example, 7 / 2 gives 3 and -7 / 2
                 // gives -4, so the result always holds a whole number.
@@ -460,8 +460,8 @@ namespace EldeVia.CAT
                     modifyAmount = new Vector2(source.x % modifyAmount.x, source.y % modifyAmount.y);
                     break;
                 case Values.Operator.Exponent:
-                    modifyAmount = new Vector2((int)Math.Pow(source.x, modifyAmount.x),
-                        (int)Math.Pow(source.y, modifyAmount.y));
+                    modifyAmount = new Vector2((float)Math.Pow(source.x, modifyAmount.x),
+                        (float)Math.Pow(source.y, modifyAmount.y));
                     break;
                 // This floors per component through double. For example, (-7, 7) / (2, 2) gives
                 // (-4, 3).
@@ -583,8 +583,8 @@ namespace EldeVia.CAT
                         source.z % modifyAmount.z);
                     break;
                 case Values.Operator.Exponent:
-                    modifyAmount = new Vector3((int)Math.Pow(source.x, modifyAmount.x),
-                        (int)Math.Pow(source.y, modifyAmount.y), (int)Math.Pow(source.z, modifyAmount.z));
+                    modifyAmount = new Vector3((float)Math.Pow(source.x, modifyAmount.x),
+                        (float)Math.Pow(source.y, modifyAmount.y), (float)Math.Pow(source.z, modifyAmount.z));
                     break;
                 // This floors each component through double. For example, (-7, 7, 1) / (2, 2, 2)
                 // gives (-4, 3, 0).
