@@ -56,7 +56,7 @@ namespace EldeVia.CAT
 					// Every start and end pair counts toward the total, even when no path is
 					// found, so unreachable pairs count as failures.
 					total++;
-					if (NavMesh.CalculatePath(svect, evect, mask, path))
+					if (NavMesh.CalculatePath(svect, evect, mask, path) && path.status == NavMeshPathStatus.PathComplete)
 					{
 						float distance = 0;
 						var corners = path.corners;

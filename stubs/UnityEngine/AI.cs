@@ -8,7 +8,10 @@ namespace UnityEngine.AI
 	public class NavMeshPath
 	{
 		public Vector3[] corners = new Vector3[0];
+		public NavMeshPathStatus status = NavMeshPathStatus.PathInvalid;
 	}
+
+	public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
 
 	public struct NavMeshHit
 	{
@@ -21,6 +24,7 @@ namespace UnityEngine.AI
 		public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
 		{
 			path.corners = new Vector3[] { sourcePosition, targetPosition };
+			path.status = NavMeshPathStatus.PathComplete;
 			return true;
 		}
 
