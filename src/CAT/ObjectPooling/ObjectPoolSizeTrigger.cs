@@ -54,7 +54,16 @@ namespace EldeVia.CAT.ObjectPooling
 			IObjectPoolService svc = cond.GetLocalServiceByInterface<IObjectPoolService>();
 			// Throws if the pool does not exist when listening starts, since GetPool has no
 			// fallback.
-			pool = svc.GetPool(poolName.GetValue(context));
+			try
+			{
+				pool = svc.GetPool(poolName.GetValue(context));
+			}
+			catch
+			{
+				// Listening is undone so that Update never reads a null pool.
+				StopListening();
+				throw;
+			}
 			return def;
 		}
 		// Polls every frame while listening. It fires only when the comparison result changes:
