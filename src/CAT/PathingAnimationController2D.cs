@@ -111,11 +111,14 @@ namespace EldeVia.CAT
 
 		void ChangeDirection(CATEvent evt)
 		{
-			// evt.data must be a boxed int direction; this loop does not skip null animators.
+			// evt.data must be a boxed int direction; null animators are skipped.
 			int cardinalDirection = (int)evt.data;
 			for(int i = 0; i< animators.Count; i++)
 			{
-				animators[i].SetInteger(directionParamID, cardinalDirection);
+				if(animators[i])
+				{
+					animators[i].SetInteger(directionParamID, cardinalDirection);
+				}
 			}
 		}
 	}
