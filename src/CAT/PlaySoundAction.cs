@@ -63,9 +63,9 @@ namespace EldeVia.CAT
                 if (!keepPlayingAfterStop.GetValue(context))
                     sources.Add(source);
 
-                // Reads the clip on the source, so a source with neither a given clip nor its own
-                // clip would fail here.
-                if (source.clip.length > maxLength)
+                // Reads the clip on the source; a source with neither a given clip nor its own
+                // clip adds no length.
+                if (source.clip != null && source.clip.length > maxLength)
                     maxLength = source.clip.length;
 
                 var events = obj.GetComponents<CATEventManager>();
