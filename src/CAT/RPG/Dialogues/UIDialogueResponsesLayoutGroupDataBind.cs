@@ -41,13 +41,13 @@ namespace EldeVia.CAT.RPG.Dialogues
             {
                 // The page is clamped to the valid range before it is stored, and the list is
                 // rebuilt only after Start, when the layout group and context exist.
-                if (value < 0)
-                {
-                    value = 0;
-                }
                 if (value >= PageCount)
                 {
                     value = PageCount - 1;
+                }
+                if (value < 0)
+                {
+                    value = 0;
                 }
                 currentPage = value;
                 if (started)
@@ -668,6 +668,7 @@ namespace EldeVia.CAT.RPG.Dialogues
                 {
                     pool.Return(children[i]);
                 }
+                children.Clear();
             }
         }		
     }
