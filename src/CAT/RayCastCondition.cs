@@ -36,6 +36,7 @@ namespace EldeVia.CAT
 
 			source.WithTargets(context, (obj) =>
 			{
+				bool sourceHit = false;
 
 				destination.WithPositions(context, (dest) =>
 				{
@@ -73,18 +74,20 @@ namespace EldeVia.CAT
 						newTargets.Add(rayHit2D.collider.gameObject);
 					}
 
-					current[0]++;
+					sourceHit = true;
 
 				});
 
-				// Incremented once per source, after all its destinations, while hits count per
-				// destination.
+				// Incremented once per source, after all its destinations, as are hits.
+				if(sourceHit)
+				{
+					current[0]++;
+				}
 				total++;
 
 			});
 
-			// Clamped because a source with several destinations can add more hits than there are
-			// sources, for example 2 sources with 3 hits each gives 6, clamped to 2.
+			// Clamped so hits never exceed the number of sources.
 			current[0] = Mathf.Clamp(current[0], 0, total);
 			return Deferred.Succeed(EvaluationUtilities.Evaluate(evaluationRequirement, current[0], total));
 
