@@ -40,11 +40,13 @@ namespace EldeVia.CAT
 
             List<GameObject> gameObjectsList = gameObjects.GetValue(context);
 
-            // An empty list ends the run early, before the original value is captured, and only
+            // An empty list ends the run early, before the original value is captured, and
             // logs the error.
             if (gameObjectsList == null || gameObjectsList.Count == 0)
             {
                 Debug.LogError("Cannot pull a random GameObject from a null or empty List.", this);
+                if (!revertOnStop)
+                    Stop();
                 return deferredFromBase;
             }
 
