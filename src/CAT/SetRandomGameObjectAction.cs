@@ -70,7 +70,7 @@ namespace EldeVia.CAT
             if (!IsRunning)
                 return false;
 
-            if (revertOnStop)
+            if (revertOnStop && originalContext != null)
             {
                 targetValue.SetValue(originalContext, originalValue);
                 originalContext = null;

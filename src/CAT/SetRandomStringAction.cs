@@ -44,12 +44,14 @@ namespace EldeVia.CAT
             if (stringList == null || stringList.Count == 0)
             {
                 Debug.LogError("Cannot pull a random string from a null or empty List.", this);
+                Stop();
                 return deferredFromBase;
             }
             // A null current string ends the run early, before anything is saved or changed.
             if (targetString == null)
             {
                 Debug.LogError("Cannot set a random string to a null target", this);
+                Stop();
                 return deferredFromBase;
             }
 
@@ -73,7 +75,7 @@ namespace EldeVia.CAT
             if (!IsRunning)
                 return false;
 
-            if (revertOnStop)
+            if (revertOnStop && originalContext != null)
             {
                 targetValue.SetValue(originalContext, originalValue);
                 originalContext = null;
