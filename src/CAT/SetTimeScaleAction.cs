@@ -71,6 +71,7 @@ namespace EldeVia.CAT
             if( cachedDuration <= 0.0f || cachedMode == LoopMode.None ) {
                 // The clamp keeps the scale from going negative; there is no upper bound.
                 Time.timeScale = Mathf.Clamp( cachedTimescale, 0f, float.MaxValue );
+                cachedMode = LoopMode.None;
                 if( !revertOnStop )
                     Stop();
             }
