@@ -28,7 +28,12 @@ namespace EldeVia.CAT
         ParticleSystem sys = obj.GetComponent<ParticleSystem>();
         if (sys != null)
         {
-          sys.Simulate(tm);
+          bool wasPlaying = sys.isPlaying;
+          sys.Simulate(tm, true, false);
+          if (wasPlaying)
+          {
+            sys.Play();
+          }
         }
       });
     }

@@ -84,11 +84,18 @@ namespace UnityEngine
 		}
 
 		/// <summary>Restarts it, runs it for t seconds in steps of a frame, and leaves it paused there.</summary>
-		public void Simulate(float t)
+		public void Simulate(float t) { Simulate(t, true, true); }
+
+		/// <summary>Runs it for t seconds in steps of a frame, from the start when restart is set, else
+		/// from where it is, and leaves it paused there. withChildren is not read: each system runs alone.</summary>
+		public void Simulate(float t, bool withChildren, bool restart)
 		{
-			Clear();
-			m_Time = 0f;
-			m_Due = 0f;
+			if (restart)
+			{
+				Clear();
+				m_Time = 0f;
+				m_Due = 0f;
+			}
 			m_Playing = true;
 			m_Paused = false;
 			for (float left = t; left > 0f; left -= 1f / 60f) Advance(Math.Min(left, 1f / 60f));
