@@ -84,6 +84,10 @@ namespace EldeVia.CAT
       // list before this return or Stop would fail on it.
       if (prefab.GetValue(context) == null)
       {
+        if (!revertOnStop)
+        {
+          Stop();
+        }
         return result;
       }
 
