@@ -80,6 +80,10 @@ namespace EldeVia.CAT
       spawn = new List<GameObject>();
       if (prefab.GetValue(context) == null)
       {
+        if (!revertOnStop)
+        {
+          Stop();
+        }
         return result;
       }
 
