@@ -299,8 +299,8 @@ namespace EldeVia.CAT
 				return;
 			}
 			this.IsRunning = true;
-			this.hasStarted = true;
 			ProcessTemplate ();
+			this.hasStarted = true;
 			// A state already restored, for example by SetState, takes precedence over
 			// InitialState.
 			if (CurrentState == null && this.InitialState != null && this.InitialState.value != null) {
@@ -347,8 +347,8 @@ namespace EldeVia.CAT
 
 		/// <summary>
 		/// Copies the template's missing states, matched by name, into this object. Children that
-		/// are not states are copied every time, so running again after a Stop adds duplicates of
-		/// them.
+		/// are not states are copied on the first run only, so running again after a Stop adds no
+		/// duplicates of them.
 		/// </summary>
 		private void ProcessTemplate() {
 			if (this.template == null) {
@@ -372,7 +372,7 @@ namespace EldeVia.CAT
 							newState.name = childState.name;
 						}
 					}
-				} else {
+				} else if (!this.hasStarted) {
 					Transform newChild = Instantiate<Transform>(childTransform, this.transform);
 					if(newChild != null) {
 						newChild.name = childTransform.name;
@@ -449,6 +449,11 @@ namespace EldeVia.CAT
 			this.FireEvent ("IsEnabled", false);
 			if (currentState != null) {
 				currentState.Leave (new CATContext (this.gameObject));
+				// Stop clears the current state while running, so it is cleared here to leave it
+				// only once.
+				if (this.IsRunning) {
+					currentState = null;
+				}
 			}
 			// Disabling also stops the machine and clears the current state. Stop is a no-op if it
 			// is already stopped.
@@ -694,7 +699,7 @@ namespace EldeVia.CAT
 				string goName = (childComponents [i] as MonoBehaviour).name;
 				// Children that are absent from the saved data are skipped. A child whose name is
 				// present but lacks an entry for one of its types throws.
-				if (!childStates.ContainsKey (goName) || (childComponents [i] as MonoBehaviour).gameObject == this.gameObject) {
+				if (childComponents [i] is CATCustomMonoBehaviour || !childStates.ContainsKey (goName) || (childComponents [i] as MonoBehaviour).gameObject == this.gameObject) {
 					continue;
 				}
 				componentStates = childStates [goName] as Dictionary<string, object>;
