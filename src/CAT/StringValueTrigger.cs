@@ -43,8 +43,8 @@ namespace EldeVia.CAT
             /* Grab our event subscription from the variable */
             subscriptions.Add(target.Subscribe(context, delegate (CATEvent obj)
             {
-                // Unlike the compareTo handler, this path keeps adding to the old target list
-                // without clearing it.
+                // Cleared first so only targets from this check are passed on.
+                newTargets = new List<GameObject>();
                 if (Check(context))
                 {
                     if (!triggered)
