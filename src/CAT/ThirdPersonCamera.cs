@@ -224,7 +224,7 @@ namespace EldeVia.CAT
 				if (hit.transform != null && !catCamera.CameraTargets.Contains(hit.transform.gameObject)) {
 					// Pulled in by near clip plane and padding so the view does not cut into the
 					// wall; this can go below minDistance or negative when the hit is close.
-					return hit.distance - cameraRef.nearClipPlane - raycastPadding.GetValue(cachedContext);
+					return Mathf.Min(retVal, hit.distance - cameraRef.nearClipPlane - raycastPadding.GetValue(cachedContext));
 				}
 
 			}

@@ -38,6 +38,10 @@ namespace UnityEngine
 			return Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
 		}
 
+		public static float Min(float a, float b) { return a < b ? a : b; }
+		public static int Min(int a, int b) { return a < b ? a : b; }
+		public static int Max(int a, int b) { return a > b ? a : b; }
+
 		public static int RoundToInt(float f) { return (int)Math.Round(f); }
 
 		public static float Sin(float f) { return (float)Math.Sin(f); }
