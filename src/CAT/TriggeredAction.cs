@@ -236,7 +236,7 @@ namespace EldeVia.CAT
                                 // other targets keep running.
                                 if (_active.ContainsKey(newTargets[i]))
                                 {
-                                    List<CATAction> actionsList = _active[newTargets[i]];
+                                    List<CATAction> actionsList = new List<CATAction>(_active[newTargets[i]]);
                                     for (int j = 0; j < actionsList.Count; j++)
                                     {
                                         CATAction action = actionsList[j];
@@ -259,7 +259,7 @@ namespace EldeVia.CAT
                         List<GameObject> targets = new List<GameObject>(_active.Keys);
                         for (int i = 0; i < targets.Count; i++)
                         {
-                            List<CATAction> actionsList = _active[targets[i]];
+                            List<CATAction> actionsList = new List<CATAction>(_active[targets[i]]);
                             for (int j = 0; j < actionsList.Count; j++)
                             {
                                 CATAction action = actionsList[j];
@@ -326,6 +326,7 @@ namespace EldeVia.CAT
                     {
                         continue;
                     }
+                    actionsList = new List<CATAction>(actionsList);
                     for (int j = 0; j < actionsList.Count; j++)
                     {
                         CATAction act = actionsList[j];
