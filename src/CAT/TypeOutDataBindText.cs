@@ -169,13 +169,13 @@ namespace EldeVia.CAT
 
 				// For example, with text "Hi" and position 1, the result is "H" plus the cursor;
 				// at position 2 the cursor is dropped only if removeCursorOnFinish is set.
-				if (this.position == text.Length  && this.removeCursorOnFinish.GetValue(context))
+				if (this.position >= text.Length  && this.removeCursorOnFinish.GetValue(context))
 				{
 					return text;
 				}
 				else
 				{
-					return text.Substring(0, this.position) + this.cursor.GetValue(context);
+					return text.Substring(0, Mathf.Min(this.position, text.Length)) + this.cursor.GetValue(context);
 				}
 			}
 		}
