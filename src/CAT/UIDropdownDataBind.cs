@@ -82,10 +82,13 @@ namespace EldeVia.CAT
                 if (this.optionList.IsReference)
                 {
                     // The list is filled before selectedOption is resolved, because IndexOf needs
-                    // options; if optionList is not a reference, options stays null and IndexOf
-                    // throws.
+                    // options; a literal optionList is read once below when selectedOption is bound.
                     UpdateList(null);
                     this.valueSubs.Add(this.optionList.Subscribe(this.context, UpdateList));
+                }
+                else if (this.selectedOption.IsReference)
+                {
+                    UpdateList(null);
                 }
                 if (this.selectedOption.IsReference)
                 {
