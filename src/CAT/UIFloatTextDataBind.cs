@@ -132,8 +132,12 @@ namespace EldeVia.CAT
             {
                 // float.Parse uses the current culture and throws on text it cannot read; "n"
                 // formatting adds group separators, for example "1,234.50", which it accepts only
-                // under the same culture.
-                this.value.SetValue(this.context, float.Parse(txtStr));
+                // under the same culture. Text that still shows the current value is not written back.
+                string shown = this.value.GetValue(this.context).ToString("n" + this.decimalPlaces.GetValue(this.context));
+                if (txtStr != shown)
+                {
+                    this.value.SetValue(this.context, float.Parse(txtStr));
+                }
             }
             if (this.textColorValue.IsReference)
             {
