@@ -21,6 +21,7 @@ namespace EldeVia.CAT {
         private UnityAction<string> eventCallback;
         private List<ModifyDataBindText> modifyTextActions;
         private List<ModifyDataBindColor> modifyColorActions;
+        private bool isUpdatingText;
 
         protected void Awake() {
             inputField = GetComponent<InputField>();
@@ -90,13 +91,22 @@ namespace EldeVia.CAT {
         private void UpdateValues() {
             // Called from onValueChanged, which can fire before Awake has finished or after
             // teardown.
-            if(inputField == null) {
+            if(inputField == null || isUpdatingText) {
                 return;
             }
             if(textValue.IsReference) {
-                // Writing inputField.text in UpdateText raises onValueChanged, which lands here
-                // and writes the composed text, prefix and postfix included, back into textValue.
-                textValue.SetValue(context, inputField.text);
+                // Writes made by UpdateText are skipped above. The prefix and postfix are removed
+                // so only the body is written back into textValue.
+                string body = inputField.text;
+                string pre = prefix.GetValue(context);
+                string post = postfix.GetValue(context);
+                if(!string.IsNullOrEmpty(pre) && body.StartsWith(pre)) {
+                    body = body.Substring(pre.Length);
+                }
+                if(!string.IsNullOrEmpty(post) && body.EndsWith(post)) {
+                    body = body.Substring(0, body.Length - post.Length);
+                }
+                textValue.SetValue(context, body);
             }
             if(textColorValue.IsReference) {
                 textColorValue.SetValue(context, inputField.textComponent.color);
@@ -130,7 +140,12 @@ namespace EldeVia.CAT {
             foreach(ModifyDataBindText action in modifyTextActions) {
                 text = action.ModifyFullText(context, text);
             }
-            inputField.text = text;
+            isUpdatingText = true;
+            try {
+                inputField.text = text;
+            } finally {
+                isUpdatingText = false;
+            }
         }
 
         /// <summary>
