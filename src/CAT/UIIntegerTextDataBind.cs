@@ -145,10 +145,10 @@ namespace EldeVia.CAT {
             } else if(animationType == DataBindAnimationType.Speed) {
                 current = start;
                 while(current != end) {
-                    // Each step moves by dur times fixedDeltaTime, cast to int. For example, 50
-                    // times 0.02 gives 1 per step. A product under 1 truncates to 0, and the loop
-                    // never ends.
-                    current += (int)(dur * Time.fixedDeltaTime);
+                    // Each step moves toward end by dur times fixedDeltaTime, cast to int. For
+                    // example, 50 times 0.02 gives 1 per step. A product under 1 still moves by 1.
+                    int step = Mathf.Max(1, (int)(dur * Time.fixedDeltaTime));
+                    current += start < end ? step : -step;
                     text.text = pre + current + post;
                     // Overshoot is clamped to end after the text is written, so one frame can show
                     // a value past end.
