@@ -169,6 +169,9 @@ namespace EldeVia.CAT {
                         start = 0;
                     }
                 }
+                if(start < 0) {
+                    start = 0;
+                }
                 end = start + perPage;
                 if(end > count) {
                     end = count;
@@ -268,8 +271,11 @@ namespace EldeVia.CAT {
                     if(nextIndex >= count) {
                         return;
                     }
-                    // The refill here takes items unsorted, even when a sort field is set.
-                    l.AddRange(objectListValue.GetRange(context, nextIndex, 1));
+                    // The refill follows the same order as the batch it fills.
+                    if(sortField.referenceTarget.type != CATargetType.None)
+                        l.AddRange(objectListValue.GetSortedRange(context, nextIndex, 1, sortDirection, sortField));
+                    else
+                        l.AddRange(objectListValue.GetRange(context, nextIndex, 1));
                     nextIndex++;
                 };
                 if(sortField.referenceTarget.type != CATargetType.None)
@@ -426,8 +432,13 @@ namespace EldeVia.CAT {
                     }
                     CATContext newContext = new CATContext(context, value);
                     GameObject listItem;
+                    var overrider = value.GetComponentInChildren<ListPrefabOverrider>();
                     if(pool == null) {
-                        listItem = Instantiate(listPrefab);
+                        if(overrider != null && overrider.overridePrefab != null) {
+                            listItem = Instantiate(overrider.overridePrefab);
+                        } else {
+                            listItem = Instantiate(listPrefab);
+                        }
                         listItem.transform.SetParent(layoutGroup.transform, false);
                         var databind = listItem.GetComponent<DataBindBase>();
                         if(databind != null) {
@@ -563,6 +574,13 @@ namespace EldeVia.CAT {
                 for(int i = 0; i < children.Count; i++) {
                     pool.Return(children[i]);
                 }
+                children.Clear();
+            }
+            if(emptyPool != null) {
+                for(int i = 0; i < emptyChildren.Count; i++) {
+                    emptyPool.Return(emptyChildren[i]);
+                }
+                emptyChildren.Clear();
             }
         }
     }

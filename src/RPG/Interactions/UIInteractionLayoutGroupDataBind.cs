@@ -704,6 +704,14 @@ namespace EldeVia.RPG.Interactions
                     pool.Return(children[i]);
                 }
             }
+            if (emptyPool != null)
+            {
+                for (int i = 0; i < emptyChildren.Count; i++)
+                {
+                    emptyPool.Return(emptyChildren[i]);
+                }
+                emptyChildren.Clear();
+            }
         }
     }
 }

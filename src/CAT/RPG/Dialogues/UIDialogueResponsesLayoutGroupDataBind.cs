@@ -361,7 +361,14 @@ namespace EldeVia.CAT.RPG.Dialogues
                     {
                         return;
                     }
-                    l.AddRange(ObjectListValue.GetRange(context, nextIndex, 1));
+                    if (sortField.referenceTarget.type == CATargetType.None)
+                    {
+                        l.AddRange(ObjectListValue.GetRange(context, nextIndex, 1));
+                    }
+                    else
+                    {
+                        l.AddRange(ObjectListValue.GetSortedRange(context, nextIndex, 1, sortDirection, sortField));
+                    }
                     nextIndex++;
                 };
                 if (sortField.referenceTarget.type == CATargetType.None)
