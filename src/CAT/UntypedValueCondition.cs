@@ -21,8 +21,8 @@ namespace EldeVia.CAT
 		public Values.UntypedValue target = new Values.UntypedValue (CATargetType.Owner);
 
 		/// <summary>
-		/// Equality here is reference equality on object, so boxed numbers or separate strings with
-		/// equal contents compare unequal.
+		/// Equality here is value equality via object.Equals, so boxed numbers or separate strings with
+		/// equal contents compare equal.
 		/// </summary>
 		protected override Deferred DoCheck(CATContext context, List<GameObject> newTargets)
 		{
@@ -32,7 +32,7 @@ namespace EldeVia.CAT
 			switch (comparison)
 			{
 				case ObjectComparisonType.Equal:
-					if (rValue == lValue)
+					if (object.Equals(rValue, lValue))
 					{
 						return Deferred.Succeed(true);
 					}
@@ -49,9 +49,9 @@ namespace EldeVia.CAT
 						IList iValue = rValue as IList;
 						for (int i = 0; i < iValue.Count; ++i)
 						{
-							// Items are matched by reference, same as Equal, so a boxed value is
-							// only found if it is the same boxed instance.
-							if (lValue == iValue[i])
+							// Items are matched by value, same as Equal, so a boxed value is
+							// found if an item with equal contents is present.
+							if (object.Equals(lValue, iValue[i]))
 							{
 								foundIn = true;
 								break;
@@ -81,7 +81,7 @@ namespace EldeVia.CAT
 						return Deferred.Succeed(false);
 					}
 				case ObjectComparisonType.NotEqual:
-					if (rValue != lValue)
+					if (!object.Equals(rValue, lValue))
 					{
 						return Deferred.Succeed(true);
 					}
@@ -96,7 +96,7 @@ namespace EldeVia.CAT
 						IList iValue = rValue as IList;
 						for (int i = 0; i < iValue.Count; ++i)
 						{
-							if (lValue == iValue[i])
+							if (object.Equals(lValue, iValue[i]))
 							{
 								foundNotIn = true;
 								break;
