@@ -28,6 +28,8 @@ namespace EldeVia.CAT.Values
 		protected List<Action<CATEvent> > bindingCallbacks;
 		protected ICATListDatasource dataSource;
 		protected bool didBindData = false;
+		[NonSerialized]
+		private string bindAbout;
 
 		public BindingCheckFrequency bindingCheckFrequency = BindingCheckFrequency.TwicePerSecond;
 
@@ -386,11 +388,13 @@ namespace EldeVia.CAT.Values
 			{
 				if(typeof(T) == typeof(Vector3))
 				{
-					return (T)(object)(Vector3)value.GetGenericValue(context);
+					object raw = value.GetGenericValue(context);
+					return (T)(object)(raw is Vector2 ? (Vector3)(Vector2)raw : (Vector3)raw);
 				}
 				else if(typeof(T) == typeof(Vector2))
 				{
-					return (T)(object)(Vector2)value.GetGenericValue(context);
+					object raw = value.GetGenericValue(context);
+					return (T)(object)(raw is Vector3 ? (Vector2)(Vector3)raw : (Vector2)raw);
 				}
 			}
 
@@ -624,7 +628,7 @@ namespace EldeVia.CAT.Values
 			{
 				if(val is Vector3 || val is Vector2)
 				{
-					(value as ICATValue<Vector3>).SetValue(context, (Vector3)(object)val);
+					(value as ICATValue<Vector3>).SetValue(context, val is Vector2 ? (Vector3)(Vector2)(object)val : (Vector3)(object)val);
 					return value;
 				}
 			}
@@ -632,7 +636,7 @@ namespace EldeVia.CAT.Values
 			{
 				if(val is Vector3 || val is Vector2)
 				{
-					(value as ICATValue<Vector2>).SetValue(context, (Vector2)(object)val);
+					(value as ICATValue<Vector2>).SetValue(context, val is Vector3 ? (Vector2)(Vector3)(object)val : (Vector2)(object)val);
 					return value;
 				}
 			}
@@ -686,14 +690,15 @@ namespace EldeVia.CAT.Values
 
 			// The first dot-separated segment names the member to look up on each component. A
 			// "<TypeName>" prefix restricts the search to components of that type name and is
-			// stripped from referenceName for good, so later calls see the shorter path. For
-			// example, "<Health>.current.max" gives about = "Health", componentName = "current"
-			// and referenceName = "current.max".
+			// stripped from referenceName for good, so later calls see the shorter path and take
+			// the type name from bindAbout. For example, "<Health>.current.max" gives about =
+			// "Health", componentName = "current" and referenceName = "current.max".
 			string componentName = referenceName.Split(new char[] { '.' })[0];
 			string about = String.Empty;
 			if(componentName.StartsWith("<") && componentName.EndsWith(">"))
 			{
 				about = componentName.Substring(1, componentName.Length - 2);
+				bindAbout = about;
 				// With a type prefix, referenceName needs at least two segments, or indexing [1]
 				// throws.
 				componentName = referenceName.Split(new char[] { '.' })[1];
@@ -701,6 +706,7 @@ namespace EldeVia.CAT.Values
 				pieces = pieces.GetRange(1, pieces.Count-1);
 				referenceName = String.Join(".", pieces.ToArray());
 			}
+			if(string.IsNullOrEmpty(about) && bindAbout != null) about = bindAbout;
 			var components = obj.GetComponents<Component>();
 			foreach(var component in components)
 			{
