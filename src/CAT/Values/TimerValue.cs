@@ -34,6 +34,9 @@ namespace EldeVia.CAT.Values
 		/** Timing; indicates whether or not the timer is measuring time **/
 		private bool timing = false;
 
+		/** Timing run: counts calls to StartTiming so a pending stop can tell a restart apart **/
+		private int timingRun;
+
 		/** Get the value for the timer; if the timer is not measuring, this method returns what the timer previously measured **/
         public override float GetValue(CATContext context)
         {
@@ -91,9 +94,10 @@ namespace EldeVia.CAT.Values
 		/** Start the timer, wether or not we are currently timing (note, a new startTime is given) **/
 		public void StartTiming(CATContext context)
 		{
-			// Restarting always resets startTime, which makes any pending stopAfter from an
-			// earlier start ignore itself.
+			// Restarting always resets startTime and advances timingRun, which makes any pending
+			// stopAfter from an earlier start ignore itself.
 			startTime = Time.time;
+			timingRun++;
 			timing = true;
 
 			if (updateFrequency.GetValue(context) > 0) StartCoroutine(updateLoop(context));
@@ -141,14 +145,20 @@ namespace EldeVia.CAT.Values
 			}
 		}
 
-		/** Coroutine to stop the timer after a specific amount of time; only if the original start time is the same **/
+		/** Coroutine to stop the timer after a specific amount of elapsed time; only if the timer was not restarted **/
 		IEnumerator stopAfter(CATContext context, float seconds)
 		{
-			var originalStart = startTime; //<- cache the original start time
-			yield return new WaitForSeconds(seconds); 
-			// The comparison makes a stop scheduled by an earlier StartTiming do nothing after a
-			// restart.
-			if (timing && originalStart == startTime) StopTiming(context); //<- start of a new timing will have a new start time
+			var originalRun = timingRun; //<- cache the original timing run
+			float remaining = seconds;
+			while (remaining > 0)
+			{
+				yield return new WaitForSeconds(remaining);
+				// The comparison makes a stop scheduled by an earlier StartTiming do nothing after a
+				// restart.
+				if (!timing || originalRun != timingRun) yield break; //<- start of a new timing will have a new run
+				remaining = seconds - (Time.time - startTime);
+			}
+			StopTiming(context);
 		}
 
 		private void Start()
