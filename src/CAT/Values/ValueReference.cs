@@ -235,10 +235,12 @@ namespace EldeVia.CAT.Values
                 || value is ICATValue<Vector2>)
             {
                 if(typeof(T) == typeof(Vector3)) {
-                    return (T)(object)(Vector3)(value).GetGenericValue(context);
+                    var v3 = value.GetGenericValue(context);
+                    return (T)(object)(v3 is Vector2 ? (Vector3)(Vector2)v3 : (Vector3)v3);
                 }
                 if(typeof(T) == typeof(Vector2)) {
-                    return (T)(object)(Vector2)(value).GetGenericValue(context);
+                    var v2 = value.GetGenericValue(context);
+                    return (T)(object)(v2 is Vector3 ? (Vector2)(Vector3)v2 : (Vector2)v2);
                 }
             }
             Debug.LogWarning("Incorrect Variable Type! " + value + " " + typeof(T), target.First(context));
