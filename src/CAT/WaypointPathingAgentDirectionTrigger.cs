@@ -36,7 +36,8 @@ namespace EldeVia.CAT {
 			Deferred def = base.StartListening(context, callback);
 			// Only the first target is used, and it must carry a WaypointPathingManager rather
 			// than any agent component.
-			var agent = targetAgent.First(context).GetComponent<WaypointPathingManager>();
+			var agentObject = targetAgent.First(context);
+			var agent = agentObject == null ? null : agentObject.GetComponent<WaypointPathingManager>();
 			if( agent == null ) {
 				Debug.LogWarning("Trigger could not discover a Pathing Agent on which to listen to direction changes.");
 				return def;
