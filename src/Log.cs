@@ -85,7 +85,15 @@ public class Log
 	/// </summary>
 	public object deferr(object error, object[] args)
 	{
-		err(error as Exception);
+		Exception exception = error as Exception;
+		if(exception != null)
+		{
+			err(exception);
+		}
+		else
+		{
+			log(Convert.ToString(error), LogSeverity.error);
+		}
 		return error;
 	}
 }
