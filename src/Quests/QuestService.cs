@@ -431,9 +431,10 @@ namespace EldeVia.Quests
             {
                 if(quests[i].name == questName)
                 {
+                    bool wasTop = this.TopQuest == quests[i];
                     if(quests[i].Status == QuestStatus.Active)
                         quests[i].Status = QuestStatus.Inactive;
-                    if (this.TopQuest == quests[i])
+                    if (wasTop)
                         this.FireEvent("ChangedTopQuest", quests[i]);
                     this.FireEvent("QuestRemoved", quests[i]);
                     this.FireEvent("QuestsChanged", quests[i]);
