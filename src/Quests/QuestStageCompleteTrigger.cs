@@ -79,15 +79,15 @@ namespace EldeVia.Quests
 			{
 				QuestStatus state = (QuestStatus)evt.data;
 				Debug.Log(state);
-				// Unlike the other triggers this ignores the triggered flag, so every status event
-				// fires, either true or false.
-				if (state == QuestStatus.Complete)
+				// Fires true once when the stage becomes Complete, and false once when it leaves
+				// Complete.
+				if (!triggered && state == QuestStatus.Complete)
 				{
 					List<GameObject> SetTargets = new List<GameObject>();
 					SetTargets.Add(quest.gameObject);
 					Fire(true, SetTargets);
 				}
-				else if (state != QuestStatus.Complete)
+				else if (triggered && state != QuestStatus.Complete)
 				{
 					List<GameObject> SetTargets = new List<GameObject>();
 					SetTargets.Add(quest.gameObject);
