@@ -143,6 +143,7 @@ namespace EldeVia.RPG.Abilities
 
 			// Execute cooldown.
 			yield return cooldown.Run(context);
+			if (!IsCasting) yield break;
 			dfrd = castDeferred;
 			castDeferred = null;
 			dfrd.Callback(true);
