@@ -186,8 +186,8 @@ namespace EldeVia.RPG.Abilities
 
 		/// <summary>
 		/// With storage on, abilities are rebuilt by Load after the conductor initializes. With
-		/// storage off, they are built from the serialized abilityNames list, and passives are not
-		/// cast in that branch.
+		/// storage off, they are built from the serialized abilityNames list, and passives are cast
+		/// as they are built.
 		/// </summary>
 		protected override void Start()
 		{
@@ -236,6 +236,10 @@ namespace EldeVia.RPG.Abilities
 
 						Ability newAbility = Instantiate(a, transform);
 						newAbility.name = a.name;
+						if (newAbility.abilityType == AbilityType.Passive)
+						{
+							newAbility.Cast(new CATContext(this.gameObject));
+						}
 
 						return res;
 					}));
