@@ -140,14 +140,16 @@ namespace EldeVia.RPG.AttackSlot {
 			cachedClampDistance = clampDistance.GetValue(context);
 
 			// A zero or negative duration or speed snaps each target to its slot on the enabled
-			// axes and finishes in the same call.
+			// axes and, unless the move is continuous, finishes in the same call.
 			if (cachedDuration <= 0) {
 				for (int i = 0; i < targets.Count; i++) {
 					var dest = manager.GetSlotPosition(targets[i]);
 					var orig = targets[i].transform.position;
 					targets[i].transform.position = new Vector3(cachedX ? dest.x : orig.x, cachedY ? dest.y : orig.y, cachedZ ? dest.z : orig.z);
 				}
-				Stop();
+				if (movementType != MovementType.Continuous) {
+					Stop();
+				}
 			}
 
 			return output;
@@ -169,10 +171,8 @@ namespace EldeVia.RPG.AttackSlot {
 						targets[i].transform.position = Vector3.Lerp(startPositions[i], dest, curve.Evaluate(elapsed / cachedDuration));
 					}else{
 						if (cachedDuration <= 0f) {
-							for (int j = 0; j < targets.Count; j++) {
-								var orig = targets[j].transform.position;
-								targets[j].transform.position = new Vector3(cachedX ? dest.x : orig.x, cachedY ? dest.y : orig.y, cachedZ ? dest.z : orig.z);
-							}
+							var orig = targets[i].transform.position;
+							targets[i].transform.position = new Vector3(cachedX ? dest.x : orig.x, cachedY ? dest.y : orig.y, cachedZ ? dest.z : orig.z);
 							if (movementType != MovementType.Continuous) {
 								Stop();
 							}
