@@ -124,7 +124,7 @@ namespace EldeVia.RPG.AttackSlot {
 				startPositions.Add(obj.transform.position);
 			});
 			var att = attackTarget.First(context);
-			manager = att.GetComponent<AttackSlotManager>();
+			manager = att == null ? null : att.GetComponent<AttackSlotManager>();
 			// Without an AttackSlotManager on the first attack target the action stops at once and
 			// nothing moves.
 			if (manager == null) {

@@ -71,6 +71,9 @@ namespace EldeVia.RPG.AttackSlot {
 			// Only the first attack target is used; without an AttackSlotManager on it no
 			// destination is set.
 			var att = attackTarget.First(context);
+			if (att == null) {
+				return;
+			}
 			var mgr = att.GetComponent<AttackSlotManager>();
 			if (mgr == null) {
 				return;
