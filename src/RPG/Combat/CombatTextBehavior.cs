@@ -87,6 +87,11 @@ namespace EldeVia.RPG.Combat {
 		private GameObject healthBar;
 
 		/// <summary>
+		/// Health bar instances by the character they were shown on.
+		/// </summary>
+		private Dictionary<GameObject, GameObject> healthBars = new Dictionary<GameObject, GameObject>();
+
+		/// <summary>
 		/// Run this action.
 		/// </summary>
 		/// <param name="context">Context to run in.</param>
@@ -183,8 +188,12 @@ namespace EldeVia.RPG.Combat {
 			}
 			// Clearing the list ties it to one run; the next Run builds a new one.
 			subs = null;
-			// Only one bar is tracked across all targets, so only the last bar shown is destroyed
-			// here.
+			// Every bar shown for any target is destroyed here.
+			foreach(var bar in healthBars.Values) {
+				if(bar != null)
+					GameObject.Destroy(bar);
+			}
+			healthBars.Clear();
 			if(healthBar != null) {
 				GameObject.Destroy(healthBar);
 			}
@@ -208,9 +217,12 @@ namespace EldeVia.RPG.Combat {
 			// With no parent the instance is created at the scene root.
 			if(p != null)
 				pp = p.transform;
-			// Each call replaces the stored reference, so a bar shown earlier is no longer
-			// tracked.
+			// Each target keeps one bar; a bar shown earlier for the same target is destroyed.
+			GameObject previous;
+			if(healthBars.TryGetValue(target, out previous) && previous != null)
+				GameObject.Destroy(previous);
 			healthBar = GameObject.Instantiate<GameObject>(healthBarPrefab.GetValue(context), pp);
+			healthBars[target] = healthBar;
 			var binder = healthBar.GetComponent<DataBindBase>();
 			// A binder on the root takes the context; otherwise each direct child's binder gets
 			// it, and deeper descendants are not searched.
@@ -233,8 +245,13 @@ namespace EldeVia.RPG.Combat {
 		/// <param name="target">Target.</param>
 		/// <param name="context">Context.</param>
 		public void HideHealthBar(GameObject target, CATContext context) {
-			// Destroys whichever bar was shown last, whatever target the event came from.
-			GameObject.Destroy(healthBar);
+			// Destroys the bar shown for the target the event came from.
+			GameObject bar;
+			if(healthBars.TryGetValue(target, out bar)) {
+				healthBars.Remove(target);
+				if(bar != null)
+					GameObject.Destroy(bar);
+			}
 		}
 
 		/// <summary>
