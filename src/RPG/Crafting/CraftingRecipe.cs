@@ -189,7 +189,7 @@ namespace EldeVia.RPG.Crafting
         /// </summary>
         public Deferred Craft(CATContext context, InventoryManager manager)
         {
-            if (craftInProgress)
+            if (craftInProgress || (CurrentState != null && CurrentState.name == "OnCrafting"))
             {
                 return Deferred.Succeed(false);
             }
@@ -211,10 +211,11 @@ namespace EldeVia.RPG.Crafting
         {
             // Captured before entering OnCrafting so the recipe can return to it afterwards.
             State prevState = CurrentState;
-            // Already crafting by state; resolve false without restoring anything, leaving
-            // craftInProgress set.
+            // Already crafting by state; resolve false without restoring anything and clear
+            // craftInProgress.
             if (prevState.name == "OnCrafting")
             {
+                craftInProgress = false;
                 dfrd.Callback(false);
                 yield break;
             }
