@@ -144,7 +144,9 @@ namespace EldeVia.RPG.Dialogues {
 
 					defer.AddCallback((res, o) => {
 						if(res == null) {
-							showDeferred.Callback(false);
+							Deferred failed = showDeferred;
+							showDeferred = null;
+							failed.Callback(false);
 							return res;
 						}
 						currentLine = res as DialogueLine;
@@ -181,7 +183,9 @@ namespace EldeVia.RPG.Dialogues {
 
 					defer.AddCallback((res, o) => {
 						if(res == null) {
-							showDeferred.Callback(false);
+							Deferred failed = showDeferred;
+							showDeferred = null;
+							failed.Callback(false);
 							return res;
 						}
 						currentLine = res as DialogueLine;
@@ -273,6 +277,9 @@ namespace EldeVia.RPG.Dialogues {
 			// Pooled path: it ignores display types and overrides and always uses a speech bubble
 			// from the manager's pool.
 			currentLine.Show(context, manager.AcquirePooledSpeechBubble(context)).AddCallback(HandleNextDialogue);
+
+			// Trigger actions
+			RunActions(Actions, context);
 			return showDeferred;
 		}
 
@@ -322,7 +329,7 @@ namespace EldeVia.RPG.Dialogues {
 				return;
 			}
 
-			if(currentLine != null) {
+			if(currentLine != null && showDeferred != null) {
 				GameObject windowGO = currentLine.window;
 				currentLine.Hide(cachedContext, false, false).AddCallback((object res2, object[] par) => {
 					currentLine = lines[index];
