@@ -61,9 +61,8 @@ namespace EldeVia.RPG.Dialogues
             target.WithTargets(context, (obj) =>
             {
                 DialogueManager dman = obj.GetComponent<DialogueManager>();
-                // Every target is assumed to have a DialogueManager here; unlike CanInteract there
-                // is no null check.
-                if(dman.OverrideDialogue != null)
+                // Targets without a DialogueManager are skipped, as in CanInteract.
+                if(dman == null || dman.OverrideDialogue != null)
                 {
                     return;
                 }
