@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using EldeVia.CAT;
 
@@ -15,8 +16,10 @@ namespace EldeVia.RPG.Dialogues
 
         EventSubscription subscription;
 
+        readonly List<EventSubscription> subscriptions = new List<EventSubscription>();
+
         /// <summary>
-        /// Only one subscription is held, so with several targets only the last one subscribed is
+        /// Every subscription made across all targets is held, and all of them are
         /// removed by Stop.
         /// </summary>
         public override Deferred Run(CATContext context)
@@ -43,6 +46,7 @@ namespace EldeVia.RPG.Dialogues
                 {
                     dman.ShowDialogue(context);
                 });
+                subscriptions.Add(subscription);
             });
             return d;
         }
@@ -54,11 +58,12 @@ namespace EldeVia.RPG.Dialogues
                 return base.Stop();
             }
 
-            if(subscription!=null)
+            for (int i = 0; i < subscriptions.Count; i++)
             {
-                subscription.Unsubscribe();
-                subscription = null;
+                subscriptions[i].Unsubscribe();
             }
+            subscriptions.Clear();
+            subscription = null;
 
             return base.Stop();
         }
