@@ -226,9 +226,10 @@ namespace EldeVia.RPG.Dialogues {
 		/// nothing happens.
 		/// </summary>
 		private IEnumerator ShowDelay(CATContext context) {
+			Deferred shown = showDeferred;
 			yield return new WaitForSeconds(delay.GetValue(context));
 			// Did we get aborted?
-			if(showDeferred == null) {
+			if(showDeferred == null || showDeferred != shown) {
 				yield break;
 			}
 			Dialogue dlg = context.scope["Dialogue"].GetGenericValue(context) as Dialogue;
