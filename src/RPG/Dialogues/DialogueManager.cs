@@ -364,10 +364,9 @@ namespace EldeVia.RPG.Dialogues
                             }
                             else
                             {
-                                // A speech bubble display without an override prefab falls back to
-                                // Windowed, yet dialogObject still holds the speech bubble prefab
-                                // chosen earlier.
-                                displayType = DialogueLineDisplayType.Windowed;
+                                // A speech bubble display without an override prefab keeps the
+                                // speech bubble prefab chosen earlier.
+                                displayType = DialogueLineDisplayType.SpeechBubble;
                             }
                         }
                     }
@@ -416,9 +415,9 @@ namespace EldeVia.RPG.Dialogues
         {
             if (accumulateLines && acquired != null)
             {
-                // The acquired list is not cleared after returning, so the same bubbles stay
-                // recorded.
+                // The acquired list is cleared after returning, so bubbles are returned only once.
                 bubblePool.Return(acquired);
+                acquired.Clear();
             }
             else
             {
@@ -441,6 +440,7 @@ namespace EldeVia.RPG.Dialogues
             if (bubblePool != null)
             {
                 bubblePool.Return(acquired);
+                acquired.Clear();
             }
             FireEvent("OnDialogueHidden", dialogue);
         }
