@@ -17,6 +17,7 @@ namespace EldeVia.AssetBundles
 		public IntegerValue fontSizeValue;
 
 		private Text text;
+		private Color baseTextColor;
 		private UITextEvents textEvents;
 		private List<ModifyDataBindText> modifyTextActions;
 		private List<ModifyDataBindColor> modifyColorActions;
@@ -24,6 +25,7 @@ namespace EldeVia.AssetBundles
 		protected void Awake()
 		{
 			text = GetComponent<Text>();
+			baseTextColor = text.color;
 			// Every text modifier on this object re-renders the text when its callback fires.
 			modifyTextActions = new List<ModifyDataBindText> ( GetComponents<ModifyDataBindText>() );
 			foreach (ModifyDataBindText mdbt in modifyTextActions) {
@@ -73,7 +75,7 @@ namespace EldeVia.AssetBundles
 			}
 
 			// A bound color is passed through every color modifier in order. With no binding, the
-			// modifiers still change the current color.
+			// modifiers still change the color captured in Awake.
 			if (textColorValue.IsReference)
 			{
 				valueSubs.Add(textColorValue.Subscribe(context, UpdateTextColor));
@@ -85,7 +87,7 @@ namespace EldeVia.AssetBundles
 				text.color = newColor;
 			}
 			else if (modifyColorActions.Count > 0) {
-				Color c = text.color;
+				Color c = baseTextColor;
 				foreach (ModifyDataBindColor mdbt in modifyColorActions) {
 					c = mdbt.ModifyColor(context, c);
 				}

@@ -18,6 +18,7 @@ namespace EldeVia.CAT {
         public IntegerValue fontSizeValue;
 
         private InputField inputField;
+        private Color baseTextColor;
         private UnityAction<string> eventCallback;
         private List<ModifyDataBindText> modifyTextActions;
         private List<ModifyDataBindColor> modifyColorActions;
@@ -25,6 +26,7 @@ namespace EldeVia.CAT {
 
         protected void Awake() {
             inputField = GetComponent<InputField>();
+            baseTextColor = inputField.textComponent != null ? inputField.textComponent.color : Color.white;
             // Modifiers are collected once here, so modifier components added after Awake are
             // ignored. Each modifier can ask for a redraw through its registered callback.
             modifyTextActions = new List<ModifyDataBindText>(GetComponents<ModifyDataBindText>());
@@ -73,7 +75,7 @@ namespace EldeVia.CAT {
                 }
                 inputField.textComponent.color = col;
             } else if(modifyColorActions.Count > 0) {
-                Color col = inputField.textComponent.color;
+                Color col = baseTextColor;
                 foreach(ModifyDataBindColor action in modifyColorActions) {
                     col = action.ModifyColor(context, col);
                 }

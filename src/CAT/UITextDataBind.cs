@@ -20,6 +20,7 @@ namespace EldeVia.CAT
 
 		//Cached Components
 		UnityEngine.UI.Text text;
+		UnityEngine.Color baseTextColor;
 		UITextEvents textEvents;
 		/// <summary>
 		/// Modifiers are collected once in Awake. Modifier components added later are not picked
@@ -32,6 +33,7 @@ namespace EldeVia.CAT
 		{
 			//Lets cache our Component References to try and avoid calling GetComponents every Update
 			text = GetComponent<UnityEngine.UI.Text>();
+			baseTextColor = text.color;
 			modifyTextActions = new System.Collections.Generic.List<ModifyDataBindText>(GetComponents<ModifyDataBindText>());
 
 			foreach(var action in modifyTextActions)
@@ -101,9 +103,9 @@ namespace EldeVia.CAT
 			}
 			else if(modifyColorActions.Count > 0) //otherwise we may still use a ModifyDataBindColor, so lets make sure that that gets called.
 			{
-				// With no bound colour, modifiers start from the colour already on the Text. Each
-				// BindData call applies them again on top of the last result.
-				UnityEngine.Color newColor = text.color;
+				// With no bound colour, modifiers start from the Text's colour captured in Awake, so
+				// each BindData call gives the same result.
+				UnityEngine.Color newColor = baseTextColor;
 				foreach(var action in modifyColorActions)
 					newColor = action.ModifyColor(context, newColor);
 

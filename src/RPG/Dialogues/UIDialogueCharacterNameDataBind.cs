@@ -20,6 +20,7 @@ namespace EldeVia.RPG.Dialogues
         public IntegerValue fontSizeValue;
 
         Text text;
+        Color baseTextColor;
         UITextEvents textEvents;
         List<ModifyDataBindText> modifyTextActions;
         List<ModifyDataBindColor> modifyColorActions;
@@ -30,6 +31,7 @@ namespace EldeVia.RPG.Dialogues
         protected void Awake ()
         {
             text = GetComponent<Text> ();
+            baseTextColor = text.color;
             modifyTextActions = new List<ModifyDataBindText> (GetComponents<ModifyDataBindText> ());
 
             foreach (ModifyDataBindText action in modifyTextActions) {
@@ -62,8 +64,8 @@ namespace EldeVia.RPG.Dialogues
             // event.
             UpdateText (null);
 
-            // Modifiers run on the bound colour. Without a binding they run once on the inspector
-            // colour, so repeated binds stack their effect.
+            // Modifiers run on the bound colour. Without a binding they run on the inspector
+            // colour captured in Awake.
             if (textColorValue.IsReference) {
                 valueSubs.Add (textColorValue.Subscribe (context, UpdateTextColor));
                 Color nc = textColorValue.GetValue (context);
@@ -72,7 +74,7 @@ namespace EldeVia.RPG.Dialogues
                 }
                 text.color = nc;
             } else if (modifyColorActions.Count > 0) {
-                Color nc = text.color;
+                Color nc = baseTextColor;
                 foreach (ModifyDataBindColor action in modifyColorActions) {
                     nc = action.ModifyColor (context, nc);
                 }

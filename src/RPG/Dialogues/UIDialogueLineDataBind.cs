@@ -20,6 +20,7 @@ namespace EldeVia.RPG.Dialogues
         public IntegerValue fontSizeValue;
 
         Text text;
+        Color baseTextColor;
         UITextEvents textEvents;
         List<ModifyDataBindText> modifyTextActions;
         List<ModifyDataBindColor> modifyColorActions;
@@ -30,6 +31,7 @@ namespace EldeVia.RPG.Dialogues
         protected void Awake ()
         {
             text = GetComponent<Text> ();
+            baseTextColor = text.color;
             modifyTextActions = new List<ModifyDataBindText> (GetComponents<ModifyDataBindText> ());
 
             foreach (ModifyDataBindText action in modifyTextActions) {
@@ -59,8 +61,8 @@ namespace EldeVia.RPG.Dialogues
             // The initial fill happens at bind time, not on the first change.
             UpdateText (null);
 
-            // A bound colour is modified fresh each time. Without a binding the current text
-            // colour is modified in place, so rebinding compounds the change.
+            // A bound colour is modified fresh each time. Without a binding the inspector colour
+            // captured in Awake is modified, so rebinding does not compound the change.
             if (textColorValue.IsReference) {
                 valueSubs.Add (textColorValue.Subscribe (context, UpdateTextColor));
                 Color nc = textColorValue.GetValue (context);
@@ -69,7 +71,7 @@ namespace EldeVia.RPG.Dialogues
                 }
                 text.color = nc;
             } else if (modifyColorActions.Count > 0) {
-                Color nc = text.color;
+                Color nc = baseTextColor;
                 foreach (ModifyDataBindColor action in modifyColorActions) {
                     nc = action.ModifyColor (context, nc);
                 }

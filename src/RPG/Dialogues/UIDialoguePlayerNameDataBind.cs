@@ -21,6 +21,7 @@ namespace EldeVia.RPG.Dialogues {
         public IntegerValue fontSizeValue;
 
         private Text text;
+        private Color baseTextColor;
         private UITextEvents textEvents;
         List<ModifyDataBindText> modifyTextActions;
         List<ModifyDataBindColor> modifyColorActions;
@@ -28,6 +29,7 @@ namespace EldeVia.RPG.Dialogues {
         #region monobehavior
         protected void Awake() {
             text = GetComponent<Text>();
+            baseTextColor = text.color;
 
             // Modifier components are collected once here; any added to the object after Awake are
             // never applied.
@@ -70,7 +72,7 @@ namespace EldeVia.RPG.Dialogues {
                 text.color = c;
             }
             else if(modifyColorActions.Count > 0) {
-                Color c = text.color;
+                Color c = baseTextColor;
                 foreach(var action in modifyColorActions) {
                     c = action.ModifyColor(context, c);
                 }

@@ -24,6 +24,7 @@ namespace EldeVia.RPG.Dialogues {
         public IntegerValue fontSizeValue;
 
         private Text text;
+        private Color baseTextColor;
         private UITextEvents textEvents;
         List<ModifyDataBindText> modifyTextActions;
         List<ModifyDataBindColor> modifyColorActions;
@@ -31,6 +32,7 @@ namespace EldeVia.RPG.Dialogues {
         #region monobehavior
         protected void Awake() {
             text = GetComponent<Text>();
+            baseTextColor = text.color;
 
             // Only modifiers present at Awake take part; each can force a redraw through the
             // callback.
@@ -70,7 +72,7 @@ namespace EldeVia.RPG.Dialogues {
                 text.color = c;
             }
             else if(modifyColorActions.Count > 0) {
-                Color c = text.color;
+                Color c = baseTextColor;
                 foreach(var action in modifyColorActions) {
                     c = action.ModifyColor(context, c);
                 }

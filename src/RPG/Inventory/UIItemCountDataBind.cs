@@ -25,6 +25,7 @@ namespace EldeVia.RPG.Inventory
 		public IntegerValue fontSizeValue;
 
 		private Text text;
+		private Color baseTextColor;
 		private UITextEvents textEvents;
 		private List<ModifyDataBindText> modifyTextActions;
 		private List<ModifyDataBindColor> modifyColorActions;
@@ -37,6 +38,7 @@ namespace EldeVia.RPG.Inventory
 		protected void Awake()
 		{
 			text = GetComponent<Text>();
+			baseTextColor = text.color;
 			modifyTextActions = new List<ModifyDataBindText>(GetComponents<ModifyDataBindText>());
 			foreach (var action in modifyTextActions) action.RegisterCallback(() => UpdateText(null));
 			modifyColorActions = new List<ModifyDataBindColor>(GetComponents<ModifyDataBindColor>());
@@ -75,7 +77,7 @@ namespace EldeVia.RPG.Inventory
 			}
 			else if (modifyColorActions.Count > 0)
 			{
-				var currentColor = text.color;
+				var currentColor = baseTextColor;
 				foreach (var mdc in modifyColorActions) currentColor = mdc.ModifyColor(context, currentColor);
 				text.color = currentColor;
 			}

@@ -26,6 +26,7 @@ namespace EldeVia.RPG.Progression
 		public IntegerValue fontSizeValue;
 
 		private Text text = null;
+		private Color baseTextColor;
 		private UITextEvents textEvents = null;
 		private List<ModifyDataBindText> modifyTextActions;
 		private List<ModifyDataBindColor> modifyColorActions;
@@ -39,6 +40,7 @@ namespace EldeVia.RPG.Progression
 		protected void Awake()
 		{
 			this.text = GetComponent<Text>();
+			this.baseTextColor = this.text.color;
 
 			this.modifyTextActions = new List<ModifyDataBindText>( GetComponents<ModifyDataBindText>() );
 			foreach ( ModifyDataBindText modifyText in this.modifyTextActions )
@@ -104,7 +106,7 @@ namespace EldeVia.RPG.Progression
 			}
 
 			// A referenced color is pushed through every color modifier in order. Without a
-			// reference, the modifiers still run on the component's current color.
+			// reference, the modifiers still run on the component's color captured in Awake.
 			if ( this.textColorValue.IsReference )
 			{
 				this.valueSubs.Add( this.textColorValue.Subscribe( this.context, UpdateTextColor ) );
@@ -118,7 +120,7 @@ namespace EldeVia.RPG.Progression
 			}
 			else if ( this.modifyColorActions.Count > 0 )
 			{
-				Color color = this.text.color;
+				Color color = this.baseTextColor;
 				foreach ( ModifyDataBindColor action in this.modifyColorActions )
 				{
 					color = action.ModifyColor( this.context, color );

@@ -27,6 +27,7 @@ namespace EldeVia.RPG.Progression
 
 		#region Cached Components
 		private Text text;
+		private Color baseTextColor;
 		private UITextEvents textEvents;
 		private List<ModifyDataBindText> modifyTextActions;
 		private List<ModifyDataBindColor> modifyColorActions;
@@ -45,6 +46,7 @@ namespace EldeVia.RPG.Progression
 		protected void Awake()
 		{
 			text = GetComponent<Text>();
+			baseTextColor = text.color;
 			modifyTextActions = new List<ModifyDataBindText>(GetComponents<ModifyDataBindText>());
 			foreach (var action in modifyTextActions)
 				action.RegisterCallback(() => UpdateText());
@@ -96,7 +98,7 @@ namespace EldeVia.RPG.Progression
 				UpdateText();
 
 			// A referenced color is run through every color modifier in order. A literal color is
-			// modified only if modifiers exist, starting from the Text's current color.
+			// modified only if modifiers exist, starting from the Text's color captured in Awake.
 			if (textColorValue.IsReference)
 			{
 				valueSubs.Add(textColorValue.Subscribe(context, UpdateTextColor));
@@ -107,7 +109,7 @@ namespace EldeVia.RPG.Progression
 			}
 			else if (modifyColorActions.Count > 0)
 			{
-				var color = text.color;
+				var color = baseTextColor;
 				foreach (var action in modifyColorActions)
 					color = action.ModifyColor(context, color);
 				text.color = color;

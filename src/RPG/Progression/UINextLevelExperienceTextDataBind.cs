@@ -26,6 +26,7 @@ namespace EldeVia.RPG.Progression
 		private ProgressionManager manager = null;
 
 		private Text text = null;
+		private Color baseTextColor;
 		private UITextEvents textEvents = null;
 		private List<ModifyDataBindText> modifyTextActions;
 		private List<ModifyDataBindColor> modifyColorActions;
@@ -37,6 +38,7 @@ namespace EldeVia.RPG.Progression
 		protected void Awake()
 		{
 			this.text = GetComponent<Text>();
+			this.baseTextColor = this.text.color;
 
 			this.modifyTextActions = new List<ModifyDataBindText>( GetComponents<ModifyDataBindText>() );
 			foreach ( ModifyDataBindText modifyText in this.modifyTextActions )
@@ -112,7 +114,7 @@ namespace EldeVia.RPG.Progression
 			}
 			else if ( this.modifyColorActions.Count > 0 )
 			{
-				Color color = this.text.color;
+				Color color = this.baseTextColor;
 				foreach ( ModifyDataBindColor action in this.modifyColorActions )
 				{
 					color = action.ModifyColor( this.context, color );
