@@ -342,7 +342,8 @@ namespace EldeVia.RPG.Interactions
                 }
 
                 // Spawned as a child of this object, so it is destroyed along with it; a previous
-                // selector held in the field is overwritten, not destroyed.
+                // selector held in the field is hidden first.
+                HideInteractionSelection(context);
                 interactionSelector = Instantiate(sel, this.transform);
                 
                 // The binder is looked for on the root first, then on direct children only; deeper
