@@ -62,16 +62,16 @@ namespace EldeVia.RPG.Interactions
                 return currentPage;
             }
             // The page is clamped to the range 0 to PageCount - 1; with an empty list PageCount is
-            // 0, so the value ends up as -1.
+            // 0, so the value ends up as 0.
             set
             {
-                if (value < 0)
-                {
-                    value = 0;
-                }
                 if (value >= PageCount)
                 {
                     value = PageCount - 1;
+                }
+                if (value < 0)
+                {
+                    value = 0;
                 }
                 currentPage = value;
                 if (started)
@@ -421,7 +421,14 @@ namespace EldeVia.RPG.Interactions
                     {
                         return;
                     }
-                    l.AddRange(objectListValue.GetRange(context, nextIndex, 1));
+                    if (sortField.referenceTarget.type != CATargetType.None)
+                    {
+                        l.AddRange(objectListValue.GetSortedRange(context, nextIndex, 1, sortDirection, sortField));
+                    }
+                    else
+                    {
+                        l.AddRange(objectListValue.GetRange(context, nextIndex, 1));
+                    }
                     nextIndex++;
                 };
                 if (sortField.referenceTarget.type != CATargetType.None)
@@ -612,7 +619,15 @@ namespace EldeVia.RPG.Interactions
                     GameObject go;
                     if (pool == null)
                     {
-                        go = Instantiate(listPrefab);
+                        var overrider = value.GetComponentInChildren<ListPrefabOverrider>();
+                        if (overrider != null && overrider.overridePrefab != null)
+                        {
+                            go = Instantiate(overrider.overridePrefab);
+                        }
+                        else
+                        {
+                            go = Instantiate(listPrefab);
+                        }
                         go.transform.SetParent(layoutGroup.transform, false);
                         var bind = go.GetComponent<DataBindBase>();
                         if (bind != null)
@@ -703,6 +718,7 @@ namespace EldeVia.RPG.Interactions
                 {
                     pool.Return(children[i]);
                 }
+                children.Clear();
             }
             if (emptyPool != null)
             {
