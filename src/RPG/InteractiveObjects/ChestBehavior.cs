@@ -360,10 +360,10 @@ namespace EldeVia.RPG.InteractiveObjects
 
                     for (int i = 0; i < inters.Count; i++)
                     {
-                        // Each not-yet-looted loot interaction is triggered on every Open, even
-                        // when autoLootOnOpen is false, because that flag is not read here.
+                        // Each not-yet-looted loot interaction is triggered on Open only when
+                        // autoLootOnOpen is set.
                         LootInteraction loot = inters[i] as LootInteraction;
-                        if (loot != null && !loot.Looted)
+                        if (loot != null && !loot.Looted && autoLootOnOpen.GetValue(context))
                         {
                             dlist.Add(inters[i].Interact(context));
                         }
