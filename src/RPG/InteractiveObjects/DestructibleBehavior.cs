@@ -91,17 +91,17 @@ namespace EldeVia.RPG.InteractiveObjects
 			target.WithTargets(context, (GameObject obj) =>
 			{
 				var cm = obj.GetComponent<CombatManager>();
-				if (cm == null) return;
 				remainingTargets++;
+				if (cm == null) return;
 				if (destructOnDeath.GetValue(context))
 				{
 					subs.Add(cm.Subscribe("OnDeath", evt =>
 					{
 						Destruct(context, obj);
-						// remainingTargets counts targets with a CombatManager, and every Destruct
+						// remainingTargets counts every target, and every Destruct
 						// call lowers it, so the action stops once each counted target has been
 						// destroyed, whether by death or by a trigger.
-						if (remainingTargets == 0) Stop();
+						if (remainingTargets <= 0) Stop();
 					}));
 				}
 			});
@@ -145,6 +145,8 @@ namespace EldeVia.RPG.InteractiveObjects
 								Destruct(context, ourTargets[j]);
 							}
 						}
+
+						if (remainingTargets <= 0) Stop();
 					}
 				}));
 			}
@@ -155,14 +157,20 @@ namespace EldeVia.RPG.InteractiveObjects
 		public override bool Stop()
 		{
 			if (!IsRunning) return base.Stop();
-			// Subscriptions are released here so OnDeath handlers cannot call Destruct after the
-			// action has stopped.
+			// Subscriptions and trigger listeners are released here so neither OnDeath handlers
+			// nor triggers can call Destruct after the action has stopped.
 			for (int i = 0; i < subs.Count; i++)
 			{
 				subs[i].Unsubscribe();
 			}
 
 			subs = null;
+			var trigs = Triggers;
+			for (int i = 0; i < trigs.Count; i++)
+			{
+				trigs[i].StopListening();
+			}
+
 			return base.Stop();
 		}
 
