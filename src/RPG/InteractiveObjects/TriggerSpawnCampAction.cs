@@ -19,7 +19,7 @@ namespace EldeVia.RPG.InteractiveObjects
 		{
 			target.WithTargets(context, delegate(GameObject obj)
 			{
-				SpawnCampBehavior[] componentsInChildren = obj.GetComponentsInChildren<SpawnCampBehavior>();
+				SpawnCampBehavior[] componentsInChildren = obj.GetComponentsInChildren<SpawnCampBehavior>(true);
 				foreach (SpawnCampBehavior val in componentsInChildren)
 				{
 					if (val.IsRunning)
