@@ -44,7 +44,7 @@ namespace EldeVia.RPG.Inventory
                 var dlist = new List<Deferred>();
                 FilterChildren<CATAction>(arg =>
                 {
-                    // Child actions flagged Stop are skipped on equip and on unequip; returning
+                    // Child actions flagged Stop are skipped on equip and run on unequip; returning
                     // false keeps FilterChildren from collecting anything.
                     if ((arg.actionTypes & CATActionType.Stop) != 0) return false;
                     dlist.Add(arg.Run(context));
@@ -70,7 +70,7 @@ namespace EldeVia.RPG.Inventory
             var dlist = new List<Deferred>();
             FilterChildren<CATAction>(arg =>
             {
-                if ((arg.actionTypes & CATActionType.Stop) != 0) return false;
+                if ((arg.actionTypes & CATActionType.Stop) == 0) return false;
                 dlist.Add(arg.Run(context));
                 return false;
             });
