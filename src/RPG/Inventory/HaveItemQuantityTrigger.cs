@@ -46,10 +46,9 @@ namespace EldeVia.RPG.Inventory {
             newTargets = new List<GameObject>();
             if (checkOnStart) {
                 List<GameObject> n = new List<GameObject>();
-                // The result of this start check is sent to Fire through n, which stays empty, and
-                // not through the list that Check fills.
+                // The result of this start check is sent to Fire through the list that Check fills.
                 if (Check( newTargets )) {
-                    Fire( true, n );
+                    Fire( true, newTargets );
                 }
             }
 
