@@ -428,7 +428,7 @@ namespace EldeVia.RPG.Inventory
 				if (attachments[i].name == attachmentName)
 				{
 					attachments[i].Detach();
-					Destroy(attachments[i]);
+					Destroy(attachments[i].gameObject);
 				}
 			}
 			QueueOwnerSave();
