@@ -117,13 +117,13 @@ namespace EldeVia.RPG.NPCs
 						{
 							GameObject.Destroy(indicator);
 							indicator = null;
-							currentInteraction = null;
-							if (prefabSubscription != null)
-							{
-								prefabSubscription.Unsubscribe();
-							}
-							prefabSubscription = null;
 						}
+						currentInteraction = null;
+						if (prefabSubscription != null)
+						{
+							prefabSubscription.Unsubscribe();
+						}
+						prefabSubscription = null;
 					}
 					else if (inter != currentInteraction)
 					{
@@ -132,12 +132,13 @@ namespace EldeVia.RPG.NPCs
 						if (indicator != null)
 						{
 							GameObject.Destroy(indicator);
-							if (prefabSubscription != null)
-							{
-								prefabSubscription.Unsubscribe();
-							}
-							prefabSubscription = null;
+							indicator = null;
 						}
+						if (prefabSubscription != null)
+						{
+							prefabSubscription.Unsubscribe();
+						}
+						prefabSubscription = null;
 						currentInteraction = inter;
 						var prefab = inter.GetPrefab(context, target);
 						if (prefab != null)
@@ -172,6 +173,14 @@ namespace EldeVia.RPG.NPCs
 				yield return new WaitForSeconds(1);
 			}
 			// Unsubscribe
+			if (indicator != null)
+			{
+				GameObject.Destroy(indicator);
+			}
+			if (prefabSubscription != null)
+			{
+				prefabSubscription.Unsubscribe();
+			}
 			for (int x = 0; x < subs.Count; x++)
 			{
 				subs[x].Unsubscribe();
