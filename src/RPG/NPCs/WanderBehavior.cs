@@ -149,9 +149,11 @@ namespace EldeVia.RPG.NPCs {
 
             context = new CATContext(context, target);
             var points = patrolPoints.GetValue(context);
+            GameObject nextPoint = null;
             while(IsRunning) {
-                GameObject currentPoint = null;
-                while(IsRunning) {
+                GameObject currentPoint = nextPoint;
+                nextPoint = null;
+                while(currentPoint == null && IsRunning) {
                     // A random pick with replacement, which can choose the same point as last
                     // time. If no point is ever available, this retries every 0.5 s for as long as
                     // the action runs.
@@ -195,9 +197,9 @@ namespace EldeVia.RPG.NPCs {
                     var dfrd = pp.GetNext(context);
                     yield return dfrd;
                     if(dfrd.result != null) {
-                        // The next point from GetNext is assigned, but the outer loop starts by
-                        // choosing a fresh random point, so that value is overwritten.
-                        currentPoint = dfrd.result as GameObject;
+                        // The next point from GetNext is visited on the following pass instead of
+                        // a random pick.
+                        nextPoint = dfrd.result as GameObject;
                     } else {
                         yield return new WaitForSeconds(1.0f);
                     }
