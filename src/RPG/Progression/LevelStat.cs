@@ -64,6 +64,11 @@ namespace EldeVia.RPG.Progression
 				return 0.0f;
 			}
 
+			if(manager == null)
+			{
+				return 0.0f;
+			}
+
 			//Return the value, also applying modifiers
 			return ApplyModifiers(context, Convert.ToSingle(manager.level));
 		}
