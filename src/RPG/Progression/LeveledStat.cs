@@ -112,6 +112,13 @@ namespace EldeVia.RPG.Progression
 				return 0.0f;
 			}
 
+			//Make sure the manager is there
+			if(manager == null)
+			{
+				Debug.LogWarning("Using Leveled Stat requires a Progression Manager!", gameObject);
+				return 0.0f;
+			}
+
 			//Get the level
 			int level = manager.level;
 
