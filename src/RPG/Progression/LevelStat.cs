@@ -66,6 +66,10 @@ namespace EldeVia.RPG.Progression
 
 			if(manager == null)
 			{
+				manager = GetComponentInParent<ProgressionManager>();
+			}
+			if(manager == null)
+			{
 				return 0.0f;
 			}
 

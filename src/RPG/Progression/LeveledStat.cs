@@ -115,6 +115,10 @@ namespace EldeVia.RPG.Progression
 			//Make sure the manager is there
 			if(manager == null)
 			{
+				manager = GetComponentInParent<ProgressionManager>();
+			}
+			if(manager == null)
+			{
 				Debug.LogWarning("Using Leveled Stat requires a Progression Manager!", gameObject);
 				return 0.0f;
 			}

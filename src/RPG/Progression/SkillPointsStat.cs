@@ -20,7 +20,7 @@ namespace EldeVia.RPG.Progression
 		{
 			//Get the manager and make sure its there
 			manager = GetComponentInParent<ProgressionManager>();
-			// A missing manager here leaves the field null, and GetValue reads it without a check.
+			// A missing manager here leaves the field null, and GetValue then reports no skill points.
 			if(manager == null)
 			{
 				Debug.LogWarning("Using Leveled Stat a Progression Manager!", gameObject);
@@ -42,8 +42,10 @@ namespace EldeVia.RPG.Progression
 		//Overriden GetValue to get the current skill point total
 		public override float GetValue(CATContext context)
 		{
+			if(manager == null)
+				manager = GetComponentInParent<ProgressionManager>();
 			//Return the skill points, also applying modifiers
-			return ApplyModifiers(context, Convert.ToSingle(manager.skillPoints));
+			return ApplyModifiers(context, manager != null ? Convert.ToSingle(manager.skillPoints) : 0f);
 		}
 
 		//Overridden SetValue to do nothing, skill points cannot have there value set!
