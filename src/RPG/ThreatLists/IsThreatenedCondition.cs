@@ -76,15 +76,19 @@ namespace EldeVia.RPG.ThreatLists {
 					
 					total++;
 				} else {
-					// All sources of one target count as a single check, yet each matching source
-					// adds to match. So match can exceed total, e.g. two sources matching on one
-					// target gives match 2 against total 1.
+					// All sources of one target count as a single check, and the target adds one
+					// to match when any of its sources matches.
+					bool sourceMatched = false;
 					this.source.WithTargets(context, (sobj) => {
 						if(ComparisonUtilities.Compare(this.comparison,mgr.GetThreat(sobj),this.threat.GetValue(context),this.range.GetValue(context))) {
 							targets.Add(sobj);
-							match++;
+							sourceMatched = true;
 						}
 					});
+					
+					if(sourceMatched) {
+						match++;
+					}
 						
 					total++;
 				}
