@@ -107,7 +107,7 @@ namespace EldeVia.RPG.ThreatLists {
 		
 		/// <summary>
 		/// Counts the same way as IsThreatenedCondition: one check per target that has a
-		/// ThreatManager, while each matching source adds to match.
+		/// ThreatManager, which adds to match once when any source matches.
 		/// </summary>
 		protected void DoCheck(CATContext context) {
 			CATContext oldContext = new CATContext(context);
@@ -133,12 +133,17 @@ namespace EldeVia.RPG.ThreatLists {
 					
 					total++;
 				} else {
+					bool matched = false;
 					this.source.WithTargets(context, (sobj) => {
 						if(ComparisonUtilities.Compare(this.comparison,mgr.GetThreat(sobj),this.threat.GetValue(context),this.range.GetValue(context))) {
 							targets.Add(sobj);
-							match++;
+							matched = true;
 						}
 					});
+					
+					if(matched) {
+						match++;
+					}
 						
 					total++;
 				}
