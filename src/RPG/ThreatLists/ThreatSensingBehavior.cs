@@ -328,7 +328,7 @@ namespace EldeVia.RPG.ThreatLists
 						if (eh && dist <= hr) {
 							if (!subs.ContainsKey(objs[ii])) {
 								// One sound subscription is kept per sensed faction for as long as
-								// this action lives. The handler captures fm, tm and dist from the
+								// this action runs. The handler captures fm, tm and dist from the
 								// moment it was subscribed, so later sounds are weighted by that
 								// old distance rather than the current one.
 								subs[objs[ii]] = objs[ii].Subscribe("OnMakeSound", delegate(CATEvent evt) {
@@ -376,9 +376,9 @@ namespace EldeVia.RPG.ThreatLists
 								}
 							}
 							else {
-								// This refresh path negates nothing, so the threat it stores takes
-								// the sign of the disposition as it is now.
-								var disp = fsvc.GetDisposition(fm, fact);
+								// This refresh path negates the disposition as it is now, like the
+								// hearing refresh.
+								var disp = -fsvc.GetDisposition(fm, fact);
 								float threat = disp * proximityThreatMod.GetValue(context);
 								threat *= baseThreatMod.GetValue(context) * (1.0F - (dist/pr));
 								tm.AddThreat(fact.gameObject, threat);
@@ -406,11 +406,11 @@ namespace EldeVia.RPG.ThreatLists
 					}
 					// Bands are tested from highest to lowest, so fleeAtLevel is expected to be
 					// above attackAtLevel, which is expected to be above threatenedAtLevel. Flee
-					// and attack change state only when the top threat changes, so they are not
-					// restarted on every check.
+					// and attack change state only when the top threat changes or the state is
+					// not already current, so they are not restarted on every check.
 					if (threatLevel > fleeAtLevel.GetValue(context) && sm != null && !string.IsNullOrEmpty(flee)) {
 						var newContext = new CATContext(context, new List<GameObject>() { tm.TopThreat });
-						if (changedTopThreat) {
+						if (changedTopThreat || sm.CurrentStateName != flee) {
 							sm.ChangeState(flee, newContext);
 						}
 						if (debug) {
@@ -422,7 +422,7 @@ namespace EldeVia.RPG.ThreatLists
 						if (combat != null) {
 							combat.target.SetValue(newContext, tm.TopThreat);
 						}
-						if (sm != null && !string.IsNullOrEmpty(attack) && changedTopThreat) {
+						if (sm != null && !string.IsNullOrEmpty(attack) && (changedTopThreat || sm.CurrentStateName != attack)) {
 							sm.ChangeState(attack, newContext);
 							if (debug) {
 								Debug.Log(sm.name + " Going to attack " + tm.TopThreat.name);
@@ -465,8 +465,8 @@ namespace EldeVia.RPG.ThreatLists
 			}
 		}
 
-		// Returns false if the action was not running. The death subscriptions are released here,
-		// but the sound subscriptions in subs are not.
+		// Returns false if the action was not running. The death subscriptions and the sound
+		// subscriptions in subs are released here.
 		public override bool Stop()
 		{
 			if (!IsRunning) {
@@ -475,6 +475,10 @@ namespace EldeVia.RPG.ThreatLists
 			for (int ii = 0; ii < deathSubscriptions.Count; ii++) {
 				deathSubscriptions[ii].Unsubscribe();
 			}
+			foreach (var sub in subs.Values) {
+				sub.Unsubscribe();
+			}
+			subs.Clear();
 			deathSubscriptions = null;
 			ignoreList = null;
 			return base.Stop();
