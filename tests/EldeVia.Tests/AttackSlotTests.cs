@@ -93,5 +93,30 @@ namespace EldeVia.Tests
 			StandIn.RunSeconds(5f);
 			Assert.True((walker.transform.position - new Vector3(10, 0, -2)).magnitude < 0.2f);
 		}
+
+		[Fact]
+		public void AContinuousSnapKeepsEachAttackerOnItsOwnSlotAsTheTargetMoves()
+		{
+			CombatTests.Start();
+			AttackSlotManager slots = new GameObject("Boss").AddComponent<AttackSlotManager>();
+			slots.distance = 2;
+			GameObject[] wolves = { new GameObject("Wolf", typeof(EldeVia.AI.StraightLinePathingManager)), new GameObject("Wolf", typeof(EldeVia.AI.StraightLinePathingManager)) };
+			wolves[0].transform.position = new Vector3(0, 0, 6);
+			wolves[1].transform.position = new Vector3(0, 0, -6);
+			StandIn.RunFrames(2);
+			Reserve(wolves[0]);
+			Reserve(wolves[1]);
+
+			MoveToAttackSlotAction pack = Action<MoveToAttackSlotAction>(slots.gameObject);
+			pack.target = new CATarget(CATargetType.Named, "Wolf");
+			pack.attackTarget = new CATarget(CATargetType.Owner);
+			pack.movementType = MovementType.Continuous;
+			pack.Run(new CATContext(slots.gameObject));
+			slots.transform.position = new Vector3(5, 0, 0);
+			StandIn.Step();
+			Assert.True(pack.IsRunning);
+			Assert.Equal(new Vector3(5, 0, 2), wolves[0].transform.position);
+			Assert.Equal(new Vector3(5, 0, -2), wolves[1].transform.position);
+		}
 	}
 }
