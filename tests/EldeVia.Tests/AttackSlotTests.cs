@@ -118,5 +118,26 @@ namespace EldeVia.Tests
 			Assert.Equal(new Vector3(5, 0, 2), wolves[0].transform.position);
 			Assert.Equal(new Vector3(5, 0, -2), wolves[1].transform.position);
 		}
+
+		[Fact]
+		public void MovingToTheSlotsOfATargetThatIsGoneLeavesTheAttackerWhereItIs()
+		{
+			CombatTests.Start();
+			GameObject walker = new GameObject("Walker", typeof(EldeVia.AI.StraightLinePathingManager));
+			walker.transform.position = new Vector3(0, 0, -6);
+			StandIn.RunFrames(2);
+
+			SetNavigationDestinationToAttackSlotAction walk = Action<SetNavigationDestinationToAttackSlotAction>(walker);
+			walk.target = new CATarget(CATargetType.Owner);
+			walk.attackTarget = new CATarget(CATargetType.Named, "Boss");
+			walk.Run(new CATContext(walker));
+			MoveToAttackSlotAction leap = Action<MoveToAttackSlotAction>(walker);
+			leap.target = new CATarget(CATargetType.Owner);
+			leap.attackTarget = new CATarget(CATargetType.Named, "Boss");
+			leap.Run(new CATContext(walker));
+			StandIn.RunSeconds(1f);
+			Assert.False(walk.IsRunning || leap.IsRunning);
+			Assert.Equal(new Vector3(0, 0, -6), walker.transform.position);
+		}
 	}
 }
