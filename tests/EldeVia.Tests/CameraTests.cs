@@ -71,6 +71,22 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void AWallFartherBehindThanItsZoomLeavesAThirdPersonCameraAtItsZoom()
+		{
+			Scene.Start(typeof(NameService));
+			new GameObject("Hero").transform.position = new Vector3(10f, 0f, 0f);
+			CATCamera catCamera;
+			ThirdPersonCamera third = NewCamera<ThirdPersonCamera>("Main Camera", out catCamera);
+			third.initialCameraTargets = new CATarget(CATargetType.Named, "Hero");
+			third.smoothing = 0f;
+			// 8 units back along the view: within the 10 the ray reaches, beyond the 5.5 of the zoom.
+			new GameObject("Wall", typeof(BoxCollider)).transform.position = new Vector3(10f, 4f, -6.9282f);
+
+			StandIn.RunFrames(2);
+			Near(new Vector3(10f, 2.75f, -4.7631f), catCamera.transform.position);
+		}
+
+		[Fact]
 		public void CameraActionsAimedAtAnObjectWithoutACameraLetTheirStateBeLeft()
 		{
 			Scene.Start(typeof(NameService));
