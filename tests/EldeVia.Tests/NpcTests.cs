@@ -85,6 +85,22 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void AWandererGoesOnToTheNextPointThatAPatrolPointNames()
+		{
+			CombatTests.Start();
+			PatrolPoint a = Point("A", new Vector3(5, 0, 0)), b = Point("B", new Vector3(-5, 0, 0)), c = Point("C", new Vector3(0, 0, 5));
+			a.nextPatrolPoints.value = new List<GameObject> { c.gameObject };
+			b.nextPatrolPoints.value = new List<GameObject> { c.gameObject };
+			GameObject sheep = Walker("Sheep", Vector3.zero);
+			WanderBehavior wander = Behaviour<WanderBehavior>(sheep);
+			// Only A and B are drawn at random; C is reached only as their next point.
+			wander.patrolPoints.value = new List<GameObject> { a.gameObject, b.gameObject };
+			StandIn.RunFrames(3);
+			wander.Run(new CATContext(sheep));
+			Assert.True(Reaches(sheep, c.transform.position));
+		}
+
+		[Fact]
 		public void AnAttackerGetsToItsSlotAndCastsItsAttackEveryInterval()
 		{
 			AbilityService service = AbilityTests.Start();
