@@ -225,5 +225,25 @@ namespace EldeVia.Tests
 			Assert.All(failures, f => Assert.Contains("Cannot connect to destination host", f.ToString()));
 			Assert.Equal(0, bundles.TotalDownloadingBundles);
 		}
+
+		[Fact]
+		public void AWebBundleThatTheServerDoesNotHaveReachesTheErrbacksOfTheBundleAndTheAsset()
+		{
+			string folder = Path.Combine(StandIn.DataPath, "site");
+			WebAssetBundleDownloader web = ScriptableObject.CreateInstance<WebAssetBundleDownloader>();
+			AssetBundleService bundles = Bundles(web, folder);
+			List<object> failures = new List<object>();
+			using (BundleServer server = new BundleServer(folder))
+			{
+				web.baseURL = server.url;
+				Deferred bundle = bundles.DownloadBundle("other.bundle", 0).AddErrback((err, p) => { failures.Add(err); return err; });
+				Deferred shield = new BundledItemReference { assetBundleName = "other.bundle", assetName = "Shield" }.DownloadAndLoad<GameObject>()
+					.AddErrback((err, p) => { failures.Add(err); return err; });
+				Assert.True(Wait(() => bundle.called && shield.called));
+			}
+			Assert.Equal(2, failures.Count);
+			Assert.All(failures, f => Assert.Contains("404", f.ToString()));
+			Assert.False(bundles.HaveBundle("other.bundle"));
+		}
 	}
 }
