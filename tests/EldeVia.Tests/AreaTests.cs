@@ -119,6 +119,7 @@ namespace EldeVia.Tests
 			Assert.Equal("Crypt", SceneManager.GetActiveScene().name);
 			Assert.Equal("Underworld", realms.GetRealmID());
 			Assert.Equal(new Vector3(3, 0, 0), player.transform.position);
+			Assert.Equal("Crypt door", areas.GetLastDoorName());
 			Assert.Equal("Left", lamp.CurrentStateName);
 			ConditionTriggerTests.Press(check, "Ask", 10);
 			Assert.Equal("Yes", check.CurrentStateName);
