@@ -23,6 +23,7 @@ namespace EldeVia.Tests
 			// A state change is saved half a second later, with the door's place.
 			door.transform.position = new Vector3(1.5f, 2f, -3f);
 			door.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+			door.GetComponentInChildren<IntegerValueComponent>().value = 3;
 			door.ChangeState("Open", new CATContext(door.gameObject));
 			StandIn.RunSeconds(0.6f);
 			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "door1", "StateMachine.tfs")));
@@ -31,6 +32,7 @@ namespace EldeVia.Tests
 			Assert.Equal("Open", door.CurrentStateName);
 			Assert.Equal(new Vector3(1.5f, 2f, -3f), door.transform.position);
 			Assert.True(Quaternion.Angle(Quaternion.Euler(0f, 90f, 0f), door.transform.rotation) < 0.01f);
+			Assert.Equal(3, door.GetComponentInChildren<IntegerValueComponent>().value);
 
 			// SaveStateMachineAction saves at once.
 			door.transform.position = new Vector3(4f, 0f, 0f);
@@ -122,6 +124,9 @@ namespace EldeVia.Tests
 			machine.InitialState.value = "Closed";
 			Scene.Child<State>(go, "Closed");
 			Scene.Child<State>(go, "Open");
+			// A lock keeping its bolts in a holder of its own.
+			Scene.Child<IntegerValueComponent>(go, "Lock").persist = true;
+			go.transform.Find("Lock").gameObject.AddComponent<ValueHolder>();
 			LoadStateMachineAction load = Scene.Child<LoadStateMachineAction>(go, "Load");
 			load.storageLevel = StorageLevel.Global;
 			load.storageKey.value = "door1";

@@ -134,6 +134,13 @@ namespace EldeVia.Tests
 				Assert.False(runQueued.called);
 				Assert.Equal(new[] { "Walk", "Run" }, changes);
 				Assert.Equal(new[] { "Warning: Couldn't find state Fly" }, logs);
+
+				// Disabling the machine leaves its state once.
+				LogAction exit = Add<LogAction>(machine.transform.Find("Run").gameObject, "Exit");
+				exit.message.value = "leaves Run";
+				exit.actionTypes = CATActionType.Stop;
+				machine.gameObject.SetActive(false);
+				Assert.Single(logs.FindAll(line => line.Contains("leaves Run")));
 			}
 			finally
 			{
