@@ -135,6 +135,12 @@ namespace EldeVia.Tests
 				new[] { helmet1.CurrentStateName, helmet2.CurrentStateName, sword.CurrentStateName, guard1.CurrentStateName, guard2.CurrentStateName });
 			Assert.Equal(new[] { "ByHolder", "Idle" }, new[] { horse.CurrentStateName, rider.CurrentStateName });
 			Assert.Equal(new[] { "ByMember", "Idle" }, new[] { steed.CurrentStateName, knight.CurrentStateName });
+
+			// Read again, a typed member still comes from that type only.
+			knight.gameObject.AddComponent<GameObjectListValueComponent>().value = new List<GameObject> { horse.gameObject };
+			CATarget byMember = Target(CATargetType.Named, "Knight", null, "<GameObjectValueComponent>.value");
+			byMember.GetTargets(new CATContext(knight.gameObject));
+			Assert.Equal(new[] { steed.gameObject }, byMember.GetTargets(new CATContext(knight.gameObject)));
 		}
 	}
 }
