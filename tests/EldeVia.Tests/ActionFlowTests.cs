@@ -182,6 +182,10 @@ namespace EldeVia.Tests
 			Assert.Equal(3, logs.Count);
 			Assert.All(logs, line => Assert.Contains(line, new[] { "heads", "tails" }));
 			Assert.False(loop.IsRunning);
+
+			// A single random list with no active child finishes at once.
+			ActionList empty = List(machine, "Empty", RunType.singleRandom);
+			Assert.True(empty.Run(new CATContext(machine.gameObject)).called);
 		}
 
 		[Fact]
