@@ -145,6 +145,26 @@ namespace EldeVia.Tests
 				StandIn.RunFrames(10);
 				Assert.Equal(new[] { "combo", "power" }, log.Lines);
 			}
+
+			// A bool trigger whose fire leaves its state, with a second Animator changed in the same frame.
+			StateMachine stable = ConditionTriggerTests.Machine("Stable", "Wait", "Gone");
+			TriggeredAction watch = Scene.Child<TriggeredAction>(stable.transform.Find("Wait").gameObject, "Watch");
+			BoolAnimationParamTrigger saddled = Add<BoolAnimationParamTrigger>(watch.gameObject, "Saddled", null, "Saddled");
+			saddled.target = new CATarget(CATargetType.Named, "Herd") { path = "*" };
+			saddled.comparison.value = true;
+			ConditionTriggerTests.Send(watch.gameObject, "Leave", CATargetType.Owner, "Gone");
+			GameObject herd = new GameObject("Herd");
+			List<Animator> horses = new List<Animator>();
+			for (int i = 0; i < 2; i++)
+				horses.Add(Animated(Scene.Child<Transform>(herd, "Horse").gameObject, new[] { "Stand" }, ("Saddled", AnimatorControllerParameterType.Bool)));
+			StandIn.RunFrames(3);
+			using (Recorder log = new Recorder())
+			{
+				horses.ForEach(horse => horse.SetBool("Saddled", true));
+				StandIn.RunFrames(2);
+				Assert.Empty(log.Lines);
+			}
+			Assert.Equal("Gone", stable.CurrentStateName);
 		}
 
 		[Fact]
