@@ -75,6 +75,25 @@ namespace EldeVia.Tests
 			Assert.Equal("yes passed:Rock", Rig.Answer(ray));
 			Assert.Equal("no", Rig.Answer(position));
 			Assert.Equal("no", Rig.Answer(bounds));
+
+			// All sources must see a target: one archer sees both, the other is walled in.
+			GameObject archers = new GameObject("Archers");
+			Thing("Archer", new Vector3(0f, 50f, 0f)).transform.SetParent(archers.transform);
+			Thing("Archer", new Vector3(20f, 50f, 0f)).transform.SetParent(archers.transform);
+			GameObject targets = new GameObject("Targets");
+			foreach (float x in new[] { 0f, 2f })
+			{
+				GameObject target = Thing("Target", new Vector3(x, 50f, 10f));
+				target.AddComponent<SphereCollider>();
+				target.transform.SetParent(targets.transform);
+			}
+			Thing("Wall", new Vector3(19f, 50f, 0.5f)).AddComponent<BoxCollider>();
+			line.source = new CATarget(CATargetType.Named, "Archers") { path = "*" };
+			Aim(line.destination, "Targets");
+			line.destination.path = "*";
+			line.collideTarget = new CATarget(CATargetType.Named, "Targets") { path = "*" };
+			line.evaluationRequirement = EvaluationRequirement.All;
+			Assert.Equal("no", Rig.Answer(ray));
 		}
 
 		[Fact]
