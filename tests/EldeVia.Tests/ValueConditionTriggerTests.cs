@@ -75,6 +75,13 @@ namespace EldeVia.Tests
 			Assert.Equal("calm", holder["status"].GetGenericValue(context));
 			title.SetValue(context, "Knight");
 			Assert.Equal("hail the knight", holder["rank"].GetGenericValue(context));
+
+			// Read untyped, the held hp equals the same number given by the designer.
+			UntypedValueCondition sameHp = Scene.Child<UntypedValueCondition>(hero.gameObject, "Same hp");
+			sameHp.target = ValueTests.Named<UntypedValue>(CATargetType.Owner, "hp");
+			sameHp.comparison = ObjectComparisonType.Equal;
+			sameHp.compareTo = new UntypedValue(7);
+			Assert.True((bool)sameHp.Check(context, new List<GameObject>()).result);
 		}
 
 		[Fact]
