@@ -48,6 +48,20 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void TheLogsErrbackLogsAnErrorThatIsNotAnException()
+		{
+			List<string> logged = new List<string>();
+			logObserver observer = m => logged.Add(m.severity + " " + m.message);
+			Log.getInstance().addLogObserver(observer);
+			object seen = null;
+			Deferred.Fail("no path").AddErrback(Log.getInstance().deferr).AddBoth((r, a) => seen = r);
+			Log.getInstance().removeLogObserver(observer);
+
+			Assert.Equal(new[] { "error no path" }, logged);
+			Assert.Equal("no path", seen);
+		}
+
+		[Fact]
 		public void GatherResultsKeepsTheInputOrderWhateverOrderTheyResolveIn()
 		{
 			Deferred first = new Deferred(), second = new Deferred();
