@@ -231,6 +231,31 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void AButtonPressedAndThenReleasedByActionsFiresItsUpTrigger()
+		{
+			Scene.Start(typeof(NameService));
+			StateMachine player = ConditionTriggerTests.Machine("Player", "Play");
+			InputButtonTrigger released = Rig.OnTrigger<InputButtonTrigger>(player, "Play", "drop up");
+			released.buttonName.value = "Drop";
+			released.direction.value = PressType.Up;
+			StateMachine tutorial = ConditionTriggerTests.Machine("Tutorial", "Wait", "Press", "Release");
+			Rig.Add<SetInputButtonAction>(tutorial, "Press", "Drop").button.value = "Drop";
+			SetInputButtonAction release = Rig.Add<SetInputButtonAction>(tutorial, "Release", "Drop");
+			release.button.value = "Drop";
+			release.state = InputButtonState.Up;
+
+			using (Recorder log = new Recorder())
+			{
+				StandIn.RunFrames(2);
+				tutorial.ChangeState("Press", new CATContext(tutorial.gameObject));
+				StandIn.RunFrames(2);
+				tutorial.ChangeState("Release", new CATContext(tutorial.gameObject));
+				StandIn.RunFrames(2);
+				Assert.Equal(new[] { "drop up" }, log.Lines);
+			}
+		}
+
+		[Fact]
 		public void PlatformAndDeviceTypeConditionsAnswerForThePlatformTheHostSets()
 		{
 			Scene.Start(typeof(NameService));
