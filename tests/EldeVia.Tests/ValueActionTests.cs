@@ -110,6 +110,9 @@ namespace EldeVia.Tests
 			TimerValue lap = Scene.Child<TimerValue>(race.gameObject, "lap");
 			lap.startImmediately = true;
 			lap.endValue = new FloatValue(3f);
+			TimerValue sprint = Scene.Child<TimerValue>(race.gameObject, "sprint");
+			sprint.startImmediately = true;
+			sprint.endValue = new FloatValue(3f);
 			Scene.Child<TimerValue>(race.gameObject, "total").startImmediately = true;
 			race.gameObject.AddComponent<ValueHolder>();
 			Scene.Child<State>(race.gameObject, "Running");
@@ -119,6 +122,8 @@ namespace EldeVia.Tests
 			StandIn.Step();
 			StandIn.RunSeconds(2f);
 			Assert.InRange((float)Held(race, "lap"), 1.95f, 2.05f);
+			// the sprint clock is set back to half a second: it still stops when it reaches its end
+			sprint.SetValue(new CATContext(race.gameObject), 0.5f);
 			StandIn.RunSeconds(2f);
 			Assert.InRange((float)Held(race, "lap"), 2.95f, 3.05f);
 			Assert.InRange((float)Held(race, "total"), 3.95f, 4.05f);
@@ -126,6 +131,7 @@ namespace EldeVia.Tests
 			race.ChangeState("Finished", new CATContext(race.gameObject));
 			StandIn.RunSeconds(1f);
 			Assert.InRange((float)Held(race, "total"), 3.95f, 4.05f);
+			Assert.InRange((float)Held(race, "sprint"), 2.95f, 3.05f);
 		}
 
 		[Fact]
