@@ -69,6 +69,30 @@ namespace EldeVia.Tests
 			Assert.Equal(1.75f, holder["height"].GetGenericValue(new CATContext(hero.gameObject)));
 		}
 
+		[Fact]
+		public void TwoAndThreeComponentVectorsReadAndWriteEachOthersHeldValues()
+		{
+			Scene.Start();
+			StateMachine hero = Machine("Hero", "Idle");
+			Scene.Child<Vector2ValueComponent>(hero.gameObject, "aim").value = new Vector2(1f, 2f);
+			Scene.Child<Vector3ValueComponent>(hero.gameObject, "spot").value = new Vector3(0f, 0f, 5f);
+			ValueHolder holder = hero.gameObject.AddComponent<ValueHolder>();
+			State idle = Scene.Child<State>(hero.gameObject, "Idle");
+			// the held 2D aim read as a 3D value, and a 2D point written into the held 3D spot
+			SetVector3ValueAction look = Scene.Child<SetVector3ValueAction>(idle.gameObject, "Look");
+			look.value = Named<Vector3Value>(CATargetType.Owner, "look");
+			look.newValue = Named<Vector3Value>(CATargetType.Owner, "aim");
+			SetVector2ValueAction mark = Scene.Child<SetVector2ValueAction>(idle.gameObject, "Mark");
+			mark.value = Named<Vector2Value>(CATargetType.Owner, "spot");
+			mark.newValue = new Vector2Value(new Vector2(3f, 4f));
+
+			StandIn.Step();
+
+			CATContext context = new CATContext(hero.gameObject);
+			Assert.Equal(new Vector3(1f, 2f, 0f), holder["look"].GetGenericValue(context));
+			Assert.Equal(new Vector3(3f, 4f, 0f), holder["spot"].GetGenericValue(context));
+		}
+
 		static string LocalizedSign(string text)
 		{
 			StateMachine sign = Machine("Sign", "Shown");
