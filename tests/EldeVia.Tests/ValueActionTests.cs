@@ -35,6 +35,7 @@ namespace EldeVia.Tests
 			Scene.Child<StringListValueComponent>(shop.gameObject, "bag").value = new List<string> { "rope", "apple" };
 			Scene.Child<IntegerListValueComponent>(shop.gameObject, "scores").value = new List<int> { 3, 9, 1 };
 			Scene.Child<TimerValue>(shop.gameObject, "clock");
+			Scene.Child<ColorValueComponent>(shop.gameObject, "sign").value = new Color(1f, 1f, 1f, 0.5f);
 			shop.gameObject.AddComponent<ValueHolder>();
 			State open = Scene.Child<State>(shop.gameObject, "Open");
 			Scene.Child<State>(shop.gameObject, "Closed");
@@ -80,6 +81,17 @@ namespace EldeVia.Tests
 			roll.targetValue = Owner<IntegerValue>("roll");
 			roll.maxValue = new IntegerValue(1000);
 			Scene.Child<StartTimerAction>(open.gameObject, "Time").timer = OwnerReference("clock");
+			// the sign fades by 30 percent, and a lit copy of it is made 50 percent more opaque
+			ModifyColorValueAction fade = Scene.Child<ModifyColorValueAction>(open.gameObject, "Fade");
+			fade.sourceValue = Owner<ColorValue>("sign");
+			fade.operation = ColorOperator.Transparent;
+			fade.modificationPercentage = new FloatValue(30f);
+			fade.targetValue = Owner<ColorValue>("sign");
+			ModifyColorValueAction light = Scene.Child<ModifyColorValueAction>(open.gameObject, "Light");
+			light.sourceValue = Owner<ColorValue>("sign");
+			light.operation = ColorOperator.Opaque;
+			light.modificationPercentage = new FloatValue(50f);
+			light.targetValue = Owner<ColorValue>("lit");
 
 			StandIn.Step();
 			StandIn.RunSeconds(2f);
@@ -95,6 +107,8 @@ namespace EldeVia.Tests
 			Random.InitState(7);
 			Assert.Equal(Random.Range(0, 1000), Held(shop, "roll"));
 			Assert.InRange((float)Held(shop, "clock"), 1.95f, 2.05f);
+			Assert.Equal(0.2f, ((Color)Held(shop, "sign")).a, 4);
+			Assert.Equal(0.7f, ((Color)Held(shop, "lit")).a, 4);
 
 			shop.ChangeState("Closed", new CATContext(shop.gameObject));
 
