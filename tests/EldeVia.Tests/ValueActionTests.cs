@@ -31,6 +31,7 @@ namespace EldeVia.Tests
 			Scene.Start();
 			StateMachine shop = ValueTests.Machine("Shop", "Open");
 			Scene.Child<IntegerValueComponent>(shop.gameObject, "gold").value = 5;
+			Scene.Child<FloatValueComponent>(shop.gameObject, "rate").value = 2f;
 			Scene.Child<StringValueComponent>(shop.gameObject, "greeting").value = "Hi";
 			Scene.Child<StringListValueComponent>(shop.gameObject, "bag").value = new List<string> { "rope", "apple" };
 			Scene.Child<IntegerListValueComponent>(shop.gameObject, "scores").value = new List<int> { 3, 9, 1 };
@@ -46,6 +47,11 @@ namespace EldeVia.Tests
 			bonus.modificationAmount = new IntegerValue(3);
 			bonus.targetValue = Owner<IntegerValue>("gold");
 			bonus.revertOnStop = true;
+			ModifyFloatValueAction rate = Scene.Child<ModifyFloatValueAction>(open.gameObject, "Rate");
+			rate.sourceValue = Owner<FloatValue>("rate");
+			rate.operation = Operator.Exponent;
+			rate.modificationAmount = new FloatValue(0.5f);
+			rate.targetValue = Owner<FloatValue>("rate");
 			ModifyStringValueAction greet = Scene.Child<ModifyStringValueAction>(open.gameObject, "Greet");
 			greet.sourceValue = Owner<StringValue>("greeting");
 			greet.operation = StringOperation.Append;
@@ -97,6 +103,7 @@ namespace EldeVia.Tests
 			StandIn.RunSeconds(2f);
 
 			Assert.Equal(15, Held(shop, "gold"));
+			Assert.Equal(1.4142f, (float)Held(shop, "rate"), 4);
 			Assert.Equal("Hi there", Held(shop, "greeting"));
 			Assert.Equal(new List<string> { "apple", "key" }, Held(shop, "bag"));
 			Assert.Equal("key", Held(shop, "picked"));
