@@ -135,6 +135,28 @@ namespace EldeVia.Tests
 			Assert.Equal(2, holder["job"].GetGenericValue(heroContext));
 		}
 
+		public class Banner : MonoBehaviour
+		{
+			public string title = "Sale";
+		}
+
+		[Fact]
+		public void ATextBoundToAComponentsFieldEmptiesWhenTheFieldIsCleared()
+		{
+			UIScreenTests.StartUI();
+			GameObject sign = new GameObject("Sign", typeof(RectTransform));
+			Banner banner = sign.AddComponent<Banner>();
+			UITextDataBind title = sign.AddComponent<UITextDataBind>();
+			title.bindTo = new CATarget(CATargetType.Owner);
+			title.textValue = Owner<LocalizedValue>("title");
+			StandIn.RunFrames(2);
+			Assert.Equal("Sale", sign.GetComponent<Text>().text);
+
+			banner.title = null;
+			StandIn.RunSeconds(1f);
+			Assert.Equal("", sign.GetComponent<Text>().text);
+		}
+
 		[Fact]
 		public void ALayoutGroupListsOnePageOfRowsSortedByAField()
 		{
