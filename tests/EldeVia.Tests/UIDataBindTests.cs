@@ -158,6 +158,26 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void ADisabledBindingShowsNoTooltip()
+		{
+			UIScreenTests.StartUI();
+			GameObject tip = new GameObject("Tip", typeof(RectTransform), typeof(Text));
+			StandIn.MakePrefab(tip);
+			GameObject sign = new GameObject("Sign", typeof(RectTransform));
+			UITextDataBind title = sign.AddComponent<UITextDataBind>();
+			title.tooltipPrefab.value = tip;
+			StandIn.RunFrames(2);
+			UITextEvents pointer = sign.GetComponent<UITextEvents>();
+			pointer.OnPointerEnter(null);
+			Assert.True(title.IsTooltipOpen);
+			pointer.OnPointerExit(null);
+
+			title.enabled = false;
+			pointer.OnPointerEnter(null);
+			Assert.False(title.IsTooltipOpen);
+		}
+
+		[Fact]
 		public void ALayoutGroupListsOnePageOfRowsSortedByAField()
 		{
 			UIScreenTests.StartUI();
