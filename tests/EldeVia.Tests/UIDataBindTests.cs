@@ -117,6 +117,11 @@ namespace EldeVia.Tests
 			StandIn.RunSeconds(0.5f);
 			Assert.Equal("Onward", part("Title").GetComponent<Text>().text);
 
+			// the text's colour changes: the shown, rounded speed is not written back
+			part("Speed").GetComponent<Text>().color = Color.red;
+			StandIn.Step();
+			Assert.Equal(2.25f, holder["speed"].GetGenericValue(new CATContext(hero)));
+
 			// the held value changes: the text follows
 			gold.SetValue(new CATContext(hero), 7);
 			StandIn.Step();
