@@ -138,6 +138,8 @@ namespace EldeVia.Tests
 			Assert.Equal(false, holder["muted"].GetGenericValue(heroContext));
 			Assert.Equal("Rest", holder["motto"].GetGenericValue(heroContext));
 			Assert.Equal(2, holder["job"].GetGenericValue(heroContext));
+			// the typed-out title follows the shorter motto
+			Assert.Equal("Rest", part("Title").GetComponent<Text>().text);
 		}
 
 		public class Banner : MonoBehaviour
