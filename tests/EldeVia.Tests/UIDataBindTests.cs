@@ -185,6 +185,26 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void AnIntegerTextCountsDownToASmallerValueAtItsSpeed()
+		{
+			UIScreenTests.StartUI();
+			GameObject hero = new GameObject("Hero");
+			IntegerValueComponent gold = Scene.Child<IntegerValueComponent>(hero, "gold");
+			gold.value = 10;
+			hero.AddComponent<ValueHolder>();
+			GameObject purse = new GameObject("Purse", typeof(RectTransform));
+			UIIntegerTextDataBind count = Bind<UIIntegerTextDataBind>(purse, "Gold");
+			count.value = Owner<IntegerValue>("gold");
+			count.animationType = DataBindAnimationType.Speed;
+			count.animationDurationOrSpeed.value = 50f;
+
+			Text shown = Open(purse, hero).transform.Find("Gold").GetComponent<Text>();
+			gold.SetValue(new CATContext(hero), 4);
+			StandIn.RunSeconds(0.5f);
+			Assert.Equal("4", shown.text);
+		}
+
+		[Fact]
 		public void ALayoutGroupListsOnePageOfRowsSortedByAField()
 		{
 			UIScreenTests.StartUI();
