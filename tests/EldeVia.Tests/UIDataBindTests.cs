@@ -279,5 +279,28 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(2);
 			Assert.Equal(2, list.transform.childCount);
 		}
+
+		[Fact]
+		public void APagedLayoutGroupOverAnEmptyListShowsNoRowsThenTheFirstPageWhenItFills()
+		{
+			StandIn.Reset();
+			GameObject hero = new GameObject("Hero");
+			GameObjectListValueComponent party = Scene.Child<GameObjectListValueComponent>(hero, "party");
+			hero.AddComponent<ValueHolder>();
+			UILayoutGroupDataBind list = new GameObject("List", typeof(RectTransform), typeof(VerticalLayoutGroup)).AddComponent<UILayoutGroupDataBind>();
+			list.bindTo = new CATarget(CATargetType.Owner);
+			list.objectListValue = Owner<GameObjectListValue>("party");
+			list.listPrefab = StandIn.NewPrefab("Row");
+			list.pageMode = PageMode.Paginated;
+			list.itemsPerPage.value = 2;
+			list.SetContext(new CATContext(hero));
+			StandIn.RunFrames(2);
+
+			list.CurrentPage = 0;
+			Assert.Equal(0, list.transform.childCount);
+			party.SetValue(new CATContext(hero), new List<GameObject> { new GameObject("Ada"), new GameObject("Bo"), new GameObject("Cy") });
+			StandIn.Step();
+			Assert.Equal(2, list.transform.childCount);
+		}
 	}
 }
