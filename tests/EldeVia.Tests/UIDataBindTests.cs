@@ -185,6 +185,30 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void AnInputFieldWithAPrefixWritesBackOnlyWhatThePlayerTyped()
+		{
+			UIScreenTests.StartUI();
+			GameObject hero = new GameObject("Hero");
+			Scene.Child<StringValueComponent>(hero, "motto").value = "Onward";
+			ValueHolder holder = hero.AddComponent<ValueHolder>();
+			GameObject sheet = new GameObject("Sheet", typeof(RectTransform));
+			GameObject mottoGo = new GameObject("Motto", typeof(RectTransform), typeof(InputField));
+			mottoGo.transform.SetParent(sheet.transform, false);
+			mottoGo.GetComponent<InputField>().textComponent = Scene.Child<Text>(mottoGo, "Text");
+			UIInputFieldTextDataBind motto = mottoGo.AddComponent<UIInputFieldTextDataBind>();
+			motto.bindTo = new CATarget(CATargetType.Owner);
+			motto.prefix.value = "Motto: ";
+			motto.textValue = Owner<LocalizedValue>("motto");
+
+			InputField field = Open(sheet, hero).transform.Find("Motto").GetComponent<InputField>();
+			Assert.Equal("Motto: Onward", field.text);
+			field.text = "Motto: Rest";
+			StandIn.Step();
+			Assert.Equal("Rest", holder["motto"].GetGenericValue(new CATContext(hero)));
+			Assert.Equal("Motto: Rest", field.text);
+		}
+
+		[Fact]
 		public void AnIntegerTextCountsDownToASmallerValueAtItsSpeed()
 		{
 			UIScreenTests.StartUI();
