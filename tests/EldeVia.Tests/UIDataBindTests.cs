@@ -209,6 +209,29 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void ADropdownOverAGivenListOfOptionsShowsAndSetsTheChosenObject()
+		{
+			UIScreenTests.StartUI();
+			GameObject hero = new GameObject("Hero");
+			List<GameObject> jobs = new List<GameObject> { new GameObject("Smith"), new GameObject("Bard"), new GameObject("Monk") };
+			Scene.Child<GameObjectValueComponent>(hero, "job").value = jobs[1];
+			ValueHolder holder = hero.AddComponent<ValueHolder>();
+			GameObject sheet = new GameObject("Sheet", typeof(RectTransform));
+			GameObject jobGo = new GameObject("Job", typeof(RectTransform), typeof(Dropdown));
+			jobGo.transform.SetParent(sheet.transform, false);
+			UIDropdownDataBind job = jobGo.AddComponent<UIDropdownDataBind>();
+			job.bindTo = new CATarget(CATargetType.Owner);
+			job.optionList.value = jobs;
+			job.selectedOption = Owner<GameObjectValue>("job");
+
+			Dropdown shown = Open(sheet, hero).transform.Find("Job").GetComponent<Dropdown>();
+			Assert.Equal(1, shown.value);
+			shown.value = 2;
+			StandIn.Step();
+			Assert.Same(jobs[2], holder["job"].GetGenericValue(new CATContext(hero)));
+		}
+
+		[Fact]
 		public void AnIntegerTextCountsDownToASmallerValueAtItsSpeed()
 		{
 			UIScreenTests.StartUI();
