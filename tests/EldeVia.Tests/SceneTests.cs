@@ -134,6 +134,11 @@ namespace EldeVia.Tests
 
 			Assert.True(music[0] != null);
 			Assert.Equal("Night", SceneManager.GetActiveScene().name);
+
+			// Kept already, it keeps itself again without being taken for its own namesake.
+			music[0].GetComponentInChildren<DontDestroyOnLoadAction>().Run(new CATContext(music[0]));
+			StandIn.Step();
+			Assert.True(music[0] != null);
 		}
 
 		[Fact]
