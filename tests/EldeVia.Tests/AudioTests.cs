@@ -77,6 +77,13 @@ namespace EldeVia.Tests
 			Assert.True(play.IsRunning && source.isPlaying);
 			StandIn.RunSeconds(0.6f);
 			Assert.False(play.IsRunning || source.isPlaying);
+
+			// With no clip given nor on the target's source, it still tells the managers and ends.
+			source.clip = null;
+			Scene.Child<PlaySoundAction>(tower.transform.Find("Done").gameObject, "Silence").target = new CATarget(CATargetType.Owner);
+			tower.ChangeState("Done", Context(tower));
+			StandIn.Step();
+			Assert.Equal(2, sounds);
 		}
 
 		[Fact]
