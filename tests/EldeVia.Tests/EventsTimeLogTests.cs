@@ -100,6 +100,17 @@ namespace EldeVia.Tests
 			Assert.False(Check(scale, ComparisonType.InRange, 1f, 0.2f));
 			scale.negate.value = true;
 			Assert.False(Check(scale, ComparisonType.Equal, 0.5f, 0f));
+
+			// No duration: set at once and held until stopped, whatever the loop mode.
+			SetTimeScaleAction hold = Add<SetTimeScaleAction>(new GameObject("Hold").transform, "Hold");
+			hold.value.value = 0.25f;
+			hold.mode = LoopMode.PingPong;
+			hold.revertOnStop = true;
+			hold.Run(new CATContext(hold.gameObject));
+			StandIn.RunFrames(2);
+			Assert.Equal(0.25f, Time.timeScale);
+			hold.Stop();
+			Assert.Equal(0.5f, Time.timeScale);
 		}
 
 		[Fact]
