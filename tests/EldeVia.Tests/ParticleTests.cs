@@ -89,7 +89,7 @@ namespace EldeVia.Tests
 			Scene.Start(typeof(NameService));
 			ParticleSystem sparks = Particles("Sparks"), smoke = Particles("Smoke");
 			smoke.startLifetime = 1f;
-			StateMachine fx = ConditionTriggerTests.Machine("Fx", "Idle", "Burst", "Copy", "Wipe");
+			StateMachine fx = ConditionTriggerTests.Machine("Fx", "Idle", "Burst", "Copy", "Wipe", "Skip");
 			fx.gameObject.AddComponent<ValueHolder>();
 			GameObject burst = fx.transform.Find("Burst").gameObject;
 			On<EmitParticlesAction>(burst, "Emit", "Sparks").count.value = 7;
@@ -98,6 +98,7 @@ namespace EldeVia.Tests
 			On<GetParticlesAction>(copy, "Get", "Sparks").storeIn = ValueActionTests.OwnerReference("kept");
 			On<SetParticlesAction>(copy, "Set", "Smoke").particles = ValueTests.Named<ParticleListValue>(CATargetType.Owner, "kept");
 			On<ClearParticleSystemAction>(fx.transform.Find("Wipe").gameObject, "Clear", "Sparks");
+			On<SimulateParticleSystemAction>(fx.transform.Find("Skip").gameObject, "Simulate", "Sparks").time.value = 1f;
 			StandIn.RunFrames(3);
 
 			ConditionTriggerTests.Press(fx, "Burst", 1);
@@ -111,6 +112,13 @@ namespace EldeVia.Tests
 
 			ConditionTriggerTests.Press(fx, "Wipe", 1);
 			Assert.Equal(0, sparks.particleCount);
+
+			// A playing system is advanced from where it is and plays on.
+			sparks.Play();
+			StandIn.RunSeconds(1f);
+			ConditionTriggerTests.Press(fx, "Skip", 1);
+			Assert.InRange(sparks.particleCount, 19, 21);
+			Assert.True(sparks.isPlaying);
 		}
 	}
 }
