@@ -85,6 +85,23 @@ namespace EldeVia.Tests
 			StandIn.RunSeconds(1.1f);
 			Assert.True(arrows == null);
 			Assert.True(arrow == null);
+
+			// Listening for a pool that is gone fails once, not again on every frame.
+			StateMachine watch = ValueTests.Machine("Watch", "Wait");
+			TriggeredAction whenEmpty = Scene.Child<TriggeredAction>(Scene.Child<State>(watch.gameObject, "Wait").gameObject, "When empty");
+			Named<ObjectPoolSizeTrigger>(whenEmpty.gameObject, "Arrows");
+			int exceptions = 0;
+			System.Action<string, string, LogType> onLog = (message, trace, type) => { if (type == LogType.Exception) exceptions++; };
+			Debug.logged += onLog;
+			try
+			{
+				StandIn.RunFrames(5);
+			}
+			finally
+			{
+				Debug.logged -= onLog;
+			}
+			Assert.Equal(1, exceptions);
 		}
 	}
 }
