@@ -74,6 +74,15 @@ namespace EldeVia.Tests
 
 			Assert.All(sentries, s => Assert.True(s == null));
 			Assert.All(fence, p => Assert.True(p == null));
+
+			// Run once with no prefab, it spawns when run again with one.
+			SpawnAction late = Scene.Child<SpawnAction>(camp.gameObject, "Late");
+			late.target.type = CATargetType.Owner;
+			late.newName.value = "Latecomer";
+			late.Run(new CATContext(camp.gameObject));
+			late.prefab.value = GoblinPrefab();
+			late.Run(new CATContext(camp.gameObject));
+			Assert.NotNull(GameObject.Find("Latecomer"));
 		}
 
 		[Fact]
