@@ -120,6 +120,25 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void ACraftAskedWhileTheRecipeIsInItsCraftingStateKeepsTheHerbsAndTheRecipeCraftsLater()
+		{
+			InventoryTests.Start(HerbsPotionsAndARecipe);
+			InventoryManager hero = Crafter();
+			CATContext onHero = new CATContext(hero.gameObject);
+			CraftingRecipe recipe = (CraftingRecipe)hero.GetItemByName("Potion Recipe");
+			recipe.ChangeState("OnCrafting", onHero);
+			StandIn.Step();
+			Assert.False((bool)recipe.Craft(onHero, hero).result);
+			Assert.Equal(3, hero.GetItemCount("Herb"));
+
+			recipe.ChangeState("OnEquip", onHero);
+			StandIn.Step();
+			Recipe<CraftItemAction>("Craft").Run(onHero);
+			StandIn.RunSeconds(1.2f);
+			Assert.Equal(1, hero.GetItemCount("Potion"));
+		}
+
+		[Fact]
 		public void HerbsThatDoNotStackAreAllUsedAndTheCraftGivesItsCount()
 		{
 			InventoryItem[] items = InventoryTests.Start(HerbsPotionsAndARecipe);
