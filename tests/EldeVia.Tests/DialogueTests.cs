@@ -287,6 +287,28 @@ namespace EldeVia.Tests
 			Assert.Null(Shown("Line"));
 		}
 
+		[Fact]
+		public void ClickToTalkOnSeveralNpcsOpensNoDialogueOnceStopped()
+		{
+			StartDialogues();
+			DialogueManager[] twins = { Npc("Twin"), Npc("Twin") };
+			foreach (DialogueManager twin in twins)
+			{
+				twin.gameObject.AddComponent<StateMachine>();
+				Line(Talk(twin, "Hi"), "Hello", "Hello there.");
+			}
+			DialogueInteractionBehavior talk = Scene.Child<DialogueInteractionBehavior>(new GameObject("Player"), "Talk");
+			talk.target = new CATarget(CATargetType.Named, "Twin");
+			StandIn.RunFrames(2);
+
+			talk.Run(new CATContext(talk.gameObject));
+			talk.Stop();
+			foreach (DialogueManager twin in twins)
+				twin.GetComponent<StateMachine>().FireEvent("MouseUp", null);
+			StandIn.RunFrames(2);
+			Assert.Null(Shown("Line"));
+		}
+
 		/// <summary>A hermit whose progress is kept for every character, asking a riddle.</summary>
 		static DialogueManager Hermit()
 		{
