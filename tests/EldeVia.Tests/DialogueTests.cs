@@ -288,6 +288,24 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void TalkingToSeveralWhereOneHasNoDialogueManagerOpensTheOthersDialogue()
+		{
+			StartDialogues();
+			DialogueManager smith = Npc("Smith");
+			Line(Talk(smith, "Trade"), "Offer", "Need a sword?");
+			GameObject anvil = new GameObject("Anvil");
+			DialogueInteraction talk = new GameObject("Talk").AddComponent<DialogueInteraction>();
+			talk.target = new CATarget(CATargetType.Targeted);
+			StandIn.RunFrames(2);
+
+			CATContext both = new CATContext(talk.gameObject, new List<GameObject> { anvil, smith.gameObject });
+			Assert.True((bool)talk.CanInteract(both).result);
+			talk.Interact(both);
+			StandIn.RunFrames(2);
+			Assert.Equal("Need a sword?", Shown("Line"));
+		}
+
+		[Fact]
 		public void ClickToTalkOnSeveralNpcsOpensNoDialogueOnceStopped()
 		{
 			StartDialogues();
