@@ -180,6 +180,25 @@ namespace EldeVia.Tests
 			Assert.Equal(new[] { "Hear ye!", "The bridge fell.", "Go around.", null }, shown);
 		}
 
+		[Fact]
+		public void ADialogueWithNoLineToShowYetShowsOnceOneOfItsLinesIsAvailable()
+		{
+			StartDialogues();
+			DialogueManager bard = Npc("Bard");
+			DialogueLine verse = Line(Talk(bard, "Song"), "Verse", "La la la.");
+			BoolValueCondition ready = Scene.Child<BoolValueCondition>(verse.gameObject, "Ready");
+			ready.targetValue = new BoolValue(false);
+			StandIn.RunFrames(2);
+
+			bard.ShowDialogue(new CATContext(bard.gameObject));
+			StandIn.RunFrames(2);
+			Assert.Null(Shown("Line"));
+			ready.targetValue.value = true;
+			bard.ShowDialogue(new CATContext(bard.gameObject));
+			StandIn.RunFrames(2);
+			Assert.Equal("La la la.", Shown("Line"));
+		}
+
 		static T Act<T>(GameObject npc, System.Action<T> set = null) where T : CATAction
 		{
 			T action = Scene.Child<T>(new GameObject(typeof(T).Name), "Do");
@@ -229,6 +248,25 @@ namespace EldeVia.Tests
 
 			Act<ResetDialogueAction>(guard.gameObject);
 			Assert.Empty(service.GetDialogueState("Usual").LinesViewedState);
+		}
+
+		[Fact]
+		public void ASkipByIndexAfterTheDialogueWasHiddenShowsNothingAndTheNextShowStartsThere()
+		{
+			StartDialogues();
+			DialogueManager guard = Npc("Guard");
+			Dialogue usual = Talk(guard, "Usual");
+			usual.restartOnExit.value = false;
+			Line(usual, "First", "Halt!");
+			Line(usual, "Second", "Who goes there?");
+			StandIn.RunFrames(2);
+
+			Act<ShowDialogueAction>(guard.gameObject);
+			Act<HideDialogueAction>(guard.gameObject);
+			Act<SkipToDialogueLineByIndexAction>(guard.gameObject, a => a.index.value = 1);
+			Assert.Null(Shown("Line"));
+			Act<ShowDialogueAction>(guard.gameObject);
+			Assert.Equal("Who goes there?", Shown("Line"));
 		}
 
 		[Fact]
