@@ -181,6 +181,26 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void ALineShownAgainSoonAfterItWasHiddenGetsItsWholeTimeAgain()
+		{
+			StartDialogues();
+			DialogueManager crier = Npc("Crier");
+			Dialogue news = Talk(crier, "News");
+			news.playbackType = DialogPlaybackType.Sequential;
+			Line(news, "One", "Hear ye!", 1f);
+			Line(news, "Two", "The bridge fell.", 1f);
+			StandIn.RunFrames(2);
+
+			crier.ShowDialogue(new CATContext(crier.gameObject));
+			StandIn.RunSeconds(0.5f);
+			crier.HideDialogue(new CATContext(crier.gameObject));
+			StandIn.RunFrames(2);
+			crier.ShowDialogue(new CATContext(crier.gameObject));
+			StandIn.RunSeconds(0.7f);
+			Assert.Equal("Hear ye!", Shown("Line"));
+		}
+
+		[Fact]
 		public void ADialogueWithNoLineToShowYetShowsOnceOneOfItsLinesIsAvailable()
 		{
 			StartDialogues();
