@@ -311,6 +311,8 @@ namespace EldeVia.Tests
 			ProgressionManager player = Player();
 			LeveledStat stat = Scene.Child<LeveledStat>(player.gameObject, "MaxHealth");
 			stat.tableName.value = "Health";
+			// Read before its Start, the stat finds its manager all the same.
+			Assert.Equal(10f, stat.GetValue(On(player)));
 			StandIn.Step();
 			Assert.Equal(10f, stat.GetValue(On(player)));
 			player.GrantLevels(On(player), 1);
