@@ -319,6 +319,11 @@ namespace EldeVia.Tests
 			Assert.Equal(25f, stat.GetValue(On(player)));
 			player.GrantLevels(On(player), 1); // past the table's end, its last entry holds
 			Assert.Equal(25f, stat.GetValue(On(player)));
+			// With no progression manager above it, the stat reads 0.
+			LeveledStat loose = Scene.Child<LeveledStat>(new GameObject("Chest"), "MaxHealth");
+			loose.tableName.value = "Health";
+			StandIn.Step();
+			Assert.Equal(0f, loose.GetValue(On(player)));
 		}
 	}
 }
