@@ -238,6 +238,10 @@ namespace EldeVia.Tests
 			Do<GrantAbilityAction>(hero, "Thorns");
 			StandIn.RunSeconds(1.5f);
 			Assert.Equal(15f, CombatTests.Health(wolf));
+			// Listed on a caster that saves nothing, it is cast as the caster starts.
+			Caster("Druid", 10, "Thorns");
+			StandIn.RunSeconds(1.5f);
+			Assert.Equal(10f, CombatTests.Health(wolf));
 		}
 
 		[Fact]
