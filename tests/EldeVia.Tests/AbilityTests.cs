@@ -245,6 +245,25 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void AnAbilityCancelledWhileCoolingDownEndsWithoutAnError()
+		{
+			AbilityService service = Start();
+			Bolt(service, "Firebolt", 6, 4, 0, 1);
+			AbilityManager hero = Caster("Hero", 10, "Firebolt");
+			CombatTests.Fighter("Wolf", 20).transform.position = new Vector3(3, 0, 0);
+			List<string> errors = new List<string>();
+			System.Action<string, string, LogType> onLog = (message, trace, type) => { if (type == LogType.Exception) errors.Add(message); };
+			Debug.logged += onLog;
+			StandIn.RunFrames(3);
+			Run(Cast(hero, "Firebolt", "Wolf"), hero, "Firebolt");
+			StandIn.RunSeconds(0.3f);
+			hero.GetAbility("Firebolt").Cancel();
+			StandIn.RunSeconds(2.5f);
+			Debug.logged -= onLog;
+			Assert.Empty(errors);
+		}
+
+		[Fact]
 		public void ATimedEffectGroupPicksItsTargetsAndEndsAfterItsDuration()
 		{
 			AbilityService service = Start();
