@@ -85,6 +85,36 @@ namespace EldeVia.Tests
 		}
 
 		[Fact]
+		public void EachCharacterKeepsItsOwnBarUntilItLeavesCombatOrTheTextStops()
+		{
+			CombatTests.Start();
+			CombatManager hero = CombatTests.Fighter("Hero", 50);
+			CombatManager wolf = CombatTests.Fighter("Wolf", 20);
+			wolf.leaveCombatAfter = new FloatValue(1);
+			CombatManager bear = CombatTests.Fighter("Bear", 40);
+			bear.leaveCombatAfter = new FloatValue(5);
+			GameObject hud = new GameObject("Hud");
+			CombatTextBehavior text = Scene.Child<CombatTextBehavior>(hud, "Combat text");
+			text.target = new CATarget(CATargetType.Targeted);
+			text.parent = new CATarget(CATargetType.Owner);
+			text.healthBarDisplayType = HealthBarDisplayType.WhenInCombat;
+			text.healthBarPrefab.value = Text("Bar");
+			StandIn.RunFrames(3);
+			text.Run(new CATContext(hud, new List<GameObject> { wolf.gameObject, bear.gameObject }));
+
+			CombatTests.Run(CombatTests.Attack(hero, "Wolf", 5), hero);
+			StandIn.RunSeconds(0.5f);
+			CombatTests.Run(CombatTests.Attack(hero, "Bear", 5), hero);
+			StandIn.RunSeconds(1f);
+			Assert.Equal(new[] { 0, 1 }, new[] { Count(wolf.transform, "Bar"), Count(bear.transform, "Bar") });
+			CombatTests.Run(CombatTests.Attack(hero, "Wolf", 5), hero);
+			StandIn.RunFrames(3);
+			text.Stop();
+			StandIn.RunFrames(3);
+			Assert.Equal(new[] { 0, 0 }, new[] { Count(wolf.transform, "Bar"), Count(bear.transform, "Bar") });
+		}
+
+		[Fact]
 		public void ATargetPanelShowsTheCombatTargetAndFollowsItsChanges()
 		{
 			CombatTests.Start();
