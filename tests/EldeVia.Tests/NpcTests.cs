@@ -157,6 +157,13 @@ namespace EldeVia.Tests
 			hero.transform.position = new Vector3(20, 0, 0);
 			StandIn.RunSeconds(1.5f);
 			Assert.Null(merchant.transform.Find("Bubble(Clone)"));
+			// Stopped while shown, the indicator goes.
+			hero.transform.position = new Vector3(2, 0, 0);
+			StandIn.RunSeconds(1.5f);
+			Assert.NotNull(merchant.transform.Find("Bubble(Clone)"));
+			indicator.Stop();
+			StandIn.RunSeconds(1.5f);
+			Assert.Null(merchant.transform.Find("Bubble(Clone)"));
 		}
 	}
 }
