@@ -143,5 +143,32 @@ namespace EldeVia.Tests
 			Assert.Equal(50f, turned.GetComponent<ThreatManager>().GetThreat(wolf));
 			Assert.Equal("Attack", turned.CurrentStateName);
 		}
+
+		[Fact]
+		public void AGuardSensingByProximityAttacksTheSameWolfOnceItComesClose()
+		{
+			Scene.Start(typeof(NameService), typeof(FactionService));
+			GameObject wolf = new GameObject("Wolf", typeof(SphereCollider));
+			wolf.transform.position = new Vector3(0, 0, 9.2f);
+			Member(wolf, "Wolves", 0);
+			StateMachine guard = Guard("Guard", 0);
+			ThreatSensingBehavior sense = guard.transform.Find("Senses").GetComponent<ThreatSensingBehavior>();
+			sense.enableVision = new BoolValue(false);
+			sense.enableHearing = new BoolValue(false);
+			sense.enableProximity = new BoolValue(true);
+			sense.proximityRange = new FloatValue(10);
+			sense.proximityThreatMod = new FloatValue(1);
+			sense.proximityThreatFadeTime = new FloatValue(10);
+			StandIn.RunFrames(3);
+			sense.Run(new CATContext(guard.gameObject));
+			StandIn.RunSeconds(0.5f);
+			// Near the edge of its range the wolf only threatens the guard.
+			Assert.Equal("Idle", guard.CurrentStateName);
+
+			wolf.transform.position = new Vector3(0, 0, 5);
+			StandIn.RunSeconds(0.5f);
+			Assert.Equal(50f, guard.GetComponent<ThreatManager>().GetThreat(wolf));
+			Assert.Equal("Attack", guard.CurrentStateName);
+		}
 	}
 }
