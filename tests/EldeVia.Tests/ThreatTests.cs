@@ -83,6 +83,29 @@ namespace EldeVia.Tests
 			Assert.Empty(guard.Threats);
 		}
 
+		[Fact]
+		public void AThreatConditionOnAllGuardsFailsWhileOneIsThreatenedByNoSource()
+		{
+			Scene.Start(typeof(NameService));
+			ThreatManager calm = new GameObject("Calm guard").AddComponent<ThreatManager>();
+			ThreatManager alarmed = new GameObject("Alarmed guard").AddComponent<ThreatManager>();
+			GameObject wolf = new GameObject("Wolf") { tag = "Beast" };
+			GameObject bear = new GameObject("Bear") { tag = "Beast" };
+			StandIn.RunFrames(3);
+			alarmed.AddThreat(wolf, 20);
+			alarmed.AddThreat(bear, 20);
+			IsThreatenedCondition threatened = new GameObject("All threatened").AddComponent<IsThreatenedCondition>();
+			threatened.target = new CATarget(CATargetType.Targeted);
+			threatened.source = new CATarget(CATargetType.Tagged, "Beast");
+			threatened.threat = new FloatValue(10);
+			threatened.evaluationRequirement = EvaluationRequirement.All;
+			CATContext guards = new CATContext(threatened.gameObject, new List<GameObject> { calm.gameObject, alarmed.gameObject });
+
+			Assert.False((bool)threatened.Check(guards, new List<GameObject>()).result);
+			calm.AddThreat(wolf, 20);
+			Assert.True((bool)threatened.Check(guards, new List<GameObject>()).result);
+		}
+
 		static FactionManager Member(GameObject go, string faction, int towardWolves)
 		{
 			FactionManager member = go.AddComponent<FactionManager>();
