@@ -133,6 +133,8 @@ namespace EldeVia.Tests
 		{
 			Start(SwordAndPotion);
 			InventoryManager hero = Character("Hero");
+			DialogueTests.Say(hero.GetSlotByName("Bag0").gameObject, "packed");
+			DialogueTests.Say(hero.GetSlotByName("Bag0").gameObject, "unpacked", CATActionType.Stop);
 			StandIn.Step();
 			int changes = 0;
 			hero.Subscribe("OnInventoryChanged", evt => changes++);
@@ -160,8 +162,10 @@ namespace EldeVia.Tests
 			Run(toBag, hero.gameObject);
 			Assert.Equal("Sword", hero.GetSlotByName("Hand").Item.name);
 			toBag.sourceName.value = "Bag0";
+			Assert.Equal("packed", DialogueTests.Said());
 			Run(toBag, hero.gameObject);
 			Assert.Equal("Potion", hero.GetSlotByName("Bag1").Item.name);
+			Assert.Equal("unpacked", DialogueTests.Said());
 
 			RemoveItemQuantityAction drink = new GameObject("Drink").AddComponent<RemoveItemQuantityAction>();
 			drink.target = new CATarget(CATargetType.Owner);
