@@ -290,6 +290,9 @@ namespace EldeVia.Tests
 
 			Run(Give("Potion"), hero.gameObject);
 			Run(Give("Potion"), hero.gameObject);
+			List<GameObject> held = new List<GameObject>();
+			Object.Instantiate(two).StartListening(new CATContext(hero.gameObject), (trigger, value, targets) => held.AddRange(targets));
+			Assert.Equal(hero.GetItemByName("Potion").gameObject, Assert.Single(held));
 			hero.RemoveAllItems();
 			StandIn.RunFrames(3);
 			Assert.Equal(new[] { true, true, false, false }, fired);
