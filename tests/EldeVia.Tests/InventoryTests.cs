@@ -391,6 +391,7 @@ namespace EldeVia.Tests
 			remove.attachmentName.value = "Flaming";
 			Run(remove, hero.gameObject);
 			Assert.Equal("Sword", sword.ItemName);
+			Assert.Null(sword.transform.Find("Flaming"));
 		}
 
 		/// <summary>A sword with a socket, and a ruby that the inventory service lists.</summary>
