@@ -260,6 +260,7 @@ namespace EldeVia.Tests
 			ChestBehavior chest = Behave<ChestBehavior>("Strongbox", Vector3.zero);
 			chest.isLocked.value = true;
 			chest.requiredKeyName.value = "Brass Key";
+			chest.autoLootOnOpen.value = true;
 			TrapBehavior dart = Scene.Child<TrapBehavior>(chest.gameObject, "Dart");
 			dart.maxTriggerCount.value = 1;
 			GameObject box = GameObject.Find("Strongbox");
@@ -306,7 +307,7 @@ namespace EldeVia.Tests
 			InventoryManager hero = StartWithHero();
 			Behave<ChestBehavior>("Coin chest", Vector3.zero).target = new CATarget(CATargetType.Owner);
 			GameObject box = GameObject.Find("Coin chest");
-			box.AddComponent<InteractionManager>();
+			InteractionManager lid = box.AddComponent<InteractionManager>();
 			Coins(box);
 			StandIn.RunFrames(2);
 			StateMachine opened = Watch<ChestTrigger>("Coin chest", t => t.isOpen.value = true);
@@ -314,6 +315,9 @@ namespace EldeVia.Tests
 
 			Do<OpenChestAction>("Coin chest", a => a.chestAction = ChestActionType.Open, hero.gameObject);
 			Assert.Equal("Seen", opened.CurrentStateName);
+			Assert.Equal(0, hero.GetItemCount("Gold coin"));
+			lid.Interact(new CATContext(box, new List<GameObject> { hero.gameObject }), null);
+			StandIn.RunFrames(2);
 			Assert.Equal(1, hero.GetItemCount("Gold coin"));
 		}
 
