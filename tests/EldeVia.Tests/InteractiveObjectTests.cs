@@ -459,7 +459,8 @@ namespace EldeVia.Tests
 			GameObject barrel = new GameObject("Barrel");
 			Breakable(barrel);
 			GameObject vase = new GameObject("Vase");
-			Scene.Child<InputButtonTrigger>(Breakable(vase).gameObject, "Kick").buttonName.value = "Kick";
+			DestructibleBehavior shatters = Breakable(vase);
+			Scene.Child<InputButtonTrigger>(shatters.gameObject, "Kick").buttonName.value = "Kick";
 			StandIn.RunFrames(2);
 
 			CombatTests.Run(CombatTests.Attack(hero, "Crate", 10), hero);
@@ -478,6 +479,11 @@ namespace EldeVia.Tests
 			Assert.Equal("loot", DialogueTests.Said());
 			Assert.Equal("Barrel", ValueHolder.Globals["broken"].GetGenericValue(null));
 
+			shatters.Stop();
+			InteractionTests.Press("Kick");
+			StandIn.RunFrames(3);
+			Assert.False(vase == null);
+			shatters.Run(new CATContext(vase));
 			InteractionTests.Press("Kick");
 			StandIn.RunFrames(3);
 			Assert.True(vase == null);
