@@ -125,6 +125,10 @@ namespace EldeVia.Tests
 			Transform shown = merchant.transform.Find("Menu(Clone)/List");
 			Assert.Equal(3, shown.GetComponentsInChildren<Transform>().Length - 1);
 			Assert.Equal("read", DialogueTests.Said());
+			merchant.Interact(new CATContext(merchant.gameObject), null);
+			StandIn.RunFrames(3);
+			Assert.True(closed);
+			Assert.Single(merchant.GetComponentsInChildren<UIInteractionLayoutGroupDataBind>());
 
 			HideInteractionSelectionWindowAction hide = Scene.Child<HideInteractionSelectionWindowAction>(merchant.gameObject, "Close");
 			hide.target = new CATarget(CATargetType.Owner);
