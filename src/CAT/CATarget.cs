@@ -447,11 +447,9 @@ namespace EldeVia.CAT
                         fullTypeName = typeString.Substring(1, typeString.Length - 2);
                         typeString = referenceName.Split('.')[1];
 
-                        List<string> splitNames = referenceName.Split('.').ToList();
-                        splitNames = splitNames.GetRange(1, splitNames.Count - 1 );
                         // The member path without the "<Type>." prefix is kept in a local, so the
                         // field and its type filter stay the same on later calls.
-                        memberPath = string.Join(".", splitNames.ToArray());
+                        memberPath = StripTypePrefix(referenceName);
                     }
                     Component[] comps = go.GetComponents<Component>();
 
