@@ -194,9 +194,6 @@ namespace EldeVia.RPG.Combat {
 					GameObject.Destroy(bar);
 			}
 			healthBars.Clear();
-			if(healthBar != null) {
-				GameObject.Destroy(healthBar);
-			}
 			healthBar = null;
 			return base.Stop();
 		}

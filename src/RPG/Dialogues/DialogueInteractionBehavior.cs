@@ -14,8 +14,6 @@ namespace EldeVia.RPG.Dialogues
         /// </summary>
         public CATarget target;
 
-        EventSubscription subscription;
-
         readonly List<EventSubscription> subscriptions = new List<EventSubscription>();
 
         /// <summary>
@@ -42,11 +40,10 @@ namespace EldeVia.RPG.Dialogues
 
                 DialogueManager dman = obj.GetOrAddComponent<DialogueManager>();
                 // Each mouse release shows the dialogue, using the context captured at Run.
-                subscription = mgr.Subscribe("MouseUp", delegate (CATEvent eobj)
+                subscriptions.Add(mgr.Subscribe("MouseUp", delegate (CATEvent eobj)
                 {
                     dman.ShowDialogue(context);
-                });
-                subscriptions.Add(subscription);
+                }));
             });
             return d;
         }
@@ -63,7 +60,6 @@ namespace EldeVia.RPG.Dialogues
                 subscriptions[i].Unsubscribe();
             }
             subscriptions.Clear();
-            subscription = null;
 
             return base.Stop();
         }
