@@ -211,11 +211,10 @@ namespace EldeVia.RPG.Crafting
         {
             // Captured before entering OnCrafting so the recipe can return to it afterwards.
             State prevState = CurrentState;
-            // Already crafting by state; resolve false without restoring anything and clear
-            // craftInProgress.
+            // Already crafting by state; Craft turns this case away before it removes anything or
+            // sets craftInProgress, so nothing is restored here.
             if (prevState.name == "OnCrafting")
             {
-                craftInProgress = false;
                 dfrd.Callback(false);
                 yield break;
             }
