@@ -166,6 +166,12 @@ namespace EldeVia.Tests
 			Run(toBag, hero.gameObject);
 			Assert.Equal("Potion", hero.GetSlotByName("Bag1").Item.name);
 			Assert.Equal("unpacked", DialogueTests.Said());
+			// with both bags full, the potion cannot swap with the sword, which refuses a bag
+			hero.AddItem(Item("Stone", InventoryItemType.Item), null, true);
+			Deferred swap = hero.MoveItem(hero.GetSlotByName("Bag1"), hero.GetSlotByName("Hand"));
+			StandIn.RunFrames(3);
+			Assert.Equal(false, swap.result);
+			Assert.Equal("Sword", hero.GetSlotByName("Hand").Item.name);
 
 			RemoveItemQuantityAction drink = new GameObject("Drink").AddComponent<RemoveItemQuantityAction>();
 			drink.target = new CATarget(CATargetType.Owner);

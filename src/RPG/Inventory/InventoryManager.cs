@@ -237,8 +237,7 @@ namespace EldeVia.RPG.Inventory
 			}
 
 			// The displaced item goes to the source slot unless it or that slot refuses, in which
-			// case it falls back to any available slot; the fallback can be null and is not
-			// rechecked.
+			// case it falls back to any available slot; with no such slot the move is refused.
 			EquipSlot ditemSlot = source;
 			if (ditem != null && !doStack)
 			{
@@ -246,11 +245,21 @@ namespace EldeVia.RPG.Inventory
 				yield return dfrd;
 				if (!(bool)dfrd.result)
 					ditemSlot = FindAvailableSlot(ditem);
+				if (ditemSlot == null)
+				{
+					deferred.Callback(false);
+					yield break;
+				}
 
 				dfrd = ditemSlot.CanEquip(context, ditem);
 				yield return dfrd;
 				if (!(bool)dfrd.result)
 					ditemSlot = FindAvailableSlot(ditem);
+				if (ditemSlot == null)
+				{
+					deferred.Callback(false);
+					yield break;
+				}
 
 				// The displaced item must be unequipped before the moving item leaves the source,
 				// so both slots are free when re-equipping.
