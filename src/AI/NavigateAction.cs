@@ -38,6 +38,7 @@ namespace EldeVia.AI
         {
             bool keepGoing = true;
             agents = new List<IPathingManager>();
+            bool anyToGo = false;
             target.WithTargets(context, delegate(GameObject obj) {
                 // A pathing manager is added to any target that lacks one; Group is set before
                 // Destination.
@@ -46,9 +47,12 @@ namespace EldeVia.AI
                 mgr.Group = this.group.GetValue(context);
                 // Every target gets the same single point, the first of the destination positions.
                 mgr.Destination = this.destination.FirstPosition(context);
+                // An agent already standing at its destination never starts moving.
+                anyToGo = anyToGo || obj.transform.position != mgr.Destination;
             });
-            // With no targets the action ends at once and no animation parameters are touched.
-            if (agents.Count == 0) {
+            // With no targets, or none with anywhere to go, the action ends at once and no
+            // animation parameters are touched.
+            if (agents.Count == 0 || !anyToGo) {
                 yield break;
             }
 

@@ -220,6 +220,9 @@ namespace EldeVia.Tests
 			Assert.True(StandIn.RunUntil(() => !navigate.IsRunning, 300));
 			Assert.Equal(new Vector3(8, 0, 0), runner.transform.position);
 			Assert.Equal(0f, animator.GetFloat("speed"));
+			// sent again to the flag it stands at, the runner has nowhere to go and the action ends
+			navigate.Run(new CATContext(coach.gameObject));
+			Assert.True(StandIn.RunUntil(() => !navigate.IsRunning, 30));
 
 			// With waypoint pathing the scout goes by the waypoints to its destination.
 			pathing.defaultPathingType = PathingType.Waypoint;
