@@ -453,13 +453,15 @@ namespace EldeVia.Tests
 			StandIn.Step();
 			Run(Give("Sword"), hero.gameObject);
 
+			// dropped by both, the sword is dropped once, by the hero who has it
+			hero.tag = squire.tag = "Party";
 			DropItemAction drop = new GameObject("Drop").AddComponent<DropItemAction>();
-			drop.target = new CATarget(CATargetType.Owner);
+			drop.target = new CATarget(CATargetType.Tagged, "Party");
 			drop.item = new CATarget(CATargetType.Named, "Sword");
 			drop.position = new CATargetPosition { type = CATargetType.Named, named = "Squire" };
 			Run(drop, hero.gameObject);
 			Assert.False(hero.HasItem("Sword"));
-			PlacedItem placed = Object.FindObjectsOfType<PlacedItem>()[0];
+			PlacedItem placed = Assert.Single(Object.FindObjectsOfType<PlacedItem>());
 			Assert.Equal("Sword", placed.name);
 			Assert.Same(items[0], placed.item);
 			Assert.Equal(new Vector3(5f, 0f, 0f), placed.transform.position);

@@ -39,11 +39,11 @@ namespace EldeVia.RPG.Inventory {
                 if(pgo != null) {
                     par = pgo.transform;
                 }
-                // The item list is resolved once per character, so with several characters each
-                // item is placed and removed once per character.
+                // The item list is resolved once per character, and each character drops only
+                // the items in its own inventory.
                 item.WithTargets(context, (GameObject iobj) => {
                     var itm = iobj.GetComponent<InventoryItem>();
-                    if(itm == null) {
+                    if(itm == null || itm.GetComponentInParent<InventoryManager>() != mgr) {
                         return;
                     }
                     // Orientation is Euler degrees; for example (0, 90, 0) turns the item a
