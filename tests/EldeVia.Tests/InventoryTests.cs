@@ -210,6 +210,9 @@ namespace EldeVia.Tests
 			canEquip.target = new CATarget(CATargetType.Owner);
 			canEquip.item = new CATarget(CATargetType.Named, "Sword");
 			Assert.True(Check(canEquip, hero.gameObject));
+			InventoryItemState onEquip = ItemState(sword, "OnEquip").GetComponent<InventoryItemState>();
+			Assert.Equal(true, onEquip.IsAllowed(new CATContext(hero.gameObject), hero.GetSlotByName("Hand")).result);
+			Assert.Equal(false, onEquip.IsAllowed(new CATContext(hero.gameObject), hero.GetSlotByName("Bag0")).result);
 
 			EquipItemAction equip = new GameObject("Equip").AddComponent<EquipItemAction>();
 			equip.target = new CATarget(CATargetType.Owner);

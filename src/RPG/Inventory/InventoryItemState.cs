@@ -9,10 +9,10 @@ namespace EldeVia.RPG.Inventory {
     public class InventoryItemState : State {
         // Is the item allowed to exist in this game right now?
         public Deferred IsAllowed(CATContext context, EquipSlot slot) {
-            // A copy of the context holds the slot under "slot" so conditions can read it without
-            // changing the caller's scope.
+            // A copy of the context holds the slot's GameObject under "slot" so conditions (a
+            // CATarget of Local "slot") can read it without changing the caller's scope.
             var tmpContext = new CATContext(context);
-            tmpContext.scope["slot"] = new EldeVia.CAT.Values.UntypedValue(slot);
+            tmpContext.scope["slot"] = new EldeVia.CAT.Values.GameObjectValue(slot != null ? slot.gameObject : null);
             var dlist = new Collections.List<Deferred>();
             var newTargets = new Collections.List<UnityEngine.GameObject>();
             FilterChildren<CATCondition>(arg => {
@@ -25,8 +25,17 @@ namespace EldeVia.RPG.Inventory {
             if(dlist.Count == 0) {
                 return Deferred.Succeed(true);
             }
-            // The result is the gathered list of condition results, not a single bool.
-            return Deferred.GatherResults(dlist);
+            // Every gathered result must be true; the first false result makes the item not
+            // allowed.
+            return Deferred.GatherResults(dlist).AddCallback((result, args) => {
+                var results = result as Collections.List<object>;
+                for(var i = 0; i < results.Count; i++) {
+                    if(!(bool)results[i]) {
+                        return false;
+                    }
+                }
+                return true;
+            });
         }
     }
 }
