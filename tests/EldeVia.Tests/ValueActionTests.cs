@@ -134,8 +134,13 @@ namespace EldeVia.Tests
 			TimerValue sprint = Scene.Child<TimerValue>(race.gameObject, "sprint");
 			sprint.startImmediately = true;
 			sprint.endValue = new FloatValue(3f);
-			Scene.Child<TimerValue>(race.gameObject, "total").startImmediately = true;
-			race.gameObject.AddComponent<ValueHolder>();
+			// the total counts on from a second, as its updates tell and as it reads once stopped
+			TimerValue total = Scene.Child<TimerValue>(race.gameObject, "total");
+			total.startImmediately = true;
+			total.startValue = new FloatValue(1f);
+			total.updateFrequency = new FloatValue(1f);
+			List<float> told = new List<float>();
+			race.gameObject.AddComponent<ValueHolder>().Subscribe("total", e => told.Add((float)e.data));
 			Scene.Child<State>(race.gameObject, "Running");
 			State finished = Scene.Child<State>(race.gameObject, "Finished");
 			Scene.Child<StopTimerAction>(finished.gameObject, "Halt").timer = OwnerReference("total");
@@ -147,11 +152,12 @@ namespace EldeVia.Tests
 			sprint.SetValue(new CATContext(race.gameObject), 0.5f);
 			StandIn.RunSeconds(2f);
 			Assert.InRange((float)Held(race, "lap"), 2.95f, 3.05f);
-			Assert.InRange((float)Held(race, "total"), 3.95f, 4.05f);
+			Assert.InRange((float)Held(race, "total"), 4.95f, 5.05f);
+			Assert.InRange(told[0], 1.95f, 2.05f);
 
 			race.ChangeState("Finished", new CATContext(race.gameObject));
 			StandIn.RunSeconds(1f);
-			Assert.InRange((float)Held(race, "total"), 3.95f, 4.05f);
+			Assert.InRange((float)Held(race, "total"), 4.95f, 5.05f);
 			Assert.InRange((float)Held(race, "sprint"), 2.95f, 3.05f);
 		}
 

@@ -40,8 +40,7 @@ namespace EldeVia.CAT.Values
 		/** Get the value for the timer; if the timer is not measuring, this method returns what the timer previously measured **/
         public override float GetValue(CATContext context)
         {
-			// When stopped, the operations apply to lastValue and startValue is not added, unlike
-			// the timing branch.
+			// When stopped, the operations apply to lastValue, which already holds startValue.
 			if (!timing)
 			{
 				return applyOperators(context, lastValue);
@@ -111,9 +110,9 @@ namespace EldeVia.CAT.Values
 		public void StopTiming(CATContext context)
 		{
 			timing = false;
-			// Stores raw elapsed seconds; operations are applied only when the value is read or
-			// fired.
-			lastValue = Time.time - startTime;
+			// Stores the elapsed seconds from startValue, as Reset does; operations are applied
+			// only when the value is read or fired.
+			lastValue = Time.time - startTime + startValue.GetValue(context);
 
 			if (valueHolder != null) valueHolder.FireEvent(nameSpaceName, applyOperators(context, lastValue));
 		}
@@ -138,9 +137,9 @@ namespace EldeVia.CAT.Values
 
 				if (valueHolder != null)
 				{
-					valueHolder.FireEvent(nameSpaceName, applyOperators(context, Time.time - startTime) );
+					valueHolder.FireEvent(nameSpaceName, applyOperators(context, Time.time - startTime) + startValue.GetValue(context));
 				} else if (!string.IsNullOrEmpty(nameSpaceName)) {
-					CATEventManager.FireGlobalEvent(context.owner, nameSpaceName, applyOperators(context, Time.time - startTime) );
+					CATEventManager.FireGlobalEvent(context.owner, nameSpaceName, applyOperators(context, Time.time - startTime) + startValue.GetValue(context));
 				}
 			}
 		}
