@@ -21,12 +21,12 @@ namespace EldeVia.CAT
 			if ( timerValue == null )
 				return;
 			
-			// Timing starts before the optional reset, so a reset clears a timer that is already
-			// counting.
+			// Timing starts before the optional reset, so a reset sets the new run to
+			// startingTime.
 			timerValue.StartTiming( context );
 			
 			if ( reset.GetValue( context ) )
-				timerValue.Reset( context );
+				timerValue.SetValue( context, startingTime.GetValue( context ) );
         }
         
         public override System.Collections.Generic.List<ValidationResult> Validate()

@@ -86,7 +86,11 @@ namespace EldeVia.Tests
 			SetRandomIntAction roll = Scene.Child<SetRandomIntAction>(open.gameObject, "Roll");
 			roll.targetValue = Owner<IntegerValue>("roll");
 			roll.maxValue = new IntegerValue(1000);
-			Scene.Child<StartTimerAction>(open.gameObject, "Time").timer = OwnerReference("clock");
+			// the clock is started reset to ten seconds
+			StartTimerAction time = Scene.Child<StartTimerAction>(open.gameObject, "Time");
+			time.timer = OwnerReference("clock");
+			time.reset.value = true;
+			time.startingTime.value = 10f;
 			// the sign fades by 30 percent, and a lit copy of it is made 50 percent more opaque
 			ModifyColorValueAction fade = Scene.Child<ModifyColorValueAction>(open.gameObject, "Fade");
 			fade.sourceValue = Owner<ColorValue>("sign");
@@ -113,7 +117,7 @@ namespace EldeVia.Tests
 			Assert.Equal(new List<int> { 3, 9, 1 }, Held(shop, "scores"));
 			Random.InitState(7);
 			Assert.Equal(Random.Range(0, 1000), Held(shop, "roll"));
-			Assert.InRange((float)Held(shop, "clock"), 1.95f, 2.05f);
+			Assert.InRange((float)Held(shop, "clock"), 11.95f, 12.05f);
 			Assert.Equal(0.2f, ((Color)Held(shop, "sign")).a, 4);
 			Assert.Equal(0.7f, ((Color)Held(shop, "lit")).a, 4);
 
