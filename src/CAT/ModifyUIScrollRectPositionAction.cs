@@ -108,15 +108,15 @@ namespace EldeVia.CAT
 
                 if (scrollHorizontal.GetValue(context))
                 {
-                    // The curve value is added on each frame, so the offset grows with the ramp.
-                    // With the default linear ramp and speed 0.1, about one second in each frame
-                    // adds around 0.1.
-                    newPos.x = newPos.x + (speed > 0 ? mod : -mod);
+                    // The curve value is the scroll per second, so the offset grows with the ramp.
+                    // With the default linear ramp and speed 0.1, about one second in it scrolls
+                    // around 0.1 a second.
+                    newPos.x = newPos.x + (speed > 0 ? mod : -mod) * Time.deltaTime;
                 }
 
                 if (scrollVertical.GetValue(context))
                 {
-                    newPos.y = newPos.y + (speed > 0 ? mod : -mod);
+                    newPos.y = newPos.y + (speed > 0 ? mod : -mod) * Time.deltaTime;
                 }
 
                 // The Scroll Rect clamps or elasticates this itself; the value here is not limited

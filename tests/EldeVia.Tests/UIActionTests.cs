@@ -113,6 +113,13 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(10);
 			down.Stop();
 			Assert.Equal(new Vector2(0f, 0.3f), scroll.normalizedPosition);
+
+			// over a second of its ramp it scrolls half way, whatever the frame rate
+			StandIn.Step();
+			scroll.normalizedPosition = new Vector2(0f, 1f);
+			down.Run(new CATContext(scroll.gameObject));
+			StandIn.RunSeconds(1f, 1f / 30f);
+			Assert.InRange(scroll.normalizedPosition.y, 0.45f, 0.55f);
 		}
 	}
 }
