@@ -137,9 +137,9 @@ namespace EldeVia.CAT.Values
 
 				if (valueHolder != null)
 				{
-					valueHolder.FireEvent(nameSpaceName, applyOperators(context, Time.time - startTime) + startValue.GetValue(context));
+					valueHolder.FireEvent(nameSpaceName, GetValue(context));
 				} else if (!string.IsNullOrEmpty(nameSpaceName)) {
-					CATEventManager.FireGlobalEvent(context.owner, nameSpaceName, applyOperators(context, Time.time - startTime) + startValue.GetValue(context));
+					CATEventManager.FireGlobalEvent(context.owner, nameSpaceName, GetValue(context));
 				}
 			}
 		}
