@@ -105,10 +105,10 @@ namespace EldeVia.CAT
 				if (random.GetValue(context))
 				{
 					// Sampling removes each picked entry only when remove is set; otherwise the
-					// same object can be picked more than once.
+					// same object can be picked more than once. It ends early once the list is empty.
 					List<GameObject> randomTargets = new List<GameObject>();
 					int randomCount = count.GetValue(context);
-					for (int i = 0; i < randomCount; i++)
+					for (int i = 0; i < randomCount && subContext.targets.Count > 0; i++)
 					{
 						int randomIndex = Random.Range(0, subContext.targets.Count);
 						randomTargets.Add(subContext.targets[randomIndex]);
@@ -173,9 +173,10 @@ namespace EldeVia.CAT
 				{
 					List<GameObject> randomTargets = new List<GameObject>();
 					int randomCount = count.GetValue(context);
-					for (int i = 0; i < randomCount; i++)
+					for (int i = 0; i < randomCount && startValue < endValue; i++)
 					{
-						// Drawn within the adjusted range, which loses its last index with each removal.
+						// Drawn within the adjusted range, which loses its last index with each
+						// removal; the draws end once the range is empty.
 						int randomIndex = Random.Range(startValue, endValue);
 						randomTargets.Add(subContext.targets[randomIndex]);
 						if (remove.GetValue(context))

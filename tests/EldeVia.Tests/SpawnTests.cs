@@ -138,6 +138,12 @@ namespace EldeVia.Tests
 			Random.InitState(3);
 			captain.ChangeState("Draft", new CATContext(captain.gameObject));
 			Assert.Single((List<GameObject>)ValueActionTests.Held(captain, "squad"));
+			// Three asked of the one left, from the range and then from all of the empty list: the draws stop.
+			draft.count.value = 3;
+			draft.Run(new CATContext(captain.gameObject));
+			draft.all.value = true;
+			draft.Run(new CATContext(captain.gameObject));
+			Assert.Empty((List<GameObject>)ValueActionTests.Held(captain, "squad"));
 		}
 
 		[Fact]
