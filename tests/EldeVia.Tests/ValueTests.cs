@@ -162,6 +162,10 @@ namespace EldeVia.Tests
 			Assert.Equal(8f, armor.value);
 			Assert.Equal(4, ValueHolder.Globals["level_V3"].GetGenericValue(context));
 			Assert.Equal(new[] { "mana 5", "changed mana", "armor 8", "changed armor", "level 4" }, events);
+			// A component's member of a type that the value cannot take leaves the value as it was.
+			Vector3Value facing = Named<Vector3Value>(CATargetType.Owner, "<Transform>.rotation");
+			facing.value = Vector3.up;
+			Assert.Equal(Vector3.up, facing.GetValue(context));
 		}
 	}
 }

@@ -802,9 +802,8 @@ namespace EldeVia.CAT.Values
 						}
 					}
 
-					// If none of the conversions above applied, this cast throws when bindVal is
-					// not a T. The warning above does not stop it.
-					value = (T)bindVal;
+					// A member that none of the conversions above fits leaves the value as it is.
+					value = bindVal == null || bindVal is T ? (T)bindVal : value;
 					didBindData = true;
 					if(setNewValue)
 					{
@@ -917,7 +916,7 @@ namespace EldeVia.CAT.Values
 								}
 							}
 
-							T convVal = (T)newBindVal;
+							T convVal = newBindVal == null || newBindVal is T ? (T)newBindVal : value;
 							if(convVal != null)
 							{
 								// Equal non-enumerable values raise no event. Enumerables always
