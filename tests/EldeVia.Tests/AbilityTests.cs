@@ -198,6 +198,12 @@ namespace EldeVia.Tests
 			Assert.False(buttonGo.GetComponent<UnityEngine.UI.Button>().interactable);
 			StandIn.RunSeconds(1.5f);
 			Assert.True(buttonGo.GetComponent<UnityEngine.UI.Button>().interactable);
+			// Its casters a totem with no ability manager and the hero: the click still casts the hero's bolt.
+			button.caster = new CATarget(CATargetType.Targeted);
+			button.SetContext(new CATContext(hero.gameObject, new List<GameObject> { new GameObject("Totem"), hero.gameObject }));
+			buttonGo.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			StandIn.RunSeconds(0.3f);
+			Assert.Equal(8f, CombatTests.Health(wolf));
 
 			// Saved: a new run of the game loads the hero's abilities.
 			StandIn.RunSeconds(1f);

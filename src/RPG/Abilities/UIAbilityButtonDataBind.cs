@@ -92,6 +92,10 @@ namespace EldeVia.RPG.Abilities
                         }
 
                         var manager = obj.GetComponent<AbilityManager>();
+                        if (manager == null)
+                        {
+                            return;
+                        }
                         var targets = target.GetTargets(context);
 
                         // With no explicit target, the caster's current combat target is used
@@ -109,8 +113,6 @@ namespace EldeVia.RPG.Abilities
                             }
                         }
 
-                        // This assumes every caster has an AbilityManager; casters without one are
-                        // not filtered out here.
                         manager.Cast(context, abil, targets);
                     });
                 });
