@@ -172,6 +172,13 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(3);
 			Assert.Equal(false, swap.result);
 			Assert.Equal("Sword", hero.GetSlotByName("Hand").Item.name);
+			// nor when the free hand that the sword would fall back to refuses it too
+			EquipSlot spare = Slot(hero.gameObject, "Spare hand", EquipSlotType.RightHand, InventoryItemType.Weapon);
+			Scene.Child<ChanceCondition>(spare.gameObject, "Never").percent.value = 0f;
+			swap = hero.MoveItem(hero.GetSlotByName("Bag1"), hero.GetSlotByName("Hand"));
+			StandIn.RunFrames(5);
+			Assert.Equal(false, swap.result);
+			Assert.Equal("Sword", hero.GetSlotByName("Hand").Item.name);
 
 			RemoveItemQuantityAction drink = new GameObject("Drink").AddComponent<RemoveItemQuantityAction>();
 			drink.target = new CATarget(CATargetType.Owner);

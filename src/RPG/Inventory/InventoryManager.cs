@@ -237,7 +237,8 @@ namespace EldeVia.RPG.Inventory
 			}
 
 			// The displaced item goes to the source slot unless it or that slot refuses, in which
-			// case it falls back to any available slot; with no such slot the move is refused.
+			// case it falls back to any available slot; with no such slot, or one that refuses it
+			// too, the move is refused.
 			EquipSlot ditemSlot = source;
 			if (ditem != null && !doStack)
 			{
@@ -254,8 +255,15 @@ namespace EldeVia.RPG.Inventory
 				dfrd = ditemSlot.CanEquip(context, ditem);
 				yield return dfrd;
 				if (!(bool)dfrd.result)
+				{
 					ditemSlot = FindAvailableSlot(ditem);
-				if (ditemSlot == null)
+					if (ditemSlot != null)
+					{
+						dfrd = ditemSlot.CanEquip(context, ditem);
+						yield return dfrd;
+					}
+				}
+				if (ditemSlot == null || !(bool)dfrd.result)
 				{
 					deferred.Callback(false);
 					yield break;
