@@ -10,11 +10,16 @@ namespace EldeVia.AssetBundles
 
         /// <summary>
         /// Loads synchronously from basePath joined with file, so the returned Deferred has already
-        /// succeeded.
+        /// succeeded, or failed when the file could not be loaded.
         /// </summary>
         public override Deferred AcquireBundle(string file, uint crc)
         {
-            return Deferred.Succeed(AssetBundle.LoadFromFile(Path.Combine(this.basePath, file)));
+            AssetBundle bundle = AssetBundle.LoadFromFile(Path.Combine(this.basePath, file));
+            if (bundle == null)
+            {
+                return Deferred.Fail(new System.Exception("Unable to load the bundle " + file));
+            }
+            return Deferred.Succeed(bundle);
         }
     }
 }

@@ -108,6 +108,9 @@ namespace EldeVia.Tests
 			Assert.False(missing.IsRunning);
 			Assert.False(bundles.HaveBundle("missing.bundle"));
 			Assert.Contains(errors, e => e.Contains("missing.bundle"));
+			// An asset asked of it gets the failure, not a bundle that is not there.
+			Deferred shield = new BundledItemReference { assetBundleName = "missing.bundle", assetName = "Shield" }.DownloadAndLoad<GameObject>();
+			Assert.Contains("missing.bundle", ((Exception)shield.result).Message);
 		}
 
 		/// <summary>Serves the files of a folder on 127.0.0.1 at a free port until disposed.</summary>
