@@ -165,6 +165,15 @@ namespace EldeVia.Tests
 			StandIn.RunSeconds(0.5f);
 			Assert.Equal(50f, turned.GetComponent<ThreatManager>().GetThreat(wolf));
 			Assert.Equal("Attack", turned.CurrentStateName);
+
+			// One sensing action over two guards that both see the wolf: each holds the threat it sees.
+			StateMachine left = Guard("Left guard", 0), right = Guard("Right guard", 0);
+			left.tag = right.tag = "Pair";
+			left.transform.Find("Senses").GetComponent<ThreatSensingBehavior>().target = new CATarget(CATargetType.Tagged, "Pair");
+			Object.DestroyImmediate(right.transform.Find("Senses").gameObject);
+			StandIn.RunSeconds(0.5f);
+			Assert.Equal(50f, left.GetComponent<ThreatManager>().GetThreat(wolf));
+			Assert.Equal(50f, right.GetComponent<ThreatManager>().GetThreat(wolf));
 		}
 
 		[Fact]

@@ -188,9 +188,9 @@ namespace EldeVia.RPG.ThreatLists
 
 		private Collider2D[] collisions;
 		private Dictionary<FactionManager, EventSubscription> subs;
-		private Dictionary<FactionManager, SensedTarget> visualTargets;
-		private Dictionary<FactionManager, SensedTarget> hearingTargets;
-		private Dictionary<FactionManager, SensedTarget> proximityTargets;
+		private Dictionary<KeyValuePair<ThreatManager, FactionManager>, SensedTarget> visualTargets;
+		private Dictionary<KeyValuePair<ThreatManager, FactionManager>, SensedTarget> hearingTargets;
+		private Dictionary<KeyValuePair<ThreatManager, FactionManager>, SensedTarget> proximityTargets;
 		private Dictionary<ThreatManager, GameObject> topThreat;
 
 		private List<EventSubscription> deathSubscriptions;
@@ -203,9 +203,9 @@ namespace EldeVia.RPG.ThreatLists
 		protected override IEnumerator DoAction(CATContext context)
 		{
 			subs = new Dictionary<FactionManager, EventSubscription>();
-			visualTargets = new Dictionary<FactionManager, SensedTarget>();
-			hearingTargets = new Dictionary<FactionManager, SensedTarget>();
-			proximityTargets = new Dictionary<FactionManager, SensedTarget>();
+			visualTargets = new Dictionary<KeyValuePair<ThreatManager, FactionManager>, SensedTarget>();
+			hearingTargets = new Dictionary<KeyValuePair<ThreatManager, FactionManager>, SensedTarget>();
+			proximityTargets = new Dictionary<KeyValuePair<ThreatManager, FactionManager>, SensedTarget>();
 			topThreat = new Dictionary<ThreatManager, GameObject>();
 
 			// Without a conductor or faction service, dispositions cannot be read, so the action
@@ -333,25 +333,26 @@ namespace EldeVia.RPG.ThreatLists
 								// old distance rather than the current one.
 								subs[objs[ii]] = objs[ii].Subscribe("OnMakeSound", delegate(CATEvent evt) {
 									var fact = evt.source.GetComponent<FactionManager>();
+									var key = new KeyValuePair<ThreatManager, FactionManager>(tm, fact);
 									var disp = fsvc.GetDisposition(fm, fact);
 									// A faction already in hearingTargets is refreshed whatever
 									// its disposition is now; only a first hearing requires disp <
 									// 0.
-									if (hearingTargets.ContainsKey(fact)) {
+									if (hearingTargets.ContainsKey(key)) {
 										disp = -disp;
 										float threat = disp * hearingThreatMod.GetValue(context);
 										threat *= baseThreatMod.GetValue(context) * (1.0F - (dist/hr));
 										tm.AddThreat(fact.gameObject, threat);
-										tm.RemoveThreat(fact.gameObject, hearingTargets[fact].threat);
-										hearingTargets[fact].lastDetected = Time.time;
-										hearingTargets[fact].threat = threat;
+										tm.RemoveThreat(fact.gameObject, hearingTargets[key].threat);
+										hearingTargets[key].lastDetected = Time.time;
+										hearingTargets[key].threat = threat;
 									}
 									else if (disp < 0) {
 										disp = -disp;
 										float threat = disp * hearingThreatMod.GetValue(context);
 										threat *= baseThreatMod.GetValue(context) * (1.0F - (dist/hr));
 										tm.AddThreat(fact.gameObject, threat);
-										hearingTargets[fact] = new SensedTarget() {
+										hearingTargets[key] = new SensedTarget() {
 											threatManager = tm, threat = threat, target = fact,
 											lastDetected = Time.time
 										};
@@ -361,14 +362,15 @@ namespace EldeVia.RPG.ThreatLists
 						}
 						if (ep && dist <= pr) {
 							var fact = objs[ii];
-							if (!proximityTargets.ContainsKey(fact)) {
+							var key = new KeyValuePair<ThreatManager, FactionManager>(tm, fact);
+							if (!proximityTargets.ContainsKey(key)) {
 								var disp = fsvc.GetDisposition(fm, fact);
 								if (disp < 0) {
 									disp = -disp;
 									float threat = disp * proximityThreatMod.GetValue(context);
 									threat *= baseThreatMod.GetValue(context) * (1.0F - (dist/pr));
 									tm.AddThreat(fact.gameObject, threat);
-									proximityTargets[fact] = new SensedTarget() {
+									proximityTargets[key] = new SensedTarget() {
 										threatManager = tm, threat = threat, target = fact,
 										lastDetected = Time.time
 									};
@@ -382,9 +384,9 @@ namespace EldeVia.RPG.ThreatLists
 								float threat = disp * proximityThreatMod.GetValue(context);
 								threat *= baseThreatMod.GetValue(context) * (1.0F - (dist/pr));
 								tm.AddThreat(fact.gameObject, threat);
-								tm.RemoveThreat(fact.gameObject, proximityTargets[fact].threat);
-								proximityTargets[fact].lastDetected = Time.time;
-								proximityTargets[fact].threat = threat;
+								tm.RemoveThreat(fact.gameObject, proximityTargets[key].threat);
+								proximityTargets[key].lastDetected = Time.time;
+								proximityTargets[key].threat = threat;
 							}
 						}
 					}
@@ -552,16 +554,17 @@ namespace EldeVia.RPG.ThreatLists
 				// never drops to zero in between and the top threat does not flicker while being
 				// refreshed.
 				tm.AddThreat(target.gameObject, threatModifier);
-				if (visualTargets.ContainsKey(target)) {
-					tm.RemoveThreat(target.gameObject, visualTargets[target].threat);
-					visualTargets[target].lastDetected = Time.time;
-					visualTargets[target].threat = threatModifier;
+				var key = new KeyValuePair<ThreatManager, FactionManager>(tm, target);
+				if (visualTargets.ContainsKey(key)) {
+					tm.RemoveThreat(target.gameObject, visualTargets[key].threat);
+					visualTargets[key].lastDetected = Time.time;
+					visualTargets[key].threat = threatModifier;
 					return true;
 				}
 				if (debug) {
 					Debug.Log(tm.name + " sees " + target.name + " and he's a threat!");
 				}
-				visualTargets[target] = new SensedTarget() {
+				visualTargets[key] = new SensedTarget() {
 					threatManager = tm, threat = threatModifier, target = target, lastDetected = Time.time
 				};
 			}
@@ -575,7 +578,7 @@ namespace EldeVia.RPG.ThreatLists
 		public void RemoveTargets(CATContext context)
 		{
 			var fadeTime = visualThreatFadeTime.GetValue(context);
-			var removed = new List<FactionManager>();
+			var removed = new List<KeyValuePair<ThreatManager, FactionManager>>();
 			foreach (var threat in visualTargets) {
 				// A contribution fades once it has gone fadeTime seconds without being refreshed.
 				// With a fade time of 3 and a last detection at 10, it is removed on the first
