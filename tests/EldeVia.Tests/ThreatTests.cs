@@ -80,6 +80,8 @@ namespace EldeVia.Tests
 			On<RemoveThreatAction>(guard, "Hero", 5).revertOnStop = false;
 
 			CombatTests.Run(CombatTests.Attack(hero, "Wolf", 100), hero);
+			// The bear, whose entry went with the roar, does not come back on the list when it dies.
+			CombatTests.Run(CombatTests.Attack(hero, "Bear", 100), hero);
 			Assert.Empty(guard.Threats);
 		}
 

@@ -199,8 +199,11 @@ namespace EldeVia.RPG.ThreatLists {
 				}
 			}
 			
-			// An unknown target is added even when threat is 0 or negative. The event fires here
+			// An unknown target is added only with a threat above 0. The event fires here
 			// before the sort, so listeners can see the list unsorted.
+			if(threat <= 0) {
+				return;
+			}
 			this.threatList.Add(new ThreatListEntry() { target = target, threat = threat });
 			this.FireEvent("OnThreatChanged",target);
 			this.threatList.Sort(new ThreatListComparer());
