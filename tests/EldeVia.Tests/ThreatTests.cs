@@ -106,6 +106,16 @@ namespace EldeVia.Tests
 			Assert.False((bool)threatened.Check(guards, new List<GameObject>()).result);
 			calm.AddThreat(wolf, 20);
 			Assert.True((bool)threatened.Check(guards, new List<GameObject>()).result);
+
+			// A trigger on the top threat hears a new source set above the rest at once.
+			IsThreatenedTrigger topped = new GameObject("Topped").AddComponent<IsThreatenedTrigger>();
+			topped.target = new CATarget(CATargetType.Targeted);
+			topped.source = new CATarget(CATargetType.None);
+			topped.threat = new FloatValue(30);
+			List<bool> fired = new List<bool>();
+			topped.StartListening(new CATContext(topped.gameObject, new List<GameObject> { alarmed.gameObject }), (trigger, value, targets) => fired.Add(value));
+			alarmed.SetThreat(new GameObject("Boar"), 40);
+			Assert.Equal(new[] { true }, fired);
 		}
 
 		static FactionManager Member(GameObject go, string faction, int towardWolves)

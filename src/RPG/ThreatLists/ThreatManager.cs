@@ -199,14 +199,13 @@ namespace EldeVia.RPG.ThreatLists {
 				}
 			}
 			
-			// An unknown target is added only with a threat above 0. The event fires here
-			// before the sort, so listeners can see the list unsorted.
+			// An unknown target is added only with a threat above 0.
 			if(threat <= 0) {
 				return;
 			}
 			this.threatList.Add(new ThreatListEntry() { target = target, threat = threat });
-			this.FireEvent("OnThreatChanged",target);
 			this.threatList.Sort(new ThreatListComparer());
+			this.FireEvent("OnThreatChanged",target);
 		}
 		
 		/// <summary>
