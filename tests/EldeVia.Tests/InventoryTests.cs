@@ -131,7 +131,7 @@ namespace EldeVia.Tests
 		[Fact]
 		public void ItemsAreGivenStackedEquippedMovedAndTakenOutAgain()
 		{
-			Start(SwordAndPotion);
+			InventoryItem[] items = Start(SwordAndPotion);
 			InventoryManager hero = Character("Hero");
 			DialogueTests.Say(hero.GetSlotByName("Bag0").gameObject, "packed");
 			DialogueTests.Say(hero.GetSlotByName("Bag0").gameObject, "unpacked", CATActionType.Stop);
@@ -179,6 +179,12 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(5);
 			Assert.Equal(false, swap.result);
 			Assert.Equal("Sword", hero.GetSlotByName("Hand").Item.name);
+			// a copy made for an item with no free slot, or for a slot that refuses it, is not left in the scene
+			hero.AddItem(Item("Rock", InventoryItemType.Item), null, true);
+			hero.AddItem(Item("Axe", InventoryItemType.Weapon), spare, true);
+			StandIn.RunFrames(3);
+			Assert.Null(GameObject.Find("Rock"));
+			Assert.Null(GameObject.Find("Axe"));
 
 			RemoveItemQuantityAction drink = new GameObject("Drink").AddComponent<RemoveItemQuantityAction>();
 			drink.target = new CATarget(CATargetType.Owner);
@@ -187,6 +193,12 @@ namespace EldeVia.Tests
 			Run(drink, hero.gameObject);
 			Assert.False(Check(twoPotions, hero.gameObject));
 			Assert.Equal(1, hero.GetItemCount("Potion"));
+			// nor is one stacked onto the slot it is given
+			hero.autoStackStackables = false;
+			hero.AddItem(items[1], hero.GetSlotByName("Bag1"), true);
+			StandIn.RunFrames(3);
+			Assert.Equal(2, hero.GetItemCount("Potion"));
+			Assert.Single(System.Array.FindAll(Object.FindObjectsOfType<InventoryItem>(), i => i.name == "Potion"));
 
 			RemoveItemAction remove = new GameObject("Remove").AddComponent<RemoveItemAction>();
 			remove.target = new CATarget(CATargetType.Owner);

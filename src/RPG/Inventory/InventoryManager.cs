@@ -79,8 +79,8 @@ namespace EldeVia.RPG.Inventory
 
 		public Deferred AddItem(InventoryItem item, EquipSlot slot = null, bool instantiate = false, int count = 1)
 		{
-			// Remembers whether a clone was made, so the incoming object is destroyed only when it
-			// was not freshly instantiated here.
+			// Remembers whether a clone was asked for, so the incoming object is destroyed only when
+			// it is not the template.
 			bool origInstantiate = instantiate;
 			// When auto-stacking applies, the last matching slot wins and instantiation is
 			// dropped, because the incoming count is merged into the existing stack rather than
@@ -112,7 +112,12 @@ namespace EldeVia.RPG.Inventory
 			if (slot == null)
 				slot = FindAvailableSlot(item);
 			if (slot == null)
+			{
+				// A clone made here for an item that is not added is not left in the scene.
+				if (instantiate)
+					UnityEngine.Object.Destroy(item.gameObject);
 				return Deferred.Succeed(false);
+			}
 			// A stackable item landing on an occupied slot with the same name merges counts; any
 			// other occupied slot falls through to Equip, which refuses it.
 			if (item.IsStackable && ItemIn(slot) != null)
@@ -121,7 +126,7 @@ namespace EldeVia.RPG.Inventory
 				if (slotItem.name == item.name)
 				{
 					slotItem.count += origInstantiate ? count : item.count;
-					if (!origInstantiate)
+					if (instantiate || !origInstantiate)
 						UnityEngine.Object.Destroy(item.gameObject);
 					FireEvent("OnInventoryChanged", item);
 					FireEvent("OnInventoryItemAdded", item);
@@ -129,7 +134,12 @@ namespace EldeVia.RPG.Inventory
 					return Deferred.Succeed(true);
 				}
 			}
-			return Equip(item, slot);
+			return Equip(item, slot).AddCallback((res, p) =>
+			{
+				if (instantiate && !(res is InventoryItem))
+					UnityEngine.Object.Destroy(item.gameObject);
+				return res;
+			});
 		}
 
 		public Deferred Equip(InventoryItem item, EquipSlot slot)
