@@ -488,6 +488,20 @@ namespace EldeVia.Tests
 			StandIn.RunFrames(3);
 			Assert.True(vase == null);
 			Assert.Equal(6, Object.FindObjectsOfType<Rigidbody>().Length);
+
+			// A 2D shard flies away from the centre of the blast, the hero below the jar.
+			GameObject jar = new GameObject("Jar");
+			jar.transform.position = new Vector3(0, 2, 0);
+			DestructibleBehavior bursts = Breakable(jar);
+			GameObject shard = StandIn.NewPrefab("Shard");
+			shard.AddComponent<Rigidbody2D>().gravityScale = 0f;
+			bursts.destroyedPieces.value = new List<GameObject> { shard };
+			bursts.explosionRadius.value = 5f;
+			bursts.explosionPosition = new CATargetPosition { type = CATargetType.Named, named = "Hero" };
+			StandIn.RunFrames(2);
+			Do<DestroyDestructibleAction>("Jar", a => { }, hero.gameObject);
+			StandIn.RunFrames(3);
+			Assert.True(Object.FindObjectsOfType<Rigidbody2D>()[0].velocity.y > 0f);
 		}
 
 		static int Goblins() { return System.Array.FindAll(Object.FindObjectsOfType<CombatManager>(), c => c.name.StartsWith("Goblin")).Length; }

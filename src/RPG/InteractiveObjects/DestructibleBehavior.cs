@@ -284,9 +284,9 @@ namespace EldeVia.RPG.InteractiveObjects
 					else
 					{
 						// Rigidbody2D has no explosion force, so the piece is pushed along the
-						// direction from its spawn point toward the explosion centre, applied at
+						// direction from the explosion centre to its spawn point, applied at
 						// that centre.
-						rb2.AddForceAtPosition((eCenter - position).normalized * force,eCenter);
+						rb2.AddForceAtPosition((position - eCenter).normalized * force,eCenter);
 					}
 				}
 			}
