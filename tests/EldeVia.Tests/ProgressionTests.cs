@@ -211,9 +211,12 @@ namespace EldeVia.Tests
 			has.item = new CATarget(CATargetType.Targeted);
 
 			Assert.False(Check(canPurchase, player, fireball.gameObject)); // no Spark yet
+			object bought = null;
+			CATEventManager.SubscribeGlobal("SkillItemsChanged", evt => bought = evt.data);
 			purchase.Run(On(player, spark.gameObject));
 			StandIn.Step();
 			Assert.True(Check(has, player, spark.gameObject));
+			Assert.Equal("Spark", ((List<PurchasedSkillTreeItem>)bought)[0].itemName);
 			Assert.False(Check(canPurchase, player, fireball.gameObject)); // level 1
 			player.GrantLevels(On(player), 1);
 			fireball.skillPointCost.value = 3;

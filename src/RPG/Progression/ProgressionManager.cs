@@ -340,7 +340,7 @@ namespace EldeVia.RPG.Progression {
 				}
 				FireEvent("SkillItemsChanged", skillPoints);
 				if(this.name.ToLower() == "player" || this.gameObject.tag == "Player") {
-					FireGlobalEvent(this.gameObject, "SkillItemsChanged", skillPoints);
+					FireGlobalEvent(this.gameObject, "SkillItemsChanged", treeItems);
 				}
 				return res;
 			});
