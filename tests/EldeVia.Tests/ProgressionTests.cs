@@ -160,6 +160,22 @@ namespace EldeVia.Tests
 			Run(revokeLevels, player);
 			Assert.Equal(1, player.level);
 			Assert.Equal(new[] { "experienced True", "level up True", "level 2 True", "experienced False", "level 2 False" }, fired.GetRange(0, 5));
+
+			// Loot of one to two levels grants either.
+			LevelLootType loot = new GameObject("Level loot").AddComponent<LevelLootType>();
+			loot.target = new CATarget(CATargetType.Owner);
+			loot.minLevels.value = 1;
+			loot.maxLevels.value = 2;
+			List<int> reached = new List<int>();
+			for (int seed = 0; seed < 8; seed++)
+			{
+				Random.InitState(seed);
+				loot.Grant(On(player));
+				reached.Add(player.level);
+				Run(revokeLevels, player);
+			}
+			Assert.Contains(2, reached);
+			Assert.Contains(3, reached);
 		}
 
 		[Fact]

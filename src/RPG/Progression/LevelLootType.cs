@@ -32,9 +32,9 @@ namespace EldeVia.RPG.Progression {
 			target.WithTargets(context, (GameObject obj) => {
 				ProgressionManager manager = obj.GetComponent<ProgressionManager>();
 				if(manager == null) return;
-				// The maximum is exclusive (Unity's integer Random.Range), so min 1 and max 3
-				// grant 1 or 2 levels.
-				int amount = UnityEngine.Random.Range(minLevels.GetValue(context), maxLevels.GetValue(context));
+				// The maximum is granted too (Unity's integer Random.Range excludes its second
+				// bound), so min 1 and max 3 grant 1 to 3 levels.
+				int amount = UnityEngine.Random.Range(minLevels.GetValue(context), maxLevels.GetValue(context) + 1);
 				// GrantLevels stops at the table's last entry, so an excess roll is dropped.
 				manager.GrantLevels(context, amount);
 			});
