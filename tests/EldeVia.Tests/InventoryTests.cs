@@ -166,9 +166,14 @@ namespace EldeVia.Tests
 			Run(toBag, hero.gameObject);
 			Assert.Equal("Potion", hero.GetSlotByName("Bag1").Item.name);
 			Assert.Equal("unpacked", DialogueTests.Said());
-			// with both bags full, the potion cannot swap with the sword, which refuses a bag
-			hero.AddItem(Item("Stone", InventoryItemType.Item), null, true);
+			// the potion cannot swap with the sword, which refuses a bag, while a bag is free
 			Deferred swap = hero.MoveItem(hero.GetSlotByName("Bag1"), hero.GetSlotByName("Hand"));
+			StandIn.RunFrames(5);
+			Assert.Equal(false, swap.result);
+			Assert.Equal("Sword", hero.GetSlotByName("Hand").Item.name);
+			// nor with both bags full
+			hero.AddItem(Item("Stone", InventoryItemType.Item), null, true);
+			swap = hero.MoveItem(hero.GetSlotByName("Bag1"), hero.GetSlotByName("Hand"));
 			StandIn.RunFrames(3);
 			Assert.Equal(false, swap.result);
 			Assert.Equal("Sword", hero.GetSlotByName("Hand").Item.name);

@@ -247,8 +247,8 @@ namespace EldeVia.RPG.Inventory
 			}
 
 			// The displaced item goes to the source slot unless it or that slot refuses, in which
-			// case it falls back to any available slot; with no such slot, or one that refuses it
-			// too, the move is refused.
+			// case it falls back to any available slot; with no such slot, or one that it or the
+			// slot refuses too, the move is refused.
 			EquipSlot ditemSlot = source;
 			if (ditem != null && !doStack)
 			{
@@ -272,6 +272,11 @@ namespace EldeVia.RPG.Inventory
 						dfrd = ditemSlot.CanEquip(context, ditem);
 						yield return dfrd;
 					}
+				}
+				if (ditemSlot != null && ditemSlot != source && (bool)dfrd.result)
+				{
+					dfrd = ditem.CanEquip(context, ditemSlot);
+					yield return dfrd;
 				}
 				if (ditemSlot == null || !(bool)dfrd.result)
 				{
